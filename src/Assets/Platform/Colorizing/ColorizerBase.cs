@@ -1,0 +1,42 @@
+namespace Assets.Platform.Colorizing
+{
+    using UniRx;
+    using UnityEngine;
+
+    public abstract class ColorizerBase : MonoBehaviour
+    {
+        [SerializeField]
+        protected bool Fade;
+        [SerializeField]
+        protected float FadeTime = .5f;
+        [SerializeField]
+        protected ColorizeColor Color = ColorizeColor.White;
+        [SerializeField]
+        protected bool Manual;
+
+        /// <summary>
+        /// Static, so one value is shared by every colorizer. A UniRx ReactiveProperty sends its
+        /// current value on Subscribe, so a colorizer enabled later still gets the last SetColor
+        /// colour.
+        /// </summary>
+        private static readonly ColorReactiveProperty OnColorChanged = new ColorReactiveProperty();
+        private System.IDisposable _subscriber;
+
+        protected abstract void ChangeColor(Color color);
+
+        private void OnEnable()
+        {
+            // Manual colorizers apply their own Color on each enable and never follow SetColor.
+            if (Manual)
+                ChangeColor(Color);
+            else
+                _subscriber = OnColorChanged.Subscribe(ChangeColor);
+        }
+        private void OnDisable()
+        {
+            _subscriber?.Dispose();
+        }
+
+        public static void SetColor(Color color) => OnColorChanged.Value = color;
+    }
+}

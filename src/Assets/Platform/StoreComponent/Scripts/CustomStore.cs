@@ -1,0 +1,33 @@
+using System;
+using Assets.Platform.Common;
+using Assets.Platform.WebApi.DTO;
+using Newtonsoft.Json;
+using UniRx;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Zenject;
+using Object = System.Object;
+
+// класс который представляет 1 Store.
+// внутри, ссылка на store с которым мы работаем и ссылка на purchaser
+namespace Assets.Platform.StoreComponent.Scripts
+{
+    /// <summary>
+    /// One store catalogue paired with the shared purchaser that buys from it. Store may be null
+    /// when the catalogues have not arrived yet.
+    /// </summary>
+    public class CustomStore
+    {
+        private readonly PurchaserModel purchaser;
+        private readonly Store store;
+
+        public CustomStore(Store store, PurchaserModel purchaser)
+        {
+            this.store = store;
+            this.purchaser = purchaser;
+        }
+
+        public Store Store => store;
+        public PurchaserModel Purchaser => purchaser;
+    }
+}

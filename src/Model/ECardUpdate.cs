@@ -1,0 +1,12 @@
+namespace Model
+{
+    public enum ECardUpdate
+    {
+        Default,
+        ByJoker,
+        /// <summary>
+        /// It is spelled Surprize here, unlike Surprise in CardSuits.
+        /// </summary>
+        Surprize
+    }
+}

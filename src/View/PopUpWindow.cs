@@ -1,0 +1,9 @@
+namespace View
+{
+    /// <summary>
+    /// Plain popup; all behaviour comes from PopUpBase.
+    /// </summary>
+    public class PopUpWindow : PopUpBase
+    {
+    }
+}
