@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Assets.Scripts.WebApi.Models;
 using Controller;

@@ -1,5 +1,4 @@
 using Mediator;
-using Mediator.TimedGifts;
 using Model;
 using System;
 using UniRx;

@@ -27,7 +27,7 @@ public class TutorialModel : Model.ModelBase
 		}
 	}
 
-	public IReadOnlyReactiveProperty<List<UniRx.Tuple<int, int>>> CardsInCurrentStep
+	public IReadOnlyReactiveProperty<List<Tuple<int, int>>> CardsInCurrentStep
 	{
 		get
 		{
@@ -267,7 +267,7 @@ public class TutorialModel : Model.ModelBase
 		this.appActions.Value = AppAction.aceDraggedToFoundation;
 	}
 
-	public void NotifyInteractableCards(List<UniRx.Tuple<int, int>> cards)
+	public void NotifyInteractableCards(List<Tuple<int, int>> cards)
 	{
 		this.cardsInCurrentStep.Value = cards;
 	}
@@ -309,7 +309,7 @@ public class TutorialModel : Model.ModelBase
 
 	private ReactiveProperty<AppAction> appActions = new ReactiveProperty<AppAction>(AppAction.None);
 
-	private ReactiveProperty<List<UniRx.Tuple<int, int>>> cardsInCurrentStep = new ReactiveProperty<List<UniRx.Tuple<int, int>>>();
+	private ReactiveProperty<List<Tuple<int, int>>> cardsInCurrentStep = new ReactiveProperty<List<Tuple<int, int>>>();
 
 	private ReactiveProperty<TutorialSteps> completedConditionalTutorialStream = new ReactiveProperty<TutorialSteps>(TutorialSteps.None);
 

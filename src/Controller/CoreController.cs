@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Platform;
 using Assets.Platform.Common;
-using Assets.Platform.Concrete;
 using Assets.Platform.Facebook.Scripts;
 using Assets.Platform.ImageCacher;
 using Assets.Platform.LeaderBoard.Scripts;
@@ -14,7 +13,6 @@ using Assets.Scripts.Models.Common;
 using Assets.Scripts.Models.Lobby;
 using Assets.Scripts.WebApi;
 using Core;
-using Core.MonoComponents;
 using Facebook.Unity;
 using JetBrains.Annotations;
 using Model;
@@ -61,7 +59,7 @@ namespace Controller
 
             _leaderBoard = PlatformInstaller.DiContainer.Resolve<LeaderBoard>();
             _authService = PlatformInstaller.DiContainer.Resolve<AuthService>();
-            _skReportingService = SKLoaderInstaller.DiContainer.Resolve<SkReportingService>();
+            _skReportingService = Assets.Scripts.SKLoaderInstaller.DiContainer.Resolve<SkReportingService>();
 	        _platformMain = PlatformInstaller.DiContainer.Resolve<PlatformMain>();
 	        _faceBook = PlatformInstaller.DiContainer.Resolve<FaceBook>();
 	        _webImageCacher = PlatformInstaller.DiContainer.Resolve<WebImageCacher>();

@@ -178,7 +178,7 @@ namespace Controller {
                 return (cardData.Suit == tableauCard.Suit && (int) cardData.Rank == (int) tableauCard.Rank - 1);
             }
 
-            if (operationType == TableauType.Regular) {
+            if (operationType == TableauType.Desk) {
                 var cardData = cards[array.First()];
                 // If the last move took this same card from this tableau into the selection,
                 // putting it straight back is always allowed, so a pick-up can be undone.

@@ -9,7 +9,6 @@ using Assets.Scripts.Models.Lobby;
 using Assets.Scripts.Models.PetSelection;
 using UnityEngine;
 using Mediator;
-using Model.PlayersBoard;
 using System.Linq;
 
 namespace Controller {
@@ -79,7 +78,7 @@ namespace Controller {
                 // Matching. During the Intro tutorial step this case is only logged.
                 if (entranceFee != null  && entranceFee.Amount > x.GetCoins())
                 {
-                    if (_tutorialModel.CurrentStep.Value != TutorialModel.TutorialSteps.Intro)
+                    if (_tutorialModel.CurrentStep.Value != TutorialModel.TutorialSteps.LobbyScreen2)
                         _multiplayer.MultiplayerState = EMultiplayerState.Matching;
                     else
                         Debug.LogError("[FindRoomController] (InitMatchingFlow) Something went wrong! In this place user should have coins to start game!");

@@ -5,28 +5,18 @@ using Assets.Platform;
 using Assets.Platform.WebApi;
 using Assets.Platform.WebApi.DTO;
 using Assets.Scripts;
-using Assets.Scripts.Analytics;
-using Assets.Scripts.Global;
-using Assets.Scripts.Lobby;
 using Assets.Scripts.Models;
 using Assets.Scripts.Models.Common;
 using Assets.Scripts.Models.PetSelection;
-using Assets.Scripts.Services;
-using Assets.Scripts.SO;
-using Assets.Scripts.Tutorial;
-using Assets.Scripts.Views;
-using Assets.Scripts.Views.ItemLists;
 using Assets.Scripts.WebApi;
 using Core;
 using Mediator;
 using Model;
-using Model.ShopObjects;
-using UI.Helpers;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UniRx;
 using View;
-using View.Windows;
 using Zenject;
 using Random = UnityEngine.Random;
 
@@ -1017,7 +1007,7 @@ namespace Controller
 
             var candidates = _tutorialModel.CardsInCurrentStep.Value;
             // Tutorial coordinates use tableau id minus 9 as the column index.
-            if (candidates.Contains(new UniRx.Tuple<int, int>(tableauId - 9, cardInd)) == false)
+            if (candidates.Contains(new Tuple<int, int>(tableauId - 9, cardInd)) == false)
             {
                 if (card.IsOpened)
                     card.PlayCantAutoDrag();

@@ -103,7 +103,7 @@ namespace Controller
                 {
                     usersModel.GetUserById(id)
                         .CombineLatest(multiplayerModel.MultiplayerStateObservable,
-                        (u, s) => { return new UniRx.Tuple<UserProfile<SkCustomSettings>, EMultiplayerState>(u, s); })
+                        (u, s) => { return new Tuple<UserProfile<SkCustomSettings>, EMultiplayerState>(u, s); })
                         .Subscribe(t =>
                         {
                             currentUser = t.Item1;

@@ -1,10 +1,7 @@
-using Data;
 using Mediator;
 using Model;
 using System.Collections.Generic;
 using Core;
-using Helpers;
-using Scripts.Utils;
 using UniRx;
 using UnityEngine;
 

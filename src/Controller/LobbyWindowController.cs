@@ -1,3 +1,5 @@
+using System;
+using Object = UnityEngine.Object;
 using Assets.Platform;
 using Assets.Platform.Facebook.Scripts;
 using Assets.Platform.Facebook.Scripts.View;
@@ -127,7 +129,7 @@ namespace Controller
                     {
                         // During the Lobby_Start tutorial step the back key closes pet selection
                         // instead of offering to quit.
-                        if (Mediator.IsPetselectionShowing() && _tutorialModel.CurrentStep.Value == ETutorialSection.Lobby_Start)
+                        if (Mediator.IsPetselectionShowing() && _tutorialModel.CurrentStep.Value == TutorialModel.TutorialSteps.None)
                         {
                             Mediator.HidePetSelection();
                             return;
@@ -180,7 +182,7 @@ namespace Controller
                     // reads can be the one just updated.
                     _tutorialModel.NotifyLocationsAreReady();
 
-                    if (_tutorialModel.CurrentStep.Value != ETutorialSection.Lobby_Start)
+                    if (_tutorialModel.CurrentStep.Value != TutorialModel.TutorialSteps.None)
                     {
                         _lobbyModel.SetTutorialLocation();
                     }

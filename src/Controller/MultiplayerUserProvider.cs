@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts;
@@ -717,7 +718,7 @@ namespace Controller
 
 				var t = Desk.Tableaus.Select(pair => pair.Value).ToList().Where(info => info.tableauId == id).ToArray()[0];
 				if (t.type == Model.TableauType.Desk &&
-					moveToRank == Model.CardRanks.Zero &&
+					moveToRank == Model.CardRanks.King &&
 					t.cards.Count == 0)
 				{
 					continue;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Platform;
 using Assets.Platform.Common;
-using Assets.Platform.Connection;
-using Assets.Platform.Logger;
 using Assets.Platform.WebApi;
 using UniRx;
 using UnityEngine;
@@ -110,7 +108,7 @@ namespace Core
 			scoresStream.SafeDispose();
 			var botScoreObserver = sBridge.LocalUser.Desk.ScoreObserver;
 			var userScoreObserver = sBridge.LocalUser.OpponentFoundations?.ScoreObserver;
-			UniRx.IObservable<UsersScores> scoresObservable = null;
+			IObservable<UsersScores> scoresObservable = null;
 			if (userScoreObserver != null)
 			{
 				scoresObservable = botScoreObserver.CombineLatest(userScoreObserver,
@@ -311,12 +309,12 @@ namespace Core
 				if (move.result == AiMove.Result.UseJoker)
 					history.Add(sBridge.PushCardsFromTo(tableaus[move.toId],
 						tableaus[wasteTableau.tableauId],
-						move.actionCardIds, cards));
+						move.actionCardIds, cards, false));
 
 				else
 					history.Add(sBridge.PushCardsFromTo(tableaus[move.fromId],
 						tableaus[move.toId],
-						move.actionCardIds, cards));
+						move.actionCardIds, cards, false));
 
 
 				// Moving the waste back to stock reverses the order, so the list is turned over

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Platform.Common;
 using Assets.Scripts.WebApi.Models;
 using Controller;
 using Core;
@@ -105,7 +106,7 @@ namespace Core
 
                                 // A king already at the bottom of a desk pile gains nothing by
                                 // moving to another desk pile.
-                                if (i == 0 && fromTableau.type == TableauType.Desk && toTableau.type == TableauType.Desk && card.Rank == CardRank.King)
+                                if (i == 0 && fromTableau.type == TableauType.Desk && toTableau.type == TableauType.Desk && card.Rank == CardRanks.King)
                                 {
                                     continue;
                                 }

@@ -142,7 +142,7 @@ namespace Core
         }
 
         // It doesn't works if callback count in queue is greater than 2
-        public void UpdateUserProfile(Action<SkUserProfile> callback)
+        public void UpdateUserProfile(Action<SkUserProfile> callback = null)
         {
             if (profileUpdateQueue.Count<2)
             {

@@ -22,7 +22,7 @@ namespace Core
         T FindObjectOfType<T>() where T : UnityEngine.Object;
         T[] FindObjectsOfType<T>() where T : UnityEngine.Object;
 
-        void UpdateUserProfile(Action<SkUserProfile> callback);
+        void UpdateUserProfile(Action<SkUserProfile> callback = null);
     }
 
     public interface ICoreProvider

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Controller;
-using Data;
 using Model;
 using UniRx;
 

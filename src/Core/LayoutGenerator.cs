@@ -24,7 +24,7 @@ namespace Core
         /// The second item is the layout file number, or "random" when a fresh deal was generated
         /// because the file was missing or failed to load.
         /// </summary>
-        public UniRx.Tuple<StartDeskInfo, string> LoadRandomStartDesk()
+        public Tuple<StartDeskInfo, string> LoadRandomStartDesk()
         {
             try
             {
@@ -38,15 +38,15 @@ namespace Core
                 {
                     StartDeskInfo deskInfo = JsonConvert.DeserializeObject<StartDeskInfo>(json.text);
                     Debug.Log("loaded easy layout: layout_" + randomFileNumber);
-                    return new UniRx.Tuple<StartDeskInfo, string>(deskInfo, randomFileNumber.ToString());
+                    return new Tuple<StartDeskInfo, string>(deskInfo, randomFileNumber.ToString());
                 }
                 Debug.LogError("no easy layouts found, so generate random layout");
-                return new UniRx.Tuple<StartDeskInfo, string>(InitStartDesk(), "random");
+                return new Tuple<StartDeskInfo, string>(InitStartDesk(), "random");
             }
             catch (Exception e)
             {
                 Debug.LogError("can't load easy layout file, message: " + e.Message + "  so, generate random layout");
-                return new UniRx.Tuple<StartDeskInfo, string>(InitStartDesk(), "random");
+                return new Tuple<StartDeskInfo, string>(InitStartDesk(), "random");
             }
         }
 

@@ -1,3 +1,5 @@
+using System;
+using Random = UnityEngine.Random;
 using System.Linq;
 using Assets.Platform.WebApi.DTO;
 using Assets.Scripts.Models.Lobby;
@@ -23,7 +25,7 @@ namespace Core
         private UsersModel users;
         private LobbyModel lobbyModel;
         
-        public IObservable<IMultiplayerUserProvider> FindRoomObservable()
+        public System.IObservable<IMultiplayerUserProvider> FindRoomObservable()
         {
             ISubject<IMultiplayerUserProvider> onSuccessSubject = new Subject<IMultiplayerUserProvider>();
 

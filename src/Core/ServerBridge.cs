@@ -30,7 +30,7 @@ namespace Core
         private GameRoomEvents eventsCore;
 
         public IReadOnlyReactiveProperty<string> GameFinishObserver => eventsCore.finishedUsers.ObserveAdd().Select(a => a.Value.userId).ToReadOnlyReactiveProperty();
-        public UniRx.IObservable<string> UserStartFinishTimerObserver => eventsCore.userStartFinishTimerStream;
+        public IObservable<string> UserStartFinishTimerObserver => eventsCore.userStartFinishTimerStream;
         public IReadOnlyReactiveProperty<DateTime> FinishTimeObserver => eventsCore.finishTimeStream.ToReadOnlyReactiveProperty();
         public IReadOnlyReactiveProperty<string> UserStuckObserver => eventsCore.userStuckStream.ToReadOnlyReactiveProperty();
 
@@ -413,7 +413,7 @@ namespace Core
                 {
                     // Only cards that were face-down at deal earn open-card score. Surprise cards
                     // earn nothing here.
-                    if (localUser.UserDesk.WasCardClosedAtStart(cardId, isUser: true))
+                    if (localUser.UserDesk.WasCardClosedAtStart(cardId, markAsOpened: true))
                     {
                         StartGamePlayEvent(card.OwnerId, AddScoreEventType.OpenCard);
                     }
@@ -571,7 +571,7 @@ namespace Core
             return true;
         }
 
-        public UniRx.IObservable<CardsActionResult> MakeBooster(BoosterType boosterType, int tableauId)
+        public IObservable<CardsActionResult> MakeBooster(BoosterType boosterType, int tableauId)
         {
             var subject = new Subject<CardsActionResult>();
 

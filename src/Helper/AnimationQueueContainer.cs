@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UniRx;
 
@@ -48,7 +49,7 @@ namespace Helper
                     ++completedAnimationsCount;
                 }
 
-                if (animation.state.Value == AnimationState.pending)
+                if (animation.state.Value == AnimationState.idle)
                 {
                     animation.Start();
                 }

@@ -1,5 +1,5 @@
 using System;
-using Assets.Scripts.SKLoaderInstaller;
+using static Assets.Scripts.SKLoaderInstaller;
 using Assets.Scripts.WebApi;
 using Helper;
 using Model;

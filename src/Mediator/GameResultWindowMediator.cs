@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using Assets.Platform.UIKit;
-using Assets.Platform.WebApi.IM.Core;
 using Assets.Platform.WebApi.Core;
 using Assets.Platform.WebApi.DTO;
 using Assets.Scripts.Models.PetSelection;
@@ -13,7 +11,7 @@ using UnityEngine;
 using View;
 using Assets.Scripts.Models.Lobby;
 using Assets.Scripts.Models;
-using Assets.Scripts.Scripts.Tutorial;
+using Assets.Scripts;
 
 namespace Mediator
 {
@@ -116,7 +114,7 @@ namespace Mediator
             // hidden, otherwise it behaves like the lobby button.
             DisposeAtDestroy(Observable.EveryUpdate().Where(_ => (Input.GetKeyDown(KeyCode.Escape))).Subscribe(x =>
             {
-                if (_tutorialModel.CurrentStep.Value != TutorialModel.Step.None) return;
+                if (_tutorialModel.CurrentStep.Value != TutorialModel.TutorialSteps.None) return;
                 if (!View.isActiveAndEnabled) return;
                 _soundHelper.PlayButtonTap();
                 View.InvokeOnLobbyBtn();
@@ -225,7 +223,7 @@ namespace Mediator
                 View.PlayGameOverAnimationSequence(
                     _multiplayer.MyUser.Desk.ScoreObserver.Value,
                     _multiplayer.MyUser.OpponentFoundations.ScoreObserver.Value,
-                    _sessionModel.MyUser.Value == winner ? _multiplayer.LocationInfo.Value.Dto.WinPrize.FirstOrDefault().Amount : 0,
+                    _sessionModel.MyUser.Value == winner ? (long)_multiplayer.LocationInfo.Value.Dto.WinPrize.FirstOrDefault().Amount : 0,
                     rewardProgress,
                     winSize,
                     _currentUserLevelModel,

@@ -2,7 +2,6 @@ using Model;
 using System;
 using View;
 using UnityEngine;
-using Assets.Scripts.View.Windows.PopupWindows;
 using Assets.Scripts;
 
 namespace Mediator

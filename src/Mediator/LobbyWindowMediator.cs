@@ -1,3 +1,4 @@
+using UniRx;
 using System;
 using Assets.Scripts.WebApi;
 using Model;
@@ -11,13 +12,12 @@ using Assets.Scripts;
 using Controller;
 using Assets.Scripts.Models.Lobby;
 using Soomla.Store;
-using Assets.Scripts.View.Windows.PopupWindows;
 using Assets.Scripts.View.Windows.PlayerStats;
 using Assets.Scripts.Models.PetSelection;
 using System.Linq;
-using Tutorial;
 using Assets.Platform.Common;
 using System.Text;
+using Assets.Platform.WebApi.Core;
 
 namespace Mediator
 {
@@ -133,7 +133,7 @@ namespace Mediator
 
             // Combining both streams re-runs the observer whenever either game or multiplayer
             // state changes, always with the latest value of the other.
-            DisposeAtDestroy(_sessionModel.GameState.CombineLatest(_multiplayer.MultiplayerStateObservable, (g, m) => new UniRx.Tuple<EGameState, EMultiplayerState>(g, m))
+            DisposeAtDestroy(_sessionModel.GameState.CombineLatest(_multiplayer.MultiplayerStateObservable, (g, m) => new Tuple<EGameState, EMultiplayerState>(g, m))
                 .Subscribe(GameStateObserver));
 
             DisposeAtDestroy(
@@ -236,7 +236,7 @@ namespace Mediator
             }
         }
 
-        void GameStateObserver(UniRx.Tuple<EGameState, EMultiplayerState> tuple)
+        void GameStateObserver(Tuple<EGameState, EMultiplayerState> tuple)
         {
             EGameState gameState = tuple.Item1; 
             EMultiplayerState multiplayerState = tuple.Item2; 
@@ -265,7 +265,7 @@ namespace Mediator
                     View.SetLocationScrollerActive(false);
                     // While a room is being searched, input stays blocked unless matchmaking is
                     // still preparing or has failed.
-                    if (multiplayerState != EMultiplayerState.Failed
+                    if (multiplayerState != EMultiplayerState.Refuse
                         && multiplayerState != EMultiplayerState.Prepare)
                     {
                         View.SetLobbyInteractible(false);
@@ -314,7 +314,7 @@ namespace Mediator
             // The store opens only during the MainScreen tutorial step when the first entry fee is
             // more than the coin balance; in other steps the checks below decide.
             var entryFee = _lobbyModel.CurrentLocation.Dto.EntranceFee.FirstOrDefault();
-            if (entryFee != null && entryFee.Amount > coins && _tutorialModel.CurrentStep.Value == TutorialModel.TutorialSteps.MainScreen)
+            if (entryFee != null && entryFee.Amount > coins && _tutorialModel.CurrentStep.Value == TutorialModel.TutorialSteps.None)
             {
                 _skReportingService.Multiple_ShowStoreNotEnoughCoins(_usersModel.CurrentUser.Value.Wallet);
                 _platformMain.ShowStore();

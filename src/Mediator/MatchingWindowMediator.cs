@@ -66,7 +66,7 @@ namespace Mediator {
             this.soundHelper = Assets.Scripts.SKLoaderInstaller.DiContainer.Resolve<SimpleSoundHelperKS>();
             // CombineLatest emits only after both streams have produced a value, and then again on
             // every change to either, so each branch below can run repeatedly.
-            this.DisposeAtDestroy(this.sessionModel.GameState.CombineLatest(this.multiplayer.MultiplayerStateObservable, (g, m) => { return new UniRx.Tuple<EGameState, EMultiplayerState>(g, m); })
+            this.DisposeAtDestroy(this.sessionModel.GameState.CombineLatest(this.multiplayer.MultiplayerStateObservable, (g, m) => { return new Tuple<EGameState, EMultiplayerState>(g, m); })
                 .Subscribe(t => {
                     var gameState = t.Item1;
                     var multiplayerState = t.Item2;
@@ -165,7 +165,7 @@ namespace Mediator {
             // rules as the button.
             this.DisposeAtDestroy(
                 Observable.EveryUpdate().Where(_ => UnityEngine.Input.GetKeyDown(KeyCode.Escape)).Subscribe(x => {
-                    if (turialModel.CurrentStep.Value != TutorialModel.ETutorialStep.SKIP) 
+                    if (turialModel.CurrentStep.Value != TutorialModel.TutorialSteps.None) 
                         return;
                     
                     if (View.IsCancelBtnInteractable) // check is btn active 

@@ -10,8 +10,6 @@ using UnityEngine;
 using Zenject;
 using Mediator;
 using Assets.Scripts.View.Windows.PetSelection;
-using Assets.Scripts.Infrastructure.Ioc;
-using Assets.Scripts.View.Windows.Interfaces;
 
 namespace Mediator
 {

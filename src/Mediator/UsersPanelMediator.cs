@@ -2,14 +2,12 @@ namespace Mediator
 {
     using Model;
     using System;
-    using UI;
     using UnityEngine;
     using UnityEngine.Events;
     using View;
     using System.Linq;
     using Assets.Platform.WebApi.DTO;
-    using Assets.Scripts.Models.Games;
-    using Assets.Scripts.SKLoaderInstaller;
+    using Assets.Scripts;
     using Assets.Scripts.View.Windows;
     using Assets.Scripts.Models.PetSelection;
     using UniRx;
@@ -200,7 +198,7 @@ namespace Mediator
 
                 if (prize != null)
                 {
-                    View.SetPrize(prize.Amount);
+                    View.SetPrize((long)prize.Amount);
                 }
 
                 View.Show();

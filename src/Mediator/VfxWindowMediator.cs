@@ -14,7 +14,7 @@ namespace Mediator
         private List<MediatorBase> _activeVfxMediators = new List<MediatorBase>();
         private Model.BoostersUsageModel _boostersUsageModel = new Model.BoostersUsageModel();
         private Model.JokerBoosterUsageState _jokerState = Model.JokerBoosterUsageState.None;
-        private UniRx.IObservable<CardViewMediator> _cardsMoveCompleteStream;
+        private IObservable<CardViewMediator> _cardsMoveCompleteStream;
         private SimpleSoundHelperKS soundHelper;
         private bool _gameEnded = false;
         
@@ -107,7 +107,7 @@ namespace Mediator
                 // and is at index 0 of a desk tableau.
                 if (desk.GetCardMediatorBuIndex(0).Id == cardMediator.Id &&
                     cardMediator.IsOpened &&
-                    cardMediator.Rank == Model.ECardRank.King)
+                    cardMediator.Rank == Model.CardRanks.King)
                 {
                     var kingEffect = MediatorFactory.InitMediatorForView<KingEffectMediator, View.KingEffectView>(_resources.NewView<View.KingEffectView>(), View.GetRoot());
                     kingEffect.BindModel(_resources);
@@ -430,7 +430,7 @@ namespace Mediator
             var endPoint = forOpponent
                 ? _runtime.UsersPanelMediator.OponentProgressSlideHandle.position
                 : _runtime.UsersPanelMediator.MyProgressSlideHandle.position;
-            effect.MakeEffect(numberStr, pos, endPoint, forOpponent ? global::View.ScoreOverlayType.opponent : global::View.ScoreOverlayType.my);
+            effect.MakeEffect(numberStr, pos, endPoint, forOpponent ? global::View.ScoreOverlayType.oponentScore : global::View.ScoreOverlayType.score);
             _activeVfxMediators.Add(effect);
         }
         

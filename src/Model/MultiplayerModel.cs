@@ -67,7 +67,7 @@ namespace Model
 
 		public IReadOnlyReactiveProperty<DateTime> FinishTimeObserver { get; set; }
 		
-		public IObservable<UniRx.Tuple<string, Assets.Scripts.WebApi.FinishMatchResult>> MatchCompletedObserver { get; set; }
+		public IObservable<Tuple<string, Assets.Scripts.WebApi.FinishMatchResult>> MatchCompletedObserver { get; set; }
 
 		public string CurrentMatchId { get; set; }
 		

@@ -76,7 +76,7 @@ namespace Model
 
 			// Duplicate EndGame calls for one player still count once, because ended holds each
 			// player only once.
-			if (ended.Count == Users.Length || reason == WinType.Win)
+			if (ended.Count == Users.Length || reason == WinType.BoardCompleted)
 			{
 				FindWinner();
 			}

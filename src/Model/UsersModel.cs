@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Assets.Scripts.WebApi.Models;
 using Assets.Platform.PlayerStats.Scripts;
-using TaggedProps;
 using UniRx;
 
 namespace Model

@@ -14,18 +14,13 @@ using UnityEngine.UI;
 using Assets.Platform.Facebook.Scripts;
 using Assets.Platform.PlayerStats.Scripts;
 using Assets.Scripts;
-using Platform.PlayerStats.Scripts;
 using Assets.Platform.WebApi.DTO;
 using Assets.Platform.Common;
-using Assets.Scripts.Clients.GDCControllers;
 using Assets.Scripts.Models;
-using Assets.Scripts.Models.Modal_Messages.Stars;
 using Assets.Scripts.View.Windows;
 using Assets.Scripts.View.Windows.GameResults;
 using Assets.Scripts.View.Windows.UserProfile;
-using Assets.Scripts.View.Modal_Messages;
 using Assets.Scripts.View;
-using Windows.Locations;
 using Assets.Scripts.View.Windows.Locations;
 
 namespace View {
@@ -436,6 +431,14 @@ namespace View {
         private void SetPrizeLabel(float x)
         {
             prize.text = TextTools.LongToStr((decimal)x, false);
+        }
+
+        /// <summary>
+        /// Counts the prize label up from 0 over 1 second, then runs onComplete.
+        /// </summary>
+        private void AnimatePrizeLabel(long prize, Action onComplete)
+        {
+            DOTween.To(x => SetPrizeLabel(x), 0, prize, 1).OnComplete(() => onComplete.SafeInvoke());
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using Assets.Scripts;
 using Assets.Scripts.WebApi.Models;
-using CommonUI.Animations;
 using Controller;
 using Core;
 using DG.Tweening;
@@ -13,7 +12,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Utils;
-using View.CommonUI;
 
 namespace View
 {

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using UnityEngine;
-using View.Elements;
 
 namespace View
 {

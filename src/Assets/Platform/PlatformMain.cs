@@ -219,7 +219,7 @@ namespace Assets.Platform
             // inches, a diagonal of about 9.7, so TABLET. 1080x1920 at 420 dpi gives 2.57 by 4.57
             // inches, about 5.2, so DESKTOP. If dpi is 0, the division yields infinity or NaN, but
             // the dpi > 96 test still fails, so the result is DESKTOP.
-            DeviceType res = Screen.dpi > 96 && diag > 7 ? DeviceType.TABLET : DeviceType.DESKTOP;
+            DeviceType res = Screen.dpi > 96 && diag > 7 ? DeviceType.Tablet : DeviceType.Default;
              
             return res;
         }
@@ -606,7 +606,7 @@ namespace Assets.Platform
         {
             Debug.Log ("PlatformMain: ShowStore()");
             // Inactive children are included, so a store that was hidden can be reopened.
-            var appContextHolder = GetComponentInChildren<Store> (true);
+            var appContextHolder = GetComponentInChildren<StoreComponent.Scripts.Store> (true);
             if (appContextHolder)
             {
                 Debug.Log ("PlatformMain: Store was found. Opening...");

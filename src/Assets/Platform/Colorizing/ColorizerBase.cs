@@ -1,5 +1,6 @@
 namespace Assets.Platform.Colorizing
 {
+    using System;
     using UniRx;
     using UnityEngine;
 

@@ -3,13 +3,13 @@ using System;
 
 namespace Assets.Platform.Common
 {
-    public class TextTools
+    public static class TextTools
     {
         /// <summary>
         /// Invariant culture keeps "." as the decimal mark and "," for grouping on every device.
         /// Long form: 1234567 gives "1,234,567".
         /// </summary>
-        public static string LongToStr(decimal num, bool _isShortForm = false)
+        public static string LongToStr(this decimal num, bool _isShortForm = false, bool transactionSplit = true)
         {
             string result = "???";
 
@@ -44,7 +44,7 @@ namespace Assets.Platform.Common
             }
             else
             {
-                result = num.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture);
+                result = num.ToString(transactionSplit ? "#,0" : "0", System.Globalization.CultureInfo.InvariantCulture);
             }
 
             return result;

@@ -84,7 +84,7 @@ namespace Assets.Platform.ForceUpdate {
                 if (updateInfo == null) {
                     this.isCheckRequestSent = true;
                     ObservableWWW.GetWWW(WebApiConfig.Instance.ApiUrl + "application/CheckForUpdates",
-                            HttpProxy.ComputeHeaders())
+                            HttpProxy.ComputeHeaders(null))
                         .OnErrorRetry((Exception exc) => {
                                 Debug.LogError("GetWWW Exception url=" + WebApiConfig.Instance.ApiUrl + "application/CheckForUpdates " + exc);
                             },

@@ -22,7 +22,7 @@ namespace Assets.Platform.WebApi
             Request<LoginResopnce, LoginRequest>("auth/login", loginData, callback);
         }
         
-        public void FacebookLogout(Action callback = null) => RequestAuth("auth/FacebookLogout", callback);
+        public void FacebookLogout(Action callback = null) => RequestAuth("auth/FacebookLogout", callBack: callback);
         
         /// <summary>
         /// Created on first access and reused, so every caller shares one observable over
@@ -127,9 +127,9 @@ namespace Assets.Platform.WebApi
             float screenSize = new UnityEngine.Vector2(screenDimX, screenDimY).magnitude;
             if (UnityEngine.SystemInfo.operatingSystem.Contains("Android"))
             {
-                return UnityEngine.Screen.dpi > 96 && screenSize > 7 ? DeviceTypeBi.MobileTablet : DeviceTypeBi.MobilePhone;
+                return UnityEngine.Screen.dpi > 96 && screenSize > 7 ? DeviceTypeBi.AndroidTablet : DeviceTypeBi.Android;
             }
-            return UnityEngine.Screen.dpi > 96 && screenSize > 7 ? DeviceTypeBi.DesktopRetina : DeviceTypeBi.DesktopNotRetina;
+            return UnityEngine.Screen.dpi > 96 && screenSize > 7 ? DeviceTypeBi.iPad : DeviceTypeBi.iPhone;
         }
     }
 }

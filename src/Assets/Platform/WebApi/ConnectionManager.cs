@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MiniGameEngine;
-using MiniGameEngine.Common;
 using UniRx;
 using UnityEngine;
 using Zenject;

@@ -9,7 +9,7 @@ namespace Assets.Platform.WebApi
         public void GetAll(System.Action<List<ItemViewModel>> callback)
         {
             // Authenticated request. The callback receives the full item list.
-            RequestAuth("items/GetAll", callback);
+            RequestAuth("items/GetAll", callBack: callback);
         }
     }
 }

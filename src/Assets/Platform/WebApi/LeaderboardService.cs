@@ -1,3 +1,4 @@
+using System;
 using Assets.Platform.WebApi.Core;
 using Assets.Platform.WebApi.DTO;
 using System.Collections.Generic;
@@ -10,7 +11,7 @@ namespace Assets.Platform.WebApi
         public void GetAll(System.Action<List<LeaderboardViewModel>> callback)
         {
             // Both calls need authentication. The location id is appended to the path as it is.
-            RequestAuth("leaderboards/GetAll", callback);
+            RequestAuth("leaderboards/GetAll", callBack: callback);
         }
 
         public IObservable<List<LeaderboardViewModel>> GetByLocationIdObservable(string locationId)

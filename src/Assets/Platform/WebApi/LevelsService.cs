@@ -6,7 +6,7 @@ namespace Assets.Platform.WebApi {
         //весь набор уровней пользователей, которые есть в системе
         public void GetAll(System.Action<Levels[]> callback) {
             // Returns the whole set of user levels in the system.
-            RequestAuth("levels/getAll", callback);
+            RequestAuth("levels/getAll", callBack: callback);
         }
     }
 }

@@ -124,10 +124,4 @@ namespace Assets.Platform.WebApi
             });
         }
     }
-
-    class EventData
-    {
-        public string EventName { get; set; }
-        public object Data { get; set; }
-    }
 }

@@ -18,7 +18,7 @@ namespace Assets.Platform.WebApi
         public void GetGameSettings<T>(Action<T> callback)
         {
             const string path = "settings/get";
-            RequestAuth(path, callback);
+            RequestAuth(path, callBack: callback);
         }
     }
 }

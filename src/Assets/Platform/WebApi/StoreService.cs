@@ -20,7 +20,7 @@ namespace Assets.Platform.WebApi
         public void GetStores(Action<List<Store>> callback)
         {
             const string path = "stores/GetStores";
-            RequestAuth(path, callback);
+            RequestAuth(path, callBack: callback);
         }
 
         /// <summary>

@@ -59,7 +59,7 @@ namespace Assets.Scripts.Helpers
                     {
                         // The "big_icon" custom field overrides the normal image only when it is
                         // present and non-empty.
-                        var bigImageId = item.CustomFields.GetValueOrDefault<string>("big_icon");
+                        var bigImageId = item.CustomFields.GetValue<string>("big_icon");
                         if (!string.IsNullOrEmpty(bigImageId))
                         {
                             imageId = bigImageId;

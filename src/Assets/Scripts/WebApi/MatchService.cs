@@ -1,4 +1,3 @@
-using Assets.Platform.Core.Utils;
 using Assets.Platform.WebApi.DTO;
 using System;
 using System.Threading;

@@ -1,3 +1,4 @@
+using System;
 using Assets.Platform.WebApi.Core;
 using Assets.Scripts.WebApi.Models;
 using UniRx;

@@ -1,3 +1,4 @@
+using System;
 using Assets.Platform.WebApi;
 using UniRx;
 using UnityEngine;

@@ -1,3 +1,4 @@
+using System;
 using Assets.Platform.WebApi.DTO;
 using DG.Tweening;
 using TMPro;
@@ -38,6 +39,57 @@ namespace Assets.Platform.PlayerStats.Scripts
 			levelTxt.text = startLevel.ToString();
 			UpdateProgress(startProgress);
 			XPCircleText.text = " ";
+        }
+
+        /// <summary>
+        /// Shows the level, xp and fill of currentUserLevelModel; onComplete runs at the end.
+        /// Animated, the fill runs from what the bar shows (after PrepareProgressBarAnimation,
+        /// empty at the pre-match level) and the circle shows the xp gained. On a level-up the bar
+        /// fills to the end and shows the new level; after the level-up delay it calls onLevelUp
+        /// and fills the new level from empty.
+        /// </summary>
+        public void UpdateUserLevelProgress(UserLevelModel currentUserLevelModel, UserLevelModel beforeMatchUserLevelModel = null,
+            Action onComplete = null, bool isAnimated = false, Action onLevelUp = null)
+        {
+            previousUserLevelModel = currentUserLevelModel;
+            float progress = GetProgress(currentUserLevelModel);
+            if (_xpValueDetails != null)
+                _xpValueDetails.text = currentUserLevelModel.Xp + "/" + currentUserLevelModel.NextLevelXp;
+            Action done = () => { if (onComplete != null) onComplete(); };
+            if (!isAnimated || beforeMatchUserLevelModel == null)
+            {
+                levelTxt.text = currentUserLevelModel.Level.ToString();
+                UpdateProgress(progress);
+                done();
+                return;
+            }
+
+            XPCircleText.text = "+" + Math.Max(0, currentUserLevelModel.Xp - beforeMatchUserLevelModel.Xp);
+            XPCircleCanvasGroup.alpha = 1;
+            float from = progressImg != null ? progressImg.fillAmount : 0f;
+            if (currentUserLevelModel.Level <= beforeMatchUserLevelModel.Level)
+            {
+                DOTween.To(x => UpdateProgress(x), from, progress, 1f).OnComplete(() => done());
+                return;
+            }
+            DOTween.To(x => UpdateProgress(x), from, 1f, 1f).OnComplete(() =>
+            {
+                levelTxt.text = currentUserLevelModel.Level.ToString();
+                Observable.Timer(TimeSpan.FromSeconds(_delayInSecondsBeforeLevelUpCallbackDuringLevelUpAnimation)).Subscribe(_ =>
+                {
+                    if (onLevelUp != null) onLevelUp();
+                    DOTween.To(x => UpdateProgress(x), 0f, progress, 1f).OnComplete(() => done());
+                });
+            });
+        }
+
+        /// <summary>
+        /// Fraction of the level earned, 0..1; a level with no xp span (the last one) shows full.
+        /// </summary>
+        private static float GetProgress(UserLevelModel model)
+        {
+            long span = model.NextLevelXp - model.CurrentLevelXp;
+            return span <= 0 ? 1f : Mathf.Clamp01((model.Xp - model.CurrentLevelXp) / (float)span);
         }
 
         /// <summary>

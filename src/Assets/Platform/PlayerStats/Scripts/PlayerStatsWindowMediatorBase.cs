@@ -1,5 +1,4 @@
 using Assets.Platform.WebApi.DTO;
-using Assets.Platform.WebApi.Events;
 using System;
 using UnityEngine;
 using UniRx;

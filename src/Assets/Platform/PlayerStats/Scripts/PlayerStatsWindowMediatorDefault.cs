@@ -1,6 +1,4 @@
-using Assets.Platform.StoreObserverService.Scripts;
 using Assets.Platform.WebApi.DTO;
-using Assets.Platform.WebApi.Events;
 using UnityEngine;
 
 namespace Assets.Platform.PlayerStats.Scripts

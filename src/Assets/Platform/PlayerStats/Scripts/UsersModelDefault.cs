@@ -1,3 +1,4 @@
+using System;
 using Assets.Platform.WebApi;
 using Assets.Platform.WebApi.DTO;
 using UniRx;

@@ -19,15 +19,15 @@ namespace Assets.Platform.StoreComponent.Scripts
     public class CustomStore
     {
         private readonly PurchaserModel purchaser;
-        private readonly Store store;
+        private readonly Assets.Platform.WebApi.DTO.Store store;
 
-        public CustomStore(Store store, PurchaserModel purchaser)
+        public CustomStore(Assets.Platform.WebApi.DTO.Store store, PurchaserModel purchaser)
         {
             this.store = store;
             this.purchaser = purchaser;
         }
 
-        public Store Store => store;
+        public Assets.Platform.WebApi.DTO.Store Store => store;
         public PurchaserModel Purchaser => purchaser;
     }
 }

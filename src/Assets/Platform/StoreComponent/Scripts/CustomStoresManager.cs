@@ -14,7 +14,7 @@ namespace Assets.Platform.StoreComponent.Scripts
         public const string EmptyPayoutDefinitionData = "will_be_set_on_purchase";
         private PurchaserModel purchaser;
         private UniqueProductsGuidsKeeper _uniqueProductsGuidsKeeper;
-        private List<Store> allStores;
+        private List<Assets.Platform.WebApi.DTO.Store> allStores;
 
         private readonly StoreService storeService;
         private readonly ReportingService reportingService;
@@ -33,7 +33,7 @@ namespace Assets.Platform.StoreComponent.Scripts
         /// under its generated GUID. StoresReady fires right after Initialize is called, before
         /// OnInitialized has run, so purchases can still fail as not initialized.
         /// </summary>
-        public void SetStroresList(List<Store> stores)
+        public void SetStroresList(List<Assets.Platform.WebApi.DTO.Store> stores)
         {
             Debug.Log($"[CustomStoresManager] SetStroresList stores.Count={stores.Count}");
             allStores = stores;
@@ -89,7 +89,7 @@ namespace Assets.Platform.StoreComponent.Scripts
         /// </summary>
         public CustomStore GetStore(string storeType)
         {
-            Store store = null;
+            Assets.Platform.WebApi.DTO.Store store = null;
 
             if (allStores != null)
             {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Assets.Platform.WebApi;
 using Assets.Platform.WebApi.DTO;

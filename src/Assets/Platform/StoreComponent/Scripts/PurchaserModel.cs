@@ -7,7 +7,6 @@ using Assets.Platform.WebApi.DTO;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.Purchasing.Security;
 using Zenject;
 
 namespace Assets.Platform.StoreComponent.Scripts
@@ -51,7 +50,7 @@ namespace Assets.Platform.StoreComponent.Scripts
             return m_StoreController != null && m_StoreExtensionProvider != null;
         }
 
-        public void BuyProduct(Product product, Action<PurchaseResult> callback, Dictionary<string, object> customData = null)
+        public void BuyProduct(Assets.Platform.WebApi.DTO.Product product, Action<PurchaseResult> callback, Dictionary<string, object> customData = null)
         {
             switch (product.Currency)
             {
@@ -293,7 +292,7 @@ namespace Assets.Platform.StoreComponent.Scripts
         /// <summary>
         /// Called when a purchase fails.
         /// </summary>
-        public void OnPurchaseFailed(Product product, PurchaseFailureReason failureReason)
+        public void OnPurchaseFailed(UnityEngine.Purchasing.Product product, PurchaseFailureReason failureReason)
         {
             MNP.HidePreloader();
             
@@ -336,7 +335,7 @@ namespace Assets.Platform.StoreComponent.Scripts
 
     public class PurchaserEventArgs : EventArgs
     {
-        public Product Product;
+        public UnityEngine.Purchasing.Product Product;
         public PurchaseResult Result;
     }
 }

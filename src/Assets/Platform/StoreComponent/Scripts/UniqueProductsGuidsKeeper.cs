@@ -22,7 +22,7 @@ namespace Assets.Platform.StoreComponent.Scripts
         /// </summary>
         Dictionary<string, GuidProductInfo> _uniqueSkuIds = new Dictionary<string, GuidProductInfo>();
 
-        public UniqueProductsGuidsKeeper(List<Store> stores)
+        public UniqueProductsGuidsKeeper(List<Assets.Platform.WebApi.DTO.Store> stores)
         {
             foreach (var store in stores)
             foreach (var product in store.Products)

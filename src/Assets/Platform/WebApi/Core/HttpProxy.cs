@@ -5,7 +5,6 @@ using UniRx;
 using Newtonsoft.Json;
 using System.Linq;
 using Assets.Platform.ForceUpdate;
-using Assets.Platform.Analytix;
 
 namespace Assets.Platform.WebApi.Core
 {

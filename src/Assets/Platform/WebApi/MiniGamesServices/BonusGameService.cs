@@ -1,3 +1,4 @@
+using System;
 using Assets.Platform.WebApi.Core;
 using Assets.Platform.WebApi.DTO;
 using Assets.Platform.WebApi.MiniGamesServices;

@@ -11,29 +11,29 @@ namespace Assets.Platform.WebApi.MiniGamesServices
         /// </summary>
         public void GetCatchTheLightConfig(System.Action<CatchTheLightSettings> callback)
         {
-            RequestAuth("Minigames/GetCatchTheLightConfig", callback);
+            RequestAuth("Minigames/GetCatchTheLightConfig", callBack: callback);
         }
 
         public void GetPickAboxConfig(System.Action<PickAboxSettings> callback)
         {
-            RequestAuth("Minigames/GetPickAboxConfig", callback);
+            RequestAuth("Minigames/GetPickAboxConfig", callBack: callback);
         }
 
         public void GetSpinWheelConfig(System.Action<SpinWheelSettings> callback)
         {
-            RequestAuth("Minigames/GetSpinWheelConfig", callback);
+            RequestAuth("Minigames/GetSpinWheelConfig", callBack: callback);
         }
 
         public void GetSlotMachineWheelConfig(System.Action<SlotMachineSettings> callback)
         {
             // Route is GetSlotMachineConfig, although the method is named
             // GetSlotMachineWheelConfig.
-            RequestAuth("Minigames/GetSlotMachineConfig", callback);
+            RequestAuth("Minigames/GetSlotMachineConfig", callBack: callback);
         }
 
         public void GetDantesSpinWheelConfig(System.Action<DantesSpinWheelSettings> callback)
         {
-            RequestAuth("Minigames/GetDantesSpinWheelConfig", callback);
+            RequestAuth("Minigames/GetDantesSpinWheelConfig", callBack: callback);
         }
     }
 }

@@ -2,7 +2,6 @@ using Assets.Platform.Common;
 using Assets.Platform.Facebook.Scripts;
 using Assets.Platform.LeaderBoard.Scripts;
 using Assets.Platform.PlayerStats.Scripts;
-using Assets.Scripts.Lobby.PlayerStats.View;
 using Assets.Scripts.Models.Common;
 using Assets.Scripts.Models.PetSelection;
 using Assets.Scripts.View.Windows.PlayerStats;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Platform.WebApi.DTO;
@@ -5,6 +6,7 @@ using Assets.Scripts.WebApi.Models;
 using Model;
 using UniRx;
 using UnityEngine;
+using Assets.Platform.WebApi.Core;
 
 namespace Assets.Scripts.Models.Lobby
 {

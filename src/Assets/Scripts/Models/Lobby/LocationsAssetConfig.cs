@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Model;
 using UnityEngine;
+using Assets.Platform.WebApi.Core;
 
 namespace Assets.Scripts.Models.Lobby
 {

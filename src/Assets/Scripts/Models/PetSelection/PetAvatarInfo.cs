@@ -1,4 +1,3 @@
-using Assets.Platform.ShopStore.Scripts.StoreModels;
 using Assets.Scripts.WebApi.Models;
 using Model;
 using UniRx;

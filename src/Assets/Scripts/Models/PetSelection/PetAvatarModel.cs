@@ -5,6 +5,7 @@ using Assets.Platform.WebApi.DTO;
 using Assets.Scripts.View.Windows.PetSelection;
 using Model;
 using UniRx;
+using Assets.Platform.WebApi.Core;
 
 namespace Assets.Scripts.Models.PetSelection
 {

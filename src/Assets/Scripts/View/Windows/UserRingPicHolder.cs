@@ -1,5 +1,4 @@
 using Assets.Scripts.Models.PetSelection;
-using Assets.Scripts.Services;
 using Assets.Scripts.View.Windows.PetSelection;
 using Assets.Scripts.WebApi;
 using UnityEngine;

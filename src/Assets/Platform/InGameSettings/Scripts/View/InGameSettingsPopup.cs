@@ -101,7 +101,7 @@ namespace Assets.Platform.InGameSettings.Scripts.View {
             delayCallId = DelayCall.Invoke(
                 () => {
                     fbSlider.interactable = true;
-                }, sec: 3.0f
+                }, timeInSec: 3.0f
             );
         }
 

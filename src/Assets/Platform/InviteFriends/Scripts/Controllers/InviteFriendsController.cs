@@ -1,3 +1,5 @@
+using System;
+using Object = UnityEngine.Object;
 using Assets.Platform.Facebook.Scripts;
 using Assets.Platform.InGameSettings.Scripts;
 using Assets.Platform.InviteFriends.Scripts.Models.Abstractions;

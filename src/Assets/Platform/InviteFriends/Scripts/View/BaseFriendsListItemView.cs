@@ -1,3 +1,4 @@
+using System;
 using Assets.Platform.ImageCacher;
 using Assets.Platform.InviteFriends.Scripts.Models.Abstractions;
 using Assets.Platform.WebApi.Core;

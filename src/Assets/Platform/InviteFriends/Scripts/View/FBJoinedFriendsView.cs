@@ -1,5 +1,4 @@
 using Assets.Platform.Common;
-using Assets.Platform.InGameLobby.Scripts.Models;
 using Assets.Platform.InviteFriends.Scripts.Controllers;
 using Assets.Platform.InviteFriends.Scripts.Models.Abstractions;
 using DG.Tweening;

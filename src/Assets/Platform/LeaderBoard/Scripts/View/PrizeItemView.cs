@@ -1,5 +1,6 @@
 namespace Assets.Platform.LeaderBoard.Scripts.View
 {
+    using System;
     using Assets.Platform.Common;
     using Assets.Platform.ImageCacher;
     using Assets.Platform.WebApi.DTO;

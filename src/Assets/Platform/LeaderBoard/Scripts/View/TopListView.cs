@@ -1,8 +1,6 @@
 using Assets.Platform.SimpleSound.Scripts;
 using Assets.Platform.WebApi.Core;
 using Assets.Platform.WebApi.DTO;
-using Common;
-using Localization;
 using RenbeVik.InfinityScrollView;
 using TMPro;
 using UnityEngine;

@@ -1,7 +1,5 @@
 using Assets.Platform.Common;
 using Assets.Platform.WebApi.DTO;
-using Common;
-using Localization;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;

@@ -106,7 +106,7 @@ public class PrizesStreak : MonoBehaviour
         
         UpdateStreakHighlight(true);
         
-        return CurrentPrize?.Amount ?? 0;
+        return (long)(CurrentPrize?.Amount ?? 0);
     }
 
     public long DecAndGetPrize()
@@ -119,7 +119,7 @@ public class PrizesStreak : MonoBehaviour
 
         UpdateStreakHighlight(false);
         
-        return CurrentPrize?.Amount ?? 0;
+        return (long)(CurrentPrize?.Amount ?? 0);
     }
     
     private void UpdateStreakHighlight(bool isAnimated)

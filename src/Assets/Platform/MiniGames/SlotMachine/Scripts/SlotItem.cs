@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Assets.Platform.Common;
 using Assets.Platform.ImageCacher;

@@ -12,7 +12,6 @@ using Assets.Platform.ImageCacher;
 namespace Assets.Platform.MiniGames.SlotMachine.Scripts
 {
     using DG.Tweening;
-    using Stores;
     using UnityEngine;
     using UnityEngine.Events;
     using UnityEngine.UI;

@@ -1,3 +1,4 @@
+using System;
 using Assets.Platform.Common;
 using Assets.Scripts.Models.Lobby;
 using Assets.Scripts.WebApi.Models;

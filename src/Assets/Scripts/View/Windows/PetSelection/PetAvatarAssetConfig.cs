@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using Assets.Platform.WebApi.Core;
 
 namespace Assets.Scripts.View.Windows.PetSelection
 {

@@ -1,6 +1,5 @@
 using System;
 using Assets.Platform.Common;
-using Assets.Platform.PlayerStats.Scripts.Ring;
 using Assets.Scripts.Models.PetSelection;
 using UnityEngine;
 

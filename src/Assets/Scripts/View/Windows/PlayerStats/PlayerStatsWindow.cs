@@ -72,7 +72,7 @@ namespace Assets.Scripts.View.Windows.PlayerStats
         /// <summary>
         /// The leaderboard icon and the connect button are mutually exclusive.
         /// </summary>
-        public void SetLeaderboardText(string rank, bool isFbButtonVisible)
+        public void SetLeaderboardText(string rank, bool isFbButtonVisible = false)
         {
             _leaderboardText.text = rank;
             _connectLeaderboardButton.gameObject.SetActive(isFbButtonVisible);

@@ -1,7 +1,6 @@
 using Assets.Platform.Common;
 using Assets.Platform.PlayerStats.Scripts;
 using Assets.Scripts.Models.PetSelection;
-using Assets.Scripts.Security;
 using Assets.Scripts.WebApi;
 using DG.Tweening;
 using UniRx;

@@ -1,9 +1,7 @@
-using Assets.Scripts.View.Elements;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using View.Windows;
 
 namespace Assets.Scripts.View.Windows.UserProfile
 {

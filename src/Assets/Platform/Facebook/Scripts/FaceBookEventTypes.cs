@@ -1,0 +1,9 @@
+namespace Assets.Platform.Facebook.Scripts
+{
+    /// <summary>
+    /// App events logged to Facebook under their member names; the game logs none yet.
+    /// </summary>
+    public enum FaceBookEventTypes
+    {
+    }
+}

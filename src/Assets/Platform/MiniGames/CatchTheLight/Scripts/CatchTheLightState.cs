@@ -1,0 +1,8 @@
+namespace Assets.Platform.MiniGames.CatchTheLight.Scripts
+{
+    public enum CatchTheLightState
+    {
+        Started,
+        Finished
+    }
+}

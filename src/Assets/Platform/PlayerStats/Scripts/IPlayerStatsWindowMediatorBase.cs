@@ -1,0 +1,8 @@
+namespace Assets.Platform.PlayerStats.Scripts
+{
+    public interface IPlayerStatsWindowMediatorBase
+    {
+        void ShowView();
+        void HideView();
+    }
+}

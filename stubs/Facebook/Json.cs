@@ -1,0 +1,47 @@
+// Stand-in for the Facebook SDK's MiniJSON (Facebook.MiniJSON.Json): JSON text into
+// Dictionary<string, object> / List<object> / string / long / double / bool / null, parsed by Newtonsoft.Json.
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Facebook.MiniJSON
+{
+    public static class Json
+    {
+        public static object Deserialize(string json)
+        {
+            if (json == null) return null;
+            try
+            {
+                var settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
+                return ToPlain(JsonConvert.DeserializeObject<JToken>(json, settings));
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+        }
+
+        private static object ToPlain(JToken token)
+        {
+            switch (token?.Type)
+            {
+                case JTokenType.Object:
+                    return ((JObject)token).Properties().ToDictionary(p => p.Name, p => ToPlain(p.Value));
+                case JTokenType.Array:
+                    return token.Select(ToPlain).ToList();
+                case JTokenType.Integer:
+                    return token.Value<long>();
+                case JTokenType.Float:
+                    return token.Value<double>();
+                case JTokenType.Boolean:
+                    return token.Value<bool>();
+                case JTokenType.String:
+                    return token.Value<string>();
+                default:
+                    return null;
+            }
+        }
+    }
+}

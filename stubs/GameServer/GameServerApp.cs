@@ -1,0 +1,249 @@
+// Stand-in for the game's web server (the HTTP API at WebApiConfig.ApiUrl and the IpUrl service):
+// an ASP.NET Core app on 127.0.0.1 answering every endpoint the client calls, with switches that
+// let tests make it unreachable, failing, slow, or asking for a forced update.
+using System.Runtime.InteropServices;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+
+namespace GameServer
+{
+    public enum ForceUpdateMode { None, Optional, Mandatory }
+
+    public record ReceivedReport(string Path, byte[] Bytes)
+    {
+        public string Text => System.Text.Encoding.UTF8.GetString(Bytes);
+    }
+
+    public static class GameServerApp
+    {
+        static WebApplication _app;
+        static GameState _state;
+        static int _failNext;
+        static readonly List<ReceivedReport> _reports = new();
+
+        /// <summary>Every request is aborted (the connection is reset).</summary>
+        public static bool Unreachable { get; set; }
+
+        /// <summary>Every request waits this long before it is answered.</summary>
+        public static double DelaySeconds { get; set; }
+
+        /// <summary>Optional: answers carry a Force-Update header. Mandatory: answers are 426 with it.</summary>
+        public static ForceUpdateMode ForceUpdate { get; set; }
+
+        /// <summary>The next count requests are answered 500.</summary>
+        public static void FailNextRequests(int count) => Interlocked.Exchange(ref _failNext, count);
+
+        /// <summary>Bodies received by reporting/*, BugReport and launch tracking, in order.</summary>
+        public static IReadOnlyList<ReceivedReport> Reports { get { lock (_reports) return _reports.ToList(); } }
+
+        /// <summary>Ends every running contest: the next leaderboard call pays prizes and starts a new one.</summary>
+        public static void EndContests() { lock (_state) _state.EndContests(); }
+
+        public static void ResetControls()
+        {
+            Unreachable = false;
+            DelaySeconds = 0;
+            ForceUpdate = ForceUpdateMode.None;
+            _failNext = 0;
+        }
+
+        /// <summary>Starts with fresh state on 127.0.0.1 (port 0 picks a free one); returns e.g. "http://127.0.0.1:5000/".</summary>
+        public static async Task<string> StartAsync(int port = 0)
+        {
+            await StopAsync();
+            var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
+            builder.Logging.SetMinimumLevel(LogLevel.Warning);
+            // Embedded in the host or tests: leave Ctrl+C and SIGTERM to the process.
+            builder.Services.AddSingleton<IHostLifetime, EmbeddedLifetime>();
+            builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
+            var app = builder.Build();
+            _state = new GameState(GameData.Load());
+            ResetControls();
+            lock (_reports) _reports.Clear();
+            app.Use(ApplyControls);
+            MapEndpoints(app);
+            await app.StartAsync();
+            _app = app;
+            var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
+            return address.TrimEnd('/') + "/";
+        }
+
+        public static async Task StopAsync()
+        {
+            var app = _app;
+            _app = null;
+            if (app != null)
+            {
+                await app.StopAsync();
+                await app.DisposeAsync();
+            }
+        }
+
+        public static void Main(string[] args)
+        {
+            var port = 5000;
+            var i = Array.IndexOf(args, "--urls");
+            if (i >= 0 && i + 1 < args.Length)
+                port = new Uri(args[i + 1].Split(';')[0]).Port;
+            var url = StartAsync(port).GetAwaiter().GetResult();
+            Console.WriteLine("Game server stand-in listening on " + url + " (Ctrl+C to stop)");
+            var stop = new ManualResetEventSlim();
+            using var intr = PosixSignalRegistration.Create(PosixSignal.SIGINT, c => { c.Cancel = true; stop.Set(); });
+            using var term = PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => { c.Cancel = true; stop.Set(); });
+            stop.Wait();
+            StopAsync().GetAwaiter().GetResult();
+        }
+
+        class EmbeddedLifetime : IHostLifetime
+        {
+            public Task WaitForStartAsync(CancellationToken token) => Task.CompletedTask;
+            public Task StopAsync(CancellationToken token) => Task.CompletedTask;
+        }
+
+        static async Task ApplyControls(HttpContext http, RequestDelegate next)
+        {
+            if (Unreachable)
+            {
+                http.Abort();
+                return;
+            }
+            if (DelaySeconds > 0)
+                await Task.Delay(TimeSpan.FromSeconds(DelaySeconds));
+            int n;
+            do n = _failNext; while (n > 0 && Interlocked.CompareExchange(ref _failNext, n - 1, n) != n);
+            if (n > 0)
+            {
+                http.Response.StatusCode = 500;
+                return;
+            }
+            // The client's update check itself is always answered normally.
+            if (ForceUpdate != ForceUpdateMode.None && !http.Request.Path.Value.EndsWith("CheckForUpdates", StringComparison.OrdinalIgnoreCase))
+            {
+                http.Response.Headers["Force-Update"] = ForceUpdate == ForceUpdateMode.Mandatory ? "mandatory" : "optional";
+                if (ForceUpdate == ForceUpdateMode.Mandatory)
+                {
+                    http.Response.StatusCode = 426;
+                    return;
+                }
+            }
+            await next(http);
+        }
+
+        record Call(HttpContext Http, User User, JsonNode Body, byte[] Bytes, string BaseUrl)
+        {
+            public string Route(string name) => (string)Http.Request.RouteValues[name];
+        }
+
+        // Maps an endpoint (any method). With auth, the bearer token must name a logged-in user.
+        static void Api(WebApplication app, string pattern, Func<Call, object> handler, bool auth = true)
+        {
+            app.Map("/" + pattern, async (HttpContext http) =>
+            {
+                var ms = new MemoryStream();
+                await http.Request.Body.CopyToAsync(ms);
+                var bytes = ms.ToArray();
+                JsonNode body = null;
+                try { body = bytes.Length > 0 ? JsonNode.Parse(bytes) : null; } catch (Exception) { } // BugReport bodies are binary
+                var baseUrl = $"{http.Request.Scheme}://{http.Request.Host}/";
+                object result;
+                try
+                {
+                    lock (_state)
+                    {
+                        var user = auth ? _state.Authorize(http.Request.Headers.Authorization.ToString()) : null;
+                        result = handler(new Call(http, user, body, bytes, baseUrl));
+                    }
+                }
+                catch (ApiError e)
+                {
+                    http.Response.StatusCode = e.Status;
+                    result = new { e.Message };
+                }
+                switch (result)
+                {
+                    case null:
+                        return;
+                    case byte[] png:
+                        http.Response.ContentType = "image/png";
+                        await http.Response.Body.WriteAsync(png);
+                        return;
+                    case string text:
+                        http.Response.ContentType = "text/plain";
+                        await http.Response.WriteAsync(text);
+                        return;
+                    default:
+                        http.Response.ContentType = "application/json";
+                        await http.Response.WriteAsync(result is JsonNode node ? node.ToJsonString() : JsonSerializer.Serialize(result));
+                        return;
+                }
+            });
+        }
+
+        static object Report(Call c)
+        {
+            lock (_reports) _reports.Add(new ReceivedReport(c.Http.Request.Path.Value.TrimStart('/'), c.Bytes));
+            return null;
+        }
+
+        static void MapEndpoints(WebApplication app)
+        {
+            var s = _state;
+            var d = s.Data;
+
+            Api(app, "ip", c => "127.0.0.1", auth: false);
+            Api(app, "auth/login", c => s.Login(c.Body, c.BaseUrl), auth: false);
+            Api(app, "auth/FacebookLogout", c => null);
+
+            Api(app, "application/settings", c => d.Application["Settings"]);
+            Api(app, "application/CheckForUpdates", c => d.Application["Update"], auth: false);
+            Api(app, "settings/get", c => d.Features["game_settings"]);
+            Api(app, "features/getAll", c => d.Features);
+            Api(app, "locations/GetLocations", c => d.Locations);
+            Api(app, "items/GetAll", c => d.Items);
+            Api(app, "levels/getAll", c => d.Levels);
+            Api(app, "images/GetImages/{device}", c => d.ImageIds().ToDictionary(id => id, id => c.BaseUrl + "images/png/" + id + ".png"), auth: false);
+            Api(app, "images/png/{name}", c => GameData.BlankPng, auth: false);
+            Api(app, "users/avatar/{id}", c => GameData.BlankPng, auth: false);
+
+            Api(app, "bonuses/getAll", c => s.Bonuses(c.User));
+            Api(app, "bonuses/collect/{id}", c => s.CollectBonus(c.User, c.Route("id")));
+            Api(app, "bonuses/reset/{id}", c => s.ResetBonus(c.User, c.Route("id")));
+
+            Api(app, "leaderboards/GetAll", c => s.Leaderboards(c.User, null, c.BaseUrl));
+            Api(app, "leaderboards/GetByLocationId/{id}", c => s.Leaderboards(c.User, c.Route("id"), c.BaseUrl));
+
+            Api(app, "stores/GetStores", c => d.Stores);
+            Api(app, "stores/FulfillPurchase", c => s.Purchase(c.User, c.Body, consume: false));
+            Api(app, "stores/BuyAndUse", c => s.Purchase(c.User, c.Body, consume: true));
+
+            Api(app, "users/getprofile", c => s.Profile(c.User));
+            Api(app, "users/setSettingsMany", c => { s.SetSettings(c.User, c.Body); return null; });
+            Api(app, "users/handleMessages", c => { s.HandleMessages(c.User, c.Body); return null; });
+            Api(app, "users/setNotificationSettings/{enabled}", c => { c.User.NotificationsAllowed = bool.Parse(c.Route("enabled")); return null; });
+            Api(app, "users/updateDevice", c => { c.User.Device = c.Body; return null; });
+            Api(app, "users/useItem", c => s.UseItem(c.User, c.Body));
+            Api(app, "userProfile/setActiveAvatar", c => { s.SetActiveAvatar(c.User, c.Body); return null; });
+
+            Api(app, "match/startMatch", c => s.StartMatch(c.User, c.Body, c.BaseUrl));
+            Api(app, "match/saveLayout", c => { s.SaveLayout(c.User, c.Body); return null; });
+            Api(app, "match/finishMatch", c => s.FinishMatch(c.User, c.Body));
+            Api(app, "match/collectSurprizeCard", c => { s.CollectSurpriseCard(c.User, c.Body); return null; });
+
+            Api(app, "bonusGame/settings", c => d.MiniGames["BonusGame"], auth: false);
+            Api(app, "bonusGame/getTicket", c => s.GetTicket(c.User));
+            Api(app, "bonusGame/claimPrize", c => s.ClaimPrize(c.User, c.Body));
+            Api(app, "Minigames/GetCatchTheLightConfig", c => d.MiniGames["CatchTheLight"]);
+            Api(app, "Minigames/GetPickAboxConfig", c => d.MiniGames["PickAbox"]);
+            Api(app, "Minigames/GetSpinWheelConfig", c => d.MiniGames["SpinWheel"]);
+            Api(app, "Minigames/GetSlotMachineConfig", c => d.MiniGames["SlotMachine"]);
+            Api(app, "Minigames/GetDantesSpinWheelConfig", c => d.MiniGames["DantesSpinWheel"]);
+
+            Api(app, "reporting/reportMany", Report, auth: false);
+            Api(app, "reporting/crashreport", Report, auth: false);
+            Api(app, "reporting/report", Report, auth: false);
+            Api(app, "BugReport", Report, auth: false);
+        }
+    }
+}

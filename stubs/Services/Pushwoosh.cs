@@ -1,0 +1,40 @@
+// Stand-in for the Pushwoosh push notification plugin: registration answers at once with a local device
+// token through OnRegisteredForPushNotifications; SimulateNotificationOpened lets a test deliver an opened
+// notification's payload through OnPushNotificationsReceived.
+using System;
+
+public class Pushwoosh
+{
+    private static Pushwoosh instance;
+
+    public static string ApplicationCode { get; set; }
+    public static string GcmProjectNumber { get; set; }
+
+    public static Pushwoosh Instance => instance ?? (instance = new Pushwoosh());
+
+    public event Action<string> OnRegisteredForPushNotifications;
+    public event Action<string> OnFailedToRegisteredForPushNotifications;
+    public event Action<string> OnPushNotificationsReceived;
+
+    public string DeviceToken { get; } = Guid.NewGuid().ToString("N");
+
+    public int BadgeNumber { get; private set; }
+
+    public void RegisterForPushNotifications()
+    {
+        if (string.IsNullOrEmpty(ApplicationCode))
+            OnFailedToRegisteredForPushNotifications?.Invoke("Pushwoosh ApplicationCode is not set");
+        else
+            OnRegisteredForPushNotifications?.Invoke(DeviceToken);
+    }
+
+    public void SetBadgeNumber(int number)
+    {
+        BadgeNumber = number;
+    }
+
+    public static void SimulateNotificationOpened(string payload)
+    {
+        Instance.OnPushNotificationsReceived?.Invoke(payload);
+    }
+}
