@@ -89,7 +89,7 @@ namespace View
             var instance = Instantiate(template);
             instance.SetParent(buttonsRoot, false);
             instance.name = caption;
-            instance.GetComponentInChildren<TextMeshProUGUI>().text = caption;
+            instance.GetComponentInChildren<TextMeshProUGUI>(true).text = caption;
             instance.gameObject.SetActive(true);
 
             // Click and back key share this action: tap sound, callback, then hide.
@@ -115,7 +115,7 @@ namespace View
                 DisposeAtDisable(backKeyStream);
             }
 
-            Button b = instance.GetComponentInChildren<Button>();
+            Button b = instance.GetComponentInChildren<Button>(true);
 
             b.onClick.AddListener(() =>
             {
