@@ -1,0 +1,135 @@
+// Host part standing in for the store overlay prefab and the welcome bonus popup of the Unity
+// project (prefab files and inspector wiring that are not in the first commit): builds the store
+// prefab PlatformMain instantiates, and puts the welcome bonus popup under PlatformMain.
+using System;
+using System.Reflection;
+using Assets.Platform;
+using Assets.Platform.StoreComponent.Scripts;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static class StoreScene
+    {
+        public const int ItemSlots = 6;
+
+        /// <summary>Called by the loader scene's builder with its PlatformMain, before the scene awakes.</summary>
+        public static void Setup(PlatformMain platformMain)
+        {
+            typeof(PlatformMain).GetField("prefabStore", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(platformMain, BuildStorePrefab());
+            BuildWelcomeBonus(platformMain.transform);
+        }
+
+        /// <summary>StoreHolder and PurchaserInitializer on the root; the hidden Store window below.</summary>
+        public static GameObject BuildStorePrefab()
+        {
+            var root = Placeholders.NewPrefab("Prefab_Store");
+            var holder = root.AddComponent<StoreHolder>();
+            root.AddComponent<PurchaserInitializer>();
+
+            var window = Child(root.transform, "Store");
+            window.SetActive(false);
+            var store = window.AddComponent<Store>();
+            var icons = new Sprite[ItemSlots];
+            for (int i = 0; i < icons.Length; i++) icons[i] = Blank<Sprite>("coins_icon_" + i);
+            Set(store, "itemCoinIcons", icons);
+            Set(store, "storeTitleLabel", Child(window.transform, "Title").AddComponent<Text>());
+            Calls(Child(window.transform, "StoreCloseButton").AddComponent<Button>(), store, nameof(Store.CloseDialog));
+
+            // StoreHolder swaps this placeholder label for the script it names (a MonoScript in Unity).
+            var money = Child(window.transform, "MoneyCount");
+            money.AddComponent<StoreMoneyCountLabel>();
+            Child(money.transform, "Label").AddComponent<Text>();
+            var script = Blank<TextAsset>("StoreMoneyCountLabelKS");
+            Set(holder, "moneyCountScript", script);
+            Set(holder, "notificationToggle", Child(window.transform, "NotificationsToggle").AddComponent<Toggle>());
+
+            var layout = Child(window.transform, "Items");
+            layout.AddComponent<Animator>();
+            layout.AddComponent<StoreItemLayout>();
+            for (int i = 0; i < ItemSlots; i++)
+            {
+                // The whole slot is the buy button.
+                var slot = Child(layout.transform, "StoreItem" + i);
+                slot.AddComponent<Animator>();
+                var item = slot.AddComponent<StoreItem>();
+                Calls(slot.AddComponent<Button>(), item, nameof(StoreItem.BuyItem));
+            }
+
+            var bonus = Child(window.transform, "StoreBonus");
+            bonus.AddComponent<Animator>();
+            Set(bonus.AddComponent<BonusView>(), "collectButton", Child(bonus.transform, "StoreBonusCollectButton").AddComponent<Button>());
+            Placeholders.Fill(root);
+            return root;
+        }
+
+        /// <summary>The popup's canvas starts hidden; WelcomeBonusView shows it when a bonus is ready.</summary>
+        static void BuildWelcomeBonus(Transform parent)
+        {
+            var go = Child(parent, "WelcomeBonus");
+            var view = go.AddComponent<WelcomeBonusView>();
+            var popup = Child(go.transform, "Popup");
+            popup.SetActive(false);
+            Set(view, "_popupCanvas", popup.AddComponent<CanvasGroup>());
+            Set(view, "_collectButton", Child(popup.transform, "WelcomeCollectButton").AddComponent<Button>());
+            Set(view, "_bonusAmountFade", Child(popup.transform, "AmountFade").AddComponent<Text>());
+            Set(view, "_bonusAmount", Child(popup.transform, "Amount").AddComponent<TMPro.TextMeshProUGUI>());
+            Placeholders.Fill(go);
+        }
+
+        static GameObject Child(Transform parent, string name)
+        {
+            var go = new GameObject(name);
+            go.AddComponent<RectTransform>();
+            go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        static void Set(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null)
+                {
+                    f.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        static T Blank<T>(string name) where T : UnityEngine.Object
+        {
+            var asset = (T)Activator.CreateInstance(typeof(T), true);
+            asset.name = name;
+            return asset;
+        }
+
+        static void Calls(Button button, MonoBehaviour target, string method) =>
+            button.gameObject.AddComponent<ButtonCall>().Wire(button, target, method);
+    }
+
+    /// <summary>An inspector-wired onClick call (a persistent listener in Unity): added when the clone awakes.</summary>
+    public class ButtonCall : MonoBehaviour
+    {
+        [SerializeField] private Button button;
+        [SerializeField] private MonoBehaviour target;
+        [SerializeField] private string method;
+
+        public void Wire(Button button, MonoBehaviour target, string method)
+        {
+            this.button = button;
+            this.target = target;
+            this.method = method;
+        }
+
+        private void Awake()
+        {
+            var call = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            button.onClick.AddListener(() => call.Invoke(target, null));
+        }
+    }
+}
