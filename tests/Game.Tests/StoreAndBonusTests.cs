@@ -24,8 +24,7 @@ namespace Game.Tests
             StandardPurchasingModule.TestFailureReason = PurchaseFailureReason.PaymentDeclined;
             var run = new GameRun();
             run.Tap("GuestButton");
-            Assert.True(run.RunUntil(() => run.IsShown("_storeButton")), run.Screen);
-            run.Run(30);
+            Assert.True(run.RunUntil(() => run.Find<PlatformMain>().IsLoaderDestroyed.Value && run.IsShown("_storeButton")), run.Screen);
             return run;
         }
 
