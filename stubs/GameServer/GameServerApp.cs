@@ -41,6 +41,9 @@ namespace GameServer
         /// <summary>Ends every running contest: the next leaderboard call pays prizes and starts a new one.</summary>
         public static void EndContests() { lock (_state) _state.EndContests(); }
 
+        /// <summary>Adds to a player's score in the running contests of a location (and the global ones), as a won match does.</summary>
+        public static void AddScore(string userId, string locationId, long score) { lock (_state) _state.AddScore(userId, locationId, score); }
+
         public static void ResetControls()
         {
             Unreachable = false;
@@ -194,7 +197,7 @@ namespace GameServer
 
             Api(app, "ip", c => "127.0.0.1", auth: false);
             Api(app, "auth/login", c => s.Login(c.Body, c.BaseUrl), auth: false);
-            Api(app, "auth/FacebookLogout", c => null);
+            Api(app, "auth/FacebookLogout", c => { s.FacebookLogout(c.User); return null; });
 
             Api(app, "application/settings", c => d.Application["Settings"]);
             Api(app, "application/CheckForUpdates", c => d.Application["Update"], auth: false);

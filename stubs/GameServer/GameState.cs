@@ -77,7 +77,11 @@ namespace GameServer
             User user = null;
             if (!string.IsNullOrEmpty(fb))
             {
-                if (!_byFb.TryGetValue(fb, out user))
+                // The sign-in stand-in's token names its user ("fb.<id>.<nonce>"), as a token check
+                // with Facebook would: each login's new token finds the same account.
+                var parts = fb.Split('.');
+                var fbId = parts.Length == 3 && parts[0] == "fb" ? parts[1] : fb;
+                if (!_byFb.TryGetValue(fbId, out user))
                 {
                     // A new Facebook token joins the guest account it came with, unless that one
                     // already belongs to another Facebook account.
@@ -85,9 +89,10 @@ namespace GameServer
                         user = g;
                     else
                         user = CreateUser(null);
-                    user.FbToken = fb;
-                    user.Name = "Facebook Player";
-                    _byFb[fb] = user;
+                    user.FbToken = fbId;
+                    // The name the sign-in stand-in gives this user (a real server reads it from Facebook).
+                    user.Name = "Player " + fbId.Substring(Math.Max(0, fbId.Length - 4));
+                    _byFb[fbId] = user;
                     foreach (var m in Data.NewUser["FacebookMessages"].AsArray())
                         user.Messages.Add(NewMessage(m.AsObject(), baseUrl));
                 }
@@ -132,6 +137,16 @@ namespace GameServer
             var data = m["Data"].AsObject();
             data["avatar"] = baseUrl + "users/avatar/" + (string)data["user_id"];
             return m;
+        }
+
+        // The device leaves the Facebook account: its guest token now starts a new guest account.
+        public void FacebookLogout(User user)
+        {
+            if (user.FbToken == null)
+                return;
+            _byGuest.Remove(user.GuestToken);
+            user.GuestToken = NewId();
+            _byGuest[user.GuestToken] = user;
         }
 
         public User Authorize(string header)
@@ -468,6 +483,13 @@ namespace GameServer
         {
             foreach (var c in _contests)
                 c.End = Now;
+        }
+
+        public void AddScore(string userId, string locationId, long score)
+        {
+            if (!_users.TryGetValue(userId ?? "", out var user))
+                throw new ArgumentException("No user " + userId);
+            AddScore(user, locationId, score);
         }
 
         void AddScore(User user, string locationId, long score)
