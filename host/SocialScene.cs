@@ -34,13 +34,26 @@ namespace Host
             }
         }
 
+        // Stands in for a button's click call set in the prefab: kept through Instantiate (the target is
+        // remapped to the clone), added to the button's listeners when it awakes.
+        public class ClickCall : MonoBehaviour
+        {
+            public Component target;
+            public string method;
+
+            void Awake()
+            {
+                GetComponent<Button>().onClick.AddListener(() => target.GetType().GetMethod(method).Invoke(target, new object[0]));
+            }
+        }
+
         public static void WireOverlays(PlatformMain main)
         {
             // Friends' pictures come from the server stand-in's avatar images.
             Facebook.Unity.FB.PictureUrlFormat = WebApiConfig.Instance.ApiUrl + "users/avatar/{0}";
-            Scenes.Set(main, "prefabFaceBook", FaceBookPrefab());
-            Scenes.Set(main, "prefabLeaderBoard", LeaderBoardPrefab());
-            Scenes.Set(main, "prefabInviteFriends", InviteFriendsPrefab());
+            Set(main, "prefabFaceBook", FaceBookPrefab());
+            Set(main, "prefabLeaderBoard", LeaderBoardPrefab());
+            Set(main, "prefabInviteFriends", InviteFriendsPrefab());
         }
 
         static GameObject FaceBookPrefab()
@@ -48,9 +61,9 @@ namespace Host
             var prefab = Placeholders.NewPrefab("FaceBookHolder");
             var holder = prefab.AddComponent<FaceBookHolder>();
             var popup = Ui<ConnectToFBPopup>("ConnectToFBPopup", prefab.transform, false);
-            Tap("LoginWithFacebookButton", popup.transform, popup.OnLoginPressed);
-            Tap("CloseConnectToFBButton", popup.transform, holder.OnCloseConnectToFaceBookPopupPressed);
-            Scenes.Set(holder, "connectToFbPopup", popup);
+            Tap("LoginWithFacebookButton", popup.transform, popup, "OnLoginPressed");
+            Tap("CloseConnectToFBButton", popup.transform, holder, "OnCloseConnectToFaceBookPopupPressed");
+            Set(holder, "connectToFbPopup", popup);
             Placeholders.Fill(prefab);
             return prefab;
         }
@@ -60,30 +73,31 @@ namespace Host
             var prefab = Placeholders.NewPrefab("LeaderBoardHolder");
             var holder = prefab.AddComponent<LeaderBoardHolder>();
             var topList = Ui<TopListView>("TopListView", prefab.transform, false);
-            Tap("CloseTopListButton", topList.transform, topList.OnCloseButtonPress);
-            Scenes.Set(topList, "infinityScrollView", List<LeaderboardScoreItemView>("ScoresList", topList.transform));
-            Scenes.Set(topList, "currentUserScorePanel", Ui<LeaderboardScoreItemView>("PlayerScoreRow", topList.transform));
+            Tap("CloseTopListButton", topList.transform, topList, "OnCloseButtonPress");
+            Set(topList, "infinityScrollView", List<LeaderboardScoreItemView>("ScoresList", topList.transform));
+            Set(topList, "currentUserScorePanel", Ui<LeaderboardScoreItemView>("PlayerScoreRow", topList.transform));
 
             // TopListView finds the prizes table among its children.
             var prizes = Ui<PrizesTable>("PrizesTable", topList.transform);
             var content = Ui<RectTransform>("PrizesContent", prizes.transform);
-            Scenes.Set(prizes, "content", content);
+            Set(prizes, "content", content);
             var prizeRow = Row<PrizeItemKSView>();
-            Scenes.Set(prizeRow.GetComponent<PrizeItemKSView>(), "cups", Cups());
-            Scenes.Set(prizes, "infinityScrollView", List("PrizesList", content.transform, prizeRow));
+            Set(prizeRow.GetComponent<PrizeItemKSView>(), "cups", Cups());
+            // Beside the sliding panel, not in it: rows made while the panel is hidden must awake (be injected) at once.
+            Set(prizes, "infinityScrollView", List("PrizesList", prizes.transform, prizeRow));
             var viewPrizes = Ui<ViewPrizesButton>("ViewPrizesButton", topList.transform);
-            Tap(viewPrizes.gameObject.AddComponent<Button>(), prizes.OnShowHideTable);
-            Scenes.Set(prizes, "viewPrizesButton", viewPrizes);
-            Tap("ClosePrizesButton", content.transform, prizes.OnShowHideTable);
+            Call(viewPrizes.gameObject.AddComponent<Button>(), prizes, "OnShowHideTable");
+            Set(prizes, "viewPrizesButton", viewPrizes);
+            Tap("ClosePrizesButton", content.transform, prizes, "OnShowHideTable");
 
             var win = Ui<WinLostPopupKS>("WinLostPopup", prefab.transform, false);
             win.gameObject.AddComponent<PopupGenericAnimation>();
-            Scenes.Set(win, "cups", Cups());
-            Scenes.Set(holder, "topList", topList);
-            Scenes.Set(holder, "winLostPopup", win.gameObject);
-            Scenes.Set(holder, "closeWinLosePopup", Tap("CloseWinPopupButton", win.transform, null));
-            Scenes.Set(holder, "collectPrizeWinLosePopup", Tap("CollectPrizeButton", win.transform, null));
-            Scenes.Set(holder, "_bragAboutWinToggle", Ui<Toggle>("ShareWinToggle", win.transform));
+            Set(win, "cups", Cups());
+            Set(holder, "topList", topList);
+            Set(holder, "winLostPopup", win.gameObject);
+            Set(holder, "closeWinLosePopup", Tap("CloseWinPopupButton", win.transform));
+            Set(holder, "collectPrizeWinLosePopup", Tap("CollectPrizeButton", win.transform));
+            Set(holder, "_bragAboutWinToggle", Ui<Toggle>("ShareWinToggle", win.transform));
             Placeholders.Fill(prefab);
             return prefab;
         }
@@ -93,16 +107,16 @@ namespace Host
             var prefab = Placeholders.NewPrefab("InviteFriendsHolder");
             var holder = prefab.AddComponent<InviteFriendsHolder>();
             var content = Ui<RectTransform>("InviteFriendsContent", prefab.transform, false).transform;
-            Scenes.Set(holder, "_content", content.gameObject);
-            Scenes.Set(holder, "_buttonClose", Tap("CloseInviteFriendsButton", content, null));
-            Scenes.Set(holder, "_buttonInvite", Tap("InviteButton", content, null));
-            Scenes.Set(holder, "_selectAllToggle", Ui<Toggle>("SelectAllToggle", content));
-            Scenes.Set(holder, "_searchBarText", Ui<InputField>("SearchBar", content));
-            Scenes.Set(holder, "_titleText", Ui<TextMeshProUGUI>("InviteTitle", content));
-            Scenes.Set(holder, "_descriptionText", Ui<Text>("InviteDescription", content));
-            Scenes.Set(holder, "_selectedFriendsText", Ui<Text>("SelectedFriends", content));
-            Scenes.Set(holder, "_noFriends", Ui<RectTransform>("NoFriends", content, false).gameObject);
-            Scenes.Set(holder, "_infinityScrollView", List<InviteFriendsListItemView>("FriendsList", content));
+            Set(holder, "_content", content.gameObject);
+            Set(holder, "_buttonClose", Tap("CloseInviteFriendsButton", content));
+            Set(holder, "_buttonInvite", Tap("InviteButton", content));
+            Set(holder, "_selectAllToggle", Ui<Toggle>("SelectAllToggle", content));
+            Set(holder, "_searchBarText", Ui<InputField>("SearchBar", content));
+            Set(holder, "_titleText", Ui<TextMeshProUGUI>("InviteTitle", content));
+            Set(holder, "_descriptionText", Ui<Text>("InviteDescription", content));
+            Set(holder, "_selectedFriendsText", Ui<Text>("SelectedFriends", content));
+            Set(holder, "_noFriends", Ui<RectTransform>("NoFriends", content, false).gameObject);
+            Set(holder, "_infinityScrollView", List<InviteFriendsListItemView>("FriendsList", content));
             Placeholders.Fill(prefab);
             return prefab;
         }
@@ -112,27 +126,40 @@ namespace Host
             var lobby = lobbyWindow.GetComponent<LobbyWindow>();
             var button = Ui<Button>("LeaderboardButton", lobby.transform);
             button.gameObject.AddComponent<LeaderboardButton>();
-            Scenes.Set(lobby, "leaderboardButton", button.GetComponent<LeaderboardButton>());
+            Set(lobby, "leaderboardButton", button.GetComponent<LeaderboardButton>());
 
             var joined = Ui<FBJoinedFriendsView>("FBJoinedFriendsView", lobby.transform);
             var container = Ui<RectTransform>("JoinedFriends", joined.transform).transform;
-            Scenes.Set(joined, "_conatiner", container.gameObject);
-            Scenes.Set(joined, "_claim", Tap("ClaimFriendsBonusButton", container, null));
-            Scenes.Set(joined, "_infinityScrollView", List<JoinedFriendsListItemView>("JoinedFriendsList", container));
-            Scenes.Set(lobby, "_fBJoinedFriendsView", joined.gameObject);
+            Set(joined, "_conatiner", container.gameObject);
+            Set(joined, "_claim", Tap("ClaimFriendsBonusButton", container));
+            Set(joined, "_infinityScrollView", List<JoinedFriendsListItemView>("JoinedFriendsList", container));
+            Set(lobby, "_fBJoinedFriendsView", joined.gameObject);
 
             // The badge: the player's place or the contest's time left, or a prompt to connect.
             var widget = Ui<LeaderBoardWidget>("LeaderBoardWidget", lobby.transform);
             var content = Ui<RectTransform>("LeaderboardBadge", widget.transform).transform;
-            Scenes.Set(widget, "widgetContent", content.gameObject);
-            Scenes.Set(widget, "youPlacePanel", Ui<YouPlacePanel>("YouPlacePanel", content));
-            Scenes.Set(widget, "timeLeftPanel", Ui<TimerPanel>("TimerPanel", content));
-            Scenes.Set(widget, "leaderboardsButton", new[] { Tap("LeaderboardBadgeButton", content, null) });
+            Set(widget, "widgetContent", content.gameObject);
+            Set(widget, "youPlacePanel", Ui<YouPlacePanel>("YouPlacePanel", content));
+            Set(widget, "timeLeftPanel", Ui<TimerPanel>("TimerPanel", content));
+            Set(widget, "leaderboardsButton", new[] { Tap("LeaderboardBadgeButton", content) });
             var connect = Ui<RectTransform>("ConnectToFBPanel", widget.transform).transform;
-            Scenes.Set(widget, "connectToFBPanel", connect.gameObject);
-            Scenes.Set(widget, "connectToFBButton", Tap("ConnectToFBButton", connect, null));
+            Set(widget, "connectToFBPanel", connect.gameObject);
+            Set(widget, "connectToFBButton", Tap("ConnectToFBButton", connect));
 
-            Tap("InviteFriendsPopupButton", lobby.transform, () => Object.FindObjectOfType<PlatformMain>().ShowInviteFriendsPopup());
+            Tap("InviteFriendsPopupButton", lobby.transform).onClick.AddListener(() => Object.FindObjectOfType<PlatformMain>().ShowInviteFriendsPopup());
+        }
+
+        // Sets a serialized field, as the prefab or scene file would.
+        static void Set(object target, string field, object value)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (f == null) continue;
+                f.SetValue(target, value);
+                return;
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
         }
 
         static T Ui<T>(string name, Transform parent, bool active = true) where T : Component
@@ -144,16 +171,18 @@ namespace Host
             return go.GetComponent<T>() ?? go.AddComponent<T>();
         }
 
-        static Button Tap(string name, Transform parent, Action onClick)
+        static Button Tap(string name, Transform parent, Component target = null, string method = null)
         {
             var button = Ui<Button>(name, parent);
             Ui<Text>("Text", button.transform).text = name;
-            return Tap(button, onClick);
+            return target == null ? button : Call(button, target, method);
         }
 
-        static Button Tap(Button button, Action onClick)
+        static Button Call(Button button, Component target, string method)
         {
-            if (onClick != null) button.onClick.AddListener(() => onClick());
+            var call = button.gameObject.AddComponent<ClickCall>();
+            call.target = target;
+            call.method = method;
             return button;
         }
 

@@ -22,12 +22,10 @@ namespace Game.Tests
 
         static string PlayerId => Board.DefaultLeaderBoard.UserScore.UserId;
 
-        // Plays as guest (or as the saved Facebook user) until the lobby has its leaderboard.
+        // Plays as guest until the lobby has its leaderboard.
         static void EnterLobby(GameRun run)
         {
-            Assert.True(run.RunUntil(() => run.IsShown("GuestButton") || Board.IsDefaultLeaderBoardAvailable, 900), run.Screen);
-            if (run.IsShown("GuestButton"))
-                run.Tap("GuestButton");
+            run.Tap("GuestButton", 900);
             Assert.True(run.RunUntil(() => Board.IsDefaultLeaderBoardAvailable && run.IsShown("walletText"), 3000), run.Screen);
         }
 
@@ -73,7 +71,7 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => Shows(run, "ScoresList", "Anna", "Boris", "Chen"), 60), run.Screen);
             Assert.True(Shows(run, "PlayerScoreRow", "1", "6"), run.Screen);
             run.Tap("ViewPrizesButton");
-            Assert.True(run.RunUntil(() => Shows(run, "PrizesList", "1ST PLACE", "2ND PLACE", "3RD PLACE"), 60), run.Screen);
+            Assert.True(run.RunUntil(() => run.IsShown("PrizesContent") && Shows(run, "PrizesList", "1ST PLACE", "2ND PLACE", "3RD PLACE"), 60), run.Screen);
             Assert.Empty(run.Exceptions);
         }
 
@@ -156,12 +154,10 @@ namespace Game.Tests
         public void JoinedFriendsAreClaimed()
         {
             using var run = new GameRun();
-            EnterLobby(run);
-            LogInFromBadge(run);
-            // The next start of the app logs in with the Facebook account, whose messages hold two joined friends.
-            run.Start();
-            EnterLobby(run);
-            Assert.True(run.RunUntil(() => Shows(run, "JoinedFriends", "Alice", "Bob", "2", "250"), 300), run.Screen);
+            // Logging in with Facebook on the loader: the account's messages hold two joined friends.
+            run.Tap("FacebookButton", 900);
+            Assert.True(run.RunUntil(() => Board.IsDefaultLeaderBoardAvailable && run.IsShown("walletText"), 3000), run.Screen);
+            Assert.True(run.RunUntil(() => Shows(run, "FBJoinedFriendsView", "Alice", "Bob", "2", "250"), 300), run.Screen);
             long before = Wallet(run);
             Assert.True(run.RunUntil(() => run.Find("ClaimFriendsBonusButton").GetComponent<Button>().interactable, 150));
             run.Tap("ClaimFriendsBonusButton");
