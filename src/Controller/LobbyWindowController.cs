@@ -198,7 +198,7 @@ namespace Controller
 
                 // GamePlay plays the location track at half volume; every other state stops music,
                 // including Lobby right after PlayLobbyMusic, so the order of these calls matters.
-                if (state == EGameState.GamePlay)
+                else if (state == EGameState.GamePlay)
                 {
                     var clip = _lobbyModel.GetCurrentLocationMusic();
                     _soundHelper.PlayMusic(clip, 0.5f);

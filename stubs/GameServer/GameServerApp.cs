@@ -41,6 +41,9 @@ namespace GameServer
         /// <summary>Ends every running contest: the next leaderboard call pays prizes and starts a new one.</summary>
         public static void EndContests() { lock (_state) _state.EndContests(); }
 
+        /// <summary>Edits every account, as an operator would in the database (e.g. a level reached, a ring granted).</summary>
+        public static void EditUsers(Action<User> edit) { lock (_state) _state.EditUsers(edit); }
+
         public static void ResetControls()
         {
             Unreachable = false;

@@ -101,6 +101,11 @@ namespace GameServer
             return new { AccessToken = access, GuestToken = user.GuestToken, UpdateFbToken = false };
         }
 
+        public void EditUsers(Action<User> edit)
+        {
+            foreach (var user in _users.Values) edit(user);
+        }
+
         User CreateUser(string guestToken)
         {
             var t = Data.NewUser;

@@ -56,8 +56,12 @@ namespace UnityEngine
         public void Play() => isPlaying = clip != null;
         public void PlayDelayed(float delay) => Play();
         public void Stop() => isPlaying = false;
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+        // Stand-in only: the last one-shot heard and its volume scale (nothing is mixed).
+        public AudioClip lastOneShot { get; private set; }
+        public float lastOneShotVolume { get; private set; }
+
+        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
+        public void PlayOneShot(AudioClip clip, float volumeScale) { lastOneShot = clip; lastOneShotVolume = volumeScale; }
     }
 
     public sealed class Animator : Behaviour
