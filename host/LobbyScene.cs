@@ -1,8 +1,7 @@
 // The lobby's part of the scenes (Unity's part: what the main scene and the prefabs wire for the lobby):
 // the location carousel and the pet/ring carousels with their scroll views and item prefabs, the ring
-// holders, the locations' art and music by position, and the in-game settings popup prefab.
+// holders, and the locations' art and music by position.
 using System.Collections.Generic;
-using Assets.Platform.Common;
 using Assets.Platform.InGameSettings.Scripts.View;
 using Assets.Platform.PlayerStats.Scripts;
 using Assets.Scripts.Models.Lobby;
@@ -31,6 +30,10 @@ namespace Host
             Scenes.Set(pets, "petScroller", Carousel<PetAvatarScroller>("petScroller", pets.transform, AvatarIconPrefab()));
             Scenes.Set(pets, "ringScroller", Carousel<RingAvatarScroller>("ringScroller", pets.transform, AvatarIconPrefab()));
 
+            // The settings popup (from the loader scene) takes volume as 0..100.
+            var settings = Assets.Platform.Common.PlatformTools.FindObject<InGameSettingsPopup>();
+            if (settings != null) Scenes.Set(Field<Slider>(settings, "soundVolumeSlider"), "m_MaxValue", 100f);
+
             // The art config lives on from the loader scene: every position gets art and a music track.
             var config = Object.FindObjectOfType<LocationsAssetConfig>();
             if (config == null) return;
@@ -49,20 +52,6 @@ namespace Host
                 }
                 if (data.music == null) data.music = new AudioClip { name = "LocationMusic" + position };
             }
-        }
-
-        // The settings popup starts closed; its close button calls the holder, as the prefab's button does.
-        public static GameObject InGameSettingsPrefab()
-        {
-            var prefab = Placeholders.NewPrefab("InGameSettingsHolder");
-            var holder = prefab.AddComponent<InGameSettingsHolder>();
-            var popup = Child("inGameSettingsPopup", prefab.transform, typeof(InGameSettingsPopup), typeof(PopupGenericAnimation));
-            Scenes.Set(holder, "inGameSettingsPopup", popup.GetComponent<InGameSettingsPopup>());
-            var close = Child("closeSettingsButton", popup.transform, typeof(Image), typeof(Button)).GetComponent<Button>();
-            close.onClick.AddListener(holder.OnCloseInGameSettingsPopup);
-            Placeholders.Fill(prefab);
-            popup.SetActive(false);
-            return prefab;
         }
 
         static T Carousel<T>(string name, Transform parent, GameObject itemPrefab) where T : Component
@@ -107,6 +96,9 @@ namespace Host
             Child("RingAvatarHolder", go.transform);
             return go.GetComponent<UserRingPicHolder>();
         }
+
+        static T Field<T>(object target, string name) =>
+            (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 
         static GameObject Child(string name, Transform parent, params System.Type[] components)
         {

@@ -1,0 +1,275 @@
+// Issue 7: the lobby (locations, pets and rings, player stats, rate-us, settings, sound), driven
+// through the scenes the start builds, by frames and taps.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Assets.Platform.InGameSettings.Scripts.View;
+using Assets.Scripts;
+using Assets.Scripts.Models.Common;
+using Assets.Scripts.Models.Lobby;
+using Assets.Scripts.Models.PetSelection;
+using Assets.Scripts.View.Windows.Locations;
+using Assets.Scripts.View.Windows.PetSelection;
+using Assets.Scripts.View.Windows.PlayerStats;
+using GameServer;
+using Model;
+using UniRx;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class LobbyTests
+    {
+        // A guest in the lobby with its locations shown; edit changes the account on the server and
+        // the game is started again, as after a restart.
+        static GameRun Lobby(Action<User> edit = null)
+        {
+            var run = new GameRun();
+            Enter(run);
+            if (edit != null)
+            {
+                GameServerApp.EditUsers(edit);
+                run.Start();
+                Enter(run);
+            }
+            return run;
+        }
+
+        static void Enter(GameRun run)
+        {
+            Assert.True(run.RunUntil(() => run.IsShown("GuestButton") || Icons(run).Count > 0, 900), run.Screen);
+            if (run.IsShown("GuestButton")) run.Tap("GuestButton");
+            Assert.True(run.RunUntil(() => Icons(run).Count > 0 && run.IsShown("buttonRight") || run.IsShown("buttonLeft"), 900), run.Screen);
+            run.Run(30);
+        }
+
+        static T Sk<T>() => SKLoaderInstaller.DiContainer.Resolve<T>();
+
+        static LobbyWindow Window(GameRun run) => run.Find<LobbyWindow>();
+
+        static List<LocationsIcon> Icons(GameRun run)
+        {
+            var window = Window(run);
+            return window == null ? new List<LocationsIcon>() : window.GetComponentsInChildren<LocationsIcon>(true).ToList();
+        }
+
+        static GameObject Child(Component root, string name) =>
+            root.GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
+
+        static string Text(Component root, string name) => Child(root, name).GetComponent<Text>().text;
+
+        static void Tap(GameRun run, Component root, string name)
+        {
+            Assert.True(Host.Device.Tap(Child(root, name)), name);
+            run.Run(2);
+        }
+
+        static T Field<T>(object target, string name)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (f != null) return (T)f.GetValue(target);
+            }
+            throw new MissingFieldException(name);
+        }
+
+        static T OnServer<T>(Func<User, T> read)
+        {
+            T value = default;
+            GameServerApp.EditUsers(u => value = read(u));
+            return value;
+        }
+
+        static SimpleSoundHelperKS Sound(GameRun run) => run.Find<SimpleSoundHelperKS>();
+
+        static AudioSource[] Sources(GameRun run) => Sound(run).GetComponents<AudioSource>();
+
+        // 1. Browse locations.
+        [Fact]
+        public void Locations_browse_in_order_with_their_terms_locks_and_one_unlock_animation()
+        {
+            using var run = Lobby();
+            var lobby = Sk<LobbyModel>();
+            Assert.Equal(new[] { "Park", "Harbour", "Casino", "Coming Soon" }, lobby.Locations.Select(l => l.Dto.Name));
+            var icons = Icons(run);
+            Assert.Equal(new[] { "Park", "100", "180", "1", "0/3" },
+                new[] { "_locationName", "_locationFee", "_locationPrize", "_unlockLevel", "_progressText" }.Select(n => Text(icons[0], n)));
+            Assert.Equal("Park", lobby.CurrentLocation.Dto.Name);
+            Assert.False(run.IsShown("buttonLeft"));
+
+            run.Tap("buttonRight");
+            Assert.Equal("Harbour", lobby.CurrentLocation.Dto.Name);
+            Assert.True(Child(icons[1], "_lock").activeSelf);
+            Assert.False(Child(icons[1], "PlayLocation").activeSelf);
+            run.Tap("buttonRight");
+            run.Tap("buttonRight");
+            Assert.Equal("Coming Soon", lobby.CurrentLocation.Dto.Name);
+            Assert.False(run.IsShown("buttonRight"));
+            Tap(run, icons[3], "PlayLocation");
+            Assert.StartsWith("Stay tuned", Text(Window(run), "bubbleText"));
+            run.Tap("buttonLeft");
+            Assert.Equal("Casino", lobby.CurrentLocation.Dto.Name);
+
+            // Level 3 unlocks the Harbour: its animation plays on the next start, and only then.
+            GameServerApp.EditUsers(u => { u.Level = 3; u.Xp = 250; });
+            run.Start();
+            Enter(run);
+            Assert.True(run.RunUntil(() => Child(Icons(run)[1], "_unlock").activeSelf, 300));
+            Assert.True(run.RunUntil(() => !Child(Icons(run)[1], "_lock").activeSelf && !Child(Icons(run)[1], "_unlock").activeSelf, 300));
+            Assert.Contains("loc_2", OnServer(u => u.Custom["locationsIdsUnlockedAnimationPlayed"].ToJsonString()));
+            run.Start();
+            Enter(run);
+            Assert.False(run.RunUntil(() => Child(Icons(run)[1], "_unlock").activeSelf, 300));
+            Assert.True(Child(Icons(run)[1], "PlayLocation").activeSelf);
+        }
+
+        // 2. Choose a ring: an owned one is set active on the server and shown in the lobby; a locked one can't be.
+        [Fact]
+        public void Ring_window_selects_an_unlocked_ring_and_refuses_a_locked_one()
+        {
+            using var run = Lobby(u =>
+            {
+                u.LocationRewardProgress["loc_1"] = 3;
+                u.Inventory.Add(new InventoryEntry { ItemId = "ring_2", Amount = 1 });
+            });
+            run.Tap("_userFbIcoWithRingButton");
+            run.Tap("_ringSelectionButton");
+            var pets = run.Find<PetSelectionWindow>();
+            Assert.True(pets.gameObject.activeInHierarchy);
+            Assert.Equal(new[] { "ring_2", "ring_3", "ring_4" }, Sk<PetAvatarModel>().SelectedAvatars.Value.Select(a => a.id));
+
+            Tap(run, pets, "selectBtn");
+            Assert.True(run.RunUntil(() => OnServer(u => u.ActiveAvatarItemId) == "ring_2", 300));
+            Assert.Equal("ring_2(Clone)", Child(Window(run), "RingAvatarHolder").transform.GetChild(0).name);
+
+            Tap(run, pets, "buttonRight");
+            Assert.Equal("ring_3", Sk<PetAvatarModel>().GetPetAvatarById(pets.CurrentIndex).id);
+            Assert.False(Child(pets, "selectBtn").activeSelf);
+            Assert.True(Child(pets, "unlockButton").activeSelf);
+            Assert.Equal(0f, Child(pets, "unlockProgress").GetComponent<Image>().fillAmount);
+        }
+
+        // 3. Player stats.
+        [Fact]
+        public void Stats_window_shows_the_record_the_ring_and_asks_to_connect_to_facebook()
+        {
+            using var run = Lobby(u =>
+            {
+                u.TotalMatches = 4; u.WinsCount = 3; u.WinStreak = 2; u.LongestWinStreak = 3; u.TotalWinnings = 540;
+            });
+            run.Tap("_userFbIcoWithRingButton");
+            var stats = run.Find<PlayerStatsWindow>();
+            Assert.True(stats.gameObject.activeInHierarchy);
+            Assert.Equal("75%", Text(stats, "_winRatioText"));
+            Assert.Equal("2", Text(stats, "_winStreakText"));
+            var rows = Sk<PlayerStatsWindowModel>();
+            var list = Enumerable.Range(0, rows.GetItemsCount()).Select(i => rows.GetItemByIndex(i)).ToDictionary(r => r.Name, r => r.Value);
+            Assert.Equal("3", list["TOTAL GAMES WON"]);
+            Assert.Equal("4", list["GAMES PLAYED"]);
+            Assert.Equal("540", list["TOTAL WINNINGS"]);
+            Assert.Equal("3", list["LONGEST STREAK"]);
+            Assert.Equal("BLUE RING", Text(stats, "_equipedRingNameText"));
+            Assert.Equal("Connect to FB", Text(stats, "_leaderboardText"));
+            Assert.True(Child(stats, "_connectLeaderboardButton").activeSelf);
+        }
+
+        // A match played from the lobby, then its won result as the result flow reports it: the
+        // winner, the result state, then "no level up" once the result animation ends.
+        static void WinMatch(GameRun run)
+        {
+            var session = Sk<GameSessionModel>();
+            Tap(run, Icons(run)[0], "PlayLocation");
+            Assert.True(run.RunUntil(() => session.GameState.Value == EGameState.GamePlay, 1200), run.Screen);
+            Sk<MultiplayerModel>().WinnerObserver = new ReactiveProperty<string>(Sk<UsersModel>().CurrentUser.Value.UserId);
+            session.SetGameState(EGameState.GameResult);
+            session.NoLevelUpNotify();
+            run.Run(5);
+        }
+
+        static Action<User> RateUsDue(double hoursAgo) => u =>
+        {
+            u.LocationRewardProgress["loc_1"] = 1;
+            u.Custom["LastTimeWhenRateUS"] = DateTime.UtcNow.AddHours(-hoursAgo).ToString("o");
+        };
+
+        // 4. Rate-us after a won match (the result flow's calls, not a played match).
+        [Fact]
+        public void Rate_us_shows_after_a_win_saves_the_answer_and_keeps_its_cooldown()
+        {
+            using var run = Lobby(RateUsDue(48));
+            WinMatch(run);
+            Assert.True(run.IsShown("NoButton"));
+            run.Tap("NoButton");
+            Assert.True(run.RunUntil(() => (OnServer(u => (DateTime?)u.Custom["LastTimeWhenRateUS"]) ?? DateTime.MinValue) > DateTime.UtcNow.AddMinutes(-5), 300));
+            WinMatch(run);
+            Assert.False(run.IsShown("NoButton"));
+
+            GameServerApp.EditUsers(RateUsDue(48));
+            run.Start();
+            Enter(run);
+            WinMatch(run);
+            run.Tap("YesButton");
+            Assert.True(run.RunUntil(() => OnServer(u => (bool?)u.Custom["UserRatedUs"]) == true, 300));
+            Assert.Equal(Application.version, OnServer(u => (string)u.Custom["AppVersionWhenLastRateUS"]));
+        }
+
+        // 5. Settings popup.
+        [Fact]
+        public void Settings_popup_sets_the_volume_kept_across_runs_and_switches_facebook()
+        {
+            using var run = Lobby();
+            run.Tap("optionsButton");
+            var popup = run.Find<InGameSettingsPopup>();
+            Assert.Equal("V" + Application.version, Text(popup, "versionText"));
+            Assert.Equal("UserID: " + Sk<UsersModel>().CurrentUser.Value.UserId, Text(popup, "userIdText"));
+
+            Child(popup, "soundVolumeSlider").GetComponent<Slider>().value = 40;
+            Assert.Equal(0.4f, PlayerPrefs.GetFloat("SoundVolume"), 3);
+            Assert.All(Sources(run), s => Assert.Equal(0.4f, s.volume, 3));
+
+            Child(popup, "fbSlider").GetComponent<Slider>().value = 1;
+            Assert.True(run.RunUntil(() => Facebook.Unity.FB.IsLoggedIn, 300));
+            run.Run(100);
+            Child(popup, "fbSlider").GetComponent<Slider>().value = 0;
+            Assert.True(run.RunUntil(() => !Facebook.Unity.FB.IsLoggedIn, 300));
+            Input.PressKey(KeyCode.Escape);
+            Assert.True(run.RunUntil(() => !popup.gameObject.activeSelf, 60));
+
+            run.Start();
+            Enter(run);
+            Assert.All(Sources(run), s => Assert.Equal(0.4f, s.volume, 3));
+            run.Tap("optionsButton");
+            Assert.Equal(40f, Child(run.Find<InGameSettingsPopup>(), "soundVolumeSlider").GetComponent<Slider>().value, 3);
+        }
+
+        // 6. Sound: taps play their clips at the set volume; the music follows the game state.
+        [Fact]
+        public void Sound_plays_taps_and_music_by_game_state()
+        {
+            using var run = Lobby();
+            var fx = Sources(run)[0];
+            var music = Sources(run)[1];
+            Assert.Equal("lobbyMusic", music.clip.name);
+            Assert.True(music.isPlaying);
+            run.Tap("buttonRight");
+            Assert.Equal("scrollingButton", fx.lastOneShot.name);
+            Assert.Equal(1f, fx.lastOneShotVolume);
+            run.Tap("optionsButton");
+            Assert.Equal("buttonTap", fx.lastOneShot.name);
+            Input.PressKey(KeyCode.Escape);
+            run.Run(30);
+
+            run.Tap("buttonLeft");
+            Tap(run, Icons(run)[0], "PlayLocation");
+            Assert.True(run.RunUntil(() => Sk<GameSessionModel>().GameState.Value == EGameState.FindRoom, 120));
+            Assert.False(music.isPlaying);
+            Assert.True(run.RunUntil(() => Sk<GameSessionModel>().GameState.Value == EGameState.GamePlay, 1200), run.Screen);
+            Assert.Equal("LocationMusic1", music.clip.name);
+            Assert.True(music.isPlaying);
+        }
+    }
+}
