@@ -41,8 +41,17 @@ namespace GameServer
         /// <summary>Ends every running contest: the next leaderboard call pays prizes and starts a new one.</summary>
         public static void EndContests() { lock (_state) _state.EndContests(); }
 
+        /// <summary>The layout (StartDeskInfo JSON) the next match/startMatch answers, once.</summary>
+        public static string NextLayout { get => _nextLayout; set => _nextLayout = value; }
+        static string _nextLayout;
+
+        /// <summary>Bodies of match/finishMatch calls, in order.</summary>
+        public static IReadOnlyList<JsonNode> FinishedMatches { get { lock (_finished) return _finished.ToList(); } }
+        static readonly List<JsonNode> _finished = new();
+
         public static void ResetControls()
         {
+            NextLayout = null;
             Unreachable = false;
             DelaySeconds = 0;
             ForceUpdate = ForceUpdateMode.None;
@@ -62,6 +71,7 @@ namespace GameServer
             _state = new GameState(GameData.Load());
             ResetControls();
             lock (_reports) _reports.Clear();
+            lock (_finished) _finished.Clear();
             app.Use(ApplyControls);
             MapEndpoints(app);
             await app.StartAsync();
@@ -226,9 +236,9 @@ namespace GameServer
             Api(app, "users/useItem", c => s.UseItem(c.User, c.Body));
             Api(app, "userProfile/setActiveAvatar", c => { s.SetActiveAvatar(c.User, c.Body); return null; });
 
-            Api(app, "match/startMatch", c => s.StartMatch(c.User, c.Body, c.BaseUrl));
+            Api(app, "match/startMatch", c => s.StartMatch(c.User, c.Body, c.BaseUrl, Interlocked.Exchange(ref _nextLayout, null)));
             Api(app, "match/saveLayout", c => { s.SaveLayout(c.User, c.Body); return null; });
-            Api(app, "match/finishMatch", c => s.FinishMatch(c.User, c.Body));
+            Api(app, "match/finishMatch", c => { lock (_finished) _finished.Add(c.Body?.DeepClone()); return s.FinishMatch(c.User, c.Body); });
             Api(app, "match/collectSurprizeCard", c => { s.CollectSurpriseCard(c.User, c.Body); return null; });
 
             Api(app, "bonusGame/settings", c => d.MiniGames["BonusGame"], auth: false);

@@ -348,7 +348,7 @@ namespace GameServer
 
         // ---------- matches ----------
 
-        public object StartMatch(User user, JsonNode body, string baseUrl)
+        public object StartMatch(User user, JsonNode body, string baseUrl, string layout = null)
         {
             var locationId = (string)body?["LocationId"];
             var location = Data.Location(locationId) ?? throw new ApiError(404, "No location " + locationId);
@@ -364,7 +364,7 @@ namespace GameServer
                 UserId = user.Id,
                 LocationId = locationId,
                 Started = Now,
-                LayoutJson = layouts.Count > 0 ? layouts[_rnd.Next(layouts.Count)].ToJsonString() : null,
+                LayoutJson = layout ?? (layouts.Count > 0 ? layouts[_rnd.Next(layouts.Count)].ToJsonString() : null),
             };
             _matches[match.Id] = match;
             return new

@@ -1,0 +1,61 @@
+// The match screen's part of the main scene (Unity's part: what the scene and prefab files wire):
+// the game window's piles and both players' foundation rows as arrays of views, the end-game buttons,
+// and the card deck asset with a blank sprite for every card. Called by Scenes.BuildMain before
+// the placeholders fill the rest.
+using System.Reflection;
+using Helper;
+using UnityEngine;
+using UnityEngine.UI;
+using View;
+
+namespace Host
+{
+    public static class MatchScene
+    {
+        public static void Build(GameObject gamePlayWindow)
+        {
+            var window = gamePlayWindow.GetComponent<GamePlayWindow>();
+            window.DeckTableaus = Views<DeskTableauView>(gamePlayWindow.transform, "DeskTableau", 7);
+            window.Foundations = Views<FoundationTableauView>(gamePlayWindow.transform, "Foundation", 4);
+            var panel = Views<UsersPanelView>(gamePlayWindow.transform, "UsersPanel", 1)[0];
+            window.UsersPanel = panel;
+            panel.opponentFoundations = Views<OpponentFoundationView>(panel.transform, "OpponentFoundation", 4);
+            panel.myFoundations = Views<OpponentFoundationView>(panel.transform, "MyFoundation", 4);
+            var endGame = new GameObject("EndGameButton", typeof(RectTransform), typeof(Image), typeof(Button));
+            endGame.transform.SetParent(panel.transform, false);
+            typeof(UsersPanelView).GetField("endGameButtons", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(panel, new[] { endGame.GetComponent<Button>() });
+
+            Resources.Register("Data/CardCollections/DefaultCardCollection", Deck());
+        }
+
+        static T[] Views<T>(Transform parent, string name, int count) where T : Component
+        {
+            var views = new T[count];
+            for (int i = 0; i < count; i++)
+            {
+                var go = new GameObject(count == 1 ? name : name + i, typeof(RectTransform));
+                go.transform.SetParent(parent, false);
+                views[i] = go.AddComponent<T>();
+            }
+            return views;
+        }
+
+        static CardsVisualCollection Deck()
+        {
+            var deck = new CardsVisualCollection();
+            foreach (Sprite[] suit in new[] { deck.diamonds, deck.hearts, deck.spades, deck.clubs })
+                for (int i = 0; i < suit.Length; i++)
+                    suit[i] = new Sprite();
+            deck.collecionCardsShirt = new Sprite();
+            deck.SurprizeCardsShirt = new Sprite();
+            deck.SurprizeCardsFront = new Sprite();
+            deck.CoinsPrize = new Sprite();
+            deck.BombPrize = new Sprite();
+            deck.MagnetPrize = new Sprite();
+            deck.HintPrize = new Sprite();
+            deck.UndoPrize = new Sprite();
+            return deck;
+        }
+    }
+}
