@@ -1,0 +1,311 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Assets.Platform;
+using Assets.Platform.WebApi;
+using Assets.Platform.WebApi.DTO;
+using Assets.Scripts.WebApi;
+using Assets.Scripts.WebApi.Models;
+using Controller;
+using Core;
+using GameServer;
+using Model;
+using Newtonsoft.Json;
+using UniRx;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class MatchTests
+    {
+        // ---------- a match against the server's bot, as MultiplayerContext starts it (the screens wait for the start's lobby) ----------
+
+        [Fact]
+        public void TheServerSeatsABotThatPlaysAtItsDelaysAndTheFinishIsBookedWithXpAndSteps()
+        {
+            using var run = LoggedIn();
+            SkUserProfile profile = null;
+            Assets.Scripts.SKLoaderInstaller.DiContainer.Resolve<SkUserService>().GetProfile(p => profile = p);
+            Assert.True(run.RunUntil(() => profile != null, 300));
+            var coins = profile.GetCoins();
+            GameServerApp.NextLayout = JsonConvert.SerializeObject(Deal());
+            var emulator = new ServerEmulator(new ServerEmulator.AiShopContext(), profile.UserId, TestLocation());
+            var found = emulator.FindGame(new StartMatch { LocationId = "loc_1" });
+            Assert.True(run.RunUntil(() => found.Value != null, 300));
+
+            var me = found.Value.LocalUser;
+            Assert.Contains(emulator.Opponents.Single().Name, new[] { "Anna", "Boris", "Chen", "Dina" });
+            Assert.Equal(52, me.Desk.Cards.Values.Count(c => c.Suit != CardSuits.Surprise));
+            Assert.Equal(4, me.OpponentFoundations.Foundations.Count);
+            var botMoves = new List<float>();
+            me.OpponentFoundations.TableauUpdateObserver.Subscribe(_ => botMoves.Add(Time.time));
+            run.Run(4 * 30);                                                           // the bot waits 5 s, then 3 to 6 s a move
+            Assert.Empty(botMoves);
+            run.Run(12 * 30);
+            Assert.NotEmpty(botMoves);
+
+            me.MakeMove(Pile(me, TableauType.Desk, 3), 1, Pile(me, TableauType.Desk, 2));
+            run.Run(2);
+            me.EndMyGame(WinType.Surrendering);                                         // I give up: the bot wins, finishMatch goes out
+            Assert.True(run.RunUntil(() => GameServerApp.FinishedMatches.Count == 1, 300));
+            var sent = GameServerApp.FinishedMatches[0];
+            Assert.Equal(emulator.Opponents.Single().Id, (string)sent["WinnerId"]);
+            Assert.Equal(found.Value.CurrentMatchId, (string)sent["MatchId"]);
+            Assert.Equal(me.StepsCount, (int)sent["StepsCount"]);
+            Assert.Equal(0, (int)sent["BombsCount"]);
+            Assert.Equal(0L, (long)sent["Xp"]);                                        // a plain desk move earns no XP
+
+            profile = null;
+            Assets.Scripts.SKLoaderInstaller.DiContainer.Resolve<SkUserService>().GetProfile(p => profile = p);
+            Assert.True(run.RunUntil(() => profile != null, 300));
+            Assert.Equal(coins - 100, profile.GetCoins());                              // the entrance fee, no prize
+        }
+
+        // ---------- the rules the jobs rest on, on a room of two seats as ServerEmulator builds it ----------
+
+        [Fact]
+        public void MovesFollowTheRules()
+        {
+            using var run = LoggedIn();
+            var room = new Room(Deal());
+            var me = room.Me;
+
+            Assert.Equal(CardsActionResultType.MoveFailed, room.Move(me, room.Desk(me, 3), 1, room.Desk(me, 4)));  // red 6 on red 7
+            Assert.Equal(CardsActionResultType.MoveFailed, room.Move(me, room.Desk(me, 1), 1, room.Foundation(me, 0))); // 2 on an empty foundation
+            Assert.Equal(CardsActionResultType.MoveSuccess, room.Move(me, room.Desk(me, 0), 1, room.Foundation(me, 0))); // ace
+            Assert.Equal(CardsActionResultType.MoveSuccess, room.Move(me, room.Desk(me, 1), 1, room.Foundation(me, 0))); // 2 on its ace
+            Assert.Equal(CardsActionResultType.MoveFailed, room.Move(me, room.Desk(me, 6), 1, room.Desk(me, 0)));  // 3 on an empty pile
+            Assert.Equal(CardsActionResultType.MoveSuccess, room.Move(me, room.Desk(me, 5), 1, room.Desk(me, 0))); // king on an empty pile
+            Assert.Equal(CardsActionResultType.MoveSuccess, room.Move(me, room.Desk(me, 3), 1, room.Desk(me, 2))); // red 6 on black 7
+            Assert.True(me.UserDesk.Cards[me.UserDesk.Tableaus[room.Desk(me, 3)].cards.Last()].IsOpened);      // the card below turns up
+        }
+
+        [Fact]
+        public void ScoreAndXpFollowTheScoresFeatureAndTheLocation()
+        {
+            using var run = LoggedIn();
+            var room = new Room(Deal());
+            var (me, bot) = (room.Me, room.Bot);
+            float xp = 0;
+            me.UserDesk.XpUpdatingStream.Subscribe(b => xp += b.addAmount);
+
+            room.Move(me, room.Desk(me, 0), 1, room.Foundation(me, 0));                // first to the foundation: 20, XP 3 + 2
+            Assert.Equal((20f, 5f), (me.UserDesk.ScoreObserver.Value, xp));
+            room.Move(bot, room.Desk(bot, 0), 1, room.Foundation(bot, 0));             // the same card second: 10
+            Assert.Equal(10f, bot.UserDesk.ScoreObserver.Value);
+            room.Move(me, room.Desk(me, 3), 1, room.Desk(me, 2));                      // turns a card over: 5
+            Assert.Equal(25f, me.UserDesk.ScoreObserver.Value);
+            room.Move(me, room.Stock(me), 1, room.Waste(me));                          // Q♠ dealt, then onto K♥: 5
+            room.Move(me, room.Waste(me), 1, room.Desk(me, 5));
+            Assert.Equal(30f, me.UserDesk.ScoreObserver.Value);
+            room.Move(me, room.Desk(me, 5), 1, room.Desk(me, 4));                      // a plain desk move: nothing
+            Assert.Equal(30f, me.UserDesk.ScoreObserver.Value);
+
+            me.User.EndMyGame(WinType.BoardCompleted);        // a win: the location's 50 XP
+            run.Run(2);
+            Assert.Equal(55f, xp);
+        }
+
+        [Fact]
+        public void AFullPassThroughTheStockWithoutProgressIsStuck()
+        {
+            using var run = LoggedIn();
+            var room = new Room(Deal());
+            var me = room.Me;
+            var stuck = new List<string>();
+            room.Events.userStuckStream.Subscribe(stuck.Add);
+
+            room.Move(me, room.Desk(me, 3), 1, room.Desk(me, 2));                      // progress in the first pass
+            room.PassThroughStock(me);
+            Assert.Empty(stuck);
+            room.PassThroughStock(me);                                                  // a second pass with no move
+            Assert.Equal(new[] { "me" }, stuck);
+        }
+
+        [Fact]
+        public void TheFinishTimerEndsTheMatchAndTheScoreOrTheEarlierFinisherWins()
+        {
+            using var run = LoggedIn();
+            var room = new Room(Deal());
+            var timerStarts = new List<string>();
+            room.Events.userStartFinishTimerStream.Subscribe(timerStarts.Add);
+
+            room.Me.User.EndMyGame(WinType.Stuck);                                      // equal scores, I finished first
+            Assert.Equal(new[] { "me" }, timerStarts);
+            run.Run(79 * 30);
+            Assert.Null(room.Me.Bridge.WinnerObserver.Value);
+            run.Run(2 * 30);
+            Assert.Equal("me", room.Me.Bridge.WinnerObserver.Value);
+
+            room = new Room(Deal());                                                    // the higher score wins though it finished later
+            room.Move(room.Bot, room.Desk(room.Bot, 0), 1, room.Foundation(room.Bot, 0));
+            room.Me.User.EndMyGame(WinType.Stuck);
+            room.Bot.User.EndMyGame(WinType.Stuck);
+            run.Run(2);
+            Assert.Equal("bot", room.Me.Bridge.WinnerObserver.Value);
+
+            room = new Room(AllButOneCardHome());                                       // a completed board wins at once
+            room.Move(room.Me, room.Desk(room.Me, 0), 1, room.Foundation(room.Me, 3));
+            Assert.Equal("me", room.Me.Bridge.WinnerObserver.Value);
+            Assert.True(room.Me.UserDesk.IsCompleted);
+        }
+
+        [Fact]
+        public void UndoTakesBackADeskMoveButNotAFoundationMoveOrABomb()
+        {
+            using var run = LoggedIn();
+            var room = new Room(Deal());
+            var me = room.Me;
+            var bridge = (ServerBridge)me.Bridge;
+
+            room.Move(me, room.Desk(me, 3), 1, room.Desk(me, 2));
+            Assert.True(bridge.CanUseUndoOnNextMove());
+            Assert.Equal(CardsActionResultType.BoosterApplySuccess, room.Booster(me, BoosterType.Undo, -1));
+            Assert.Equal((3, 4), (me.UserDesk.Tableaus[room.Desk(me, 2)].cards.Count, me.UserDesk.Tableaus[room.Desk(me, 3)].cards.Count));
+
+            room.Move(me, room.Desk(me, 0), 1, room.Foundation(me, 0));
+            Assert.False(bridge.CanUseUndoOnNextMove());
+            Assert.Equal(CardsActionResultType.BossterApplyFailed, room.Booster(me, BoosterType.Undo, -1));
+            Assert.Single(me.UserDesk.Tableaus[room.Foundation(me, 0)].cards);
+
+            Assert.Equal(CardsActionResultType.BoosterApplySuccess, room.Booster(me, BoosterType.Joker, room.Desk(me, 6)));
+            Assert.False(bridge.CanUseUndoOnNextMove());
+        }
+
+        // ---------- helpers ----------
+
+        static GameRun LoggedIn()
+        {
+            var run = new GameRun();
+            run.Tap("GuestButton");
+            // The guest button's login runs through the main scene's CoreController; while the start does not
+            // reach it, log in the way it does.
+            if (!run.RunUntil(() => { try { return Features().GetFeature<ScoresFeature>() != null; } catch (Exception) { return false; } }, 300))
+                PlatformInstaller.DiContainer.Resolve<AuthService>().Login();
+            Assert.True(run.RunUntil(() => { try { return Features().GetFeature<ScoresFeature>() != null; } catch (Exception) { return false; } }, 3000), run.Screen);
+            return run;
+        }
+
+        static Location TestLocation() =>
+            JsonConvert.DeserializeObject<Location[]>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "locations.json")))[0];
+
+        static int Pile(IMultiplayerUserProvider u, TableauType type, int index) =>
+            u.Desk.Tableaus.Values.Where(t => t.type == type).OrderBy(t => t.tableauId).ElementAt(index).tableauId;
+
+        static FeaturesService Features()
+        {
+            try { return PlatformInstaller.DiContainer?.Resolve<FeaturesService>(); }
+            catch (Exception) { return null; }
+        }
+
+        // Columns' top cards: A♠, 2♠, 7♣, 6♥, 7♦, K♥, 3♦; the stock's top card Q♠.
+        static StartDeskInfo Deal()
+        {
+            var deal = new LayoutGenerator().InitStartDesk();
+            Top(deal, 0, CardSuits.Spades, CardRanks.Ace);
+            Top(deal, 1, CardSuits.Spades, CardRanks.Two);
+            Top(deal, 2, CardSuits.Clubs, CardRanks.Seven);
+            Top(deal, 3, CardSuits.Hearts, CardRanks.Six);
+            Top(deal, 4, CardSuits.Diamonds, CardRanks.Seven);
+            Top(deal, 5, CardSuits.Hearts, CardRanks.King);
+            Top(deal, 6, CardSuits.Diamonds, CardRanks.Three);
+            Top(deal, -1, CardSuits.Spades, CardRanks.Queen);
+            return deal;
+        }
+
+        // Puts the card on top of a column (-1: the stock), swapping it with the card there.
+        static void Top(StartDeskInfo deal, int column, CardSuits suit, CardRanks rank)
+        {
+            var piles = deal.CardsAtTableaus.Select(c => (IList<BaseCardInfo>)c).Append(deal.CardsAtStock).ToList();
+            var target = column < 0 ? piles[7] : piles[column];
+            var from = piles.First(p => p.Any(c => c.Suit == suit && c.Rank == rank));
+            int i = from.IndexOf(from.First(c => c.Suit == suit && c.Rank == rank));
+            (from[i], target[target.Count - 1]) = (target[target.Count - 1], from[i]);
+        }
+
+        // Every suit home up to the queen (spades up to the jack), the queen of spades alone on a desk pile.
+        static StartDeskInfo AllButOneCardHome()
+        {
+            var suits = new[] { CardSuits.Clubs, CardSuits.Diamonds, CardSuits.Hearts, CardSuits.Spades };
+            var ranks = new[] { CardRanks.Ace, CardRanks.Two, CardRanks.Three, CardRanks.Four, CardRanks.Five, CardRanks.Six,
+                CardRanks.Seven, CardRanks.Eight, CardRanks.Nine, CardRanks.Ten, CardRanks.Jack, CardRanks.Queen, CardRanks.King };
+            return new StartDeskInfo
+            {
+                CardsAtStock = new BaseCardInfo[0],
+                CardsAtWaste = new BaseCardInfo[0],
+                CardsAtFoundation = suits.Select(s => ranks.Where(r => !(s == CardSuits.Spades && r == CardRanks.King))
+                    .Select(r => new BaseCardInfo(s, r, 0, SurprizeCardTypes.None, true)).ToList()).ToArray(),
+                CardsAtTableaus = Enumerable.Range(0, 7).Select(i => i == 0
+                    ? new List<BaseCardInfo> { new BaseCardInfo(CardSuits.Spades, CardRanks.King, 0, SurprizeCardTypes.None, true) }
+                    : new List<BaseCardInfo>()).ToArray(),
+            };
+        }
+
+        /// <summary>Two seats on one deal sharing one GameRoomEvents, wired as ServerEmulator.FindGame wires them (no bot AI).</summary>
+        sealed class Room
+        {
+            public readonly GameRoomEvents Events = new GameRoomEvents();
+            public readonly UserContainer Me, Bot;
+
+            public Room(StartDeskInfo deal)
+            {
+                var location = TestLocation();
+                Me = Seat("me", deal.Clone(), location, true);
+                Bot = Seat("bot", deal.Clone(), location, false);
+                Me.User.OpponentId = "bot";
+                Bot.User.OpponentId = "me";
+                Me.User.OpponentFoundations = OpponentDeskModel.ToModelProxy(Bot.UserDesk);
+                Bot.User.OpponentFoundations = OpponentDeskModel.ToModelProxy(Me.UserDesk);
+            }
+
+            UserContainer Seat(string id, StartDeskInfo deal, Location location, bool local)
+            {
+                var features = Features();
+                var c = new UserContainer
+                {
+                    UserDesk = UserDeskModel.InitFromStartDesk(deal),
+                    Bridge = new ServerBridge(Events, location.XpMultiplayer, "match", location, local, new DebugBotInfo()),
+                };
+                c.User = new MultiplayerUserProvider(id, new ServerEmulator.AiShopContext(), c.Bridge, c.UserDesk,
+                    features.GetFeature<ScoresFeature>(), features.GetFeature<GameSettingsFeature>());
+                c.Rules = new DefaultSolitaireRules(c.User, features.GetFeature<ScoresFeature>());
+                ((ServerBridge)c.Bridge).localUser = c;
+                c.UserDesk.ScoreCapacity = c.Rules.MaxScoreCapacity();
+                return c;
+            }
+
+            int Pile(UserContainer u, TableauType type, int index) => MatchTests.Pile(u.User, type, index);
+
+            public int Desk(UserContainer u, int column) => Pile(u, TableauType.Desk, column);
+            public int Foundation(UserContainer u, int index) => Pile(u, TableauType.Foundation, index);
+            public int Stock(UserContainer u) => Pile(u, TableauType.Stock, 0);
+            public int Waste(UserContainer u) => Pile(u, TableauType.Waste, 0);
+
+            public CardsActionResultType Move(UserContainer u, int from, int count, int to)
+            {
+                CardsActionResult result = null;
+                u.User.MakeMove(from, count, to).Subscribe(r => result = r);
+                EngineLoop.Run(2);
+                return result.result;
+            }
+
+            public CardsActionResultType Booster(UserContainer u, BoosterType type, int tableau)
+            {
+                CardsActionResult result = null;
+                u.Bridge.MakeBooster(type, tableau).First().Subscribe(r => result = r);  // its first answer
+                EngineLoop.Run(2);
+                return result.result;
+            }
+
+            // Deals the whole stock to the waste, then turns the waste back over.
+            public void PassThroughStock(UserContainer u)
+            {
+                while (u.UserDesk.Tableaus[Stock(u)].cards.Count > 0)
+                    Move(u, Stock(u), 1, Waste(u));
+                Move(u, Waste(u), u.UserDesk.Tableaus[Waste(u)].cards.Count, Stock(u));
+            }
+        }
+    }
+}
