@@ -24,7 +24,7 @@ namespace Controller
             base.OnBind();
 			// TMediator needs a public constructor taking just the view, or CreateInstance throws
 			// here. The view passed in is null when none is found.
-			Mediator = (TMediator) Activator.CreateInstance(typeof(TMediator), new object[] { FindView<TView>() });
+			Mediator = (TMediator) Activator.CreateInstance(typeof(TMediator), (object)FindView<TView>());
         }
 
 	    public override void OnStart()

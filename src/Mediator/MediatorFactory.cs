@@ -27,7 +27,7 @@ namespace Mediator
 
             // TMediator must have a public constructor that takes only the view, or CreateInstance
             // throws.
-            var mediator = Activator.CreateInstance(typeof(TMediator), new object[] { view }) as TMediator;
+            var mediator = Activator.CreateInstance(typeof(TMediator), (object)view) as TMediator;
 
             return mediator;
         }
