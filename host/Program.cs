@@ -1,78 +1,10 @@
-// The start (dotnet run --project host): the game server stand-in on a loopback port, the scenes from
-// "LoaderKS", and the frame loop paced to the clock until Application.Quit. The console is the device:
-// it prints what can be tapped when the screen changes (or on an empty line); a line naming an object
-// taps it, a line naming a key (Escape, H) presses it for one frame.
-using System;
-using System.Collections.Concurrent;
-using System.Diagnostics;
-using System.Threading;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-
 namespace Host
 {
     public static class Program
     {
-        const int Settle = 15;
-
         public static int Main(string[] args)
         {
-            string url;
-            try { url = GameServer.GameServerApp.StartAsync(5000).GetAwaiter().GetResult(); }
-            catch (Exception) { url = GameServer.GameServerApp.StartAsync(0).GetAwaiter().GetResult(); }
-            Console.WriteLine("Game server stand-in at " + url);
-            Device.UseServer(url);
-
-            var lines = new BlockingCollection<string>();
-            var reader = new Thread(() =>
-            {
-                string line;
-                while ((line = Console.ReadLine()) != null) lines.Add(line);
-                lines.CompleteAdding();
-            }) { IsBackground = true };
-            reader.Start();
-
-            Scenes.Register();
-            SceneManager.LoadScene(Scenes.Loader);
-            var clock = Stopwatch.StartNew();
-            string shown = null, seen = null;
-            int stable = 0;
-            long frame = 0;
-            while (!EngineLoop.QuitRequested && !(lines.IsCompleted && stable > 6 * Settle))
-            {
-                EngineLoop.Step();
-                frame++;
-                // The screen is printed once it has changed and then held still for half a second;
-                // a typed line is taken only then, as a person would wait for the screen.
-                string screen = Device.Describe();
-                stable = screen == seen ? stable + 1 : 0;
-                seen = screen;
-                if (stable == Settle && screen != shown)
-                {
-                    Console.WriteLine(screen);
-                    shown = screen;
-                }
-                if (stable >= Settle && lines.TryTake(out string line))
-                {
-                    if (Handle(line.Trim())) Console.WriteLine(screen);
-                    stable = 0;
-                }
-                double wait = frame * EngineLoop.FrameDelta * 1000 - clock.Elapsed.TotalMilliseconds;
-                if (wait > 0) Thread.Sleep((int)wait);
-            }
-            GameServer.GameServerApp.StopAsync().GetAwaiter().GetResult();
             return 0;
-        }
-
-        // True when the screen should be printed now (an empty line).
-        static bool Handle(string line)
-        {
-            if (line.Length == 0) return true;
-            if (Enum.TryParse(line, true, out KeyCode key) && key != KeyCode.None)
-                Input.PressKey(key);
-            else if (!Device.Tap(line))
-                Console.WriteLine("Nothing to tap named '" + line + "'.");
-            return false;
         }
     }
 }

@@ -55,10 +55,8 @@ namespace UnityEngine
         {
             foreach (FieldInfo f in Cloner.SerializedFields(c.GetType(), false))
             {
+                if (f.DeclaringType.Assembly == typeof(Object).Assembly || f.GetValue(c) != null) continue;
                 Type t = f.FieldType;
-                // Engine widgets' own fields get wiring (e.g. a ScrollRect's content), not art.
-                bool engine = f.DeclaringType.Assembly == typeof(Object).Assembly;
-                if (f.GetValue(c) != null || (engine && t != typeof(GameObject) && !typeof(Component).IsAssignableFrom(t))) continue;
                 if (t.IsArray) f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
                 else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(t));
                 else if (depth < MaxDepth && typeof(Object).IsAssignableFrom(t))
