@@ -1,5 +1,7 @@
 // Stand-in for SRDebugger's SRF utilities: Json.Deserialize (JSON text into Dictionary<string, object> /
-// List<object> / string / long / double / bool, parsed by Newtonsoft.Json) and RemoveComponentIfExists<T>.
+// List<object> / string / long / double / bool, parsed by Newtonsoft.Json), RemoveComponentIfExists<T>,
+// and SRServiceManager, where the game registers its own services (e.g. its IBugReportService) for the
+// debugger's panels to use.
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
@@ -53,6 +55,25 @@ namespace SRF
         {
             var component = gameObject.GetComponent<T>();
             if (component != null) Object.Destroy(component);
+        }
+    }
+}
+
+namespace SRF.Service
+{
+    public static class SRServiceManager
+    {
+        private static readonly Dictionary<System.Type, object> services = new Dictionary<System.Type, object>();
+
+        public static void RegisterService<T>(object service) where T : class
+        {
+            services[typeof(T)] = service;
+        }
+
+        public static T GetService<T>() where T : class
+        {
+            object service;
+            return services.TryGetValue(typeof(T), out service) ? (T)service : null;
         }
     }
 }

@@ -246,6 +246,7 @@ namespace Assets.Platform
             {
                 Debug.unityLogger.logEnabled = true;
                 SRDebug.Init ();
+                SRF.Service.SRServiceManager.RegisterService<SRDebugger.Services.IBugReportService> (BugReportService.Instance);
                 Debug.Log (Assets.Platform.WebApi.Core.ExtHelpers.ToColorRed (Application.identifier + " DEBUG FORCED ON!"));
                 DebugModeForced (this, EventArgs.Empty);
             }

@@ -67,6 +67,7 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
+        static readonly HashSet<int> held = new HashSet<int>(), down = new HashSet<int>(), up = new HashSet<int>();
 
         public static bool multiTouchEnabled { get; set; } = true;
         public static Vector3 mousePosition { get; set; }
@@ -76,17 +77,28 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
         public static bool anyKey => pressed.Count > 0;
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        // Stand-in only: the button goes down (GetMouseButtonDown during the next frame step) and is held
+        // until ReleaseMouseButton (GetMouseButtonUp during the step after that call).
+        public static void PressMouseButton(int button) { held.Add(button); down.Add(button); }
+        public static void ReleaseMouseButton(int button) { held.Remove(button); up.Add(button); }
+
+        public static bool GetMouseButton(int button) => held.Contains(button);
+        public static bool GetMouseButtonDown(int button) => down.Contains(button);
+        public static bool GetMouseButtonUp(int button) => up.Contains(button);
         public static int touchCount => 0;
         public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
 
-        internal static void EndFrame() => pressed.Clear();
+        internal static void EndFrame()
+        {
+            pressed.Clear();
+            down.Clear();
+            up.Clear();
+        }
 
         internal static void Reset()
         {
-            pressed.Clear();
+            EndFrame();
+            held.Clear();
             mousePosition = Vector3.zero;
         }
     }
