@@ -107,6 +107,9 @@ namespace UnityEngine
 
     public static class GUI
     {
-        public static void Label(Rect position, string text, GUIStyle style) { }
+        // Stand-in only: the texts the last frame's OnGUI pass drew (nothing is rendered).
+        public static readonly List<string> Labels = new List<string>();
+
+        public static void Label(Rect position, string text, GUIStyle style) => Labels.Add(text);
     }
 }

@@ -39,6 +39,8 @@ namespace UnityEngine
             if (OnFrame != null)
                 foreach (Action subscriber in OnFrame.GetInvocationList()) Guard(subscriber);
             Lifecycle.RunUpdate(true);
+            GUI.Labels.Clear();
+            Lifecycle.RunGUI();
             Coroutines.RunFrame(true);
             Lifecycle.ProcessDestroyQueue();
             Input.EndFrame();

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's script lifecycle (UnityEngine, internal): keeps every GameObject,
-// calls Awake/OnEnable/Start/Update/LateUpdate/OnDisable/OnDestroy on MonoBehaviours, destroys objects.
+// calls Awake/OnEnable/Start/Update/LateUpdate/OnGUI/OnDisable/OnDestroy on MonoBehaviours, destroys objects.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -14,7 +14,7 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> deferred = new List<MonoBehaviour>();
         internal static int deferDepth;
 
-        sealed class Hooks { public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy; }
+        sealed class Hooks { public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, OnGUI, OnDisable, OnDestroy; }
         static readonly Dictionary<Type, Hooks> hooks = new Dictionary<Type, Hooks>();
 
         static Hooks HooksOf(Type type)
@@ -156,6 +156,13 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in Running())
                 if (mb.started && mb.onEnabled && !mb.destroyed)
                     Call(mb, late ? HooksOf(mb.GetType()).LateUpdate : HooksOf(mb.GetType()).Update);
+        }
+
+        internal static void RunGUI()
+        {
+            foreach (MonoBehaviour mb in Running())
+                if (mb.started && mb.onEnabled && !mb.destroyed)
+                    Call(mb, HooksOf(mb.GetType()).OnGUI);
         }
 
         internal static void QueueDestroy(Object obj, float time) => destroyQueue.Add((obj, time));

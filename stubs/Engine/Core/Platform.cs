@@ -78,15 +78,22 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
         public static bool anyKey => pressed.Count > 0;
         // Stand-in only: the button goes down (GetMouseButtonDown during the next frame step) and is held
-        // until ReleaseMouseButton (GetMouseButtonUp during the step after that call).
+        // until ReleaseMouseButton (GetMouseButtonUp during the step after that call). Button 0 is also the
+        // first finger's touch at mousePosition (Began, Stationary, Ended), as a device reports it.
         public static void PressMouseButton(int button) { held.Add(button); down.Add(button); }
         public static void ReleaseMouseButton(int button) { held.Remove(button); up.Add(button); }
 
         public static bool GetMouseButton(int button) => held.Contains(button);
         public static bool GetMouseButtonDown(int button) => down.Contains(button);
         public static bool GetMouseButtonUp(int button) => up.Contains(button);
-        public static int touchCount => 0;
-        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
+        public static int touchCount => held.Contains(0) || up.Contains(0) ? 1 : 0;
+
+        public static Touch GetTouch(int index)
+        {
+            if (index != 0 || touchCount == 0) throw new ArgumentException("Index out of bounds.");
+            TouchPhase phase = down.Contains(0) ? TouchPhase.Began : up.Contains(0) ? TouchPhase.Ended : TouchPhase.Stationary;
+            return new Touch { fingerId = 0, position = mousePosition, phase = phase };
+        }
 
         internal static void EndFrame()
         {

@@ -1,0 +1,302 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Assets.Platform;
+using Assets.Platform.Colorizing;
+using Assets.Platform.Common;
+using Assets.Platform.DebugMode;
+using Assets.Platform.ImageCacher;
+using Assets.Platform.UserActionRecorder.Scripts;
+using Assets.Platform.WebApi.Core;
+using Controller;
+using Facebook.Unity;
+using GameServer;
+using Model;
+using SRDebugger.Services;
+using SRF.Service;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class DebugAndToolsTests : IDisposable
+    {
+        const string DebugLink = "https://fb.me/solitaire?al_applink_data=x&debugmode=true";
+
+        public void Dispose()
+        {
+            FB.AppLink = null;
+            MNPopup.Open.Clear();
+            WebApiConfig.Instance.SwitchToProd();
+            SROptions.Current.CheatMode = false;
+        }
+
+        // The native dialog with this title, answered as the player taps its button.
+        static void Answer(GameRun run, string title, MNDialogResult result)
+        {
+            Assert.True(run.RunUntil(() => MNPopup.Open.Any(p => p.Title == title), 300), "no dialog " + title);
+            ((MobileNativeDialog)MNPopup.Open.First(p => p.Title == title)).Answer(result);
+            run.Run(2);
+        }
+
+        static GameRun ToLobby(GameRun run)
+        {
+            run.Tap("GuestButton");
+            Assert.True(run.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainKS"), run.Screen);
+            run.Run(60);
+            return run;
+        }
+
+        // 1: a debug link -> launch type dialogs -> Dev server, logging, SRDebug, the overlay and the debug buttons.
+        [Fact]
+        public void ADebugLinkAsksForTheLaunchTypeAndTurnsTheDebugToolsOn()
+        {
+            FB.AppLink = DebugLink;
+            using var run = new GameRun();
+            WebApiConfig prod = WebApiConfig.Instance;
+
+            Answer(run, "Choose environment", MNDialogResult.YES); // DEV
+            Answer(run, "Debug mode", MNDialogResult.YES); // Enable
+
+            Assert.Equal((int)ELaunchType.DevDebug, PlayerPrefs.GetInt("ForcedLaunchType"));
+            Assert.NotSame(prod, WebApiConfig.Instance);
+            Assert.True(Debug.unityLogger.logEnabled);
+            Assert.True(SRDebug.IsInitialized);
+            Assert.Contains(GUI.Labels, l => l.EndsWith(" fps"));
+            Assert.Contains(GUI.Labels, l => l.StartsWith("Build ") && l.Contains("[DevDebug] " + run.ServerUrl));
+
+            ToLobby(run);
+            Assert.True(run.IsShown("ResetButton") && run.IsShown("ShowViewButton"));
+            run.Tap("ShowViewButton");
+            Assert.True(run.IsShown("PetSelectionWindow"));
+            run.Tap("ResetButton");
+            Assert.Equal(0, PlayerPrefs.GetInt("ForcedLaunchType"));
+        }
+
+        [Fact]
+        public void WithoutADebugLinkNothingAsksAndTheDebugPartsStayHidden()
+        {
+            using var run = ToLobby(new GameRun());
+
+            Assert.Empty(MNPopup.Open);
+            Assert.False(run.Find<PlatformMain>().IsDebugMode);
+            Assert.False(run.IsShown("ResetButton") || run.IsShown("ShowViewButton"));
+            Assert.Empty(GUI.Labels);
+        }
+
+        [Fact]
+        public void TheChosenLaunchTypeHoldsOnLaterRunsAndOnlyTheDebugChoiceTurnsTheToolsOn()
+        {
+            FB.AppLink = DebugLink;
+            using var run = new GameRun();
+            Answer(run, "Choose environment", MNDialogResult.YES); // DEV
+            Answer(run, "Debug mode", MNDialogResult.NO); // Disable
+            Assert.Equal((int)ELaunchType.Dev, PlayerPrefs.GetInt("ForcedLaunchType"));
+            Assert.False(Debug.unityLogger.logEnabled);
+            Assert.False(run.Find<PlatformMain>().IsDebugMode);
+            Assert.Contains(GUI.Labels, l => l.Contains("[Dev]")); // any launch type but Prod shows the overlay
+
+            // The next run with the same link does not ask again: the stored type is forced at start.
+            run.Start();
+            run.Run(30);
+            Assert.Empty(MNPopup.Open);
+            DebugManager manager = run.Find<PlatformMain>().DebugManager;
+            Assert.True(manager.IsLaunchTypeForced);
+            Assert.Equal(ELaunchType.Dev, manager.CurrentLaunchType);
+            Assert.True(run.RunUntil(() => run.IsShown("GuestButton")));
+        }
+
+        // 2: the cheats, read by the desk rules when a card goes to a foundation.
+        [Fact]
+        public void CheatModeLetsAnyCardOfAFreshSuitStartAFoundationAndIgnoresRankOrder()
+        {
+            var cards = new Dictionary<int, RuntimeCardInfo>
+            {
+                [1] = new RuntimeCardInfo(1, CardSuits.Hearts, CardRanks.Six, 0, SurprizeCardTypes.None, true),
+                [2] = new RuntimeCardInfo(2, CardSuits.Hearts, CardRanks.Nine, 0, SurprizeCardTypes.None, true),
+                [3] = new RuntimeCardInfo(3, CardSuits.Spades, CardRanks.Two, 0, SurprizeCardTypes.None, true),
+            };
+            var tableaus = new Dictionary<int, RuntimeTableauInfo>
+            {
+                [10] = new RuntimeTableauInfo(10, TableauType.Desk),
+                [20] = new RuntimeTableauInfo(20, TableauType.Foundation),
+                [21] = new RuntimeTableauInfo(21, TableauType.Foundation),
+            };
+            tableaus[10].cards.AddRange(new[] { 1, 3 });
+            var desk = Answers.Create<IUserDeskModel>(m => m == "get_Tableaus" ? tableaus : null);
+            var history = new UniRx.ReactiveCollection<CardsActionResult>();
+            var rules = new DefaultSolitaireRules(Answers.Create<IMultiplayerUserProvider>(m => m == "get_Desk" ? desk : m == "get_movesHistory" ? history : null), null);
+
+            Assert.False(rules.CanPushCardsTo(new[] { 1 }, 20, tableaus, cards));
+            SROptions.Current.CheatMode = true;
+            Assert.True(rules.CanPushCardsTo(new[] { 1 }, 20, tableaus, cards));
+            tableaus[21].cards.Add(2);
+            Assert.True(rules.CanPushCardsTo(new[] { 1 }, 21, tableaus, cards)); // any rank on its suit
+            Assert.False(rules.CanPushCardsTo(new[] { 3 }, 21, tableaus, cards)); // never another suit
+        }
+
+        // 3: H dumps the screen's object tree.
+        [Fact]
+        public void PressingHWritesTheScreensObjectTree()
+        {
+            using var run = new GameRun();
+            Assert.True(run.RunUntil(() => run.IsShown("GuestButton")));
+
+            Input.PressKey(KeyCode.H);
+            run.Run(1);
+
+            string xml = File.ReadAllText(Path.Combine(run.DataDir, "QA", "Hierarchy.xml"));
+            Assert.Contains("<Scene name=\"LoaderKS\"", xml);
+            Assert.Matches("<GuestButton [^>]*clickable=\"true\"", xml);
+            Assert.Contains("text=\"Play as guest\"", xml);
+        }
+
+        // 4: a bug report from the debugger goes to the server in DebugReportWriter's format.
+        [Fact]
+        public void ABugReportReachesTheServerWithItsFields()
+        {
+            using var run = new GameRun();
+            PlayerPrefs.SetInt("ForcedLaunchType", (int)ELaunchType.ProdDebug);
+            run.Start();
+            run.Run(5);
+            var report = new BugReport
+            {
+                Email = "qa@example.com",
+                UserDescription = "Cards overlap",
+                ScreenshotData = new byte[] { 1, 2, 3 },
+            };
+            report.SystemInformation["Device"] = new Dictionary<string, object> { ["Model"] = "Stand-in" };
+            report.ConsoleLog.Add(new ConsoleEntry { LogType = LogType.Error, Message = "boom", StackTrace = "at X", Count = 2 });
+            bool? sent = null;
+
+            SRServiceManager.GetService<IBugReportService>().SendBugReport(report, (ok, error) => sent = ok);
+
+            Assert.True(run.RunUntil(() => sent != null, 300));
+            Assert.True(sent);
+            ReceivedReport received = GameServerApp.Reports.Last(r => r.Path == "BugReport");
+            Assert.Equal("14-title|qa@example.com13-description|Cards overlap28-sys_info|[Device]\n\tModel : Stand-in\n\n"
+                + "21-console|\n[Error]\nboom\nat X\n2\n3-screenshot|", Encoding.UTF8.GetString(received.Bytes, 0, received.Bytes.Length - 3));
+            Assert.Equal(new byte[] { 1, 2, 3 }, received.Bytes.Skip(received.Bytes.Length - 3));
+        }
+
+        // 5: remote images from images/GetImages cached on disk; a later run loads from the cache.
+        [Fact]
+        public void RemoteImagesAreDownloadedCachedAndReusedOnTheNextRun()
+        {
+            using var run = ToLobby(new GameRun());
+            var cacher = PlatformInstaller.DiContainer.Resolve<WebImageCacher>();
+            Assert.True(run.RunUntil(() => cacher.Progress.Value >= 1f), run.Screen);
+            string folder = Path.Combine(run.DataDir, "WebImages");
+            var manifest = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(Path.Combine(folder, "Manifest.json")));
+            Assert.NotEmpty(manifest);
+            string id = manifest.Keys.First();
+            Assert.True(File.Exists(Path.Combine(folder, id)));
+            Assert.NotNull(cacher.GetImage(id).Value);
+
+            DateTime written = File.GetLastWriteTimeUtc(Path.Combine(folder, id));
+            run.Start();
+            ToLobby(run);
+            Assert.Equal(written, File.GetLastWriteTimeUtc(Path.Combine(folder, id)));
+            Assert.NotNull(PlatformInstaller.DiContainer.Resolve<WebImageCacher>().GetImage(id).Value);
+        }
+
+        [Fact]
+        public void AnAvatarIsLoadedByUrlOnceAndThenServedFromMemory()
+        {
+            using var run = new GameRun();
+            string url = run.ServerUrl + "images/png/avatar.png";
+            Sprite loaded = null;
+            Singleton<SpriteLoader>.Instance.GetSprite(url, (sprite, u) => loaded = sprite);
+            Assert.True(run.RunUntil(() => loaded != null, 300));
+            Assert.True(Singleton<SpriteLoader>.Instance.IsSpriteCached(url));
+
+            Sprite again = null;
+            Assert.Null(Singleton<SpriteLoader>.Instance.GetSprite(url, (sprite, u) => again = sprite));
+            Assert.Same(loaded, again);
+        }
+
+        // 6: one SetColor reaches every colorizer that follows it, and later ones too.
+        [Fact]
+        public void SetColorPaintsEveryColorizerThatFollowsIt()
+        {
+            using var run = new GameRun();
+            var single = new GameObject("Title", typeof(Text), typeof(UIColorizer));
+            var multi = new GameObject("Panel", typeof(UIMultiColorizer));
+            var targets = new List<Graphic> { new GameObject("A", typeof(Image)).GetComponent<Image>(), new GameObject("B", typeof(Text)).GetComponent<Text>() };
+            typeof(UIMultiColorizer).GetField("_targets", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(multi.GetComponent<UIMultiColorizer>(), targets);
+            run.Run(1);
+
+            ColorizerBase.SetColor(ColorizeColor.Wonderland);
+            Color wonderland = ColorizeColor.Wonderland;
+            Assert.Equal(wonderland, single.GetComponent<Text>().color);
+            Assert.All(targets, g => Assert.Equal(wonderland, g.color));
+
+            var late = new GameObject("Late", typeof(Image), typeof(UIColorizer));
+            Assert.Equal(wonderland, late.GetComponent<Image>().color);
+            single.SetActive(false);
+            ColorizerBase.SetColor(Color.white);
+            Assert.Equal(wonderland, single.GetComponent<Text>().color);
+        }
+
+        // 7: the small tools, called as their callers do.
+        [Fact]
+        public void TheRecorderKeepsPointerDownAndUpInOrderWithTheirTimes()
+        {
+            using var run = new GameRun();
+            Input.mousePosition = new Vector3(40, 60, 0);
+            Input.PressMouseButton(0);
+            run.Run(3);
+            Input.ReleaseMouseButton(0);
+            run.Run(1);
+
+            var recorder = run.Find<ActionRecorder>();
+            var actions = ((System.Collections.IEnumerable)typeof(ActionRecorder).GetField("_actionList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(recorder)).Cast<object>().ToList();
+            Assert.Equal(new[] { "Down", "Up" }, actions.Select(a => Field(a, "Type").ToString()));
+            Assert.All(actions, a => Assert.Equal(40f, Field(a, "x")));
+            Assert.True((DateTime)Field(actions[0], "Time") <= (DateTime)Field(actions[1], "Time"));
+        }
+
+        // An interface answering each member's calls by the member's name.
+        public class Answers : DispatchProxy
+        {
+            Func<string, object> answer;
+
+            public static T Create<T>(Func<string, object> answer)
+            {
+                T proxy = Create<T, Answers>();
+                ((Answers)(object)proxy).answer = answer;
+                return proxy;
+            }
+
+            protected override object Invoke(MethodInfo method, object[] args) => answer(method.Name);
+        }
+
+        static object Field(object o, string name) => o.GetType().GetField(name).GetValue(o);
+
+        [Fact]
+        public void ZipUtilRestoresWhatItCompressed()
+        {
+            string text = string.Concat(Enumerable.Repeat("Solitaire ♠♥ ", 200));
+            byte[] zipped = ZipUtil.Zip(text);
+            Assert.True(zipped.Length < Encoding.UTF8.GetByteCount(text) / 10);
+            Assert.Equal(text, ZipUtil.Unzip(zipped));
+            Assert.Equal("", ZipUtil.Unzip(ZipUtil.Zip("")));
+        }
+
+        [Fact]
+        public void TextToolsFormatAmountsAndTimesAsTheViewsShowThem()
+        {
+            Assert.Equal("1,234,567", 1234567m.LongToStr());
+            Assert.Equal("1234567", 1234567m.LongToStr(transactionSplit: false));
+            Assert.Equal(new[] { "9,999", "12.34K", "250K", "1.235M", "150M" },
+                new[] { 9999m, 12340m, 250000m, 1234567m, 150000000m }.Select(n => n.LongToStr(true)));
+            Assert.Equal("1:02:05", TextTools.SecondsToTime(3725));
+            Assert.Equal("0:00:00", TextTools.SecondsToTime(-5));
+            Assert.Equal("4 Days", TextTools.SecondsToTime(400000));
+        }
+    }
+}
