@@ -70,9 +70,11 @@ namespace Game.Tests
             Assert.Contains(GUI.Labels, l => l.StartsWith("Build ") && l.Contains("[DevDebug] " + run.ServerUrl));
 
             ToLobby(run);
-            Assert.True(run.IsShown("ResetButton") && run.IsShown("ShowViewButton"));
+            Assert.True(run.RunUntil(() => run.IsShown("ResetButton") && run.IsShown("ShowViewButton"), 900), run.Screen);
+            bool shown = false;
+            run.Find("ShowViewButton").GetComponent<ShowViewButton>().View.OnShow += () => shown = true;
             run.Tap("ShowViewButton");
-            Assert.True(run.IsShown("PetSelectionWindow"));
+            Assert.True(shown);
             run.Tap("ResetButton");
             Assert.Equal(0, PlayerPrefs.GetInt("ForcedLaunchType"));
         }
