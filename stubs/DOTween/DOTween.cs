@@ -49,7 +49,7 @@ namespace DG.Tweening
             foreach (var t in TweenManager.All.ToArray())
             {
                 if (!ReferenceEquals(t.target, targetOrId) || t.killed) continue;
-                t.Kill(complete);
+                t.KillTween(complete);
                 n++;
             }
             return n;
@@ -102,6 +102,9 @@ namespace DG.Tweening
             if (!t.killed) t.playing = true;
             return t;
         }
+
+        // As DOTween's, killing a tween that was never made (null) does nothing.
+        public static void Kill(this Tween t, bool complete = false) => t?.KillTween(complete);
     }
 
     // Shapes for punch and shake: offsets that start and end at zero.

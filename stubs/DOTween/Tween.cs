@@ -89,7 +89,7 @@ namespace DG.Tweening
             {
                 completed = true;
                 if (fire) onComplete?.Invoke();
-                Kill();
+                KillTween();
             }
         }
 
@@ -99,7 +99,7 @@ namespace DG.Tweening
         internal void Update(float dt)
         {
             if (killed || !playing || completed || nested) return;
-            if (TargetDestroyed) { Kill(); return; }
+            if (TargetDestroyed) { KillTween(); return; }
             if (delayElapsed < delay)
             {
                 delayElapsed += dt;
@@ -109,7 +109,7 @@ namespace DG.Tweening
             Goto(position + dt, true);
         }
 
-        public void Kill(bool complete = false)
+        internal void KillTween(bool complete = false)
         {
             if (killed || nested) return;
             if (complete) Complete(true);
@@ -271,7 +271,7 @@ namespace DG.Tweening
             {
                 // As DOTween's safe mode: a failing tween is logged and killed, the others go on.
                 try { t.Update(dt); }
-                catch (Exception e) { Debug.LogException(e); t.Kill(); }
+                catch (Exception e) { Debug.LogException(e); t.KillTween(); }
             }
         }
     }

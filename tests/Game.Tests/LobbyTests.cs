@@ -204,7 +204,7 @@ namespace Game.Tests
             WinMatch(run);
             Assert.True(run.IsShown("NoButton"));
             run.Tap("NoButton");
-            Assert.True(run.RunUntil(() => (OnServer(u => (DateTime?)u.Custom["LastTimeWhenRateUS"]) ?? DateTime.MinValue) > DateTime.UtcNow.AddMinutes(-5), 300));
+            Assert.True(run.RunUntil(() => DateTime.Parse(OnServer(u => (string)u.Custom["LastTimeWhenRateUS"])).ToUniversalTime() > DateTime.UtcNow.AddMinutes(-5), 300));
             WinMatch(run);
             Assert.False(run.IsShown("NoButton"));
 
@@ -225,7 +225,7 @@ namespace Game.Tests
             run.Tap("optionsButton");
             var popup = run.Find<InGameSettingsPopup>();
             Assert.Equal("V" + Application.version, Text(popup, "versionText"));
-            Assert.Equal("UserID: " + Sk<UsersModel>().CurrentUser.Value.UserId, Text(popup, "userIdText"));
+            Assert.True(run.RunUntil(() => Text(popup, "userIdText") == "UserID: " + Sk<UsersModel>().CurrentUser.Value.UserId, 300));
 
             Child(popup, "soundVolumeSlider").GetComponent<Slider>().value = 40;
             Assert.Equal(0.4f, PlayerPrefs.GetFloat("SoundVolume"), 3);

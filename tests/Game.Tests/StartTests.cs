@@ -54,8 +54,9 @@ namespace Game.Tests
             run.Tap("FacebookButton");
             Assert.True(run.RunUntil(() => InLobby(run)), run.Screen);
             Assert.True(FB.IsLoggedIn);
-            // The server names an account "Facebook Player" only when auth/login carried a Facebook token.
-            Assert.Equal("Facebook Player", run.Resolve<UsersModel>().CurrentUser.Value.FirstName);
+            // The server names an account after the Facebook user only when auth/login carried its token.
+            Assert.Equal("Player " + AccessToken.CurrentAccessToken.UserId.Substring(AccessToken.CurrentAccessToken.UserId.Length - 4),
+                run.Resolve<UsersModel>().CurrentUser.Value.FirstName);
             string user = run.Resolve<UsersModel>().CurrUserId;
             Assert.False(string.IsNullOrEmpty(user));
 
