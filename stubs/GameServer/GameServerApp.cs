@@ -35,7 +35,7 @@ namespace GameServer
         /// <summary>The next count requests are answered 500.</summary>
         public static void FailNextRequests(int count) => Interlocked.Exchange(ref _failNext, count);
 
-        /// <summary>Bodies received by reporting/*, BugReport and launch tracking, in order.</summary>
+        /// <summary>Bodies received by reporting/*, BugReport, launch tracking and users/updateDevice, in order.</summary>
         public static IReadOnlyList<ReceivedReport> Reports { get { lock (_reports) return _reports.ToList(); } }
 
         /// <summary>Ends every running contest: the next leaderboard call pays prizes and starts a new one.</summary>
@@ -222,7 +222,7 @@ namespace GameServer
             Api(app, "users/setSettingsMany", c => { s.SetSettings(c.User, c.Body); return null; });
             Api(app, "users/handleMessages", c => { s.HandleMessages(c.User, c.Body); return null; });
             Api(app, "users/setNotificationSettings/{enabled}", c => { c.User.NotificationsAllowed = bool.Parse(c.Route("enabled")); return null; });
-            Api(app, "users/updateDevice", c => { c.User.Device = c.Body; return null; });
+            Api(app, "users/updateDevice", c => { c.User.Device = c.Body; return Report(c); });
             Api(app, "users/useItem", c => s.UseItem(c.User, c.Body));
             Api(app, "userProfile/setActiveAvatar", c => { s.SetActiveAvatar(c.User, c.Body); return null; });
 

@@ -37,6 +37,17 @@ namespace UnityEngine
             }
         }
 
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        // Raised for each message the logger writes (Debug.Log*, and the exceptions scripts throw).
+        public static event LogCallback logMessageReceived;
+
+        internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)
+        {
+            try { logMessageReceived?.Invoke(condition, stackTrace, type); }
+            catch (Exception e) { Console.Error.WriteLine("Exception in logMessageReceived: " + e); }
+        }
+
         public static void Quit() => EngineLoop.QuitRequested = true;
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
     }

@@ -26,6 +26,16 @@ namespace Assets.Platform.WebApi
 
         private Subject<EventData> _reportSubj;
 
+        public ReportingService()
+        {
+            // Exceptions the scripts throw go out as crash reports.
+            Application.logMessageReceived += (condition, stackTrace, type) =>
+            {
+                if (type == LogType.Exception)
+                    CrashReport(new { Condition = condition, StackTrace = stackTrace });
+            };
+        }
+
         /// <summary>
         /// Created on first use, so the buffer subscription is set up only once and every event
         /// goes through the same pipeline.
