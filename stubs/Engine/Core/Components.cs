@@ -56,8 +56,12 @@ namespace UnityEngine
         public void Play() => isPlaying = clip != null;
         public void PlayDelayed(float delay) => Play();
         public void Stop() => isPlaying = false;
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+        // Stand-in only: the last one-shot heard and its volume scale (nothing is mixed).
+        public AudioClip lastOneShot { get; private set; }
+        public float lastOneShotVolume { get; private set; }
+
+        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
+        public void PlayOneShot(AudioClip clip, float volumeScale) { lastOneShot = clip; lastOneShotVolume = volumeScale; }
     }
 
     public sealed class Animator : Behaviour
@@ -107,6 +111,9 @@ namespace UnityEngine
 
     public static class GUI
     {
-        public static void Label(Rect position, string text, GUIStyle style) { }
+        // Stand-in only: the texts the last frame's OnGUI pass drew (nothing is rendered).
+        public static readonly List<string> Labels = new List<string>();
+
+        public static void Label(Rect position, string text, GUIStyle style) => Labels.Add(text);
     }
 }
