@@ -1,6 +1,6 @@
 // Stand-in for the Pushwoosh push notification plugin: registration answers at once with a local device
 // token through OnRegisteredForPushNotifications; SimulateNotificationOpened lets a test deliver an opened
-// notification's payload through OnPushNotificationsReceived.
+// notification's payload through OnPushNotificationsReceived; ResetStandIn starts a new run of the app.
 using System;
 
 public class Pushwoosh
@@ -31,6 +31,12 @@ public class Pushwoosh
     public void SetBadgeNumber(int number)
     {
         BadgeNumber = number;
+    }
+
+    // A new run of the app: the plugin's instance and the handlers attached to it are gone.
+    public static void ResetStandIn()
+    {
+        instance = null;
     }
 
     public static void SimulateNotificationOpened(string payload)

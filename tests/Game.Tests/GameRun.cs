@@ -36,6 +36,7 @@ namespace Game.Tests
         {
             EngineLoop.Reset();
             Facebook.Unity.FB.ResetStandIn();
+            Pushwoosh.ResetStandIn();
             ResetSingletons();
             Scenes.Register();
             SceneManager.LoadScene(Scenes.Loader);
