@@ -101,13 +101,14 @@ namespace Game.Tests
         {
             EnterLobby();
             var checker = Resolve<HttpConnectionChecker>();
-            GameServerApp.DelaySeconds = 22;
+            // Answered 30 s of real time later: frames wait for it but keep only roughly to the clock.
+            GameServerApp.DelaySeconds = 30;
             var answered = AskLevels();
             RunSeconds(19);
             Assert.Null(Popup("Slow Internet Connection"));
             Assert.True(run.RunUntil(() => Popup("Slow Internet Connection") != null, 3 * Fps));
             Assert.Equal(1, checker.SlowConnectionCounter.Value);
-            Assert.True(run.RunUntil(answered, 10 * Fps));
+            Assert.True(run.RunUntil(answered, 38 * Fps));
             Assert.Equal(0, checker.SlowConnectionCounter.Value);
             Assert.Null(Popup(NoInternet));
         }
@@ -134,6 +135,7 @@ namespace Game.Tests
         public void MandatoryUpdate_AlertStays()
         {
             GameServerApp.ForceUpdate = ForceUpdateMode.Mandatory;
+            run.Start();
             Assert.True(run.RunUntil(() => Popup("Update available") != null));
             Answer("Update available");
             run.Run(2);
