@@ -340,7 +340,9 @@ namespace GameServer
 
         public object ClaimPrize(User user, JsonNode body)
         {
-            user.Tickets.Remove((string)body?["TicketId"] ?? "");
+            // A ticket pays once: an unknown or spent one claims nothing.
+            if (!user.Tickets.Remove((string)body?["TicketId"] ?? ""))
+                return new { Success = false };
             foreach (var (id, amount) in GameData.Countables(body?["Prize"]))
                 Grant(user, id, amount);
             return new { Success = true };

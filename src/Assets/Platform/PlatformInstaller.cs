@@ -74,6 +74,8 @@ namespace Assets.Platform
       // MiniGames
       Container.Bind<BonusGameService>().AsSingle();
       Container.Bind<BonusGamesModel>().AsSingle();
+      Container.Bind<IBonusGamesConfig>().FromInstance(BonusGamesConfig.Instance).AsSingle();
+      Container.Bind<BonusGamesLoaderBase>().AsSingle();
 
       Container.Bind<FacebookEventManager>().AsSingle();
 

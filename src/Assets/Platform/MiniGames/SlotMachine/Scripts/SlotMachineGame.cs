@@ -80,7 +80,8 @@ namespace Assets.Platform.MiniGames.SlotMachine.Scripts
                     
                     var visibleSpritesIDs = new List<string>();
  
-                    var visibleImages = PlayerPrefs.GetString( "SlotMachineVisibleImages", "" ); 
+                    // Nothing saved yet: nine empty ids, so every reel is shuffled.
+                    var visibleImages = PlayerPrefs.GetString( "SlotMachineVisibleImages", ",,,,,,,," ); 
                     if ( !String.IsNullOrEmpty( visibleImages ))
                     {
                         visibleSpritesIDs = visibleImages.Split( ',' ).ToList();      
@@ -426,10 +427,10 @@ namespace Assets.Platform.MiniGames.SlotMachine.Scripts
 
         public bool TryStartGameIfWeHaveSavedGame()
         {
-            // Reads the SpinWheel entry even though SaveProgress writes SlotMachine.
+            // Reads the SlotMachine entry that SaveProgress writes.
             var gameProgress = _bonusGamesModel.GetCustomSettings( _keyForGameSaveIdentification );
 
-            var gameData = gameProgress?.SpinWheel;
+            var gameData = gameProgress?.SlotMachine;
 
             // Only a save with rounds left counts as resumable; SaveProgress stores null for zero
             // rounds.
