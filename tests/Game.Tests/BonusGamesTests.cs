@@ -94,7 +94,7 @@ namespace Game.Tests
                 // The label under the arrows, once the wheel has stopped and the amount is added.
                 Assert.True(play.Run.RunUntil(() => game.InfoData.Value.CoinsWon > landed.Sum(), 600));
                 landed.Add(BonusPlay.Amount(GameObject.Find("Prize0").GetComponent<Text>().text));
-                Assert.Contains(landed[pull], slots.Select(s => (long)s.Amount));
+                Assert.True(slots.Any(s => (long)s.Amount == landed[pull]), id + " landed " + string.Join(",", landed) + " coins " + game.InfoData.Value.CoinsWon);
             }
             Assert.Equal(landed.Sum(), play.PopupAmount(out bool won));
             Assert.True(won);
@@ -137,6 +137,7 @@ namespace Game.Tests
             var light = play.Load<CatchTheLightGame>("catch_the_light");
             play.Start(light);
             play.Hit();
+            play.Hit();
             play.Miss();
             play.Loader.UnLoadCurrentScene();
             Assert.True(run.RunUntil(() => play.Loader.CurrentBonusGame.Value == "", 100));
@@ -146,6 +147,8 @@ namespace Game.Tests
 
             run.Start();
             play = new BonusPlay(run);
+            // The profile's copy of the progress arrives with the settings.
+            Assert.True(run.RunUntil(() => play.Model.GetCustomSettings(BonusPlay.Location).CatchTheLight != null, 100));
             light = play.Load<CatchTheLightGame>("catch_the_light");
             light.Init(BonusPlay.Location, "", "", "");
             Assert.True(light.TryStartGameIfWeHaveSavedGame());
@@ -231,11 +234,11 @@ namespace Game.Tests
         {
             Run = run;
             var platform = UnityEngine.Object.FindObjectOfType<PlatformMain>();
-            Assert.True(run.RunUntil(() => platform.PlatformReady.Value || run.IsShown("GuestButton"), 3000), string.Join("\n", run.Exceptions.Select(e => e.GetType().Name + e.Message + e.StackTrace.Split((char)10)[0])));
+            Assert.True(run.RunUntil(() => platform.PlatformReady.Value || run.IsShown("GuestButton"), 3000), run.Screen);
             if (!platform.PlatformReady.Value) run.Tap("GuestButton");
             Model = PlatformInstaller.DiContainer.Resolve<BonusGamesModel>();
             Loader = PlatformInstaller.DiContainer.Resolve<BonusGamesLoaderBase>();
-            Assert.True(run.RunUntil(() => Model.IsBonusGamesEnabled && Model.GetSettings("dantes_spin_wheel") != null, 600), "ready=" + platform.PlatformReady.Value + " en=" + Model.IsBonusGamesEnabled + string.Join("\n", run.Exceptions.Select(e => e.GetType().Name + e.Message + e.StackTrace.Split((char)10)[0])));
+            Assert.True(run.RunUntil(() => Model.IsBonusGamesEnabled && Model.GetSettings("dantes_spin_wheel") != null, 600), run.Screen);
         }
 
         public T Load<T>(string bonusGameId) where T : Component
@@ -289,6 +292,7 @@ namespace Game.Tests
         public long PopupAmount(out bool won)
         {
             Assert.True(Run.RunUntil(() => PopupShown, 900), Run.Screen);
+            Run.Run(1);
             won = GameObject.Find("winHolder") != null;
             return Amount(GameObject.Find("prizeText").GetComponent<Text>().text);
         }
