@@ -3,7 +3,6 @@
 // game's root with its component and the parts it wires: lamps and prize bars, rows of boxes, a wheel's
 // labels, three reels, the button a player taps. Placeholders.Fill gives blanks for the rest (art, sounds).
 using System;
-using System.Reflection;
 using Assets.Platform.Colorizing;
 using Assets.Platform.Common;
 using Assets.Platform.MiniGames.CatchTheLight.Scripts;
@@ -40,11 +39,11 @@ namespace Host
             var popup = Ui("MiniGamesWinLosePopup", prefab.transform, typeof(PopupGenericAnimation), typeof(UIMultiColorizer));
             popup.SetActive(false);
             var view = popup.AddComponent<MiniGamesWinLosePopup>();
-            Set(holder, "miniGamesWinLosePopup", view);
+            Scenes.Set(holder, "miniGamesWinLosePopup", view);
             var button = Ui("CollectButton", popup.transform, typeof(Image)).AddComponent<MiniGamesWinLoseCustomButton>();
             Ui("Text", button.transform, typeof(Text));
-            Set(view, "button", button);
-            Set(view, "prizeText", Ui("prizeText", popup.transform, typeof(Text)));
+            Scenes.Set(view, "button", button);
+            Scenes.Set(view, "prizeText", Ui("prizeText", popup.transform, typeof(Text)));
             Ui("ShareToggle", popup.transform, typeof(Toggle));
             Placeholders.Fill(prefab);
             return prefab;
@@ -55,24 +54,24 @@ namespace Host
         {
             var game = Game<CatchTheLightGame>();
             var lamps = Ui("LampsStreak", game.transform).AddComponent<LampsStreak>();
-            Set(lamps, "pointers", Many(12, i =>
+            Scenes.Set(lamps, "pointers", Many(12, i =>
             {
                 var lamp = Ui("Lamp" + i, lamps.transform).AddComponent<LampLight>();
-                Set(lamp, "lightImage", Ui("Light", lamp.transform, typeof(Image)));
+                Scenes.Set(lamp, "lightImage", Ui("Light", lamp.transform, typeof(Image)));
                 return lamp;
             }));
             var prizes = Ui("PrizesStreak", game.transform).AddComponent<PrizesStreak>();
-            Set(prizes, "prizes", Many(10, i =>
+            Scenes.Set(prizes, "prizes", Many(10, i =>
             {
                 var bar = Ui("PrizeBar" + i, prizes.transform).AddComponent<PrizeBarView>();
-                Set(bar, "_label", Label("Label", bar.transform));
-                Set(bar, "_light1", Ui("Light1", bar.transform, typeof(Animator)));
-                Set(bar, "_light2", Ui("Light2", bar.transform, typeof(Animator)));
+                Scenes.Set(bar, "_label", Label("Label", bar.transform));
+                Scenes.Set(bar, "_light1", Ui("Light1", bar.transform, typeof(Animator)));
+                Scenes.Set(bar, "_light2", Ui("Light2", bar.transform, typeof(Animator)));
                 return bar;
             }));
-            Set(game, "lampsStreak", lamps);
-            Set(game, "prizesStreak", prizes);
-            Set(game, "stopButton", Ui("StopButton", game.transform, typeof(Image)).AddComponent<StopCustomButton>());
+            Scenes.Set(game, "lampsStreak", lamps);
+            Scenes.Set(game, "prizesStreak", prizes);
+            Scenes.Set(game, "stopButton", Ui("StopButton", game.transform, typeof(Image)).AddComponent<StopCustomButton>());
             Placeholders.Fill(game.gameObject);
         }
 
@@ -83,15 +82,15 @@ namespace Host
             for (int row = 0; row < 4; row++)
             {
                 int r = row;
-                Set(game, "_line" + (r + 1), Many(3, i =>
+                Scenes.Set(game, "_line" + (r + 1), Many(3, i =>
                 {
                     var box = Ui("Box" + r + i, game.transform).AddComponent<IceCube>();
                     box.transform.position = new Vector3(200 * i, -200 * r, 0);
-                    Set(box, "_prizeLabel", Label("PrizeLabel", box.transform));
+                    Scenes.Set(box, "_prizeLabel", Label("PrizeLabel", box.transform));
                     return box;
                 }));
             }
-            Set(game, "_stopButton", Button("StopButton", game.transform));
+            Scenes.Set(game, "_stopButton", Button("StopButton", game.transform));
             Placeholders.Fill(game.gameObject);
         }
 
@@ -103,9 +102,9 @@ namespace Host
             var wheel = root.AddComponent<TAnimation>();
             var game = root.AddComponent<TGame>();
             var labels = Many(16, i => Ui("Prize" + i, root.transform, typeof(Text)).GetComponent<Text>());
-            Set(wheel, "_prizes", labels);
-            Set(game, "_allTextOnWheel", labels);
-            Set(game, "_button", Button("PullButton", root.transform));
+            Scenes.Set(wheel, "_prizes", labels);
+            Scenes.Set(game, "_allTextOnWheel", labels);
+            Scenes.Set(game, "_button", Button("PullButton", root.transform));
             Placeholders.Fill(root);
         }
 
@@ -113,13 +112,13 @@ namespace Host
         static void BuildSlotMachine()
         {
             var game = Game<SlotMachineGame>();
-            Set(game, "_slots", Many(3, i =>
+            Scenes.Set(game, "_slots", Many(3, i =>
             {
                 var reel = Ui("Reel" + i, game.transform).AddComponent<SlotItem>();
-                Set(reel, "_slotImages", Many(3, j => Ui("Symbol" + j, reel.transform).AddComponent<SlotImageWithLayout>()));
+                Scenes.Set(reel, "_slotImages", Many(3, j => Ui("Symbol" + j, reel.transform).AddComponent<SlotImageWithLayout>()));
                 return reel;
             }));
-            Set(game, "_actionButton", Button("PullButton", game.transform));
+            Scenes.Set(game, "_actionButton", Button("PullButton", game.transform));
             Placeholders.Fill(game.gameObject);
         }
 
@@ -149,17 +148,5 @@ namespace Host
         static Text Label(string name, Transform parent) => Ui(name, parent, typeof(Text), typeof(Outline)).GetComponent<Text>();
 
         static Button Button(string name, Transform parent) => Ui(name, parent, typeof(Image), typeof(Button)).GetComponent<Button>();
-
-        static void Set(object target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f == null) continue;
-                f.SetValue(target, value);
-                return;
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
     }
 }
