@@ -16,6 +16,8 @@ namespace Host
         {
             var window = gamePlayWindow.GetComponent<GamePlayWindow>();
             window.DeckTableaus = Views<DeskTableauView>(gamePlayWindow.transform, "DeskTableau", 7);
+            foreach (var column in window.DeckTableaus)
+                ((RectTransform)column.transform).sizeDelta = new Vector2(100, 700); // a column runs down the screen
             window.Foundations = Views<FoundationTableauView>(gamePlayWindow.transform, "Foundation", 4);
             var panel = Views<UsersPanelView>(gamePlayWindow.transform, "UsersPanel", 1)[0];
             window.UsersPanel = panel;

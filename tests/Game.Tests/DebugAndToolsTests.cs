@@ -11,6 +11,7 @@ using Assets.Platform.DebugMode;
 using Assets.Platform.ImageCacher;
 using Assets.Platform.UserActionRecorder.Scripts;
 using Assets.Platform.WebApi.Core;
+using Assets.Scripts.View.Windows.Locations;
 using Controller;
 using Facebook.Unity;
 using GameServer;
@@ -19,6 +20,7 @@ using SRDebugger.Services;
 using SRF.Service;
 using UnityEngine;
 using UnityEngine.UI;
+using View;
 using Xunit;
 
 namespace Game.Tests
@@ -33,6 +35,8 @@ namespace Game.Tests
             MNPopup.Open.Clear();
             WebApiConfig.Instance.SwitchToProd();
             SROptions.Current.CheatMode = false;
+            SROptions.Current.FastBot = false;
+            SROptions.Current.ClosedCardsGapPortrait = SROptions.Current.ClosedCardsGapLandscape = 50f;
         }
 
         // The native dialog with this title, answered as the player taps its button.
@@ -139,6 +143,35 @@ namespace Game.Tests
             tableaus[21].cards.Add(2);
             Assert.True(rules.CanPushCardsTo(new[] { 1 }, 21, tableaus, cards)); // any rank on its suit
             Assert.False(rules.CanPushCardsTo(new[] { 3 }, 21, tableaus, cards)); // never another suit
+        }
+
+        // 2: in a match from the lobby, the portrait gap options re-lay the desk's columns; FastBot lets the bot play out at once.
+        [Fact]
+        public void TheGapOptionsMoveTheDesksCardsAndFastBotPlaysTheBotsMovesWithoutWaiting()
+        {
+            using var run = ToLobby(new GameRun());
+            Assert.True(run.RunUntil(() => run.Find<LobbyWindow>()?.GetComponentInChildren<LocationsIcon>() != null, 300), run.Screen);
+            var play = run.Find<LobbyWindow>().GetComponentInChildren<LocationsIcon>().GetComponentsInChildren<Button>(true).First(b => b.name == "PlayLocation");
+            Assert.True(Host.Device.Tap(play.gameObject));
+            var session = run.Resolve<GameSessionModel>();
+            Assert.True(run.RunUntil(() => session.GameState.Value == EGameState.GamePlay, 1200), run.Screen);
+            run.Run(15);
+
+            var column = UnityEngine.Object.FindObjectsOfType<DeskTableauView>().OrderBy(c => c.GetComponentsInChildren<CardView>().Length).Last();
+            Func<float> secondCardY = () => column.GetComponentsInChildren<CardView>()[1].transform.localPosition.y; // below a closed card
+            Assert.Equal(-50f, secondCardY());
+            SROptions.Current.ClosedCardsGapPortrait = 30;
+            run.Run(30);
+            Assert.Equal(-30f, secondCardY());
+            SROptions.Current.ClosedCardsGapLandscape = 10; // the device is held upright: no change
+            run.Run(30);
+            Assert.Equal(-30f, secondCardY());
+
+            var model = run.Resolve<MultiplayerModel>();
+            string bot = model.MyUser.OpponentId, timerStarter = null;
+            model.UserStartFinishTimerObserver.Subscribe(id => timerStarter = id);
+            SROptions.Current.FastBot = true; // the bot's whole game (minutes at 3 to 6 s a move) within seconds
+            Assert.True(run.RunUntil(() => model.WinnerObserver.Value == bot || timerStarter == bot, 12 * 30));
         }
 
         // 3: H dumps the screen's object tree.
