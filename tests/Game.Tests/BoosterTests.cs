@@ -1,0 +1,252 @@
+// Issue 6: the boosters in a match started from the lobby (hint, undo, magnet, joker, out of coins),
+// driven through the scenes the start builds, by frames and taps; paid from the inventory first,
+// else in coins through the "in_game" store, as the server stand-in books it.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts;
+using Assets.Scripts.Models.Common;
+using Assets.Scripts.View.Windows.Locations;
+using Core;
+using GameServer;
+using Model;
+using Newtonsoft.Json;
+using UnityEngine;
+using View;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests
+{
+    public class BoosterTests
+    {
+        readonly ITestOutputHelper output;
+        public BoosterTests(ITestOutputHelper o) { output = o; }
+
+        // 1. The hint marks a useful move (a card to a foundation or one that turns a card over),
+        //    paid with a free hint; the mark goes at the next tap on a card.
+        [Fact]
+        public void Hint_marks_the_best_move_and_the_mark_goes_when_a_card_is_tapped()
+        {
+            using var run = Match();
+            run.Tap("hintButton");
+            run.Run(5);
+            var hint = Me.BoostersUsage.LastHint;
+            Assert.Contains(Card(hint.cardFrom), new[] { "Spades,Ace", "Hearts,Six", "Clubs,Six" });
+            Assert.True(run.Find<HintVFXView>() != null, run.Screen);
+            Assert.Equal("x2", run.Text("hintButton"));
+            Assert.True(run.RunUntil(() => OnServer(u => Owned(u, "hint")) == 2, 300));
+
+            TapCard(run, "Hearts,King");                                    // a card that cannot move
+            Assert.Null(run.Find<HintVFXView>());
+        }
+
+        // 2. Undo takes back the last move (paid with a free undo); after a move to a foundation or
+        //    a surprise card it is refused and costs nothing.
+        [Fact]
+        public void Undo_takes_back_the_last_move_and_is_refused_after_a_foundation_move_or_a_surprise_card()
+        {
+            using var run = Match(d =>
+            {
+                var loc = d.Location("loc_1");                               // one surprise card, under the 6♣
+                loc["SurpriseCardProbability"] = 100;
+                loc["SurpriseCardAmount"] = new System.Text.Json.Nodes.JsonArray(1, 2);
+                loc["SurpriseCardLocationOnTableau"] = new System.Text.Json.Nodes.JsonArray(7, 7);
+            });
+            TapCard(run, "Hearts,Six");                                      // onto the 7♣; the A♥ turns up
+            Assert.Equal(("Hearts,Six", "Hearts,Ace"), (Top(2), Top(3)));
+            run.Tap("undoButton");
+            run.Run(10);
+            Assert.Equal(("Clubs,Seven", "Hearts,Six"), (Top(2), Top(3)));
+            Assert.False(Me.Desk.Cards[Pile(TableauType.Desk, 3)[^2]].IsOpened);
+            Assert.Equal("x2", run.Text("undoButton"));
+            Assert.True(run.RunUntil(() => OnServer(u => Owned(u, "undo")) == 2, 300));
+
+            TapCard(run, "Spades,Ace");                                      // to a foundation
+            Assert.Equal("Spades,Ace", Top(0, TableauType.Foundation));
+            run.Tap("undoButton");
+            run.Run(10);
+            Assert.Equal("Spades,Ace", Top(0, TableauType.Foundation));
+
+            TapCard(run, "Clubs,Six");                                       // onto the 7♦; the surprise card turns up
+            Assert.True(run.RunUntil(() => Me.movesHistory.Any(m => m.result == Controller.CardsActionResultType.SurpticeCardSuccess), 300));
+            run.Run(60);
+            run.Tap("undoButton");
+            run.Run(10);
+            Assert.Equal("Clubs,Six", Top(4));
+            Assert.Equal("x2", run.Text("undoButton"));
+            Assert.Equal(2, OnServer(u => Owned(u, "undo")));
+        }
+
+        // 3. The magnet is bought once (the free one), then switched off and on at no charge; while
+        //    on, what can go to a foundation goes there, at once and after each move.
+        [Fact]
+        public void Magnet_is_bought_once_and_while_on_sends_cards_to_the_foundations_after_each_move()
+        {
+            using var run = Match();
+            var coins = OnServer(u => u.Wallet["coins"]);
+            run.Tap("magnetButton");
+            Assert.True(run.RunUntil(() => Top(1, TableauType.Foundation) == "Spades,Two" || Top(0, TableauType.Foundation) == "Spades,Two", 300), run.Screen);
+            Assert.Equal("Active", run.Text("magnetButton"));
+            Assert.True(run.RunUntil(() => OnServer(u => Owned(u, "magnet")) == 0, 300));
+
+            TapCard(run, "Hearts,Six");                                      // turns up the A♥, which goes home
+            Assert.True(run.RunUntil(() => Foundations().Contains("Hearts,Ace"), 300));
+
+            run.Tap("magnetButton");                                         // off: the 2♥ under the 6♣ stays
+            Assert.NotEqual("Active", run.Text("magnetButton"));
+            TapCard(run, "Clubs,Six");
+            run.Run(30);
+            Assert.Equal("Hearts,Two", Top(6));
+
+            run.Tap("magnetButton");                                         // on again, unpaid
+            Assert.True(run.RunUntil(() => Foundations().Contains("Hearts,Two"), 300));
+            Assert.Equal(coins, OnServer(u => u.Wallet["coins"]));
+            Assert.Equal("Active", run.Text("magnetButton"));
+        }
+
+        // 4. Joker: tap it, then a pile: the bomb falls and the pile's deepest closed card goes to the
+        //    waste; the first is free, the second costs its coins, then the game_settings maximum (2) locks it.
+        [Fact]
+        public void Joker_bombs_a_pile_moving_its_closed_card_to_the_waste_up_to_the_maximum_per_match()
+        {
+            using var run = Match();
+            run.Tap("jokerButton");
+            run.Run(5);
+            Assert.Equal("Active", run.Text("jokerButton"));
+            var closed = Card(Pile(TableauType.Desk, 6).Last(c => !Me.Desk.Cards[c].IsOpened));
+            TapPile(run, 6);
+            Assert.True(run.RunUntil(() => Top(0, TableauType.Waste) == closed, 300), run.Screen);
+            Assert.DoesNotContain(closed, Pile(TableauType.Desk, 6).Select(Card));
+            Assert.True(run.RunUntil(() => OnServer(u => Owned(u, "joker")) == 0, 300));
+
+            run.Tap("undoButton");                                           // refused after a booster
+            run.Run(10);
+            Assert.Equal(closed, Top(0, TableauType.Waste));
+
+            var coins = OnServer(u => u.Wallet["coins"]);
+            Assert.True(run.RunUntil(() => run.Text("jokerButton") == "120", 300), run.Screen);
+            run.Tap("jokerButton");
+            run.Run(5);
+            TapPile(run, 5);
+            Assert.True(run.RunUntil(() => run.Text("jokerButton") == "USED", 600), run.Screen);
+            Assert.True(run.RunUntil(() => OnServer(u => u.Wallet["coins"]) == coins - 120, 300));
+            run.Tap("jokerButton");
+            run.Run(5);
+            Assert.Equal("USED", run.Text("jokerButton"));
+            Assert.Equal(coins - 120, OnServer(u => u.Wallet["coins"]));
+        }
+
+        // 5. With no free hint and fewer coins than its price, the hint button shows the price and a
+        //    tap opens the store instead; nothing is paid.
+        [Fact]
+        public void A_booster_with_no_free_count_and_too_few_coins_opens_the_store()
+        {
+            using var run = Match(d =>
+            {
+                d.NewUser["Wallet"]["coins"] = 130;                             // 30 left after the entrance fee
+                d.NewUser["Inventory"] = new System.Text.Json.Nodes.JsonArray(
+                    System.Text.Json.Nodes.JsonNode.Parse("{\"ItemId\": \"ring_1\", \"Amount\": 1}"));
+            });
+            Assert.Equal("50", run.Text("hintButton"));
+            Assert.Equal("30", run.Text("undoButton"));
+            Assert.Null(run.Find<Assets.Platform.StoreComponent.Scripts.Store>());
+            run.Tap("hintButton");
+            Assert.True(run.RunUntil(() => run.Find<Assets.Platform.StoreComponent.Scripts.Store>() != null, 60), run.Screen);
+            Assert.Null(run.Find<HintVFXView>());
+            Assert.Equal(30m, OnServer(u => u.Wallet["coins"]));
+        }
+
+        // ---------- helpers ----------
+
+        // A guest's match in the first location, started by taps from the lobby, on
+        // Deal(), by a player past the tutorial; no surprise cards unless edit (of the served data) adds them.
+        static GameRun Match(Action<GameData> edit = null)
+        {
+            var run = new GameRun();
+            GameServerApp.EditData(d =>
+            {
+                d.Location("loc_1")["SurpriseCardProbability"] = 0;
+                d.NewUser["Custom"]["completedTutorialStep"] = "WelcomeBonusTutorial";    // a player past the tutorial
+                edit?.Invoke(d);
+            });
+            Assert.True(run.RunUntil(() => run.IsShown("GuestButton") || run.Find<LobbyWindow>() != null, 900), run.Screen);
+            if (run.IsShown("GuestButton")) run.Tap("GuestButton");
+            Assert.True(run.RunUntil(() => run.IsShown("PlayLocation"), 900), run.Screen);
+            run.Run(30);
+            GameServerApp.NextLayout = JsonConvert.SerializeObject(Deal());
+            run.Tap("PlayLocation");
+            Assert.True(run.RunUntil(() => Sk<GameSessionModel>().GameState.Value == EGameState.GamePlay, 1200), run.Screen);
+            run.Run(30);
+            return run;
+        }
+
+        static T Sk<T>() => SKLoaderInstaller.DiContainer.Resolve<T>();
+
+        static IMultiplayerUserProvider Me => Sk<MultiplayerModel>().MyUser;
+
+        static T OnServer<T>(Func<User, T> read)
+        {
+            T value = default;
+            GameServerApp.EditUsers(u => value = read(u));
+            return value;
+        }
+
+        static decimal Owned(User u, string item) => u.Inventory.Where(e => e.ItemId == item).Sum(e => e.Amount);
+
+        static List<int> Pile(TableauType type, int index) =>
+            Me.Desk.Tableaus.Values.Where(t => t.type == type).OrderBy(t => t.tableauId).ElementAt(index).cards;
+
+        static string Top(int index, TableauType type = TableauType.Desk) => Pile(type, index).Select(Card).LastOrDefault();
+
+        static List<string> Foundations() => Enumerable.Range(0, 4).SelectMany(i => Pile(TableauType.Foundation, i).Select(Card)).ToList();
+
+        // A tap on a desk pile (column index), as when the joker waits for its pile.
+        static void TapPile(GameRun run, int column)
+        {
+            Assert.True(Host.Device.Tap(run.Find<GamePlayWindow>().DeckTableaus[column].transform.Find("actionTarget").gameObject));
+            run.Run(2);
+        }
+
+        static string Card(int id) => Me.Desk.Cards[id].Suit + "," + Me.Desk.Cards[id].Rank;
+
+        // A finger's tap on a card: the press the hint mark waits for, then pointer down, up and click.
+        static void TapCard(GameRun run, string card)
+        {
+            Input.PressMouseButton(0);
+            Assert.True(Host.Device.Tap(run.Find("CardView (" + card + ", None)").transform.Find("actionTarget").gameObject), card);
+            run.Run(1);
+            Input.ReleaseMouseButton(0);
+            run.Run(20);
+        }
+
+
+        // Columns' top cards: A♠, 2♠, 7♣, 6♥ (A♥ below it), 7♦, K♥, 6♣ (2♥ below it); the stock's top card Q♠.
+        static StartDeskInfo Deal()
+        {
+            var deal = new LayoutGenerator().InitStartDesk();
+            Top(deal, 3, 1, CardSuits.Hearts, CardRanks.Ace);
+            Top(deal, 0, 0, CardSuits.Spades, CardRanks.Ace);
+            Top(deal, 1, 0, CardSuits.Spades, CardRanks.Two);
+            Top(deal, 2, 0, CardSuits.Clubs, CardRanks.Seven);
+            Top(deal, 3, 0, CardSuits.Hearts, CardRanks.Six);
+            Top(deal, 4, 0, CardSuits.Diamonds, CardRanks.Seven);
+            Top(deal, 5, 0, CardSuits.Hearts, CardRanks.King);
+            Top(deal, 6, 1, CardSuits.Hearts, CardRanks.Two);
+            Top(deal, 6, 0, CardSuits.Clubs, CardRanks.Six);
+            Top(deal, -1, 0, CardSuits.Spades, CardRanks.Queen);
+            return deal;
+        }
+
+        // Puts the card depth cards below the top of a column (-1: the stock), swapping it with the card there.
+        static void Top(StartDeskInfo deal, int column, int depth, CardSuits suit, CardRanks rank)
+        {
+            var piles = deal.CardsAtTableaus.Select(c => (IList<BaseCardInfo>)c).Append(deal.CardsAtStock).ToList();
+            var target = column < 0 ? piles[7] : piles[column];
+            var from = piles.First(p => p.Any(c => c.Suit == suit && c.Rank == rank));
+            int i = from.IndexOf(from.First(c => c.Suit == suit && c.Rank == rank));
+            int j = target.Count - 1 - depth;
+            (from[i], target[j]) = (target[j], from[i]);
+        }
+    }
+}
