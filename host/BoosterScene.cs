@@ -1,13 +1,40 @@
-// The boosters' part of the match screen (Unity's part: what the prefab files wire): the hint mark's
-// prefab, whose two frames each hold their glow image as first child. Called by MatchScene.Build.
+// The boosters' part of the match screen (Unity's part: what the scene and prefab files wire): the
+// booster buttons, the desk piles' selection arrows (an image and an animator each), shown while the
+// joker waits for its pile, and the hint mark's prefab, whose two frames each hold their glow image
+// as first child.
+// Called by MatchScene.Build.
 using UnityEngine;
+using UnityEngine.UI;
+using View;
 
 namespace Host
 {
     public static class BoosterScene
     {
-        public static void Build()
+        public static void Build(GamePlayWindow window)
         {
+            // The booster buttons under the names the surprise cards' prizes fly to.
+            var panel = new GameObject("BoosterPanel", typeof(RectTransform)).AddComponent<BoosterButtonsPanel>();
+            panel.transform.SetParent(window.transform, false);
+            window.BoosterPanel = panel;
+            foreach (var (field, name) in new[] { ("hintButton", "UseHintBoosterBtn"), ("jokerButton", "UseBombBoosterBtn"),
+                ("magnetButton", "UseMagnetBoosterBtn"), ("undoButton", "UseUndoBoosterBtn") })
+            {
+                var button = new GameObject(name, typeof(RectTransform), typeof(Image), typeof(Button));
+                button.transform.SetParent(panel.transform, false);
+                typeof(BoosterButtonsPanel).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .SetValue(panel, button.AddComponent<BoosterButton>());
+            }
+
+            foreach (var pile in window.DeckTableaus)
+                foreach (var end in new[] { "selectionArrowTop", "selectionArrowBottom" })
+                {
+                    var arrow = new GameObject(end, typeof(RectTransform), typeof(Image), typeof(Animator));
+                    arrow.transform.SetParent(pile.transform, false);
+                    typeof(TableauViewBase).GetField(end, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .SetValue(pile, arrow.AddComponent<SelectionArrow>());
+                }
+
             var hint = Placeholders.Prefab<HintVFXView>();
             var view = hint.GetComponent<HintVFXView>();
             foreach (var n in new[] { "1", "2" })

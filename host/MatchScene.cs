@@ -27,7 +27,7 @@ namespace Host
                 .SetValue(panel, new[] { endGame.GetComponent<Button>() });
 
             Resources.Register("Data/CardCollections/DefaultCardCollection", Deck());
-            BoosterScene.Build();
+            BoosterScene.Build(window);
         }
 
         static T[] Views<T>(Transform parent, string name, int count) where T : Component

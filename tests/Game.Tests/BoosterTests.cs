@@ -14,27 +14,23 @@ using Newtonsoft.Json;
 using UnityEngine;
 using View;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
     public class BoosterTests
     {
-        readonly ITestOutputHelper output;
-        public BoosterTests(ITestOutputHelper o) { output = o; }
-
         // 1. The hint marks a useful move (a card to a foundation or one that turns a card over),
         //    paid with a free hint; the mark goes at the next tap on a card.
         [Fact]
         public void Hint_marks_the_best_move_and_the_mark_goes_when_a_card_is_tapped()
         {
             using var run = Match();
-            run.Tap("hintButton");
+            run.Tap("UseHintBoosterBtn");
             run.Run(5);
             var hint = Me.BoostersUsage.LastHint;
             Assert.Contains(Card(hint.cardFrom), new[] { "Spades,Ace", "Hearts,Six", "Clubs,Six" });
             Assert.True(run.Find<HintVFXView>() != null, run.Screen);
-            Assert.Equal("x2", run.Text("hintButton"));
+            Assert.Equal("x2", run.Text("UseHintBoosterBtn"));
             Assert.True(run.RunUntil(() => OnServer(u => Owned(u, "hint")) == 2, 300));
 
             TapCard(run, "Hearts,King");                                    // a card that cannot move
@@ -52,30 +48,34 @@ namespace Game.Tests
                 loc["SurpriseCardProbability"] = 100;
                 loc["SurpriseCardAmount"] = new System.Text.Json.Nodes.JsonArray(1, 2);
                 loc["SurpriseCardLocationOnTableau"] = new System.Text.Json.Nodes.JsonArray(7, 7);
+                loc["SurpriseCardRewardCoinsProbability"] = 0;              // its prize: a hint
+                loc["SurpriseCardRewardBoosters"] = new System.Text.Json.Nodes.JsonArray(true, false, false, false);
             });
             TapCard(run, "Hearts,Six");                                      // onto the 7♣; the A♥ turns up
             Assert.Equal(("Hearts,Six", "Hearts,Ace"), (Top(2), Top(3)));
-            run.Tap("undoButton");
+            run.Tap("UseUndoBoosterBtn");
             run.Run(10);
             Assert.Equal(("Clubs,Seven", "Hearts,Six"), (Top(2), Top(3)));
             Assert.False(Me.Desk.Cards[Pile(TableauType.Desk, 3)[^2]].IsOpened);
-            Assert.Equal("x2", run.Text("undoButton"));
+            Assert.Equal("x2", run.Text("UseUndoBoosterBtn"));
             Assert.True(run.RunUntil(() => OnServer(u => Owned(u, "undo")) == 2, 300));
 
             TapCard(run, "Spades,Ace");                                      // to a foundation
             Assert.Equal("Spades,Ace", Top(0, TableauType.Foundation));
-            run.Tap("undoButton");
+            run.Tap("UseUndoBoosterBtn");
             run.Run(10);
             Assert.Equal("Spades,Ace", Top(0, TableauType.Foundation));
 
             TapCard(run, "Clubs,Six");                                       // onto the 7♦; the surprise card turns up
             Assert.True(run.RunUntil(() => Me.movesHistory.Any(m => m.result == Controller.CardsActionResultType.SurpticeCardSuccess), 300));
             run.Run(60);
-            run.Tap("undoButton");
+            run.Tap("UseUndoBoosterBtn");
             run.Run(10);
             Assert.Equal("Clubs,Six", Top(4));
-            Assert.Equal("x2", run.Text("undoButton"));
+            Assert.Equal("x2", run.Text("UseUndoBoosterBtn"));
             Assert.Equal(2, OnServer(u => Owned(u, "undo")));
+            Assert.True(run.RunUntil(() => run.Text("UseHintBoosterBtn") == "x4", 300));   // the prize is counted
+            Assert.True(run.RunUntil(() => OnServer(u => Owned(u, "hint")) == 4, 300));
         }
 
         // 3. The magnet is bought once (the free one), then switched off and on at no charge; while
@@ -85,24 +85,24 @@ namespace Game.Tests
         {
             using var run = Match();
             var coins = OnServer(u => u.Wallet["coins"]);
-            run.Tap("magnetButton");
+            run.Tap("UseMagnetBoosterBtn");
             Assert.True(run.RunUntil(() => Top(1, TableauType.Foundation) == "Spades,Two" || Top(0, TableauType.Foundation) == "Spades,Two", 300), run.Screen);
-            Assert.Equal("Active", run.Text("magnetButton"));
+            Assert.Equal("Active", run.Text("UseMagnetBoosterBtn"));
             Assert.True(run.RunUntil(() => OnServer(u => Owned(u, "magnet")) == 0, 300));
 
             TapCard(run, "Hearts,Six");                                      // turns up the A♥, which goes home
             Assert.True(run.RunUntil(() => Foundations().Contains("Hearts,Ace"), 300));
 
-            run.Tap("magnetButton");                                         // off: the 2♥ under the 6♣ stays
-            Assert.NotEqual("Active", run.Text("magnetButton"));
+            run.Tap("UseMagnetBoosterBtn");                                         // off: the 2♥ under the 6♣ stays
+            Assert.NotEqual("Active", run.Text("UseMagnetBoosterBtn"));
             TapCard(run, "Clubs,Six");
             run.Run(30);
             Assert.Equal("Hearts,Two", Top(6));
 
-            run.Tap("magnetButton");                                         // on again, unpaid
+            run.Tap("UseMagnetBoosterBtn");                                         // on again, unpaid
             Assert.True(run.RunUntil(() => Foundations().Contains("Hearts,Two"), 300));
             Assert.Equal(coins, OnServer(u => u.Wallet["coins"]));
-            Assert.Equal("Active", run.Text("magnetButton"));
+            Assert.Equal("Active", run.Text("UseMagnetBoosterBtn"));
         }
 
         // 4. Joker: tap it, then a pile: the bomb falls and the pile's deepest closed card goes to the
@@ -111,29 +111,30 @@ namespace Game.Tests
         public void Joker_bombs_a_pile_moving_its_closed_card_to_the_waste_up_to_the_maximum_per_match()
         {
             using var run = Match();
-            run.Tap("jokerButton");
+            run.Tap("UseBombBoosterBtn");
             run.Run(5);
-            Assert.Equal("Active", run.Text("jokerButton"));
+            Assert.Equal("Active", run.Text("UseBombBoosterBtn"));
             var closed = Card(Pile(TableauType.Desk, 6).Last(c => !Me.Desk.Cards[c].IsOpened));
             TapPile(run, 6);
             Assert.True(run.RunUntil(() => Top(0, TableauType.Waste) == closed, 300), run.Screen);
             Assert.DoesNotContain(closed, Pile(TableauType.Desk, 6).Select(Card));
             Assert.True(run.RunUntil(() => OnServer(u => Owned(u, "joker")) == 0, 300));
 
-            run.Tap("undoButton");                                           // refused after a booster
+            run.Tap("UseUndoBoosterBtn");                                           // refused after a booster
             run.Run(10);
             Assert.Equal(closed, Top(0, TableauType.Waste));
 
             var coins = OnServer(u => u.Wallet["coins"]);
-            Assert.True(run.RunUntil(() => run.Text("jokerButton") == "120", 300), run.Screen);
-            run.Tap("jokerButton");
+            Assert.Equal("120", run.Text("UseBombBoosterBtn"));                // no free joker left: its price
+            Assert.True(run.RunUntil(() => run.Find("UseBombBoosterBtn").GetComponent<UnityEngine.UI.Button>().interactable, 600));  // the bomb's end
+            run.Tap("UseBombBoosterBtn");
             run.Run(5);
             TapPile(run, 5);
-            Assert.True(run.RunUntil(() => run.Text("jokerButton") == "USED", 600), run.Screen);
+            Assert.True(run.RunUntil(() => run.Text("UseBombBoosterBtn") == "USED", 600), run.Screen);
             Assert.True(run.RunUntil(() => OnServer(u => u.Wallet["coins"]) == coins - 120, 300));
-            run.Tap("jokerButton");
+            run.Tap("UseBombBoosterBtn");
             run.Run(5);
-            Assert.Equal("USED", run.Text("jokerButton"));
+            Assert.Equal("USED", run.Text("UseBombBoosterBtn"));
             Assert.Equal(coins - 120, OnServer(u => u.Wallet["coins"]));
         }
 
@@ -144,14 +145,14 @@ namespace Game.Tests
         {
             using var run = Match(d =>
             {
-                d.NewUser["Wallet"]["coins"] = 130;                             // 30 left after the entrance fee
+                d.NewUser["Wallet"]["coins"] = 130m;                             // 30 left after the entrance fee
                 d.NewUser["Inventory"] = new System.Text.Json.Nodes.JsonArray(
                     System.Text.Json.Nodes.JsonNode.Parse("{\"ItemId\": \"ring_1\", \"Amount\": 1}"));
             });
-            Assert.Equal("50", run.Text("hintButton"));
-            Assert.Equal("30", run.Text("undoButton"));
+            Assert.Equal("50", run.Text("UseHintBoosterBtn"));
+            Assert.Equal("30", run.Text("UseUndoBoosterBtn"));
             Assert.Null(run.Find<Assets.Platform.StoreComponent.Scripts.Store>());
-            run.Tap("hintButton");
+            run.Tap("UseHintBoosterBtn");
             Assert.True(run.RunUntil(() => run.Find<Assets.Platform.StoreComponent.Scripts.Store>() != null, 60), run.Screen);
             Assert.Null(run.Find<HintVFXView>());
             Assert.Equal(30m, OnServer(u => u.Wallet["coins"]));
