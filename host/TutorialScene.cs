@@ -1,5 +1,5 @@
-// The tutorial's part of the main scene (Unity's part: what the step prefabs wire): the ghost cards
-// the "drag the ten onto the jack" step flies. Called by Scenes.BuildMain before the placeholders
+// The tutorial's part of the main scene (Unity's part: what the step prefabs wire): the steps start
+// hidden until their mediator shows them, and the ghost cards the "drag the ten onto the jack" step flies. Called by Scenes.BuildMain before the placeholders
 // fill the rest.
 using UnityEngine;
 using UnityEngine.UI;
@@ -19,6 +19,8 @@ namespace Host
                 ghosts[i].SetActive(false);
             }
             Scenes.Set(step, "_cardGoust", ghosts);
+            foreach (BaseTutorialStepView view in holder.GetComponent<View.TutorialHolderView>().TutorialSteps)
+                view.gameObject.SetActive(false);
         }
     }
 }

@@ -67,6 +67,9 @@ namespace Controller {
 
         private void InitMatchingFlow()
         {         
+            // The tutorial plays the room CreateTutorialRoom made: the matching window's play does not search.
+            if (_tutorialModel.CurrentStep.Value != TutorialModel.TutorialSteps.None && _tutorialModel.CurrentStep.Value != TutorialModel.TutorialSteps.LobbyScreen2)
+                return;
             _skReportingService.Matching_TapOnPlay(_lobbyModel.CurrentLocation.Dto.Id);
            
             // First() waits for a non-null current user, then completes, so the fee check runs
