@@ -14,6 +14,7 @@ using Assets.Scripts.View.Windows.PetSelection;
 using Assets.Scripts.View.Windows.PlayerStats;
 using GameServer;
 using Model;
+using Newtonsoft.Json;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
@@ -177,36 +178,58 @@ namespace Game.Tests
             Assert.True(Child(stats, "_connectLeaderboardButton").activeSelf);
         }
 
-        // A match played from the lobby, then its won result as the result flow reports it: the
-        // winner, the result state, then "no level up" once the result animation ends.
+        // A match won from the lobby as a player wins it: the server deals every card home but the
+        // king of spades, alone on the first pile; a tap sends it home. Then the result screen's
+        // game-over animation, after which the rate-us check runs.
         static void WinMatch(GameRun run)
         {
-            var session = Sk<GameSessionModel>();
+            var ranks = Enumerable.Range(0, 13).Reverse().Select(r => (CardRanks)r).ToList();   // ace to king
+            var suits = new[] { CardSuits.Clubs, CardSuits.Diamonds, CardSuits.Hearts, CardSuits.Spades };
+            GameServerApp.NextLayout = JsonConvert.SerializeObject(new StartDeskInfo
+            {
+                CardsAtStock = new BaseCardInfo[0],
+                CardsAtWaste = new BaseCardInfo[0],
+                CardsAtFoundation = suits.Select(s => ranks.Where(r => s != CardSuits.Spades || r != CardRanks.King)
+                    .Select(r => new BaseCardInfo(s, r, 0, SurprizeCardTypes.None, true)).ToList()).ToArray(),
+                CardsAtTableaus = Enumerable.Range(0, 7).Select(i => new List<BaseCardInfo>(i > 0 ? new BaseCardInfo[0]
+                    : new[] { new BaseCardInfo(CardSuits.Spades, CardRanks.King, 0, SurprizeCardTypes.None, true) })).ToArray(),
+            });
             Tap(run, Icons(run)[0], "PlayLocation");
-            Assert.True(run.RunUntil(() => session.GameState.Value == EGameState.GamePlay, 1200), run.Screen);
-            Sk<MultiplayerModel>().WinnerObserver = new ReactiveProperty<string>(Sk<UsersModel>().CurrentUser.Value.UserId);
-            session.SetGameState(EGameState.GameResult);
-            session.NoLevelUpNotify();
-            run.Run(5);
+            run.Tap("CardView (Spades,King, None)/actionTarget", 1200);
+            Assert.True(run.RunUntil(() => Sk<GameSessionModel>().GameState.Value == EGameState.GameResult, 600), run.Screen);
+            run.Run(300);
         }
 
+        // The result window's lobby button, as the player leaves the result screen.
+        static void BackToLobby(GameRun run)
+        {
+            run.Tap("closeButton");
+            Assert.True(run.RunUntil(() => Sk<GameSessionModel>().GameState.Value == EGameState.Lobby && Child(Icons(run)[0], "PlayLocation").activeInHierarchy, 600), run.Screen);
+            run.Run(30);
+        }
+
+        // A player past the tutorial, one win into the Park's reward, mid-level (two wins' XP don't level up).
         static Action<User> RateUsDue(double hoursAgo) => u =>
         {
+            u.Level = 2; u.Xp = 100;
             u.LocationRewardProgress["loc_1"] = 1;
+            u.Custom["completedTutorialStep"] = "WelcomeBonusTutorial";
             u.Custom["LastTimeWhenRateUS"] = DateTime.UtcNow.AddHours(-hoursAgo).ToString("o");
         };
 
-        // 4. Rate-us after a won match (the result flow's calls, not a played match).
+        // 4. Rate-us after a won match.
         [Fact]
         public void Rate_us_shows_after_a_win_saves_the_answer_and_keeps_its_cooldown()
         {
             using var run = Lobby(RateUsDue(48));
             WinMatch(run);
-            Assert.True(run.IsShown("NoButton"));
+            Assert.True(run.IsShown("NoButton"), run.Screen);
             run.Tap("NoButton");
             Assert.True(run.RunUntil(() => DateTime.Parse(OnServer(u => (string)u.Custom["LastTimeWhenRateUS"])).ToUniversalTime() > DateTime.UtcNow.AddMinutes(-5), 300));
+            BackToLobby(run);
             WinMatch(run);
             Assert.False(run.IsShown("NoButton"));
+            BackToLobby(run);
 
             GameServerApp.EditUsers(RateUsDue(48));
             run.Start();
