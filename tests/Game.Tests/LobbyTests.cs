@@ -240,6 +240,79 @@ namespace Game.Tests
             Assert.Equal(Application.version, OnServer(u => (string)u.Custom["AppVersionWhenLastRateUS"]));
         }
 
+        // A match lost from the lobby: the player quits it from the game screen and confirms.
+        static void LoseMatch(GameRun run)
+        {
+            Tap(run, Icons(run)[0], "PlayLocation");
+            run.Tap("GamePlayWindow/lobbyButton", 1200);
+            run.Tap("YES");
+            Assert.True(run.RunUntil(() => Sk<GameSessionModel>().GameState.Value == EGameState.GameResult, 600), run.Screen);
+            run.Run(300);
+        }
+
+        static void Restart(GameRun run, Action<User> edit)
+        {
+            GameServerApp.EditUsers(edit);
+            run.Start();
+            Enter(run);
+        }
+
+        // The rate_us feature's conditions (cooldown 24 h): it asks only after a win, with reward
+        // progress, once the cooldown is up, and once rated only again on a new app version.
+        [Fact]
+        public void Rate_us_asks_only_after_a_win_with_progress_past_the_cooldown_and_on_a_new_version_once_rated()
+        {
+            using var run = Lobby(RateUsDue(48));
+            LoseMatch(run);
+            Assert.False(run.IsShown("NoButton"), "lost");
+            BackToLobby(run);
+
+            Restart(run, RateUsDue(23));
+            WinMatch(run);
+            Assert.False(run.IsShown("NoButton"), "within the cooldown");
+
+            foreach (var (version, asks) in new[] { (Application.version, false), ("0.9", true) })
+            {
+                Restart(run, u => { RateUsDue(48)(u); u.Custom["UserRatedUs"] = true; u.Custom["AppVersionWhenLastRateUS"] = version; });
+                WinMatch(run);
+                Assert.True(asks == run.IsShown("NoButton"), "rated at " + version);
+            }
+
+            // No reward progress at the result. A won match always brings some (the server counts it
+            // before the result shows), so this is the result flow's calls on a match just begun.
+            Restart(run, u => { RateUsDue(48)(u); u.LocationRewardProgress.Clear(); });
+            var session = Sk<GameSessionModel>();
+            Tap(run, Icons(run)[0], "PlayLocation");
+            Assert.True(run.RunUntil(() => session.GameState.Value == EGameState.GamePlay, 1200), run.Screen);
+            Sk<MultiplayerModel>().WinnerObserver = new ReactiveProperty<string>(Sk<UsersModel>().CurrentUser.Value.UserId);
+            session.SetGameState(EGameState.GameResult);
+            session.NoLevelUpNotify();
+            run.Run(5);
+            Assert.False(run.IsShown("NoButton"), "no progress");
+        }
+
+        // Two locks: a level above the player's hides the play button; an open location whose fee
+        // is above the balance sends the player to the store instead of a match.
+        [Fact]
+        public void A_level_lock_hides_play_and_a_fee_above_the_balance_opens_the_store()
+        {
+            using var run = Lobby(u =>
+            {
+                u.Level = 3; u.Xp = 250; u.Wallet["coins"] = 400;
+                u.Custom["completedTutorialStep"] = "WelcomeBonusTutorial";
+            });
+            var icons = Icons(run);
+            Assert.True(run.RunUntil(() => !Child(icons[1], "_lock").activeSelf && !Child(icons[1], "_unlock").activeSelf, 300));
+            Assert.True(Child(icons[2], "_lock").activeSelf);
+            Assert.False(Child(icons[2], "PlayLocation").activeSelf);
+
+            Assert.Equal("Harbour", Sk<LobbyModel>().CurrentLocation.Dto.Name);
+            Assert.False(run.IsShown("StoreItem0"));
+            Tap(run, icons[1], "PlayLocation");
+            Assert.True(run.RunUntil(() => run.IsShown("StoreItem0"), 300), run.Screen);
+            Assert.Equal(EGameState.Lobby, Sk<GameSessionModel>().GameState.Value);
+        }
+
         // 5. Settings popup.
         [Fact]
         public void Settings_popup_sets_the_volume_kept_across_runs_and_switches_facebook()
