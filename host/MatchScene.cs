@@ -26,6 +26,10 @@ namespace Host
             typeof(UsersPanelView).GetField("endGameButtons", BindingFlags.Instance | BindingFlags.NonPublic)
                 .SetValue(panel, new[] { endGame.GetComponent<Button>() });
 
+            // The objects a surprise card's prize flies to, looked up by name.
+            foreach (var name in new[] { "PlayerNameText", "UseBombBoosterBtn", "UseMagnetBoosterBtn", "UseHintBoosterBtn", "UseUndoBoosterBtn" })
+                new GameObject(name, typeof(RectTransform)).transform.SetParent(panel.transform, false);
+
             Resources.Register("Data/CardCollections/DefaultCardCollection", Deck());
         }
 

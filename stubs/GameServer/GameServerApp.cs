@@ -46,6 +46,9 @@ namespace GameServer
         /// <summary>Edits every account, as an operator would in the database (e.g. a level reached, a ring granted).</summary>
         public static void EditUsers(Action<User> edit) { lock (_state) _state.EditUsers(edit); }
 
+        /// <summary>Edits the content database (locations, levels...), as an operator would; clients see it on their next load.</summary>
+        public static void EditData(Action<GameData> edit) { lock (_state) edit(_state.Data); }
+
         /// <summary>The layout (StartDeskInfo JSON) the next match/startMatch answers, once.</summary>
         public static string NextLayout { get => _nextLayout; set => _nextLayout = value; }
         static string _nextLayout;

@@ -12,14 +12,125 @@ using Core;
 using GameServer;
 using Model;
 using Newtonsoft.Json;
+using System.Text.Json.Nodes;
 using UniRx;
 using UnityEngine;
+using UnityEngine.UI;
+using View;
 using Xunit;
 
 namespace Game.Tests
 {
     public class MatchTests
     {
+        // ---------- the jobs, through the scenes the start builds, by taps ----------
+
+        // 1. Find an opponent.
+        [Fact]
+        public void PlayOnALocationShowsItsTermsThenSeatsABotAndDealsBothDesks()
+        {
+            using var run = InLobby();
+            run.Tap("PlayLocation");
+            Assert.True(run.RunUntil(() => run.IsShown("playBtn")), run.Screen);
+            Assert.Equal(("Park", "180"), (Labels("locationName").Single(), Labels("prize").Single()));
+            Assert.Equal(new[] { "PRICE", "100" }, run.Texts("playBtn"));
+
+            run.Tap("playBtn");
+            string opponent = null;
+            Assert.True(run.RunUntil(() => (opponent ??= Labels("userName").FirstOrDefault(Bots.Contains)) != null, 600), run.Screen);
+            var match = InMatch(run);
+            Assert.Equal(new[] { "Guest 1", opponent }, Labels("userNameText"));
+            Assert.Equal(52, match.MyUser.Desk.Cards.Count);
+            Assert.Equal(52, Cards().Count());
+            Assert.Equal(4, match.MyUser.OpponentFoundations.Foundations.Count);
+            Assert.Equal(900m, OnServer(u => u.Wallet["coins"]));                  // the entrance fee
+        }
+
+        // 2. Play a match to its end.
+        [Fact]
+        public void TapsMoveCardsAndDealTheStockAndAStuckPlayersMatchEndsAfterTheFinishTimer()
+        {
+            using var run = InLobby();
+            var match = Play(run, Deal());
+            var me = match.MyUser;
+
+            TapCard(run, "Spades,Ace");                                                // to the foundation
+            TapCard(run, "Spades,Two");
+            Assert.Equal(2, Pile(me, TableauType.Foundation).Sum(t => t.cards.Count));
+            TapCard(run, "Hearts,Six");                                                // onto the black 7
+            Assert.Equal(2, me.Desk.Tableaus[Pile(me, TableauType.Desk, 2)].cards.Count(c => me.Desk.Cards[c].IsOpened));
+            TapIn<StockTableauView>(run);
+            Assert.Single(me.Desk.Tableaus[Pile(me, TableauType.Waste, 0)].cards);
+
+            run.Tap("EndGameButton");                                                  // I am stuck
+            Assert.True(run.RunUntil(() => GameServerApp.FinishedMatches.Count == 1, 81 * 30), run.Screen);
+            var sent = GameServerApp.FinishedMatches[0];
+            bool iWon = me.Desk.ScoreObserver.Value > me.OpponentFoundations.ScoreObserver.Value;
+            Assert.Equal(iWon ? me.UserId : me.OpponentId, (string)sent["WinnerId"]);
+            Assert.Equal((4, 0), ((int)sent["StepsCount"], (int)sent["BombsCount"]));                   // three moves and a deal
+            Assert.True((long)sent["Xp"] >= 8);                                        // two cards home from the desk
+        }
+
+        // 3. A surprise card opened pays its coins.
+        [Fact]
+        public void AnOpenedSurpriseCardCollectsItsCoins()
+        {
+            using var run = InLobby(data: park =>
+            {
+                park["SurpriseCardAmount"] = new JsonArray(1, 2);                     // one card, at the bottom of a column
+                park["SurpriseCardLocationOnTableau"] = new JsonArray(1, 1);
+                (park["SurpriseCardProbability"], park["SurpriseCardRewardCoinsProbability"], park["SurpriseCardRewardBoostersProbability"]) = (100, 1, 0);
+                park["SurpriseCardRewardCoins"] = new JsonArray(50, 51);
+            });
+            var match = Play(run, OneCardAColumn());
+            Assert.Single(Cards().Where(c => c.name.Contains("Surprise")));
+            foreach (var card in new[] { "Spades,Ace", "Hearts,Ace", "Diamonds,Ace", "Clubs,Ace", "Spades,Two", "Hearts,Two", "Diamonds,Two" })
+                TapCard(run, card);                                                    // every column emptied: the surprise turns up
+            Assert.Contains("x50", Labels("_prizeText"));
+            Assert.True(run.RunUntil(() => OnServer(u => u.Wallet["coins"]) == 950m, 300), run.Screen);
+        }
+
+        // 4. The result screen (the bot, on the same all-but-done board, finishes it first).
+        [Fact]
+        public void TheResultScreenShowsTheWinnerNamesPrizeAndRewardProgressThenTheLobbyShowsTheNewBalance()
+        {
+            using var run = InLobby(u => u.Xp = 99);
+            GameServerApp.EditData(d =>                                                // a slow bot
+            {
+                d.Match["Rules"]["loc_1"]["BotStrength"] = 1;
+                foreach (var rule in d.Match["Rules"]["loc_1"]["AiRule"]["Settings"].AsArray().Where(r => ((string)r["Key"]).StartsWith("ai_stepDelay")))
+                    rule["Value"] = 60;
+            });
+            var match = Play(run, AllButOneCardHome());
+            TapCard(run, "Spades,King");                                               // the board completed: a win at once
+            Assert.True(run.RunUntil(() => run.IsShown("playAgainBtn"), 600), run.Screen);
+            run.Run(300);
+            var winner = (string)GameServerApp.FinishedMatches.Single()["WinnerId"];
+            Assert.Equal(new[] { "You", Labels("userNameText").Last() }.OrderBy(n => n), Labels("nameOfUser").OrderBy(n => n));
+            Assert.Equal(winner == match.MyUser.UserId ? "+1" : "+0", run.Text("_pointsReached"));   // the Park's reward progress
+            Assert.Equal(winner == match.MyUser.UserId ? "180" : "0", Labels("prize").Last());
+
+            run.Tap("closeButton");                                                    // back to the lobby
+            Assert.True(run.RunUntil(() => run.IsShown("PlayLocation"), 600), run.Screen);
+            var coins = OnServer(u => u.Wallet["coins"]);
+            Assert.True(run.RunUntil(() => run.Text("walletText") == coins.ToString("N0"), 300), run.Screen);
+        }
+
+        // 5. Leave a match.
+        [Fact]
+        public void TheLobbyButtonAsksToQuitAndConfirmingSurrendersToTheBot()
+        {
+            using var run = InLobby();
+            var match = Play(run, Deal());
+            run.Tap("GamePlayWindow/lobbyButton");
+            Assert.Equal(("Do you want to quit?", "Current progress will be lost!"), (run.Text("titleText").Replace("\n", " "), run.Text("messageText")));
+            run.Tap("YES");
+            Assert.True(run.RunUntil(() => GameServerApp.FinishedMatches.Count == 1, 300), run.Screen);
+            Assert.Equal(match.MyUser.OpponentId, (string)GameServerApp.FinishedMatches[0]["WinnerId"]);
+            Assert.True(run.RunUntil(() => run.IsShown("playAgainBtn"), 600), run.Screen);
+            Assert.Contains("You", Labels("nameOfUser"));
+        }
+
         // ---------- a match against the server's bot, as MultiplayerContext starts it (the screens wait for the start's lobby) ----------
 
         [Fact]
@@ -176,17 +287,77 @@ namespace Game.Tests
 
         // ---------- helpers ----------
 
+        // A guest logged in (the rule tests need the server's features).
         static GameRun LoggedIn()
         {
             var run = new GameRun();
             run.Tap("GuestButton");
-            // The guest button's login runs through the main scene's CoreController; while the start does not
-            // reach it, log in the way it does.
-            if (!run.RunUntil(() => { try { return Features().GetFeature<ScoresFeature>() != null; } catch (Exception) { return false; } }, 300))
-                PlatformInstaller.DiContainer.Resolve<AuthService>().Login();
-            Assert.True(run.RunUntil(() => { try { return Features().GetFeature<ScoresFeature>() != null; } catch (Exception) { return false; } }, 3000), run.Screen);
+            Assert.True(run.RunUntil(() => { try { return Features()?.GetFeature<ScoresFeature>() != null; } catch (Exception) { return false; } }, 900), run.Screen);
             return run;
         }
+
+        static readonly string[] Bots = { "Anna", "Boris", "Chen", "Dina" };
+
+        // A guest who has done the first run's tutorial (as the server keeps it), in the lobby of the next start;
+        // edit changes the account (and data the Park) on the server before that start; no surprise cards unless data sets them.
+        static GameRun InLobby(Action<User> edit = null, Action<JsonObject> data = null)
+        {
+            var run = new GameRun();
+            run.Tap("GuestButton");
+            Assert.True(run.RunUntil(() => run.IsShown("PlayLocation"), 900), run.Screen);
+            GameServerApp.EditUsers(u => { u.Custom["completedTutorialStep"] = "welcomebonustutorial"; edit?.Invoke(u); });
+            GameServerApp.EditData(d => { var park = d.Location("loc_1"); park["SurpriseCardProbability"] = 0; data?.Invoke(park); });
+            run.Start();
+            Assert.True(run.RunUntil(() => run.IsShown("GuestButton") || run.IsShown("PlayLocation"), 900), run.Screen);
+            if (run.IsShown("GuestButton")) run.Tap("GuestButton");
+            Assert.True(run.RunUntil(() => run.Find<PlatformMain>().IsLoaderDestroyed.Value && run.IsShown("PlayLocation"), 900), run.Screen);
+            return run;
+        }
+
+        // Taps PLAY on the Park and Play in the matching window, with the layout the server answers.
+        static MultiplayerModel Play(GameRun run, StartDeskInfo layout)
+        {
+            GameServerApp.NextLayout = JsonConvert.SerializeObject(layout);
+            run.Tap("PlayLocation");
+            run.Tap("playBtn");
+            return InMatch(run);
+        }
+
+        // The game screen open with the desk dealt.
+        static MultiplayerModel InMatch(GameRun run)
+        {
+            Assert.True(run.RunUntil(() => run.IsShown("EndGameButton") && Cards().Any(), 900), run.Screen);
+            run.Run(60);
+            return run.Find<CoreContext>().Core.GetModel<MultiplayerModel>();
+        }
+
+        static IEnumerable<CardView> Cards() => UnityEngine.Object.FindObjectsOfType<CardView>();
+
+        static void TapCard(GameRun run, string card)
+        {
+            var view = Cards().First(c => c.name.Contains("(" + card + ","));
+            Assert.True(Host.Device.Tap(view.GetComponentsInChildren<Transform>().First(t => t.name == "actionTarget").gameObject), card);
+            run.Run(30);
+        }
+
+        static void TapIn<T>(GameRun run) where T : Component
+        {
+            Assert.True(Host.Device.Tap(run.Find<T>().GetComponentsInChildren<Transform>().First(t => t.name == "actionTarget").gameObject));
+            run.Run(30);
+        }
+
+        static List<string> Labels(string name) => UnityEngine.Object.FindObjectsOfType<Graphic>().Where(g => g.name == name)
+            .Select(g => g is Text t ? t.text : (g as TMPro.TMP_Text)?.text).Where(t => !string.IsNullOrEmpty(t)).ToList();
+
+        static T OnServer<T>(Func<User, T> read)
+        {
+            T value = default;
+            GameServerApp.EditUsers(u => value = read(u));
+            return value;
+        }
+
+        static IEnumerable<RuntimeTableauInfo> Pile(IMultiplayerUserProvider u, TableauType type) =>
+            u.Desk.Tableaus.Values.Where(t => t.type == type).OrderBy(t => t.tableauId);
 
         static Location TestLocation() =>
             JsonConvert.DeserializeObject<Location[]>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "locations.json")))[0];
@@ -223,6 +394,19 @@ namespace Game.Tests
             var from = piles.First(p => p.Any(c => c.Suit == suit && c.Rank == rank));
             int i = from.IndexOf(from.First(c => c.Suit == suit && c.Rank == rank));
             (from[i], target[target.Count - 1]) = (target[target.Count - 1], from[i]);
+        }
+
+        // One card a column (aces and twos, the stock the rest).
+        static StartDeskInfo OneCardAColumn()
+        {
+            var deal = new LayoutGenerator().InitStartDesk();
+            var tops = new[] { (CardSuits.Spades, CardRanks.Ace), (CardSuits.Hearts, CardRanks.Ace), (CardSuits.Diamonds, CardRanks.Ace),
+                (CardSuits.Clubs, CardRanks.Ace), (CardSuits.Spades, CardRanks.Two), (CardSuits.Hearts, CardRanks.Two), (CardSuits.Diamonds, CardRanks.Two) };
+            var all = deal.CardsAtTableaus.SelectMany(c => c).Concat(deal.CardsAtStock).ToList();
+            deal.CardsAtTableaus = tops.Select(t => new List<BaseCardInfo> { all.First(c => c.Suit == t.Item1 && c.Rank == t.Item2) }).ToArray();
+            deal.CardsAtStock = all.Where(c => !deal.CardsAtTableaus.Any(p => p.Contains(c))).ToArray();
+            foreach (var c in deal.CardsAtTableaus.SelectMany(p => p)) c.IsOpened = true;
+            return deal;
         }
 
         // Every suit home up to the queen (spades up to the jack), the queen of spades alone on a desk pile.
