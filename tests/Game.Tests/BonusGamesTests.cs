@@ -230,6 +230,8 @@ namespace Game.Tests
         public string Ticket;
         public bool Finished;
 
+        static readonly string[] GameIds = { "catch_the_light", "pick_a_box", "spin_wheel", "slot_machine", "dantes_spin_wheel" };
+
         public BonusPlay(GameRun run)
         {
             Run = run;
@@ -238,7 +240,8 @@ namespace Game.Tests
             if (!platform.PlatformReady.Value) run.Tap("GuestButton");
             Model = PlatformInstaller.DiContainer.Resolve<BonusGamesModel>();
             Loader = PlatformInstaller.DiContainer.Resolve<BonusGamesLoaderBase>();
-            Assert.True(run.RunUntil(() => Model.IsBonusGamesEnabled && Model.GetSettings("dantes_spin_wheel") != null, 600), run.Screen);
+            // Each game's settings come in their own answer, in any order: wait for all of them.
+            Assert.True(run.RunUntil(() => Model.IsBonusGamesEnabled && GameIds.All(id => Model.GetSettings(id) != null), 600), run.Screen);
         }
 
         public T Load<T>(string bonusGameId) where T : Component

@@ -51,10 +51,10 @@ namespace Assets.Platform.InviteFriends.Scripts.View
 
         private void Start()
         {
+            Reset();
             _claim.onClick.AddListener(OnClaimClick);
             _joinedFriendsModel.JoinedCount.Subscribe(UpdateFriendsCount);
             _joinedFriendsModel.CoinsPerUser.Subscribe(_ => UpdateView());
-            Reset();
         }
 
         private void UpdateFriendsCount(int joinedCount)
