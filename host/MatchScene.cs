@@ -16,6 +16,8 @@ namespace Host
         {
             var window = gamePlayWindow.GetComponent<GamePlayWindow>();
             window.DeckTableaus = Views<DeskTableauView>(gamePlayWindow.transform, "DeskTableau", 7);
+            foreach (var column in window.DeckTableaus)
+                ((RectTransform)column.transform).sizeDelta = new Vector2(100, 700); // a column runs down the screen
             window.Foundations = Views<FoundationTableauView>(gamePlayWindow.transform, "Foundation", 4);
             var panel = Views<UsersPanelView>(gamePlayWindow.transform, "UsersPanel", 1)[0];
             window.UsersPanel = panel;
@@ -26,7 +28,12 @@ namespace Host
             typeof(UsersPanelView).GetField("endGameButtons", BindingFlags.Instance | BindingFlags.NonPublic)
                 .SetValue(panel, new[] { endGame.GetComponent<Button>() });
 
+            // The objects a surprise card's prize flies to, looked up by name.
+            foreach (var name in new[] { "PlayerNameText", "UseBombBoosterBtn", "UseMagnetBoosterBtn", "UseHintBoosterBtn", "UseUndoBoosterBtn" })
+                new GameObject(name, typeof(RectTransform)).transform.SetParent(panel.transform, false);
+
             Resources.Register("Data/CardCollections/DefaultCardCollection", Deck());
+            BoosterScene.Build(window);
         }
 
         static T[] Views<T>(Transform parent, string name, int count) where T : Component
