@@ -135,14 +135,7 @@ namespace Host
             return items;
         }
 
-        static GameObject Ui(string name, Transform parent, params Type[] components)
-        {
-            var go = new GameObject(name);
-            go.AddComponent<RectTransform>();
-            if (parent != null) go.transform.SetParent(parent, false);
-            foreach (Type t in components) go.AddComponent(t);
-            return go;
-        }
+        static GameObject Ui(string name, Transform parent, params Type[] components) => Scenes.Ui(name, parent, components);
 
         // A label with the outline the games recolour.
         static Text Label(string name, Transform parent) => Ui(name, parent, typeof(Text), typeof(Outline)).GetComponent<Text>();

@@ -150,17 +150,7 @@ namespace Host
         }
 
         // Sets a serialized field, as the prefab or scene file would.
-        static void Set(object target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-                if (f == null) continue;
-                f.SetValue(target, value);
-                return;
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
+        static void Set(object target, string field, object value) => Scenes.Set(target, field, value);
 
         static T Ui<T>(string name, Transform parent, bool active = true) where T : Component
         {

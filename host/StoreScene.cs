@@ -87,19 +87,7 @@ namespace Host
             return go;
         }
 
-        static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
+        static void Set(object target, string field, object value) => Scenes.Set(target, field, value);
 
         static T Blank<T>(string name) where T : UnityEngine.Object
         {
