@@ -41,7 +41,7 @@ namespace Game.Tests
             var match = InMatch(run);
             Assert.Equal(new[] { "Guest 1", opponent }, Labels("userNameText"));
             Assert.Equal(52, match.MyUser.Desk.Cards.Count);
-            Assert.Equal(52, Cards().Count());
+            Assert.Equal(52, Cards().Count(c => c.GetComponentInParent<UsersPanelView>() == null));   // the bot may already have a card up
             Assert.Equal(4, match.MyUser.OpponentFoundations.Foundations.Count);
             Assert.Equal(900m, OnServer(u => u.Wallet["coins"]));                  // the entrance fee
         }
