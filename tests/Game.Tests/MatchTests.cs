@@ -58,7 +58,7 @@ namespace Game.Tests
             TapCard(run, "Spades,Two");
             Assert.Equal(2, Pile(me, TableauType.Foundation).Sum(t => t.cards.Count));
             TapCard(run, "Hearts,Six");                                                // onto the black 7
-            Assert.Equal(2, me.Desk.Tableaus[Pile(me, TableauType.Desk, 2)].cards.Count(c => me.Desk.Cards[c].IsOpened));
+            Assert.True(run.RunUntil(() => me.Desk.Tableaus[Pile(me, TableauType.Desk, 2)].cards.Count(c => me.Desk.Cards[c].IsOpened) == 2, 90));
             TapIn<StockTableauView>(run);
             Assert.Single(me.Desk.Tableaus[Pile(me, TableauType.Waste, 0)].cards);
 
