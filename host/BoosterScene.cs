@@ -1,7 +1,7 @@
 // The boosters' part of the match screen (Unity's part: what the scene and prefab files wire): the
-// booster buttons, the desk piles' selection arrows (an image and an animator each), shown while the
-// joker waits for its pile, and the hint mark's prefab, whose two frames each hold their glow image
-// as first child.
+// booster buttons (each dimmed through its own image), the locked joker's bubble, the desk piles'
+// selection arrows (an image and an animator each), shown while the joker waits for its pile, and
+// the hint mark's prefab, whose two frames each hold their glow image as first child.
 // Called by MatchScene.Build.
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,9 +22,16 @@ namespace Host
             {
                 var button = new GameObject(name, typeof(RectTransform), typeof(Image), typeof(Button));
                 button.transform.SetParent(panel.transform, false);
+                button.GetComponent<Button>().targetGraphic = button.GetComponent<Image>();    // its own image, dimmed when locked
                 typeof(BoosterButtonsPanel).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                     .SetValue(panel, button.AddComponent<BoosterButton>());
             }
+
+            // The bubble a tap on a locked joker shows: hidden until then, faded through its canvas group.
+            var bubble = Scenes.Ui("_tutorialTextBubble", panel.transform, typeof(CanvasGroup));
+            Scenes.Ui("Text", bubble.transform, typeof(Text));
+            bubble.SetActive(false);
+            Scenes.Set(panel, "_tutorialTextBubble", bubble);
 
             foreach (var pile in window.DeckTableaus)
                 foreach (var end in new[] { "selectionArrowTop", "selectionArrowBottom" })

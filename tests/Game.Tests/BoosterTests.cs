@@ -132,9 +132,14 @@ namespace Game.Tests
             TapPile(run, 5);
             Assert.True(run.RunUntil(() => run.Text("UseBombBoosterBtn") == "USED", 600), run.Screen);
             Assert.True(run.RunUntil(() => OnServer(u => u.Wallet["coins"]) == coins - 120, 300));
-            run.Tap("UseBombBoosterBtn");
+            var bubble = run.Find<BoosterButtonsPanel>().transform.Find("_tutorialTextBubble").gameObject;
+            Assert.Equal(0.5f, run.Find("UseBombBoosterBtn").GetComponent<UnityEngine.UI.Image>().color.a);   // locked: dimmed
+            Assert.False(bubble.activeSelf);
+            run.Tap("UseBombBoosterBtn");                                           // a tap when locked: the bubble for 2 s
             run.Run(5);
             Assert.Equal("USED", run.Text("UseBombBoosterBtn"));
+            Assert.True(bubble.activeSelf);
+            Assert.True(run.RunUntil(() => !bubble.activeSelf, 120));
             Assert.Equal(coins - 120, OnServer(u => u.Wallet["coins"]));
         }
 
@@ -158,11 +163,32 @@ namespace Game.Tests
             Assert.Equal(30m, OnServer(u => u.Wallet["coins"]));
         }
 
+        // 6. The bot's own joker: stuck at the deal (no move on its desk, none for its stock's cards),
+        //    with the AI rule's one bomb and its end-game chance at 1 it bombs its first pile holding
+        //    a closed card; the player sees it on the opponent's side.
+        [Fact]
+        public void The_bots_joker_shows_on_the_opponents_side()
+        {
+            using var run = Match(d =>
+            {
+                foreach (var s in d.Match["Rules"]["loc_1"]["AiRule"]["Settings"].AsArray())
+                    if ((string)s["Key"] is "ai_bombsCount" or "ai_endGame") s["Value"] = 1;
+                    else if (((string)s["Key"]).StartsWith("ai_stepDelay")) s["Value"] = 600;   // nothing after the joker
+            }, StuckDeal());
+            var queen = Me.OpponentFoundations.Cards.Values.Single(c => c.Suit == CardSuits.Hearts && c.Rank == CardRanks.Queen);
+            var joker = run.Find("_oponentJoker").GetComponent<Animation>();    // the users panel's opponent joker
+            Assert.True(run.RunUntil(() => queen.IsOpened, 600), run.Screen);  // ~5 s: the bot's first step
+            Assert.Equal(Me.Desk.Tableaus.Values.Single(t => t.type == TableauType.Waste).tableauId, queen.OwnerId);
+            Assert.True(joker.playRequests > 0);
+            Assert.Contains("Hearts,Queen", Pile(TableauType.Desk, 1).Select(Card));   // the player's own desk is untouched
+            Assert.Null(run.Find<View.BombBoosterView>());
+        }
+
         // ---------- helpers ----------
 
         // A guest's match in the first location, started by taps from the lobby, on
         // Deal(), by a player past the tutorial; no surprise cards unless edit (of the served data) adds them.
-        static GameRun Match(Action<GameData> edit = null)
+        static GameRun Match(Action<GameData> edit = null, StartDeskInfo? deal = null)
         {
             var run = new GameRun();
             GameServerApp.EditData(d =>
@@ -175,7 +201,7 @@ namespace Game.Tests
             if (run.IsShown("GuestButton")) run.Tap("GuestButton");
             Assert.True(run.RunUntil(() => run.IsShown("PlayLocation"), 900), run.Screen);
             run.Run(30);
-            GameServerApp.NextLayout = JsonConvert.SerializeObject(Deal());
+            GameServerApp.NextLayout = JsonConvert.SerializeObject(deal ?? Deal());
             run.Tap("PlayLocation");
             Assert.True(run.RunUntil(() => Sk<GameSessionModel>().GameState.Value == EGameState.GamePlay, 1200), run.Screen);
             run.Run(30);
@@ -236,6 +262,24 @@ namespace Game.Tests
             Top(deal, 6, 1, CardSuits.Hearts, CardRanks.Two);
             Top(deal, 6, 0, CardSuits.Clubs, CardRanks.Six);
             Top(deal, -1, 0, CardSuits.Spades, CardRanks.Queen);
+            return deal;
+        }
+
+        // All tops black (K, K, Q, Q, J, J, 10: none fits on another), the aces and the red cards that
+        // would fit on them closed, so neither a desk card nor any of the stock's cards can move.
+        static StartDeskInfo StuckDeal()
+        {
+            var deal = new LayoutGenerator().InitStartDesk();
+            var tops = new[] { (CardSuits.Spades, CardRanks.King), (CardSuits.Clubs, CardRanks.King), (CardSuits.Spades, CardRanks.Queen),
+                (CardSuits.Clubs, CardRanks.Queen), (CardSuits.Spades, CardRanks.Jack), (CardSuits.Clubs, CardRanks.Jack), (CardSuits.Spades, CardRanks.Ten) };
+            for (int i = 0; i < 7; i++) Top(deal, i, 0, tops[i].Item1, tops[i].Item2);
+            var closed = new[] { CardRanks.Queen, CardRanks.Jack, CardRanks.Ten, CardRanks.Nine }
+                .SelectMany(r => new[] { (CardSuits.Hearts, r), (CardSuits.Diamonds, r) })
+                .Concat(new[] { CardSuits.Spades, CardSuits.Hearts, CardSuits.Diamonds, CardSuits.Clubs }.Select(s => (s, CardRanks.Ace))).ToList();
+            int n = 0;                                                       // the 2nd card of the 2nd column: the ♥Q
+            for (int column = 1; column < 7 && n < closed.Count; column++)
+                for (int depth = 1; depth <= column && n < closed.Count; depth++, n++)
+                    Top(deal, column, depth, closed[n].Item1, closed[n].Item2);
             return deal;
         }
 

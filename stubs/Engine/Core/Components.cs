@@ -86,7 +86,9 @@ namespace UnityEngine
     public sealed class Animation : Behaviour
     {
         public bool isPlaying { get; private set; }
-        public bool Play() => isPlaying = false;
+        // Stand-in only: how often Play was asked (a blank has no clip, so nothing plays).
+        public int playRequests { get; private set; }
+        public bool Play() { playRequests++; return isPlaying = false; }
         public void Stop() => isPlaying = false;
     }
 
