@@ -248,7 +248,7 @@ namespace Game.Tests
         }
 
 
-        // Columns' top cards: A♠, 2♠, 7♣, 6♥ (A♥ below it), 7♦, K♥, 6♣ (2♥ below it); the stock's top card Q♠.
+        // Columns' top cards: A♠, 2♠ (K♣ below), 7♣, 6♥ (A♥ below it), 7♦, K♥, 6♣ (2♥, then K♦ below it); the stock's top card Q♠.
         static StartDeskInfo Deal()
         {
             var deal = new LayoutGenerator().InitStartDesk();
@@ -262,6 +262,10 @@ namespace Game.Tests
             Top(deal, 6, 1, CardSuits.Hearts, CardRanks.Two);
             Top(deal, 6, 0, CardSuits.Clubs, CardRanks.Six);
             Top(deal, -1, 0, CardSuits.Spades, CardRanks.Queen);
+            // Kings under the 2♠ and the 2♥: no ace there (the magnet passes over a card lying on one of its
+            // foundation's top rank) and no 3♠ to follow the 2♠ home.
+            Top(deal, 1, 1, CardSuits.Clubs, CardRanks.King);
+            Top(deal, 6, 2, CardSuits.Diamonds, CardRanks.King);
             return deal;
         }
 
