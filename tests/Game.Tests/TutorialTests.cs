@@ -1,12 +1,15 @@
 // Issue 8: the first-run tutorial, driven through the scenes the start builds by taps: each step's
 // view is tapped where it asks (its own button, the card it points at, the pile for the bomb).
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameServer;
 using Model;
+using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 using static TutorialModel.TutorialSteps;
 
 namespace Game.Tests
@@ -79,6 +82,44 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => GameServerApp.Reports.Any(r => r.Text.Contains("tutorial_skiped")), 600));
         }
 
+        [Fact]
+        public void TheFirstTimeAPlayerIsStuckInAMatchTheStuckHintShowsAndClosesByItselfAndNeverAgain()
+        {
+            using var run = Guest();
+            Enter(run);
+            GameServerApp.EditUsers(u => u.Custom["completedTutorialStep"] = "welcomebonustutorial");
+            run.Start();
+            var stuck = InMatch(run);
+            var hint = Resources.FindObjectsOfTypeAll<StuckTutorialView>().Single().gameObject;
+            Assert.False(hint.activeInHierarchy);
+            PassThroughStock(run);                                                          // a pass with no move: stuck
+            Assert.Equal(1, stuck());
+            Assert.True(hint.activeInHierarchy);
+            run.Run(4 * 30);
+            Assert.True(hint.activeInHierarchy);
+            Assert.True(run.RunUntil(() => !hint.activeInHierarchy, 3 * 30));               // closes itself after 5 s
+            Assert.True(run.RunUntil(() => Conditionals() == "stuckconditionaltutorial", 300), Conditionals());
+
+            run.Tap("GamePlayWindow/lobbyButton");                                          // the next match: no hint
+            run.Tap("YES");
+            Assert.True(run.RunUntil(() => run.IsShown("playAgainBtn"), 900), run.Screen);
+            run.Run(300);
+            run.Tap("closeButton");
+            stuck = InMatch(run);
+            PassThroughStock(run);
+            Assert.Equal(1, stuck());
+            run.Run(30);
+            Assert.False(hint.activeInHierarchy);
+
+            run.Start();                                                                    // nor after a restart
+            stuck = InMatch(run);
+            hint = Resources.FindObjectsOfTypeAll<StuckTutorialView>().Single().gameObject;
+            PassThroughStock(run);
+            Assert.Equal(1, stuck());
+            run.Run(30);
+            Assert.False(hint.activeInHierarchy);
+        }
+
         // ---------- helpers ----------
 
         static GameRun Guest() => new GameRun();
@@ -129,6 +170,43 @@ namespace Game.Tests
             var root = Object.FindObjectsOfType<MonoBehaviour>().Where(m => m.name.StartsWith(parts[0])).Select(m => m.transform).LastOrDefault();
             var c = root?.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == parts[1]);
             return c != null && Host.Device.Tappables().Contains(c.gameObject) && (c.GetComponent<Button>()?.interactable ?? true) ? c.gameObject : null;
+        }
+
+        // From the lobby (or the start), PLAY on the Park, the match dealt; how often I have been stuck in it since.
+        static Func<int> InMatch(GameRun run)
+        {
+            Enter(run);
+            Assert.True(run.RunUntil(() => run.Find<Assets.Platform.PlatformMain>().IsLoaderDestroyed.Value && run.IsShown("PlayLocation"), 900), run.Screen);
+            var match = run.Resolve<MultiplayerModel>();
+            var before = match.MyUser;
+            run.Tap("PlayLocation");
+            Assert.True(run.RunUntil(() => match.MyUser != before && run.Find<View.StockTableauView>() != null, 900), run.Screen);
+            run.Run(60);
+            int stuck = 0;
+            match.UserStuckObserver.Where(u => u == match.MyUser.UserId).Subscribe(_ => stuck++);
+            return () => stuck;
+        }
+
+        // Taps the stock until it is empty, then once more to turn the waste back over.
+        static void PassThroughStock(GameRun run)
+        {
+            var desk = run.Resolve<MultiplayerModel>().MyUser.Desk;
+            var stock = desk.Tableaus.Values.Single(t => t.type == TableauType.Stock).cards;
+            var tap = run.Find<View.StockTableauView>().GetComponentsInChildren<Transform>().First(t => t.name == "actionTarget").gameObject;
+            while (stock.Count > 0)
+            {
+                int count = stock.Count;
+                Assert.True(Host.Device.Tap(tap) && run.RunUntil(() => stock.Count < count, 90));
+            }
+            Assert.True(Host.Device.Tap(tap) && run.RunUntil(() => stock.Count > 0, 90));
+            run.Run(5);
+        }
+
+        static string Conditionals()
+        {
+            string steps = null;
+            GameServerApp.EditUsers(u => steps = string.Join(",", u.Custom["completedConditionalSteps"].AsArray().Select(n => (string)n)));
+            return steps;
         }
 
         // A label of the welcome bonus view, shown or since hidden.
