@@ -12,6 +12,7 @@ using Assets.Platform.WebApi.Core;
 using Assets.Platform.WebApi.DTO;
 using GameServer;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using UniRx;
 using Xunit;
 
@@ -28,12 +29,14 @@ namespace Game.Tests
             MandatoryUpdateSeen = false;
             MNPopup.Open.Clear();
             AppsFlyer.Calls.Clear();
+            StandardPurchasingModule.TestPaid = false;
             run = new GameRun();
         }
 
         public void Dispose()
         {
             run.Dispose();
+            StandardPurchasingModule.TestPaid = false;
             MandatoryUpdateSeen = false;
             MNPopup.Open.Clear();
         }
@@ -195,6 +198,53 @@ namespace Game.Tests
             Assets.Scripts.SKLoaderInstaller.DiContainer.Resolve<Controller.SkUserService>().GetProfileObservable().Subscribe(u => profileId = u.UserId);
             Assert.True(run.RunUntil(() => profileId != null));
             Assert.Equal(new object[] { profileId }, AppsFlyer.Calls.Single(c => c.Method == "setCustomerUserID").Args);
+        }
+
+        // 4: a match played from the lobby (tutorial done, on the next start): the lobby's, matching's and
+        // gameplay's events reach the server, each with the match's id.
+        [Fact]
+        public void Reporting_LobbyAndGameplayEventsOfAMatch()
+        {
+            EnterLobby();
+            GameServerApp.EditUsers(u => u.Custom["completedTutorialStep"] = "welcomebonustutorial");
+            run.Start();
+            Assert.True(run.RunUntil(() => run.IsShown("GuestButton") || run.IsShown("PlayLocation"), 900), run.Screen);
+            if (run.IsShown("GuestButton")) EnterLobby();
+            Assert.True(run.RunUntil(() => Platform.IsLoaderDestroyed.Value && run.IsShown("PlayLocation"), 900), run.Screen);
+
+            run.Tap("PlayLocation");
+            run.Tap("playBtn");
+            Assert.True(run.RunUntil(() => run.IsShown("EndGameButton") && run.Find<View.StockTableauView>() != null, 900), run.Screen);
+            run.Run(60);
+            var stock = run.Find<View.StockTableauView>().GetComponentsInChildren<Transform>().First(t => t.name == "actionTarget");
+            Assert.True(Host.Device.Tap(stock.gameObject));
+            run.Run(30);
+            run.Tap("GamePlayWindow/lobbyButton");
+            run.Tap("YES");
+            Assert.True(run.RunUntil(() => run.IsShown("playAgainBtn"), 600), run.Screen);
+            RunSeconds(11);
+
+            var matchId = (string)GameServerApp.FinishedMatches.Single()["MatchId"];
+            Assert.Equal("loc_1", (string)Events().Single(e => (string)e["EventName"] == "lobby/tap_on_location")["Data"]["locationId"]);
+            Assert.True(Reported("matching/tap_on_play"));
+            foreach (var name in new[] { "match_start", "tap_on_card", "lobby", "leave_popup_confirm", "normal_lose" })
+                Assert.True(Events().Any(e => (string)e["EventName"] == "gameplay/" + name && (string)e["Data"]["matchId"] == matchId), name);
+        }
+
+        // 6: a real-money coin pack paid through billing goes to AppsFlyer as af_purchase.
+        [Fact]
+        public void InstallTracking_PurchaseReachesAppsFlyer()
+        {
+            EnterLobby();
+            run.Tap("_storeButton");
+            Assert.True(run.RunUntil(() => run.IsShown("StoreItem0")), run.Screen);
+            StandardPurchasingModule.TestPaid = true;
+            run.Tap("StoreItem0");
+            Assert.True(run.RunUntil(() => AppsFlyer.Calls.Any(c => c.Method == "trackRichEvent")), run.Screen);
+            var (_, args) = AppsFlyer.Calls.Single(c => c.Method == "trackRichEvent");
+            Assert.Equal("af_purchase", args[0]);
+            var values = (Dictionary<string, string>)args[1];
+            Assert.Equal(("coins_1", "USD", "Coins"), (values["af_content_id"], values["af_currency"], values["af_content_type"]));
         }
 
         // HttpProxy: three retries. Three failures in a row still end in an answer, 3 s apart (after ~9 s);
