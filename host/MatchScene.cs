@@ -3,6 +3,7 @@
 // and the card deck asset with a blank sprite for every card. Called by Scenes.BuildMain before
 // the placeholders fill the rest.
 using System.Reflection;
+using Assets.Scripts.View.Windows.GameResults;
 using Helper;
 using UnityEngine;
 using UnityEngine.UI;
@@ -34,6 +35,15 @@ namespace Host
 
             Resources.Register("Data/CardCollections/DefaultCardCollection", Deck());
             BoosterScene.Build(window);
+        }
+
+        // The result window's level-up widget: its safe button fades in by a CanvasGroup of its own.
+        public static void BuildResult(GameObject resultWindow)
+        {
+            var widget = Scenes.Ui("levelUpWidget", resultWindow.transform, typeof(LevelUpWidget));
+            var safe = Scenes.Ui("_safeCrackButton", widget.transform, typeof(Image), typeof(Button), typeof(CanvasGroup));
+            Scenes.Set(widget.GetComponent<LevelUpWidget>(), "_safeCrackButton", safe.GetComponent<Button>());
+            Scenes.Set(resultWindow.GetComponent<GameResultWindow>(), "levelUpWidget", widget.GetComponent<LevelUpWidget>());
         }
 
         static T[] Views<T>(Transform parent, string name, int count) where T : Component

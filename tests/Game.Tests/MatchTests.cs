@@ -95,12 +95,7 @@ namespace Game.Tests
         public void TheResultScreenShowsTheWinnerNamesPrizeAndRewardProgressThenTheLobbyShowsTheNewBalance()
         {
             using var run = InLobby(u => u.Xp = 99);
-            GameServerApp.EditData(d =>                                                // a slow bot
-            {
-                d.Match["Rules"]["loc_1"]["BotStrength"] = 1;
-                foreach (var rule in d.Match["Rules"]["loc_1"]["AiRule"]["Settings"].AsArray().Where(r => ((string)r["Key"]).StartsWith("ai_stepDelay")))
-                    rule["Value"] = 60;
-            });
+            SlowBot();
             var match = Play(run, AllButOneCardHome());
             TapCard(run, "Spades,King");                                               // the board completed: a win at once
             Assert.True(run.RunUntil(() => run.IsShown("playAgainBtn"), 600), run.Screen);
@@ -114,6 +109,38 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => run.IsShown("PlayLocation"), 600), run.Screen);
             var coins = OnServer(u => u.Wallet["coins"]);
             Assert.True(run.RunUntil(() => run.Text("walletText") == coins.ToString("N0"), 300), run.Screen);
+        }
+
+        // 4. A win that completes the Park's reward and crosses a level: the ring unlocked, the level-up bonuses, then play again.
+        [Fact]
+        public void AWinShowsTheUnlockedRingAndTheLevelUpBonusesThenPlayAgainSeeksAnotherMatch()
+        {
+            AppsFlyer.Calls.Clear();
+            using var run = InLobby(u => { u.Xp = 99; u.LocationRewardProgress["loc_1"] = 2; });   // a win short of the ring and XP short of level 2
+            SlowBot();
+            var match = Play(run, AllButTopSpadesHome(2));                            // the bot's second move comes a minute later
+            TapCard(run, "Spades,Queen");
+            TapCard(run, "Spades,King");
+            Assert.True(run.RunUntil(() => run.IsShown("_claimButton"), 900), run.Screen);
+            Assert.Equal(match.MyUser.UserId, (string)GameServerApp.FinishedMatches.Single()["WinnerId"]);
+            run.Run(30);
+            run.Tap("_claimButton");                                                   // the ring claimed, the level-up widget opens
+            Assert.True(run.RunUntil(() => run.IsShown("_safeCrackButton"), 900), run.Screen);
+            Assert.Equal("2", run.Text("_levelValueText"));
+            var levelUp = AppsFlyer.Calls.Single(c => c.Method == "trackRichEvent");
+            Assert.Equal("af_levelup2", levelUp.Args[0]);
+            Assert.Equal("2", ((Dictionary<string, string>)levelUp.Args[1])["af_newlevel"]);
+            run.Run(90);
+            run.Tap("_safeCrackButton");
+            Assert.True(run.RunUntil(() => run.IsShown("_collectButton"), 900), run.Screen);
+            Assert.Equal(("1 / 1", "Coins", "X 300"), (run.Text("_counterLabel"), run.Text("_nameLabel"), run.Text("_itemAmountLabel")));
+            run.Run(30);
+            run.Tap("_collectButton");
+            Assert.True(run.RunUntil(() => run.IsShown("closeButton") && !run.IsShown("_safeCrackButton"), 150), run.Screen);
+            Assert.Equal(1380m, OnServer(u => u.Wallet["coins"]));                    // 1000 - 100 fee + 180 prize + 300 level bonus
+
+            run.Tap("playAgainBtn");
+            Assert.True(run.RunUntil(() => OnServer(u => u.Wallet["coins"]) == 1280m, 600), run.Screen);   // a new match, its fee paid
         }
 
         // 5. Leave a match.
@@ -296,6 +323,14 @@ namespace Game.Tests
             return run;
         }
 
+        // The Park's bot a normal one (no idle speed-up) taking a minute a move after its first.
+        static void SlowBot() => GameServerApp.EditData(d =>
+        {
+            d.Match["Rules"]["loc_1"]["BotStrength"] = 1;
+            foreach (var rule in d.Match["Rules"]["loc_1"]["AiRule"]["Settings"].AsArray().Where(r => ((string)r["Key"]).StartsWith("ai_stepDelay")))
+                rule["Value"] = 60;
+        });
+
         static readonly string[] Bots = { "Anna", "Boris", "Chen", "Dina" };
 
         // A guest who has done the first run's tutorial (as the server keeps it), in the lobby of the next start;
@@ -409,8 +444,10 @@ namespace Game.Tests
             return deal;
         }
 
-        // Every suit home up to the queen (spades up to the jack), the queen of spades alone on a desk pile.
-        static StartDeskInfo AllButOneCardHome()
+        // Every suit home up to the king, but the top spades, each alone on a desk pile.
+        static StartDeskInfo AllButOneCardHome() => AllButTopSpadesHome(1);
+
+        static StartDeskInfo AllButTopSpadesHome(int left)
         {
             var suits = new[] { CardSuits.Clubs, CardSuits.Diamonds, CardSuits.Hearts, CardSuits.Spades };
             var ranks = new[] { CardRanks.Ace, CardRanks.Two, CardRanks.Three, CardRanks.Four, CardRanks.Five, CardRanks.Six,
@@ -419,10 +456,10 @@ namespace Game.Tests
             {
                 CardsAtStock = new BaseCardInfo[0],
                 CardsAtWaste = new BaseCardInfo[0],
-                CardsAtFoundation = suits.Select(s => ranks.Where(r => !(s == CardSuits.Spades && r == CardRanks.King))
+                CardsAtFoundation = suits.Select(s => ranks.Take(s == CardSuits.Spades ? 13 - left : 13)
                     .Select(r => new BaseCardInfo(s, r, 0, SurprizeCardTypes.None, true)).ToList()).ToArray(),
-                CardsAtTableaus = Enumerable.Range(0, 7).Select(i => i == 0
-                    ? new List<BaseCardInfo> { new BaseCardInfo(CardSuits.Spades, CardRanks.King, 0, SurprizeCardTypes.None, true) }
+                CardsAtTableaus = Enumerable.Range(0, 7).Select(i => i < left
+                    ? new List<BaseCardInfo> { new BaseCardInfo(CardSuits.Spades, ranks[13 - left + i], 0, SurprizeCardTypes.None, true) }
                     : new List<BaseCardInfo>()).ToArray(),
             };
         }
