@@ -147,7 +147,7 @@ namespace Game.Tests
         [Fact]
         public void TheLobbyButtonAsksToQuitAndConfirmingSurrendersToTheBot()
         {
-            using var run = InLobby();
+            using var run = InLobby(u => u.Wallet["coins"] = 100);                    // just the fee
             var match = Play(run, Deal());
             run.Tap("GamePlayWindow/lobbyButton");
             Assert.Equal(("Do you want to quit?", "Current progress will be lost!"), (run.Text("titleText").Replace("\n", " "), run.Text("messageText")));
@@ -156,6 +156,9 @@ namespace Game.Tests
             Assert.Equal(match.MyUser.OpponentId, (string)GameServerApp.FinishedMatches[0]["WinnerId"]);
             Assert.True(run.RunUntil(() => run.IsShown("playAgainBtn"), 600), run.Screen);
             Assert.Contains("You", Labels("nameOfUser"));
+            Assert.True(run.RunUntil(() => run.Find("playAgainBtn").GetComponent<Button>().interactable, 600));
+            run.Tap("playAgainBtn");                                                   // no coins left for another fee: the store
+            Assert.True(run.RunUntil(() => run.IsShown("StoreItem0"), 300), run.Screen);
         }
 
         // ---------- a match against the server's bot, as MultiplayerContext starts it (the screens wait for the start's lobby) ----------
