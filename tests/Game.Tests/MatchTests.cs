@@ -15,6 +15,7 @@ using Newtonsoft.Json;
 using System.Text.Json.Nodes;
 using UniRx;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using View;
 using Xunit;
@@ -69,6 +70,29 @@ namespace Game.Tests
             Assert.Equal(iWon ? me.UserId : me.OpponentId, (string)sent["WinnerId"]);
             Assert.Equal((4, 0), ((int)sent["StepsCount"], (int)sent["BombsCount"]));                   // three moves and a deal
             Assert.True((long)sent["Xp"] >= 8);                                        // two cards home from the desk
+        }
+
+        // 2. A card dragged onto a pile goes through the selection; the empty stock, tapped, takes the waste back.
+        [Fact]
+        public void ADraggedCardMovesThroughTheSelectionAndTheEmptyStockRecyclesTheWaste()
+        {
+            using var run = InLobby();
+            var me = Play(run, Deal()).MyUser;
+            var piles = new List<TableauType>();
+            me.Desk.TableauUpdateObserver.Subscribe(c => piles.Add(c.runtimeTableauInfo.type));
+
+            DragCard(run, "Hearts,Six", "Clubs,Seven");                                // onto the black 7
+            Assert.True(run.RunUntil(() => Top(me, Pile(me, TableauType.Desk, 2)) == (CardSuits.Hearts, CardRanks.Six), 90), run.Screen);
+            Assert.Contains(TableauType.Selection, piles);
+            Assert.Empty(me.Desk.Tableaus[Pile(me, TableauType.Selection, 0)].cards);
+
+            int stock = Pile(me, TableauType.Stock, 0), waste = Pile(me, TableauType.Waste, 0);
+            for (int i = 0; i < 24; i++)
+                TapIn<StockTableauView>(run, 5);
+            Assert.Equal((0, 24), (me.Desk.Tableaus[stock].cards.Count, me.Desk.Tableaus[waste].cards.Count));
+            TapIn<StockTableauView>(run);                                              // the empty stock
+            Assert.Equal((24, 0), (me.Desk.Tableaus[stock].cards.Count, me.Desk.Tableaus[waste].cards.Count));
+            Assert.Equal((CardSuits.Spades, CardRanks.Queen), Top(me, stock));        // in its first order again
         }
 
         // 3. A surprise card opened pays its coins.
@@ -378,10 +402,33 @@ namespace Game.Tests
             run.Run(30);
         }
 
-        static void TapIn<T>(GameRun run) where T : Component
+        // Drags a card (and the cards on it) onto another card, as the event system delivers a drag and its drop.
+        static void DragCard(GameRun run, string card, string onto)
+        {
+            EventListener Target(string c) => Cards().First(v => v.name.Contains("(" + c + ",")).GetComponentsInChildren<EventListener>().Single();
+            var (from, data) = (Target(card), new PointerEventData(EventSystem.current));
+            Input.PressMouseButton(0);
+            from.OnPointerDown(data);
+            from.OnBeginDrag(data);
+            run.Run(10);
+            from.OnDrag(data);
+            Input.ReleaseMouseButton(0);
+            from.OnPointerUp(data);
+            Target(onto).OnDrop(data);
+            from.OnEndDrag(data);
+            run.Run(30);
+        }
+
+        static (CardSuits, CardRanks) Top(IMultiplayerUserProvider u, int pile)
+        {
+            var card = u.Desk.Cards[u.Desk.Tableaus[pile].cards.Last()];
+            return (card.Suit, card.Rank);
+        }
+
+        static void TapIn<T>(GameRun run, int frames = 30) where T : Component
         {
             Assert.True(Host.Device.Tap(run.Find<T>().GetComponentsInChildren<Transform>().First(t => t.name == "actionTarget").gameObject));
-            run.Run(30);
+            run.Run(frames);
         }
 
         static List<string> Labels(string name) => UnityEngine.Object.FindObjectsOfType<Graphic>().Where(g => g.name == name)
