@@ -1,7 +1,7 @@
 // The match screen's part of the main scene (Unity's part: what the scene and prefab files wire):
 // the game window's piles and both players' foundation rows as arrays of views, the end-game buttons,
-// and the card deck asset with a blank sprite for every card. Called by Scenes.BuildMain before
-// the placeholders fill the rest.
+// the card deck asset with a blank sprite for every card, the card and booster-purchase prefabs, and
+// the result window's level-up widget. Called by Scenes.BuildMain before the placeholders fill the rest.
 using System.Reflection;
 using Assets.Scripts.View.Windows.GameResults;
 using Helper;
@@ -34,6 +34,14 @@ namespace Host
                 new GameObject(name, typeof(RectTransform)).transform.SetParent(panel.transform, false);
 
             Resources.Register("Data/CardCollections/DefaultCardCollection", Deck());
+            // The card prefab's image is its child "Back", the name the tutorial steps look it up by.
+            var card = Placeholders.Prefab<CardView>();
+            card.transform.Find("_backImg").name = "Back";
+            Resources.Register("Prefabs/CardView", card);
+            // The booster purchase effect's prefab fades by a CanvasGroup beside its script.
+            var purchase = Placeholders.Prefab<BoosterPurchaseVFXView>();
+            purchase.AddComponent<CanvasGroup>();
+            Resources.Register("Prefabs/BoosterPurchaseVFXView", purchase);
             BoosterScene.Build(window);
         }
 
