@@ -15,6 +15,7 @@ using Newtonsoft.Json;
 using System.Text.Json.Nodes;
 using UniRx;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using View;
 using Xunit;
@@ -71,6 +72,29 @@ namespace Game.Tests
             Assert.True((long)sent["Xp"] >= 8);                                        // two cards home from the desk
         }
 
+        // 2. A card dragged onto a pile goes through the selection; the empty stock, tapped, takes the waste back.
+        [Fact]
+        public void ADraggedCardMovesThroughTheSelectionAndTheEmptyStockRecyclesTheWaste()
+        {
+            using var run = InLobby();
+            var me = Play(run, Deal()).MyUser;
+            var piles = new List<TableauType>();
+            me.Desk.TableauUpdateObserver.Subscribe(c => piles.Add(c.runtimeTableauInfo.type));
+
+            DragCard(run, "Hearts,Six", "Clubs,Seven");                                // onto the black 7
+            Assert.True(run.RunUntil(() => Top(me, Pile(me, TableauType.Desk, 2)) == (CardSuits.Hearts, CardRanks.Six), 90), run.Screen);
+            Assert.Contains(TableauType.Selection, piles);
+            Assert.Empty(me.Desk.Tableaus[Pile(me, TableauType.Selection, 0)].cards);
+
+            int stock = Pile(me, TableauType.Stock, 0), waste = Pile(me, TableauType.Waste, 0);
+            for (int i = 0; i < 24; i++)
+                TapIn<StockTableauView>(run, 5);
+            Assert.Equal((0, 24), (me.Desk.Tableaus[stock].cards.Count, me.Desk.Tableaus[waste].cards.Count));
+            TapIn<StockTableauView>(run);                                              // the empty stock
+            Assert.Equal((24, 0), (me.Desk.Tableaus[stock].cards.Count, me.Desk.Tableaus[waste].cards.Count));
+            Assert.Equal((CardSuits.Spades, CardRanks.Queen), Top(me, stock));        // in its first order again
+        }
+
         // 3. A surprise card opened pays its coins.
         [Fact]
         public void AnOpenedSurpriseCardCollectsItsCoins()
@@ -95,12 +119,7 @@ namespace Game.Tests
         public void TheResultScreenShowsTheWinnerNamesPrizeAndRewardProgressThenTheLobbyShowsTheNewBalance()
         {
             using var run = InLobby(u => u.Xp = 99);
-            GameServerApp.EditData(d =>                                                // a slow bot
-            {
-                d.Match["Rules"]["loc_1"]["BotStrength"] = 1;
-                foreach (var rule in d.Match["Rules"]["loc_1"]["AiRule"]["Settings"].AsArray().Where(r => ((string)r["Key"]).StartsWith("ai_stepDelay")))
-                    rule["Value"] = 60;
-            });
+            SlowBot();
             var match = Play(run, AllButOneCardHome());
             TapCard(run, "Spades,King");                                               // the board completed: a win at once
             Assert.True(run.RunUntil(() => run.IsShown("playAgainBtn"), 600), run.Screen);
@@ -116,11 +135,43 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => run.Text("walletText") == coins.ToString("N0"), 300), run.Screen);
         }
 
+        // 4. A win that completes the Park's reward and crosses a level: the ring unlocked, the level-up bonuses, then play again.
+        [Fact]
+        public void AWinShowsTheUnlockedRingAndTheLevelUpBonusesThenPlayAgainSeeksAnotherMatch()
+        {
+            AppsFlyer.Calls.Clear();
+            using var run = InLobby(u => { u.Xp = 99; u.LocationRewardProgress["loc_1"] = 2; });   // a win short of the ring and XP short of level 2
+            SlowBot();
+            var match = Play(run, AllButTopSpadesHome(2));                            // the bot's second move comes a minute later
+            TapCard(run, "Spades,Queen");
+            TapCard(run, "Spades,King");
+            Assert.True(run.RunUntil(() => run.IsShown("_claimButton"), 900), run.Screen);
+            Assert.Equal(match.MyUser.UserId, (string)GameServerApp.FinishedMatches.Single()["WinnerId"]);
+            run.Run(30);
+            run.Tap("_claimButton");                                                   // the ring claimed, the level-up widget opens
+            Assert.True(run.RunUntil(() => run.IsShown("_safeCrackButton"), 900), run.Screen);
+            Assert.Equal("2", run.Text("_levelValueText"));
+            var levelUp = AppsFlyer.Calls.Single(c => c.Method == "trackRichEvent");
+            Assert.Equal("af_levelup2", levelUp.Args[0]);
+            Assert.Equal("2", ((Dictionary<string, string>)levelUp.Args[1])["af_newlevel"]);
+            run.Run(90);
+            run.Tap("_safeCrackButton");
+            Assert.True(run.RunUntil(() => run.IsShown("_collectButton"), 900), run.Screen);
+            Assert.Equal(("1 / 1", "Coins", "X 300"), (run.Text("_counterLabel"), run.Text("_nameLabel"), run.Text("_itemAmountLabel")));
+            run.Run(30);
+            run.Tap("_collectButton");
+            Assert.True(run.RunUntil(() => run.IsShown("closeButton") && !run.IsShown("_safeCrackButton"), 150), run.Screen);
+            Assert.Equal(1380m, OnServer(u => u.Wallet["coins"]));                    // 1000 - 100 fee + 180 prize + 300 level bonus
+
+            run.Tap("playAgainBtn");
+            Assert.True(run.RunUntil(() => OnServer(u => u.Wallet["coins"]) == 1280m, 600), run.Screen);   // a new match, its fee paid
+        }
+
         // 5. Leave a match.
         [Fact]
         public void TheLobbyButtonAsksToQuitAndConfirmingSurrendersToTheBot()
         {
-            using var run = InLobby();
+            using var run = InLobby(u => u.Wallet["coins"] = 100);                    // just the fee
             var match = Play(run, Deal());
             run.Tap("GamePlayWindow/lobbyButton");
             Assert.Equal(("Do you want to quit?", "Current progress will be lost!"), (run.Text("titleText").Replace("\n", " "), run.Text("messageText")));
@@ -129,6 +180,9 @@ namespace Game.Tests
             Assert.Equal(match.MyUser.OpponentId, (string)GameServerApp.FinishedMatches[0]["WinnerId"]);
             Assert.True(run.RunUntil(() => run.IsShown("playAgainBtn"), 600), run.Screen);
             Assert.Contains("You", Labels("nameOfUser"));
+            Assert.True(run.RunUntil(() => run.Find("playAgainBtn").GetComponent<Button>().interactable, 600));
+            run.Tap("playAgainBtn");                                                   // no coins left for another fee: the store
+            Assert.True(run.RunUntil(() => run.IsShown("StoreItem0"), 300), run.Screen);
         }
 
         // ---------- a match against the server's bot, as MultiplayerContext starts it (the screens wait for the start's lobby) ----------
@@ -296,6 +350,14 @@ namespace Game.Tests
             return run;
         }
 
+        // The Park's bot a normal one (no idle speed-up) taking a minute a move after its first.
+        static void SlowBot() => GameServerApp.EditData(d =>
+        {
+            d.Match["Rules"]["loc_1"]["BotStrength"] = 1;
+            foreach (var rule in d.Match["Rules"]["loc_1"]["AiRule"]["Settings"].AsArray().Where(r => ((string)r["Key"]).StartsWith("ai_stepDelay")))
+                rule["Value"] = 60;
+        });
+
         static readonly string[] Bots = { "Anna", "Boris", "Chen", "Dina" };
 
         // A guest who has done the first run's tutorial (as the server keeps it), in the lobby of the next start;
@@ -340,10 +402,33 @@ namespace Game.Tests
             run.Run(30);
         }
 
-        static void TapIn<T>(GameRun run) where T : Component
+        // Drags a card (and the cards on it) onto another card, as the event system delivers a drag and its drop.
+        static void DragCard(GameRun run, string card, string onto)
+        {
+            EventListener Target(string c) => Cards().First(v => v.name.Contains("(" + c + ",")).GetComponentsInChildren<EventListener>().Single();
+            var (from, data) = (Target(card), new PointerEventData(EventSystem.current));
+            Input.PressMouseButton(0);
+            from.OnPointerDown(data);
+            from.OnBeginDrag(data);
+            run.Run(10);
+            from.OnDrag(data);
+            Input.ReleaseMouseButton(0);
+            from.OnPointerUp(data);
+            Target(onto).OnDrop(data);
+            from.OnEndDrag(data);
+            run.Run(30);
+        }
+
+        static (CardSuits, CardRanks) Top(IMultiplayerUserProvider u, int pile)
+        {
+            var card = u.Desk.Cards[u.Desk.Tableaus[pile].cards.Last()];
+            return (card.Suit, card.Rank);
+        }
+
+        static void TapIn<T>(GameRun run, int frames = 30) where T : Component
         {
             Assert.True(Host.Device.Tap(run.Find<T>().GetComponentsInChildren<Transform>().First(t => t.name == "actionTarget").gameObject));
-            run.Run(30);
+            run.Run(frames);
         }
 
         static List<string> Labels(string name) => UnityEngine.Object.FindObjectsOfType<Graphic>().Where(g => g.name == name)
@@ -409,8 +494,10 @@ namespace Game.Tests
             return deal;
         }
 
-        // Every suit home up to the queen (spades up to the jack), the queen of spades alone on a desk pile.
-        static StartDeskInfo AllButOneCardHome()
+        // Every suit home up to the king, but the top spades, each alone on a desk pile.
+        static StartDeskInfo AllButOneCardHome() => AllButTopSpadesHome(1);
+
+        static StartDeskInfo AllButTopSpadesHome(int left)
         {
             var suits = new[] { CardSuits.Clubs, CardSuits.Diamonds, CardSuits.Hearts, CardSuits.Spades };
             var ranks = new[] { CardRanks.Ace, CardRanks.Two, CardRanks.Three, CardRanks.Four, CardRanks.Five, CardRanks.Six,
@@ -419,10 +506,10 @@ namespace Game.Tests
             {
                 CardsAtStock = new BaseCardInfo[0],
                 CardsAtWaste = new BaseCardInfo[0],
-                CardsAtFoundation = suits.Select(s => ranks.Where(r => !(s == CardSuits.Spades && r == CardRanks.King))
+                CardsAtFoundation = suits.Select(s => ranks.Take(s == CardSuits.Spades ? 13 - left : 13)
                     .Select(r => new BaseCardInfo(s, r, 0, SurprizeCardTypes.None, true)).ToList()).ToArray(),
-                CardsAtTableaus = Enumerable.Range(0, 7).Select(i => i == 0
-                    ? new List<BaseCardInfo> { new BaseCardInfo(CardSuits.Spades, CardRanks.King, 0, SurprizeCardTypes.None, true) }
+                CardsAtTableaus = Enumerable.Range(0, 7).Select(i => i < left
+                    ? new List<BaseCardInfo> { new BaseCardInfo(CardSuits.Spades, ranks[13 - left + i], 0, SurprizeCardTypes.None, true) }
                     : new List<BaseCardInfo>()).ToArray(),
             };
         }
