@@ -137,7 +137,8 @@ namespace UnityEngine.EventSystems
                     continue;
                 if (component is Behaviour behaviour && !behaviour.isActiveAndEnabled)
                     continue;
-                functor(handler, eventData);
+                try { functor(handler, eventData); }
+                catch (Exception e) { Debug.LogException(e); } // as the engine does: logged, the next handler still runs
                 handled = true;
             }
             return handled;
