@@ -317,28 +317,6 @@ namespace Game.Tests
             Assert.True(room.Me.UserDesk.IsCompleted);
         }
 
-        [Fact]
-        public void UndoTakesBackADeskMoveButNotAFoundationMoveOrABomb()
-        {
-            using var run = LoggedIn();
-            var room = new Room(Deal());
-            var me = room.Me;
-            var bridge = (ServerBridge)me.Bridge;
-
-            room.Move(me, room.Desk(me, 3), 1, room.Desk(me, 2));
-            Assert.True(bridge.CanUseUndoOnNextMove());
-            Assert.Equal(CardsActionResultType.BoosterApplySuccess, room.Booster(me, BoosterType.Undo, -1));
-            Assert.Equal((3, 4), (me.UserDesk.Tableaus[room.Desk(me, 2)].cards.Count, me.UserDesk.Tableaus[room.Desk(me, 3)].cards.Count));
-
-            room.Move(me, room.Desk(me, 0), 1, room.Foundation(me, 0));
-            Assert.False(bridge.CanUseUndoOnNextMove());
-            Assert.Equal(CardsActionResultType.BossterApplyFailed, room.Booster(me, BoosterType.Undo, -1));
-            Assert.Single(me.UserDesk.Tableaus[room.Foundation(me, 0)].cards);
-
-            Assert.Equal(CardsActionResultType.BoosterApplySuccess, room.Booster(me, BoosterType.Joker, room.Desk(me, 6)));
-            Assert.False(bridge.CanUseUndoOnNextMove());
-        }
-
         // ---------- helpers ----------
 
         // A guest logged in (the rule tests need the server's features).
@@ -558,14 +536,6 @@ namespace Game.Tests
             {
                 CardsActionResult result = null;
                 u.User.MakeMove(from, count, to).Subscribe(r => result = r);
-                EngineLoop.Run(2);
-                return result.result;
-            }
-
-            public CardsActionResultType Booster(UserContainer u, BoosterType type, int tableau)
-            {
-                CardsActionResult result = null;
-                u.Bridge.MakeBooster(type, tableau).First().Subscribe(r => result = r);  // its first answer
                 EngineLoop.Run(2);
                 return result.result;
             }

@@ -79,8 +79,9 @@ namespace Game.Tests
             return () => levels != null && levels.Length > 0;
         }
 
-        // 1: offline, the request fails (after its retries) into the no-internet popup and the overlay;
-        // "Try Again" once back online sends it again and the caller gets its answer.
+        // 1: offline, the requests fail (after their retries) into the no-internet popup (one: issues while it
+        // is up queue behind it) and the overlay; "Try Again" once back online sends every queued request again
+        // and each caller gets its answer.
         [Fact]
         public void LostConnection_ShowsPopupAndOverlay_TryAgainGivesTheCallerItsAnswer()
         {
@@ -88,12 +89,18 @@ namespace Game.Tests
             var overlay = run.Find<NoConnectionHolder>().Content;
             GameServerApp.Unreachable = true;
             var answered = AskLevels();
+            RunSeconds(1);
+            List<ItemViewModel> items = null;
+            Resolve<ItemsService>().GetAll(x => items = x);
             Assert.True(run.RunUntil(() => Popup(NoInternet) != null, 10 * Fps));
+            RunSeconds(4);
+            Assert.Single(MNPopup.Open);
             Assert.True(overlay.activeSelf);
 
             GameServerApp.Unreachable = false;
             Answer(NoInternet);
-            Assert.True(run.RunUntil(answered, 5 * Fps));
+            Assert.True(run.RunUntil(() => answered() && items != null, 5 * Fps));
+            Assert.Empty(MNPopup.Open);
             Assert.False(overlay.activeSelf);
             Assert.False(EngineLoop.QuitRequested);
         }
@@ -116,7 +123,7 @@ namespace Game.Tests
             Assert.Null(Popup(NoInternet));
         }
 
-        // 3: an optional update offers a dialog; "Later" keeps it away on the next runs of the app.
+        // 3: an optional update offers a dialog; "Later" keeps it away on the next runs of the app until its time.
         [Fact]
         public void OptionalUpdate_OffersDialog_LaterIsRememberedAcrossRuns()
         {
@@ -130,6 +137,11 @@ namespace Game.Tests
             run.Start();
             EnterLobby();
             Assert.Null(Popup("Update available"));
+
+            PlayerPrefs.SetFloat("next_force_update_suggestion", DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 600);   // its time is up
+            run.Start();
+            EnterLobby();
+            Assert.IsType<MobileNativeDialog>(Popup("Update available"));
         }
 
         // 3: a mandatory update (426 with Force-Update, from the first requests of the start) shows an alert
@@ -269,27 +281,6 @@ namespace Game.Tests
             Assert.True(EngineLoop.QuitRequested);
         }
 
-        // ConnectionManager: issues while the popup is up queue behind it (one popup); "Try Again" sends
-        // every queued request again and each caller gets its answer.
-        [Fact]
-        public void Offline_QueuedRequests_AllResentOnTryAgain()
-        {
-            EnterLobby();
-            GameServerApp.Unreachable = true;
-            var levels = AskLevels();
-            RunSeconds(1);
-            List<ItemViewModel> items = null;
-            Resolve<ItemsService>().GetAll(x => items = x);
-            RunSeconds(12);
-            Assert.Single(MNPopup.Open);
-
-            GameServerApp.Unreachable = false;
-            Answer(NoInternet);
-            Assert.True(run.RunUntil(() => levels() && items != null, 5 * Fps));
-            Assert.Empty(MNPopup.Open);
-            Assert.False(run.Find<NoConnectionHolder>().Content.activeSelf);
-        }
-
         // ReportingService: 20 events go out at once in one batch; fewer wait for the 10 s flush.
         [Fact]
         public void Reporting_BatchesAtTwentyEventsOrTenSeconds()
@@ -310,21 +301,6 @@ namespace Game.Tests
             RunSeconds(9);
             Assert.Equal(0, sent("test/single"));
             Assert.True(run.RunUntil(() => sent("test/single") == 1, 2 * Fps));
-        }
-
-        // ForceUpdateChecker: the optional dialog stays away until the remembered time, then comes back.
-        [Fact]
-        public void OptionalUpdate_ShownAgainOnceLaterExpires()
-        {
-            GameServerApp.ForceUpdate = ForceUpdateMode.Optional;
-            PlayerPrefs.SetFloat("next_force_update_suggestion", DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 600);
-            EnterLobby();
-            Assert.Null(Popup("Update available"));
-
-            PlayerPrefs.SetFloat("next_force_update_suggestion", DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 600);
-            run.Start();
-            EnterLobby();
-            Assert.IsType<MobileNativeDialog>(Popup("Update available"));
         }
     }
 }

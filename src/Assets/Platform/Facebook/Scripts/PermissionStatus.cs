@@ -6,8 +6,6 @@ namespace Assets.Platform.Facebook.Scripts
     public enum PermissionStatus
     {
         granted,
-        declined,
-        expired,
         invalid
     }
 }
