@@ -5,15 +5,12 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public class Texture : Object
-    {
-        public int width { get; protected set; }
-        public int height { get; protected set; }
-    }
-
-    public sealed class Texture2D : Texture
+    public sealed class Texture2D : Object
     {
         byte[] encoded;
+
+        public int width { get; private set; }
+        public int height { get; private set; }
 
         internal Texture2D() { }
         public Texture2D(int width, int height) { this.width = width; this.height = height; }

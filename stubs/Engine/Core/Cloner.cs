@@ -61,7 +61,7 @@ namespace UnityEngine
 
         static GameObject CloneObject(GameObject src, Dictionary<object, object> map)
         {
-            var go = new GameObject(src.name, true) { layer = src.layer, tag = src.tag, active = src.activeSelf };
+            var go = new GameObject(src.name, true) { tag = src.tag, active = src.activeSelf };
             if (src.transform is RectTransform) go.AddComponent(typeof(RectTransform));
             map[src] = go;
             map[src.transform] = go.transform;

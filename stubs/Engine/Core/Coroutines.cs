@@ -36,13 +36,6 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
-
     public sealed class WaitWhile : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
@@ -50,34 +43,12 @@ namespace UnityEngine
         public override bool keepWaiting => predicate();
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         bool done;
         public bool isDone => done;
-        public float progress { get; internal set; }
-        public bool allowSceneActivation { get; set; } = true;
 
-        Action<AsyncOperation> onCompleted;
-        public event Action<AsyncOperation> completed
-        {
-            add { if (done) value(this); else onCompleted += value; }
-            remove { onCompleted -= value; }
-        }
-
-        internal void Complete()
-        {
-            if (done) return;
-            done = true;
-            progress = 1f;
-            onCompleted?.Invoke(this);
-        }
+        internal void Complete() => done = true;
     }
 
     internal static class Coroutines

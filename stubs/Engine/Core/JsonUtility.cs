@@ -32,9 +32,8 @@ namespace UnityEngine
             ObjectCreationHandling = ObjectCreationHandling.Replace,
         };
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-        public static string ToJson(object obj, bool prettyPrint) =>
-            obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
+        public static string ToJson(object obj) =>
+            obj == null ? "" : JsonConvert.SerializeObject(obj, Formatting.None, settings);
 
         public static T FromJson<T>(string json) => string.IsNullOrEmpty(json) ? default : JsonConvert.DeserializeObject<T>(json, settings);
 

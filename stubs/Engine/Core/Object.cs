@@ -18,8 +18,6 @@ namespace UnityEngine
             set { if (this is Component c && c.gameObject is GameObject go) go.name = value; else objectName = value; }
         }
 
-        public int GetInstanceID() => instanceId;
-
         internal Object CloneAsset()
         {
             var copy = (Object)MemberwiseClone();
@@ -49,15 +47,11 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Instantiate(original, parent, worldPositionStays, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent, false, position, rotation);
 
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t)
+        public static void Destroy(Object obj)
         {
             if (IsNull(obj)) return;
-            Lifecycle.QueueDestroy(obj, Time.time + t);
+            Lifecycle.QueueDestroy(obj, Time.time);
         }
-
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Lifecycle.DestroyNow(obj); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
 
         public static void DontDestroyOnLoad(Object target)
         {

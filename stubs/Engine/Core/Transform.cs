@@ -34,9 +34,6 @@ namespace UnityEngine
 
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentTr == null ? m_LocalScale : Vector3.Scale(parentTr.lossyScale, m_LocalScale);
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
@@ -113,16 +110,12 @@ namespace UnityEngine
             return t;
         }
 
-        public int GetSiblingIndex() => parentTr == null ? 0 : parentTr.children.IndexOf(this);
-
-        public void SetSiblingIndex(int index)
+        public void SetAsLastSibling()
         {
             if (parentTr == null) return;
             parentTr.children.Remove(this);
-            parentTr.children.Insert(Mathf.Clamp(index, 0, parentTr.children.Count), this);
+            parentTr.children.Add(this);
         }
-
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         // Moves hierarchy and local values over when a GameObject's Transform becomes a RectTransform.
         internal void TakeOver(Transform old)
@@ -135,13 +128,6 @@ namespace UnityEngine
             m_LocalRotation = old.m_LocalRotation;
             m_LocalScale = old.m_LocalScale;
             old.destroyed = true;
-        }
-
-        internal void CopyLocal(Transform from)
-        {
-            m_LocalPosition = from.m_LocalPosition;
-            m_LocalRotation = from.m_LocalRotation;
-            m_LocalScale = from.m_LocalScale;
         }
     }
 

@@ -13,9 +13,7 @@ namespace UnityEngine.SceneManagement
         readonly int id;
         internal Scene(int handle) { id = handle; }
 
-        public int handle => id;
         public string name => SceneManager.NameOf(id);
-        public bool isLoaded => IsValid();
         public bool IsValid() => SceneManager.NameOf(id) != null;
 
         public GameObject[] GetRootGameObjects()
@@ -70,13 +68,7 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             var op = new AsyncOperation();
-            Action load = null;
-            load = () =>
-            {
-                if (op.allowSceneActivation) Load(sceneName, mode, op);
-                else { op.progress = 0.9f; pending.Add(load); }
-            };
-            pending.Add(load);
+            pending.Add(() => Load(sceneName, mode, op));
             return op;
         }
 

@@ -23,13 +23,10 @@ namespace UnityEngine.EventSystems
 
         public int pixelDragThreshold = 10;
 
-        private GameObject m_CurrentSelected;
         private BaseInputModule m_InputModule;
 
         // The first enabled EventSystem, as in Unity.
         public static EventSystem current => s_Systems.Count > 0 ? s_Systems[0] : null;
-
-        public GameObject currentSelectedGameObject => m_CurrentSelected;
 
         public BaseInputModule currentInputModule
         {
@@ -40,11 +37,6 @@ namespace UnityEngine.EventSystems
                 return m_InputModule;
             }
         }
-
-        public void SetSelectedGameObject(GameObject selected) => m_CurrentSelected = selected;
-
-        // No raycasts: the pointer is never reported as over the UI.
-        public bool IsPointerOverGameObject() => false;
 
         protected override void OnEnable()
         {

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UGUI graphics (UnityEngine.UI): Graphic, MaskableGraphic, Image, Text,
+// Stand-in for Unity's UGUI graphics (UnityEngine.UI): Graphic, Image, Text,
 // GraphicRaycaster and the mesh-effect family (BaseMeshEffect, VertexHelper, Shadow, Outline).
 // They hold their state; nothing is drawn, so no mesh is ever built.
 using System.Collections.Generic;
@@ -39,11 +39,7 @@ namespace UnityEngine.UI
         private static Material DefaultMaterial => s_DefaultMaterial ?? (s_DefaultMaterial = new Material((Shader)null) { name = "Default UI Material" });
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-    }
-
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         [SerializeField] private Sprite m_Sprite;
         [SerializeField] private float m_FillAmount = 1f;
@@ -61,7 +57,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         [SerializeField] protected string m_Text = "";
         [SerializeField] private int m_FontSize = 14;

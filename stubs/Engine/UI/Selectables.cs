@@ -11,8 +11,6 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private Graphic m_TargetGraphic;
 
-        private bool m_PointerDown;
-
         public bool interactable
         {
             get { return m_Interactable; }
@@ -34,25 +32,14 @@ namespace UnityEngine.UI
                 m_TargetGraphic = GetComponent<Graphic>();
         }
 
-        protected override void OnDisable()
-        {
-            m_PointerDown = false;
-            base.OnDisable();
-        }
-
         public virtual bool IsInteractable() => m_Interactable;
-
-        protected bool IsPressed() => IsActive() && m_PointerDown;
 
         public virtual void OnPointerDown(PointerEventData eventData)
         {
-            if (IsActive() && IsInteractable())
-                m_PointerDown = true;
         }
 
         public virtual void OnPointerUp(PointerEventData eventData)
         {
-            m_PointerDown = false;
         }
     }
 
