@@ -36,7 +36,7 @@ namespace DG.Tweening
         }
 
         public static Tweener Punch(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 direction, float duration,
-            int vibrato = 10, float elasticity = 1f)
+            int vibrato, float elasticity)
         {
             Vector3 start = Vector3.zero;
             return new Tweener(null, duration, () => start = getter(),

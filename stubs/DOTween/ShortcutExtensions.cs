@@ -36,11 +36,11 @@ namespace DG.Tweening
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false) =>
             Vector(target, () => target.position, v => target.position = v, endValue, duration, snapping);
 
-        public static Tweener DOMoveX(this Transform target, float endValue, float duration, bool snapping = false) =>
-            Float(target, () => target.position.x, v => { var p = target.position; p.x = Snap(v, snapping); target.position = p; }, endValue, duration);
+        public static Tweener DOMoveX(this Transform target, float endValue, float duration) =>
+            Float(target, () => target.position.x, v => { var p = target.position; p.x = v; target.position = p; }, endValue, duration);
 
-        public static Tweener DOMoveY(this Transform target, float endValue, float duration, bool snapping = false) =>
-            Float(target, () => target.position.y, v => { var p = target.position; p.y = Snap(v, snapping); target.position = p; }, endValue, duration);
+        public static Tweener DOMoveY(this Transform target, float endValue, float duration) =>
+            Float(target, () => target.position.y, v => { var p = target.position; p.y = v; target.position = p; }, endValue, duration);
 
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false) =>
             Vector(target, () => target.localPosition, v => target.localPosition = v, endValue, duration, snapping);
@@ -54,26 +54,26 @@ namespace DG.Tweening
         public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) =>
             Rotate(target, () => target.localEulerAngles, v => target.localEulerAngles = v, endValue, duration, mode);
 
-        public static Tweener DOSizeDelta(this RectTransform target, Vector2 endValue, float duration, bool snapping = false)
+        public static Tweener DOSizeDelta(this RectTransform target, Vector2 endValue, float duration, bool snapping)
         {
             Vector2 start = default;
             return new Tweener(target, duration, () => start = target.sizeDelta, p => target.sizeDelta =
                 new Vector2(Snap(start.x + (endValue.x - start.x) * p, snapping), Snap(start.y + (endValue.y - start.y) * p, snapping)));
         }
 
-        public static Tweener DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f)
+        public static Tweener DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato, float elasticity)
         {
             Vector3 start = default;
             return new Tweener(target, duration, () => start = target.localScale,
                 p => target.localScale = start + punch * Oscillation.Punch(p, vibrato, elasticity));
         }
 
-        public static Tweener DOShakeRotation(this Transform target, float duration, Vector3 strength, int vibrato = 10,
-            float randomness = 90f, bool fadeOut = true) =>
+        public static Tweener DOShakeRotation(this Transform target, float duration, Vector3 strength, int vibrato,
+            float randomness, bool fadeOut) =>
             Shake(target, () => target.localEulerAngles, v => target.localEulerAngles = v, duration, strength, vibrato, randomness, false, fadeOut);
 
-        public static Tweener DOShakePosition(this Transform target, float duration, Vector3 strength, int vibrato = 10,
-            float randomness = 90f, bool snapping = false, bool fadeOut = true) =>
+        public static Tweener DOShakePosition(this Transform target, float duration, Vector3 strength, int vibrato,
+            float randomness, bool snapping, bool fadeOut) =>
             Shake(target, () => target.localPosition, v => target.localPosition = v, duration, strength, vibrato, randomness, snapping, fadeOut);
 
         public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);

@@ -1,7 +1,7 @@
 // Stand-in for the Facebook SDK's FB class (Facebook.Unity): a local sign-in service. Init completes at once;
 // login creates (or reuses) a local user and keeps the session in <persistentDataPath>/FacebookSession.json,
 // so a later run starts logged in; LogOut ends it. Graph calls answer from the stand-in's own small data;
-// requests and shares succeed and are recorded in Sent, app events in LoggedEvents (for tests).
+// requests and shares succeed and are recorded in Sent (for tests); app events are dropped.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,7 +19,6 @@ namespace Facebook.Unity
         public static string PictureUrlFormat { get; set; } = "https://graph.facebook.com/{0}/picture?type=normal";
 
         public static readonly List<Dictionary<string, object>> Sent = new List<Dictionary<string, object>>();
-        public static readonly List<string> LoggedEvents = new List<string>();
 
         private static readonly (string Id, string Name)[] Friends =
         {
@@ -49,7 +48,6 @@ namespace Facebook.Unity
             session = null;
             AccessToken.CurrentAccessToken = null;
             Sent.Clear();
-            LoggedEvents.Clear();
         }
 
         public static void ActivateApp()
@@ -76,7 +74,7 @@ namespace Facebook.Unity
             AccessToken.CurrentAccessToken = null;
         }
 
-        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
+        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null)
         {
             if (!IsLoggedIn)
             {
@@ -140,9 +138,8 @@ namespace Facebook.Unity
             callback?.Invoke(new Result(new { url, target_url = url }) { Url = url, TargetUrl = url });
         }
 
-        public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
+        public static void LogAppEvent(string logEvent)
         {
-            LoggedEvents.Add(logEvent);
         }
 
         public static class Mobile

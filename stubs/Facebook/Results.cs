@@ -14,9 +14,7 @@ namespace Facebook.Unity
 
     public enum HttpMethod
     {
-        GET,
-        POST,
-        DELETE
+        GET
     }
 
     public class AccessToken

@@ -11,7 +11,6 @@ namespace RenbeVik.Samples
     {
         public class SpriteResource
         {
-            public string url;
             public Sprite sprite;
         }
 
@@ -76,7 +75,7 @@ namespace RenbeVik.Samples
                 sprites[url] = sprite;
                 wwws[url] = www;
             }
-            callback(new SpriteResource { url = url, sprite = sprite });
+            callback(new SpriteResource { sprite = sprite });
         }
     }
 }

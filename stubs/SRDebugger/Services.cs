@@ -31,10 +31,6 @@ namespace SRDebugger
 {
     public enum PinAlignment
     {
-        TopLeft,
-        TopRight,
-        BottomLeft,
-        BottomRight
     }
 }
 

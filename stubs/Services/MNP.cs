@@ -5,11 +5,13 @@ using System.Collections.Generic;
 
 public static class MNP
 {
-    public static bool PreloaderShown { get; private set; }
+    public static void ShowPreloader(string title, string message)
+    {
+    }
 
-    public static void ShowPreloader(string title, string message) => PreloaderShown = true;
-
-    public static void HidePreloader() => PreloaderShown = false;
+    public static void HidePreloader()
+    {
+    }
 }
 
 public enum MNDialogResult

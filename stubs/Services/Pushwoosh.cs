@@ -18,8 +18,6 @@ public class Pushwoosh
 
     public string DeviceToken { get; } = Guid.NewGuid().ToString("N");
 
-    public int BadgeNumber { get; private set; }
-
     public void RegisterForPushNotifications()
     {
         if (string.IsNullOrEmpty(ApplicationCode))
@@ -30,7 +28,6 @@ public class Pushwoosh
 
     public void SetBadgeNumber(int number)
     {
-        BadgeNumber = number;
     }
 
     // A new run of the app: the plugin's instance and the handlers attached to it are gone.

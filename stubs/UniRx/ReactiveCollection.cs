@@ -9,26 +9,16 @@ namespace UniRx
 {
     public struct CollectionAddEvent<T>
     {
-        public CollectionAddEvent(int index, T value)
+        public CollectionAddEvent(T value)
         {
-            Index = index;
             Value = value;
         }
 
-        public int Index { get; }
         public T Value { get; }
     }
 
     public struct CollectionRemoveEvent<T>
     {
-        public CollectionRemoveEvent(int index, T value)
-        {
-            Index = index;
-            Value = value;
-        }
-
-        public int Index { get; }
-        public T Value { get; }
     }
 
     public struct DictionaryAddEvent<TKey, TValue>
@@ -65,15 +55,14 @@ namespace UniRx
         protected override void InsertItem(int index, T item)
         {
             base.InsertItem(index, item);
-            added.OnNext(new CollectionAddEvent<T>(index, item));
+            added.OnNext(new CollectionAddEvent<T>(item));
             countChanged.OnNext(Count);
         }
 
         protected override void RemoveItem(int index)
         {
-            T item = this[index];
             base.RemoveItem(index);
-            removed.OnNext(new CollectionRemoveEvent<T>(index, item));
+            removed.OnNext(new CollectionRemoveEvent<T>());
             countChanged.OnNext(Count);
         }
 
@@ -96,8 +85,6 @@ namespace UniRx
     {
         readonly Dictionary<TKey, TValue> inner = new Dictionary<TKey, TValue>();
         readonly Subject<DictionaryAddEvent<TKey, TValue>> added = new Subject<DictionaryAddEvent<TKey, TValue>>();
-
-        public int Count => inner.Count;
 
         public void Add(TKey key, TValue value)
         {

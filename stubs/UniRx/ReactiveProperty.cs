@@ -10,7 +10,6 @@ namespace UniRx
     public interface IReadOnlyReactiveProperty<T> : IObservable<T>
     {
         T Value { get; }
-        bool HasValue { get; }
     }
 
     public interface IReactiveProperty<T> : IReadOnlyReactiveProperty<T>
@@ -78,8 +77,6 @@ namespace UniRx
             }
         }
 
-        public bool HasValue => hasValue;
-
         public void SetValueAndForceNotify(T value)
         {
             this.value = value;
@@ -132,7 +129,6 @@ namespace UniRx
         }
 
         public T Value => inner.Value;
-        public bool HasValue => inner.HasValue;
         public IDisposable Subscribe(IObserver<T> observer) => inner.Subscribe(observer);
         public void Dispose() => inner.Dispose();
         public override string ToString() => inner.ToString();
@@ -170,7 +166,6 @@ namespace UniRx
     public class ColorReactiveProperty : ReactiveProperty<Color>
     {
         public ColorReactiveProperty() { }
-        public ColorReactiveProperty(Color initialValue) : base(initialValue) { }
     }
 
     public static partial class Observable

@@ -13,8 +13,6 @@ namespace UniRx
     public enum FrameCountType
     {
         Update,
-        FixedUpdate,
-        EndOfFrame,
     }
 
     public static class Scheduler

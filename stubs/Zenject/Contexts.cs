@@ -27,7 +27,7 @@ namespace Zenject
         static DiContainer projectContainer;
         static GameObject projectHolder;
 
-        public List<MonoInstaller> Installers { get; set; } = new List<MonoInstaller>();
+        public List<MonoInstaller> Installers { get; } = new List<MonoInstaller>();
 
         void Awake()
         {

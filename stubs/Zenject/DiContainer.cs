@@ -19,8 +19,6 @@ namespace Zenject
         readonly Dictionary<Type, object> singletons = new Dictionary<Type, object>();
         readonly HashSet<Type> constructing = new HashSet<Type>();
 
-        public DiContainer() : this(null) { }
-
         public DiContainer(DiContainer parent)
         {
             this.parent = parent;
