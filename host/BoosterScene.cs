@@ -14,17 +14,14 @@ namespace Host
         public static void Build(GamePlayWindow window)
         {
             // The booster buttons under the names the surprise cards' prizes fly to.
-            var panel = new GameObject("BoosterPanel", typeof(RectTransform)).AddComponent<BoosterButtonsPanel>();
-            panel.transform.SetParent(window.transform, false);
+            var panel = Scenes.Ui("BoosterPanel", window.transform).AddComponent<BoosterButtonsPanel>();
             window.BoosterPanel = panel;
             foreach (var (field, name) in new[] { ("hintButton", "UseHintBoosterBtn"), ("jokerButton", "UseBombBoosterBtn"),
                 ("magnetButton", "UseMagnetBoosterBtn"), ("undoButton", "UseUndoBoosterBtn") })
             {
-                var button = new GameObject(name, typeof(RectTransform), typeof(Image), typeof(Button));
-                button.transform.SetParent(panel.transform, false);
+                var button = Scenes.Ui(name, panel.transform, typeof(Image), typeof(Button));
                 button.GetComponent<Button>().targetGraphic = button.GetComponent<Image>();    // its own image, dimmed when locked
-                typeof(BoosterButtonsPanel).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                    .SetValue(panel, button.AddComponent<BoosterButton>());
+                Scenes.Set(panel, field, button.AddComponent<BoosterButton>());
             }
 
             // The bubble a tap on a locked joker shows: hidden until then, faded through its canvas group.
@@ -36,23 +33,18 @@ namespace Host
             foreach (var pile in window.DeckTableaus)
                 foreach (var end in new[] { "selectionArrowTop", "selectionArrowBottom" })
                 {
-                    var arrow = new GameObject(end, typeof(RectTransform), typeof(Image), typeof(Animator));
-                    arrow.transform.SetParent(pile.transform, false);
-                    typeof(TableauViewBase).GetField(end, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                        .SetValue(pile, arrow.AddComponent<SelectionArrow>());
+                    var arrow = Scenes.Ui(end, pile.transform, typeof(Image), typeof(Animator));
+                    Scenes.Set(pile, end, arrow.AddComponent<SelectionArrow>());
                 }
 
             var hint = Placeholders.Prefab<HintVFXView>();
             var view = hint.GetComponent<HintVFXView>();
             foreach (var n in new[] { "1", "2" })
             {
-                var glow = (Component)Field(view, "_glowImage" + n);
-                glow.transform.SetParent(((Component)Field(view, "_borderGlowTransform" + n)).transform, false);
+                var glow = (Component)Scenes.Get(view, "_glowImage" + n);
+                glow.transform.SetParent(((Component)Scenes.Get(view, "_borderGlowTransform" + n)).transform, false);
             }
             Resources.Register("Prefabs/HintVFXView", view);
         }
-
-        static object Field(object target, string name) =>
-            target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
     }
 }

@@ -32,7 +32,7 @@ namespace Host
 
             // The settings popup (from the loader scene) takes volume as 0..100.
             var settings = Assets.Platform.Common.PlatformTools.FindObject<InGameSettingsPopup>();
-            if (settings != null) Scenes.Set(Field<Slider>(settings, "soundVolumeSlider"), "m_MaxValue", 100f);
+            if (settings != null) Scenes.Set(Scenes.Get(settings, "soundVolumeSlider"), "m_MaxValue", 100f);
 
             // The art config lives on from the loader scene: every position gets art and a music track.
             var config = Object.FindObjectOfType<LocationsAssetConfig>();
@@ -43,16 +43,19 @@ namespace Host
                 LocationAssetsData data = config.LocationAssetsByPosition(position);
                 if (data == null)
                 {
-                    data = new LocationAssetsData
-                    {
-                        position = position, background = new Sprite(), foreground = new Sprite(), icon = new Sprite(),
-                        smallIcon = Placeholders.NewPrefab("LocationIcon" + position)
-                    };
+                    data = LocationAssets(position);
                     config.locationAssetData.Add(data);
                 }
                 if (data.music == null) data.music = new AudioClip { name = "LocationMusic" + position };
             }
         }
+
+        // A location position's art: blank sprites and a placeholder icon prefab.
+        public static LocationAssetsData LocationAssets(int position) => new LocationAssetsData
+        {
+            position = position, background = new Sprite(), foreground = new Sprite(), icon = new Sprite(),
+            smallIcon = Placeholders.NewPrefab("LocationIcon" + position)
+        };
 
         static T Carousel<T>(string name, Transform parent, GameObject itemPrefab) where T : Component
         {
@@ -97,16 +100,6 @@ namespace Host
             return go.GetComponent<UserRingPicHolder>();
         }
 
-        static T Field<T>(object target, string name) =>
-            (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
-
-        static GameObject Child(string name, Transform parent, params System.Type[] components)
-        {
-            var go = new GameObject(name);
-            go.AddComponent<RectTransform>();
-            go.transform.SetParent(parent, false);
-            foreach (System.Type t in components) go.AddComponent(t);
-            return go;
-        }
+        static GameObject Child(string name, Transform parent, params System.Type[] components) => Scenes.Ui(name, parent, components);
     }
 }

@@ -24,14 +24,12 @@ namespace Host
             window.UsersPanel = panel;
             panel.opponentFoundations = Views<OpponentFoundationView>(panel.transform, "OpponentFoundation", 4);
             panel.myFoundations = Views<OpponentFoundationView>(panel.transform, "MyFoundation", 4);
-            var endGame = new GameObject("EndGameButton", typeof(RectTransform), typeof(Image), typeof(Button));
-            endGame.transform.SetParent(panel.transform, false);
-            typeof(UsersPanelView).GetField("endGameButtons", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(panel, new[] { endGame.GetComponent<Button>() });
+            var endGame = Scenes.Ui("EndGameButton", panel.transform, typeof(Image), typeof(Button));
+            Scenes.Set(panel, "endGameButtons", new[] { endGame.GetComponent<Button>() });
 
             // The objects a surprise card's prize flies to, looked up by name.
             foreach (var name in new[] { "PlayerNameText", "UseBombBoosterBtn", "UseMagnetBoosterBtn", "UseHintBoosterBtn", "UseUndoBoosterBtn" })
-                new GameObject(name, typeof(RectTransform)).transform.SetParent(panel.transform, false);
+                Scenes.Ui(name, panel.transform);
 
             Resources.Register("Data/CardCollections/DefaultCardCollection", Deck());
             // The card prefab's image is its child "Back", the name the tutorial steps look it up by.
@@ -58,28 +56,16 @@ namespace Host
         {
             var views = new T[count];
             for (int i = 0; i < count; i++)
-            {
-                var go = new GameObject(count == 1 ? name : name + i, typeof(RectTransform));
-                go.transform.SetParent(parent, false);
-                views[i] = go.AddComponent<T>();
-            }
+                views[i] = Scenes.Ui(count == 1 ? name : name + i, parent).AddComponent<T>();
             return views;
         }
 
         static CardsVisualCollection Deck()
         {
             var deck = new CardsVisualCollection();
-            foreach (Sprite[] suit in new[] { deck.diamonds, deck.hearts, deck.spades, deck.clubs })
-                for (int i = 0; i < suit.Length; i++)
-                    suit[i] = new Sprite();
-            deck.collecionCardsShirt = new Sprite();
-            deck.SurprizeCardsShirt = new Sprite();
-            deck.SurprizeCardsFront = new Sprite();
-            deck.CoinsPrize = new Sprite();
-            deck.BombPrize = new Sprite();
-            deck.MagnetPrize = new Sprite();
-            deck.HintPrize = new Sprite();
-            deck.UndoPrize = new Sprite();
+            foreach (FieldInfo f in typeof(CardsVisualCollection).GetFields())
+                if (f.FieldType == typeof(Sprite)) f.SetValue(deck, new Sprite());
+                else if (f.FieldType == typeof(Sprite[])) f.SetValue(deck, System.Array.ConvertAll((Sprite[])f.GetValue(deck), _ => new Sprite()));
             return deck;
         }
     }

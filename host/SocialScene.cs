@@ -168,7 +168,7 @@ namespace Host
             return target == null ? button : Call(button, target, method);
         }
 
-        static Button Call(Button button, Component target, string method)
+        public static Button Call(Button button, Component target, string method)
         {
             var call = button.gameObject.AddComponent<ClickCall>();
             call.target = target;

@@ -2,7 +2,6 @@
 // project (prefab files and inspector wiring that are not in the first commit): builds the store
 // prefab PlatformMain instantiates, and puts the welcome bonus popup under PlatformMain.
 using System;
-using System.Reflection;
 using Assets.Platform;
 using Assets.Platform.StoreComponent.Scripts;
 using UnityEngine;
@@ -17,8 +16,7 @@ namespace Host
         /// <summary>Called by the loader scene's builder with its PlatformMain, before the scene awakes.</summary>
         public static void Setup(PlatformMain platformMain)
         {
-            typeof(PlatformMain).GetField("prefabStore", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(platformMain, BuildStorePrefab());
+            Set(platformMain, "prefabStore", BuildStorePrefab());
             BuildWelcomeBonus(platformMain.transform);
         }
 
@@ -36,7 +34,7 @@ namespace Host
             for (int i = 0; i < icons.Length; i++) icons[i] = Blank<Sprite>("coins_icon_" + i);
             Set(store, "itemCoinIcons", icons);
             Set(store, "storeTitleLabel", Child(window.transform, "Title").AddComponent<Text>());
-            Calls(Child(window.transform, "StoreCloseButton").AddComponent<Button>(), store, nameof(Store.CloseDialog));
+            SocialScene.Call(Child(window.transform, "StoreCloseButton").AddComponent<Button>(), store, nameof(Store.CloseDialog));
 
             // StoreHolder swaps this placeholder label for the script it names (a MonoScript in Unity).
             var money = Child(window.transform, "MoneyCount");
@@ -55,7 +53,7 @@ namespace Host
                 var slot = Child(layout.transform, "StoreItem" + i);
                 slot.AddComponent<Animator>();
                 var item = slot.AddComponent<StoreItem>();
-                Calls(slot.AddComponent<Button>(), item, nameof(StoreItem.BuyItem));
+                SocialScene.Call(slot.AddComponent<Button>(), item, nameof(StoreItem.BuyItem));
             }
 
             var bonus = Child(window.transform, "StoreBonus");
@@ -79,13 +77,7 @@ namespace Host
             Placeholders.Fill(go);
         }
 
-        static GameObject Child(Transform parent, string name)
-        {
-            var go = new GameObject(name);
-            go.AddComponent<RectTransform>();
-            go.transform.SetParent(parent, false);
-            return go;
-        }
+        static GameObject Child(Transform parent, string name) => Scenes.Ui(name, parent);
 
         static void Set(object target, string field, object value) => Scenes.Set(target, field, value);
 
@@ -94,30 +86,6 @@ namespace Host
             var asset = (T)Activator.CreateInstance(typeof(T), true);
             asset.name = name;
             return asset;
-        }
-
-        static void Calls(Button button, MonoBehaviour target, string method) =>
-            button.gameObject.AddComponent<ButtonCall>().Wire(button, target, method);
-    }
-
-    /// <summary>An inspector-wired onClick call (a persistent listener in Unity): added when the clone awakes.</summary>
-    public class ButtonCall : MonoBehaviour
-    {
-        [SerializeField] private Button button;
-        [SerializeField] private MonoBehaviour target;
-        [SerializeField] private string method;
-
-        public void Wire(Button button, MonoBehaviour target, string method)
-        {
-            this.button = button;
-            this.target = target;
-            this.method = method;
-        }
-
-        private void Awake()
-        {
-            var call = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            button.onClick.AddListener(() => call.Invoke(target, null));
         }
     }
 }

@@ -14,8 +14,7 @@ namespace Host
             var ghosts = new GameObject[3];
             for (int i = 0; i < ghosts.Length; i++)
             {
-                ghosts[i] = new GameObject("CardGhost" + i, typeof(RectTransform), typeof(Image));
-                ghosts[i].transform.SetParent(step.transform, false);
+                ghosts[i] = Scenes.Ui("CardGhost" + i, step.transform, typeof(Image));
                 ghosts[i].SetActive(false);
             }
             Scenes.Set(step, "_cardGoust", ghosts);

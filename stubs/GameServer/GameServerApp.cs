@@ -240,7 +240,7 @@ namespace GameServer
             Api(app, "users/setSettingsMany", c => { s.SetSettings(c.User, c.Body); return null; });
             Api(app, "users/handleMessages", c => { s.HandleMessages(c.User, c.Body); return null; });
             Api(app, "users/setNotificationSettings/{enabled}", c => { c.User.NotificationsAllowed = bool.Parse(c.Route("enabled")); return null; });
-            Api(app, "users/updateDevice", c => { c.User.Device = c.Body; return Report(c); });
+            Api(app, "users/updateDevice", Report);
             Api(app, "users/useItem", c => s.UseItem(c.User, c.Body));
             Api(app, "userProfile/setActiveAvatar", c => { s.SetActiveAvatar(c.User, c.Body); return null; });
 

@@ -29,11 +29,10 @@ namespace GameServer
         public Dictionary<string, DateTime> BonusReadyAt = new();
         public HashSet<string> Tickets = new();
         public long Xp;
-        public int Level = 1, WinStreak, LongestWinStreak, TotalMatches, WinsCount, Rating = 1000;
+        public int Level = 1, WinStreak, LongestWinStreak, TotalMatches, WinsCount;
         public decimal TotalWinnings;
         public TimeSpan TotalTimePlayed, FastestWin;
         public bool NotificationsAllowed = true;
-        public JsonNode Device;
     }
 
     public class MatchRecord
@@ -100,7 +99,6 @@ namespace GameServer
             else if (string.IsNullOrEmpty(guest) || !_byGuest.TryGetValue(guest, out user))
                 user = CreateUser(string.IsNullOrEmpty(guest) ? null : guest);
 
-            user.Device = body?["DeviceInfo"]?.DeepClone();
             var access = NewId();
             _sessions[access] = user;
             return new { AccessToken = access, GuestToken = user.GuestToken, UpdateFbToken = false };
@@ -138,7 +136,6 @@ namespace GameServer
         {
             var m = template.DeepClone().AsObject();
             m["Id"] = NewId();
-            m["Created"] = Now;
             var data = m["Data"].AsObject();
             data["avatar"] = baseUrl + "users/avatar/" + (string)data["user_id"];
             return m;
@@ -235,14 +232,12 @@ namespace GameServer
                 UserLevel = new
                 {
                     u.Level,
-                    MaxLevel,
                     u.Xp,
                     CurrentLevelXp = LevelXp(u.Level),
                     NextLevelXp = LevelXp(u.Level + 1),
-                    NextFollowingLevelXp = LevelXp(u.Level + 2),
                 },
                 u.Custom,
-                Elo = new { Raiting = u.Rating, u.TotalMatches, u.WinsCount },
+                Elo = new { u.TotalMatches, u.WinsCount },
             },
             u.Inventory,
             u.Messages,
@@ -306,9 +301,7 @@ namespace GameServer
                 Items = b["Items"],
                 Timer = left > TimeSpan.Zero ? TimeSpan.FromSeconds(Math.Ceiling(left.TotalSeconds)) : TimeSpan.Zero,
                 Cooldown = TimeSpan.Zero,
-                Name = (string)b["Name"],
                 Title = (string)b["Title"],
-                Description = (string)b["Description"],
             };
         }).ToList();
 
@@ -339,14 +332,14 @@ namespace GameServer
         {
             var product = Data.Product((string)body?["SkuId"]);
             if (product == null || (consume && (int)product["Currency"] != 2))
-                return new { Success = false, PaymentId = (string)null };
+                return new { Success = false };
             // Coin-priced products are paid from the wallet; USD products are paid by the store.
             if ((int)product["Currency"] == 2 && !Pay(user, GameData.Countables(product["PriceItems"])))
-                return new { Success = false, PaymentId = (string)null };
+                return new { Success = false };
             if (!consume)
                 foreach (var (id, amount) in GameData.Countables(product["Items"]))
                     Grant(user, id, amount);
-            return new { Success = true, PaymentId = NewId() };
+            return new { Success = true };
         }
 
         // ---------- mini-games ----------
@@ -397,7 +390,6 @@ namespace GameServer
                 {
                     Id = (string)bot["Id"],
                     Name = (string)bot["Name"],
-                    Gender = (string)bot["Gender"],
                     AvatarUrl = baseUrl + "users/avatar/" + (string)bot["Id"],
                     Level = (int)bot["Level"],
                     ActiveAvatarItemId = (string)bot["ActiveAvatarItemId"],
@@ -405,7 +397,6 @@ namespace GameServer
                 BotStrength = (int)rules["BotStrength"],
                 BotName = (string)bot["Name"],
                 match.LayoutJson,
-                UseSolvableLayouts = false,
             };
         }
 
@@ -434,7 +425,6 @@ namespace GameServer
                 user.WinsCount++;
                 user.WinStreak++;
                 user.LongestWinStreak = Math.Max(user.LongestWinStreak, user.WinStreak);
-                user.Rating += 10;
                 if (user.FastestWin == TimeSpan.Zero || duration < user.FastestWin)
                     user.FastestWin = duration;
                 var prize = GameData.Countables(location["WinPrize"]);
@@ -455,7 +445,6 @@ namespace GameServer
             else
             {
                 user.WinStreak = 0;
-                user.Rating = Math.Max(0, user.Rating - 10);
             }
             user.Xp += Math.Max(0, (long?)body["Xp"] ?? 0);
             var newLevel = LevelFor(user.Xp);
