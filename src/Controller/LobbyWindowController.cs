@@ -119,6 +119,7 @@ namespace Controller
                 // any local edit.
                 this.Core.Context.UpdateUserProfile(p => { });
             };
+            PlatformInstaller.DiContainer.Resolve<BonusManager>().OnBonusCollected += id => this.Core.Context.UpdateUserProfile(p => { });
 
             // The back key acts only in the lobby; while the store, leaderboard, Facebook popup or
             // settings is open it does nothing, and only with none open does it ask to quit.

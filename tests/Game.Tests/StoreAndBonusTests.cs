@@ -127,6 +127,7 @@ namespace Game.Tests
             run.Tap("WelcomeCollectButton");
             Assert.True(run.RunUntil(() => !run.IsShown("WelcomeCollectButton"), 150));
             Assert.Equal(1500, Coins(run));
+            Assert.True(run.RunUntil(() => run.Text("walletText") == "1,500", 150), run.Screen);
         }
 
         [Fact]
