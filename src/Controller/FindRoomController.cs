@@ -78,7 +78,7 @@ namespace Controller {
             {
                 var entranceFee = _lobbyModel.CurrentLocation.Dto.EntranceFee.FirstOrDefault();                                
                 // Without enough coins for the first entrance fee, the state is still set to
-                // Matching. During the Intro tutorial step this case is only logged.
+                // Matching. During the LobbyScreen2 tutorial step this case is only logged.
                 if (entranceFee != null  && entranceFee.Amount > x.GetCoins())
                 {
                     if (_tutorialModel.CurrentStep.Value != TutorialModel.TutorialSteps.LobbyScreen2)

@@ -128,7 +128,7 @@ namespace Controller
                 {
                     if (_gameSession.GameState.Value == EGameState.Lobby)
                     {
-                        // During the Lobby_Start tutorial step the back key closes pet selection
+                        // With no tutorial step running, the back key closes pet selection
                         // instead of offering to quit.
                         if (Mediator.IsPetselectionShowing() && _tutorialModel.CurrentStep.Value == TutorialModel.TutorialSteps.None)
                         {
@@ -197,8 +197,7 @@ namespace Controller
                     _soundHelper.PlayLobbyMusic(1f);
                 }
 
-                // GamePlay plays the location track at half volume; every other state stops music,
-                // including Lobby right after PlayLobbyMusic, so the order of these calls matters.
+                // GamePlay plays the location track at half volume; every other state stops music.
                 else if (state == EGameState.GamePlay)
                 {
                     var clip = _lobbyModel.GetCurrentLocationMusic();

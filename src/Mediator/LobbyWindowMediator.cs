@@ -311,8 +311,8 @@ namespace Mediator
             var loc = _lobbyModel.CurrentLocation;
             var coins = _usersModel.CurrentUser.Value.GetCoins();
 
-            // The store opens only during the MainScreen tutorial step when the first entry fee is
-            // more than the coin balance; in other steps the checks below decide.
+            // The store opens only with no tutorial step running when the first entry fee is
+            // more than the coin balance; during the tutorial the checks below decide.
             var entryFee = _lobbyModel.CurrentLocation.Dto.EntranceFee.FirstOrDefault();
             if (entryFee != null && entryFee.Amount > coins && _tutorialModel.CurrentStep.Value == TutorialModel.TutorialSteps.None)
             {

@@ -214,11 +214,11 @@ namespace Assets.Platform
             var h = Screen.height / Screen.dpi;
             var diag = new Vector2(w, h).magnitude;
 
-            // The device is a TABLET only when dpi is above 96 and the diagonal is over 7 inches;
-            // everything else is DESKTOP. For example, 1536x2048 at 264 dpi gives 5.82 by 7.76
-            // inches, a diagonal of about 9.7, so TABLET. 1080x1920 at 420 dpi gives 2.57 by 4.57
-            // inches, about 5.2, so DESKTOP. If dpi is 0, the division yields infinity or NaN, but
-            // the dpi > 96 test still fails, so the result is DESKTOP.
+            // The device is a Tablet only when dpi is above 96 and the diagonal is over 7 inches;
+            // everything else is Default. For example, 1536x2048 at 264 dpi gives 5.82 by 7.76
+            // inches, a diagonal of about 9.7, so Tablet. 1080x1920 at 420 dpi gives 2.57 by 4.57
+            // inches, about 5.2, so Default. If dpi is 0, the division yields infinity or NaN, but
+            // the dpi > 96 test still fails, so the result is Default.
             DeviceType res = Screen.dpi > 96 && diag > 7 ? DeviceType.Tablet : DeviceType.Default;
              
             return res;

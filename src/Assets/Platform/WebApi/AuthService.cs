@@ -118,7 +118,7 @@ namespace Assets.Platform.WebApi
         /// <summary>
         /// Physical size in inches is pixels divided by dpi. For example, 1920x1200 at 240 dpi
         /// gives 8x5 inches, a diagonal of about 9.4, which counts as large. Android splits into
-        /// tablet and phone; everything else into retina and non-retina desktop.
+        /// tablet and phone; everything else into iPad and iPhone.
         /// </summary>
         private DeviceTypeBi GetDeviceType()
         {
