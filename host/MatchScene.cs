@@ -1,6 +1,6 @@
 // The match screen's part of the main scene (Unity's part: what the scene and prefab files wire):
 // the game window's piles and both players' foundation rows as arrays of views, the end-game buttons,
-// the card deck asset with a blank sprite for every card, the card and booster-purchase prefabs, and
+// the card deck asset with a blank sprite for every card, the card, booster-purchase and king-effect prefabs, and
 // the result window's level-up widget. Called by Scenes.BuildMain before the placeholders fill the rest.
 using System.Reflection;
 using Assets.Scripts.View.Windows.GameResults;
@@ -40,6 +40,10 @@ namespace Host
             var purchase = Placeholders.Prefab<BoosterPurchaseVFXView>();
             purchase.AddComponent<CanvasGroup>();
             Resources.Register("Prefabs/BoosterPurchaseVFXView", purchase);
+            // The king effect's prefab plays its clip through an Animator beside its script.
+            var king = Placeholders.Prefab<KingEffectView>();
+            king.AddComponent<Animator>();
+            Resources.Register("Prefabs/KingEffectView", king);
             BoosterScene.Build(window);
         }
 

@@ -186,7 +186,7 @@ namespace Host
             return prefab;
         }
 
-        static InfinityScrollView List<T>(string name, Transform parent) where T : InfinityBaseItem => List(name, parent, Row<T>());
+        internal static InfinityScrollView List<T>(string name, Transform parent) where T : InfinityBaseItem => List(name, parent, Row<T>());
 
         static InfinityScrollView List(string name, Transform parent, GameObject row)
         {

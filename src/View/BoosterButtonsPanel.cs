@@ -302,7 +302,7 @@ namespace View
 
         public void SetJokerLimitationTextToTutorialBuble(string bubbleText)
         {
-            Text bubbleTarget = _tutorialTextBubble.GetComponentInChildren<Text>();
+            Text bubbleTarget = _tutorialTextBubble.GetComponentInChildren<Text>(true);
             if (bubbleTarget != null)
             {
                 bubbleTarget.text = bubbleText;

@@ -139,6 +139,7 @@ namespace Game.Tests
             run.Run(5);
             Assert.Equal("USED", run.Text("UseBombBoosterBtn"));
             Assert.True(bubble.activeSelf);
+            Assert.Equal("THE JOKER BOOSTER CAN BE USED ONLY TWICE IN A GAME", run.Text("_tutorialTextBubble"));
             Assert.True(run.RunUntil(() => !bubble.activeSelf, 120));
             Assert.Equal(coins - 120, OnServer(u => u.Wallet["coins"]));
         }

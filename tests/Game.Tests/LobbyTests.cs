@@ -161,22 +161,30 @@ namespace Game.Tests
             using var run = Lobby(u =>
             {
                 u.TotalMatches = 4; u.WinsCount = 3; u.WinStreak = 2; u.LongestWinStreak = 3; u.TotalWinnings = 540;
+                u.TotalTimePlayed = new TimeSpan(1, 2, 5, 0); u.Custom["completedTutorialStep"] = "WelcomeBonusTutorial";
             });
             run.Tap("_userFbIcoWithRingButton");
             var stats = run.Find<PlayerStatsWindow>();
             Assert.True(stats.gameObject.activeInHierarchy);
             Assert.Equal("75%", Text(stats, "_winRatioText"));
             Assert.Equal("2", Text(stats, "_winStreakText"));
-            var rows = Sk<PlayerStatsWindowModel>();
-            var list = Enumerable.Range(0, rows.GetItemsCount()).Select(i => rows.GetItemByIndex(i)).ToDictionary(r => r.Name, r => r.Value);
-            Assert.Equal("3", list["TOTAL GAMES WON"]);
-            Assert.Equal("4", list["GAMES PLAYED"]);
-            Assert.Equal("540", list["TOTAL WINNINGS"]);
-            Assert.Equal("3", list["LONGEST STREAK"]);
+            Assert.Equal(new[] { "TOTAL GAMES WON 3", "GAMES PLAYED 4", "TOTAL WINNINGS 540", "LONGEST STREAK 3", "TIME PLAYED 1d 2h 5m" }, Rows(stats));
             Assert.Equal("BLUE RING", Text(stats, "_equipedRingNameText"));
             Assert.Equal("Connect to FB", Text(stats, "_leaderboardText"));
             Assert.True(Child(stats, "_connectLeaderboardButton").activeSelf);
+
+            run.Tap("_closeButton");                                                // after a won match: the server's new record
+            WinMatch(run);
+            BackToLobby(run);
+            run.Tap("_userFbIcoWithRingButton");
+            var won = OnServer(u => u.FastestWin);
+            Assert.Equal(new[] { "TOTAL GAMES WON 4", "GAMES PLAYED 5", "TOTAL WINNINGS 720", "LONGEST STREAK 3",
+                "TIME PLAYED 1d 2h " + OnServer(u => u.TotalTimePlayed.Minutes) + "m", "FASTEST WIN " + won.Minutes + ":" + won.Seconds.ToString("00") }, Rows(stats));
         }
+
+        // The stats rows as shown, in order: each row's name and value.
+        static string[] Rows(Component stats) => Child(stats, "Content").transform.Cast<Transform>()
+            .Select(r => string.Join(" ", Host.Device.Texts(r.gameObject))).ToArray();
 
         // A match won from the lobby as a player wins it: the server deals every card home but the
         // king of spades, alone on the first pile; a tap sends it home. Then the result screen's

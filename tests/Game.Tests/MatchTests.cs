@@ -60,6 +60,11 @@ namespace Game.Tests
             Assert.Equal(2, Pile(me, TableauType.Foundation).Sum(t => t.cards.Count));
             TapCard(run, "Hearts,Six");                                                // onto the black 7
             Assert.True(run.RunUntil(() => me.Desk.Tableaus[Pile(me, TableauType.Desk, 2)].cards.Count(c => me.Desk.Cards[c].IsOpened) == 2, 90));
+            TapCard(run, "Hearts,King");                                               // onto the emptied first pile: its effect plays
+            Assert.True(run.RunUntil(() => run.Find<KingEffectView>() != null, 90), run.Screen);
+            Assert.Equal((CardSuits.Hearts, CardRanks.King), Top(me, Pile(me, TableauType.Desk, 0)));
+            Assert.True(run.RunUntil(() => run.Find<KingEffectView>() == null, 90));   // and ends
+            Assert.Empty(run.Exceptions);
             TapIn<StockTableauView>(run);
             Assert.Single(me.Desk.Tableaus[Pile(me, TableauType.Waste, 0)].cards);
 
@@ -68,7 +73,7 @@ namespace Game.Tests
             var sent = GameServerApp.FinishedMatches[0];
             bool iWon = me.Desk.ScoreObserver.Value > me.OpponentFoundations.ScoreObserver.Value;
             Assert.Equal(iWon ? me.UserId : me.OpponentId, (string)sent["WinnerId"]);
-            Assert.Equal((4, 0), ((int)sent["StepsCount"], (int)sent["BombsCount"]));                   // three moves and a deal
+            Assert.Equal((5, 0), ((int)sent["StepsCount"], (int)sent["BombsCount"]));                   // four moves and a deal
             Assert.True((long)sent["Xp"] >= 8);                                        // two cards home from the desk
         }
 
