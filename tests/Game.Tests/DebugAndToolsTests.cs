@@ -90,7 +90,7 @@ namespace Game.Tests
 
             Assert.Empty(MNPopup.Open);
             Assert.False(run.Find<PlatformMain>().IsDebugMode);
-            Assert.False(run.IsShown("ResetButton") || run.IsShown("ShowViewButton"));
+            Assert.False(run.IsShown("ResetButton") || run.IsShown("ShowViewButton") || run.IsShown("SRDebuggerTrigger"));
             Assert.Empty(GUI.Labels);
         }
 
@@ -103,7 +103,7 @@ namespace Game.Tests
             Answer(run, "Debug mode", MNDialogResult.NO); // Disable
             Assert.Equal((int)ELaunchType.Dev, PlayerPrefs.GetInt("ForcedLaunchType"));
             Assert.False(Debug.unityLogger.logEnabled);
-            Assert.False(run.Find<PlatformMain>().IsDebugMode);
+            Assert.False(run.Find<PlatformMain>().IsDebugMode || run.IsShown("SRDebuggerTrigger"));
             Assert.Contains(GUI.Labels, l => l.Contains("[Dev]")); // any launch type but Prod shows the overlay
 
             // The next run with the same link does not ask again: the stored type is forced at start.
@@ -145,32 +145,38 @@ namespace Game.Tests
             Assert.False(rules.CanPushCardsTo(new[] { 3 }, 21, tableaus, cards)); // never another suit
         }
 
-        // 2: in a match from the lobby, the portrait gap options re-lay the desk's columns; FastBot lets the bot play out at once.
+        // 2: the debugger's panel in a match: CheatMode lets a king start a foundation, the portrait gap option re-lays
+        // the desk's columns (the landscape one not: the device is held upright), FastBot lets the bot play out at once.
         [Fact]
-        public void TheGapOptionsMoveTheDesksCardsAndFastBotPlaysTheBotsMovesWithoutWaiting()
+        public void ThePanelsOptionsLetAKingStartAFoundationMoveTheDesksCardsAndPlayTheBotWithoutWaiting()
         {
-            using var run = ToLobby(new GameRun());
-            Assert.True(run.RunUntil(() => run.Find<LobbyWindow>()?.GetComponentInChildren<LocationsIcon>() != null, 300), run.Screen);
-            var play = run.Find<LobbyWindow>().GetComponentInChildren<LocationsIcon>().GetComponentsInChildren<Button>(true).First(b => b.name == "PlayLocation");
-            Assert.True(Host.Device.Tap(play.gameObject));
-            var session = run.Resolve<GameSessionModel>();
-            Assert.True(run.RunUntil(() => session.GameState.Value == EGameState.GamePlay, 1200), run.Screen);
-            run.Run(15);
+            FB.AppLink = DebugLink;
+            using var run = new GameRun();
+            Answer(run, "Choose environment", MNDialogResult.YES); // DEV
+            Answer(run, "Debug mode", MNDialogResult.YES); // Enable
+            var model = MatchTests.Play(MatchTests.InLobby(run: run), MatchTests.Deal());
+            run.Tap("SRDebuggerTrigger");
+            Func<int> home = () => MatchTests.Pile(model.MyUser, TableauType.Foundation).Sum(t => t.cards.Count);
+
+            MatchTests.TapCard(run, "Hearts,King");
+            Assert.Equal(0, home());
+            run.Find("CheatMode").GetComponent<Toggle>().isOn = true;
+            MatchTests.TapCard(run, "Hearts,King");
+            Assert.Equal(1, home());
 
             var column = UnityEngine.Object.FindObjectsOfType<DeskTableauView>().OrderBy(c => c.GetComponentsInChildren<CardView>().Length).Last();
             Func<float> secondCardY = () => column.GetComponentsInChildren<CardView>()[1].transform.localPosition.y; // below a closed card
             Assert.Equal(-50f, secondCardY());
-            SROptions.Current.ClosedCardsGapPortrait = 30;
+            run.Find("ClosedCardsGapPortrait").GetComponent<Slider>().value = 30;
             run.Run(30);
             Assert.Equal(-30f, secondCardY());
-            SROptions.Current.ClosedCardsGapLandscape = 10; // the device is held upright: no change
+            run.Find("ClosedCardsGapLandscape").GetComponent<Slider>().value = 10;
             run.Run(30);
             Assert.Equal(-30f, secondCardY());
 
-            var model = run.Resolve<MultiplayerModel>();
             string bot = model.MyUser.OpponentId, timerStarter = null;
             model.UserStartFinishTimerObserver.Subscribe(id => timerStarter = id);
-            SROptions.Current.FastBot = true; // the bot's whole game (minutes at 3 to 6 s a move) within seconds
+            run.Find("FastBot").GetComponent<Toggle>().isOn = true; // the bot's whole game (minutes at 3 to 6 s a move) within seconds
             Assert.True(run.RunUntil(() => model.WinnerObserver.Value == bot || timerStarter == bot, 12 * 30));
         }
 
@@ -216,6 +222,37 @@ namespace Game.Tests
             Assert.Equal("14-title|qa@example.com13-description|Cards overlap28-sys_info|[Device]\n\tModel : Stand-in\n\n"
                 + "21-console|\n[Error]\nboom\nat X\n2\n3-screenshot|", Encoding.UTF8.GetString(received.Bytes, 0, received.Bytes.Length - 3));
             Assert.Equal(new byte[] { 1, 2, 3 }, received.Bytes.Skip(received.Bytes.Length - 3));
+        }
+
+        // 4: the panel's bug report sheet sends what the player typed; with the server away the game's no-connection
+        // popup comes up instead of an answer, and Try Again sends the report once the server is back.
+        [Fact]
+        public void TheBugReportSheetSendsTheTypedReportAndTryAgainSendsItWhenTheServerWasAway()
+        {
+            FB.AppLink = DebugLink;
+            using var run = new GameRun();
+            Answer(run, "Choose environment", MNDialogResult.YES); // DEV
+            Answer(run, "Debug mode", MNDialogResult.YES); // Enable
+            run.Tap("SRDebuggerTrigger");
+            run.Find("BugReportEmail").GetComponent<InputField>().text = "qa@example.com";
+            run.Find("BugReportDescription").GetComponent<InputField>().text = "Cards overlap";
+            run.Tap("SendBugReport");
+            Assert.True(run.RunUntil(() => run.Text("BugReportStatus") == "Bug report sent", 300), run.Screen);
+            string sent = GameServerApp.Reports.Last(r => r.Path == "BugReport").Text;
+            Assert.Contains("14-title|qa@example.com13-description|Cards overlap", sent);
+            Assert.Contains("[Display]\n\tResolution : 1080x1920", sent);
+            Assert.Contains("DEBUG FORCED ON!", sent); // the console log since the debugger started
+            Assert.EndsWith("0-screenshot|", sent);
+
+            GameServerApp.Unreachable = true;
+            run.Find("BugReportDescription").GetComponent<InputField>().text = "Sent offline";
+            run.Tap("SendBugReport");
+            Assert.True(run.RunUntil(() => MNPopup.Open.Any(p => p.Title == "No Internet Connection"), 30 * 30), run.Screen);
+            Assert.Equal("Sending bug report...", run.Text("BugReportStatus"));
+            GameServerApp.Unreachable = false;
+            ((MobileNativeMessage)MNPopup.Open.Single()).Answer();
+            Assert.True(run.RunUntil(() => run.Text("BugReportStatus") == "Bug report sent", 300), run.Screen);
+            Assert.Contains("12-description|Sent offline", GameServerApp.Reports.Last(r => r.Path == "BugReport").Text);
         }
 
         // 5: remote images from images/GetImages cached on disk; a later run loads from the cache.

@@ -339,10 +339,11 @@ namespace Game.Tests
         static readonly string[] Bots = { "Anna", "Boris", "Chen", "Dina" };
 
         // A guest who has done the first run's tutorial (as the server keeps it), in the lobby of the next start;
-        // edit changes the account (and data the Park) on the server before that start; no surprise cards unless data sets them.
-        static GameRun InLobby(Action<User> edit = null, Action<JsonObject> data = null)
+        // edit changes the account (and data the Park) on the server before that start; no surprise cards unless data sets them;
+        // run: one already started (e.g. its launch type chosen) instead of a new one.
+        internal static GameRun InLobby(Action<User> edit = null, Action<JsonObject> data = null, GameRun run = null)
         {
-            var run = new GameRun();
+            run ??= new GameRun();
             run.Tap("GuestButton");
             Assert.True(run.RunUntil(() => run.IsShown("PlayLocation"), 900), run.Screen);
             GameServerApp.EditUsers(u => { u.Custom["completedTutorialStep"] = "welcomebonustutorial"; edit?.Invoke(u); });
@@ -355,7 +356,7 @@ namespace Game.Tests
         }
 
         // Taps PLAY on the Park and Play in the matching window, with the layout the server answers.
-        static MultiplayerModel Play(GameRun run, StartDeskInfo layout)
+        internal static MultiplayerModel Play(GameRun run, StartDeskInfo layout)
         {
             GameServerApp.NextLayout = JsonConvert.SerializeObject(layout);
             run.Tap("PlayLocation");
@@ -373,7 +374,7 @@ namespace Game.Tests
 
         static IEnumerable<CardView> Cards() => UnityEngine.Object.FindObjectsOfType<CardView>();
 
-        static void TapCard(GameRun run, string card)
+        internal static void TapCard(GameRun run, string card)
         {
             var view = Cards().First(c => c.name.Contains("(" + card + ","));
             Assert.True(Host.Device.Tap(view.GetComponentsInChildren<Transform>().First(t => t.name == "actionTarget").gameObject), card);
@@ -419,7 +420,7 @@ namespace Game.Tests
             return value;
         }
 
-        static IEnumerable<RuntimeTableauInfo> Pile(IMultiplayerUserProvider u, TableauType type) =>
+        internal static IEnumerable<RuntimeTableauInfo> Pile(IMultiplayerUserProvider u, TableauType type) =>
             u.Desk.Tableaus.Values.Where(t => t.type == type).OrderBy(t => t.tableauId);
 
         static Location TestLocation() =>
@@ -435,7 +436,7 @@ namespace Game.Tests
         }
 
         // Columns' top cards: A♠, 2♠, 7♣, 6♥, 7♦, K♥, 3♦; the stock's top card Q♠.
-        static StartDeskInfo Deal()
+        internal static StartDeskInfo Deal()
         {
             var deal = new LayoutGenerator().InitStartDesk();
             Top(deal, 0, CardSuits.Spades, CardRanks.Ace);
