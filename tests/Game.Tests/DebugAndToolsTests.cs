@@ -242,7 +242,7 @@ namespace Game.Tests
             Assert.Contains("14-title|qa@example.com13-description|Cards overlap", sent);
             Assert.Contains("[Display]\n\tResolution : 1080x1920", sent);
             Assert.Contains("DEBUG FORCED ON!", sent); // the console log since the debugger started
-            Assert.EndsWith("0-screenshot|", sent);
+            Assert.Contains("-screenshot|\uFFFDPNG", sent); // a blank image: nothing is drawn
 
             GameServerApp.Unreachable = true;
             run.Find("BugReportDescription").GetComponent<InputField>().text = "Sent offline";

@@ -1,6 +1,9 @@
 // Stand-in for the Unity engine's asset types (UnityEngine): Sprite, Texture2D, Material, Shader,
 // AudioClip, TextAsset, ScriptableObject. They hold their data; nothing is drawn or played.
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.IO.Hashing;
 using System.Text;
 
 namespace UnityEngine
@@ -45,7 +48,42 @@ namespace UnityEngine
             return true;
         }
 
-        public byte[] EncodeToPNG() => encoded ?? new byte[0];
+        // A texture made in code has nothing drawn on it: it encodes as a blank (transparent) PNG of its size.
+        public byte[] EncodeToPNG() => encoded ?? BlankPng();
+
+        byte[] BlankPng()
+        {
+            var png = new MemoryStream();
+            png.Write(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 });
+            var header = new byte[13] { 0, 0, 0, 0, 0, 0, 0, 0, 8, 6, 0, 0, 0 }; // 8-bit RGBA
+            Put(header, 0, width);
+            Put(header, 4, height);
+            Chunk(png, "IHDR", header);
+            var pixels = new MemoryStream();
+            using (var zlib = new ZLibStream(pixels, CompressionLevel.Optimal, true))
+                zlib.Write(new byte[(width * 4 + 1) * height]);
+            Chunk(png, "IDAT", pixels.ToArray());
+            Chunk(png, "IEND", new byte[0]);
+            return png.ToArray();
+        }
+
+        static void Chunk(Stream png, string type, byte[] data)
+        {
+            var length = new byte[4];
+            Put(length, 0, data.Length);
+            png.Write(length);
+            var body = new byte[4 + data.Length];
+            Encoding.ASCII.GetBytes(type).CopyTo(body, 0);
+            data.CopyTo(body, 4);
+            png.Write(body);
+            Put(length, 0, (int)Crc32.HashToUInt32(body));
+            png.Write(length);
+        }
+
+        static void Put(byte[] d, int i, int v)
+        {
+            d[i] = (byte)(v >> 24); d[i + 1] = (byte)(v >> 16); d[i + 2] = (byte)(v >> 8); d[i + 3] = (byte)v;
+        }
 
         static int BigEndian(byte[] d, int i) => (d[i] << 24) | (d[i + 1] << 16) | (d[i + 2] << 8) | d[i + 3];
     }
