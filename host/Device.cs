@@ -1,8 +1,10 @@
-// The device's screen and finger, for the console and the tests: what can be tapped now (active objects
-// with pointer handlers, with the texts shown beside them), the labels on screen, and a tap delivered
-// as the EventSystem would (pointer down, up, click).
+// The device's screen and finger, for the console and the tests: the open native popups with their
+// buttons, what can be tapped now (active objects with pointer handlers, with the texts shown beside
+// them, a slider's value, an input field's text), the labels on screen (drawn GUI labels too), a tap
+// delivered as the EventSystem would (pointer down, up, click) with the touch it is, and typed lines.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Assets.Platform.WebApi.Core;
@@ -67,13 +69,44 @@ namespace Host
 
         public static bool Tap(string name) => Tappable(name) is GameObject target && Tap(target);
 
-        public static bool Tap(GameObject target)
+        public static bool Tap(GameObject target) => Touch(target, null);
+
+        // A finger on the object: the touch begins (mouse button 0 down) with pointer down, is held for a
+        // frame (a drag moves it then), lifts with pointer up (and a click if it did not drag), and the
+        // touch ends on the next frame.
+        static bool Touch(GameObject target, Action drag)
         {
             var data = new PointerEventData(EventSystem.current);
+            Input.PressMouseButton(0);
             bool down = ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
+            EngineLoop.Step();
+            drag?.Invoke();
             bool up = ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
-            bool click = ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);
+            bool click = drag == null && ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);
+            Input.ReleaseMouseButton(0);
             return down || up || click;
+        }
+
+        // A typed line: an open native popup's button label presses it (the last opened first); a key
+        // name presses the key for a frame; "<input field> = <text>" types into the field; "<slider>
+        // <value>" drags the slider to the value; else the line names an object to tap. False if none.
+        public static bool Enter(string line)
+        {
+            if (MNPopup.Open.LastOrDefault(p => p.Buttons.Contains(line)) is MNPopup popup)
+                return popup.Press(line);
+            if (Enum.TryParse(line, true, out KeyCode key) && key != KeyCode.None)
+            {
+                Input.PressKey(key);
+                return true;
+            }
+            int eq = line.IndexOf('=');
+            if (eq > 0 && Tappable(line.Substring(0, eq).Trim())?.GetComponent<InputField>() is InputField field)
+                return Touch(field.gameObject, () => field.text = line.Substring(eq + 1).Trim());
+            int space = line.LastIndexOf(' ');
+            if (space > 0 && float.TryParse(line.Substring(space + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out float value)
+                && Tappable(line.Substring(0, space).Trim())?.GetComponent<Slider>() is Slider slider)
+                return Touch(slider.gameObject, () => { if (slider.IsInteractable()) slider.value = value; });
+            return Tap(line);
         }
 
         // The non-empty texts shown in the object or its active children.
@@ -88,16 +121,24 @@ namespace Host
         public static string Describe()
         {
             var sb = new StringBuilder();
+            foreach (MNPopup popup in MNPopup.Open)
+            {
+                sb.AppendLine("Popup: \"" + popup.Title + "\" \"" + popup.Message + "\"");
+                foreach (string button in popup.Buttons) sb.AppendLine("  " + button);
+            }
             List<GameObject> tappables = Tappables();
             sb.AppendLine("Tap:");
             foreach (var (name, go) in Named())
             {
                 List<string> texts = Texts(go);
-                sb.AppendLine("  " + name + (texts.Count > 0 ? "  \"" + string.Join("\" \"", texts) + "\"" : ""));
+                sb.AppendLine("  " + name + (texts.Count > 0 ? "  \"" + string.Join("\" \"", texts) + "\"" : "")
+                    + (go.GetComponent<Slider>() is Slider s ? "  [slider " + s.value.ToString(CultureInfo.InvariantCulture) + "]" : "")
+                    + (go.GetComponent<InputField>() is InputField f ? "  [text \"" + f.text + "\"]" : ""));
             }
             var labels = Object.FindObjectsOfType<Graphic>()
                 .Where(g => (g is Text || g is TMP_Text) && !tappables.Any(t => Within(g.transform, t.transform)))
                 .Select(g => (g.name, text: g is Text t ? t.text : ((TMP_Text)g).text))
+                .Concat(GUI.Labels.Select(text => (name: "GUI", text)))
                 .Where(l => !string.IsNullOrWhiteSpace(l.text)).ToList();
             if (labels.Count > 0)
                 sb.AppendLine("Labels: " + string.Join(", ", labels.Select(l => l.name + "=\"" + l.text.Replace("\n", " ").Trim() + "\"")));

@@ -1,8 +1,16 @@
 // The start (dotnet run --project host): the game server stand-in on a loopback port, the scenes from
 // "LoaderKS", and the frame loop paced to the clock until Application.Quit. The console is the device:
-// it prints what can be tapped when the screen changes (or on an empty line); a line naming an object
-// taps it, a line naming a key (Escape, H) presses it for one frame. Lines are taken once the screen is
-// still; at the end of the input the start ends when the screen has been still for three seconds.
+// it prints the screen when it changes (or on an empty line): the open native popups with their button
+// labels, what can be tapped (sliders with [slider value], input fields with [text "..."]), and the
+// labels (GUI="..." for drawn ones). The typed lines (Device.Enter):
+//   <popup button label>       presses the button of the open native popup (Try Again, Later, OK...)
+//   <key name>                 presses the key for one frame (Escape, H)
+//   <input field> = <text>     types the text into the input field
+//   <slider> <value>           drags the slider to the value (fbSlider 1, soundVolumeSlider 40)
+//   <name>                     taps the object: pointer down, a frame held, pointer up and click; the
+//                              touch (and mouse button 0) begins, and ends on the next frame
+// Lines are taken once the screen is still; at the end of the input the start ends when the screen has
+// been still for three seconds.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -69,9 +77,7 @@ namespace Host
         static bool Handle(string line)
         {
             if (line.Length == 0) return true;
-            if (Enum.TryParse(line, true, out KeyCode key) && key != KeyCode.None)
-                Input.PressKey(key);
-            else if (!Device.Tap(line))
+            if (!Device.Enter(line))
                 Console.WriteLine("Nothing to tap named '" + line + "'.");
             return false;
         }

@@ -240,10 +240,7 @@ namespace Game.Tests
         // A finger's tap on a card: the press the hint mark waits for, then pointer down, up and click.
         static void TapCard(GameRun run, string card)
         {
-            Input.PressMouseButton(0);
             Assert.True(Host.Device.Tap(run.Find("CardView (" + card + ", None)").transform.Find("actionTarget").gameObject), card);
-            run.Run(1);
-            Input.ReleaseMouseButton(0);
             run.Run(20);
         }
 

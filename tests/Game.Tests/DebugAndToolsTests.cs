@@ -40,10 +40,10 @@ namespace Game.Tests
         }
 
         // The native dialog with this title, answered as the player taps its button.
-        static void Answer(GameRun run, string title, MNDialogResult result)
+        static void Answer(GameRun run, string title, string button)
         {
             Assert.True(run.RunUntil(() => MNPopup.Open.Any(p => p.Title == title), 300), "no dialog " + title);
-            ((MobileNativeDialog)MNPopup.Open.First(p => p.Title == title)).Answer(result);
+            run.Enter(button);
             run.Run(2);
         }
 
@@ -63,14 +63,14 @@ namespace Game.Tests
             using var run = new GameRun();
             WebApiConfig prod = WebApiConfig.Instance;
 
-            Answer(run, "Choose environment", MNDialogResult.YES); // DEV
-            Answer(run, "Debug mode", MNDialogResult.YES); // Enable
+            Answer(run, "Choose environment", "DEV");
+            Answer(run, "Debug mode", "Enable");
 
             Assert.Equal((int)ELaunchType.DevDebug, PlayerPrefs.GetInt("ForcedLaunchType"));
             Assert.NotSame(prod, WebApiConfig.Instance);
             Assert.True(Debug.unityLogger.logEnabled);
             Assert.True(SRDebug.IsInitialized);
-            Assert.Contains(GUI.Labels, l => l.EndsWith(" fps"));
+            Assert.Matches("GUI=\"\\S+ fps\"", run.Screen);             // the console lists the drawn labels
             Assert.Contains(GUI.Labels, l => l.StartsWith("Build ") && l.Contains("[DevDebug] " + run.ServerUrl));
 
             ToLobby(run);
@@ -99,8 +99,8 @@ namespace Game.Tests
         {
             FB.AppLink = DebugLink;
             using var run = new GameRun();
-            Answer(run, "Choose environment", MNDialogResult.YES); // DEV
-            Answer(run, "Debug mode", MNDialogResult.NO); // Disable
+            Answer(run, "Choose environment", "DEV");
+            Answer(run, "Debug mode", "Disable");
             Assert.Equal((int)ELaunchType.Dev, PlayerPrefs.GetInt("ForcedLaunchType"));
             Assert.False(Debug.unityLogger.logEnabled);
             Assert.False(run.Find<PlatformMain>().IsDebugMode);
@@ -282,16 +282,12 @@ namespace Game.Tests
         public void TheRecorderKeepsPointerDownAndUpInOrderWithTheirTimes()
         {
             using var run = new GameRun();
-            Input.mousePosition = new Vector3(40, 60, 0);
-            Input.PressMouseButton(0);
-            run.Run(3);
-            Input.ReleaseMouseButton(0);
+            run.Tap("GuestButton");                                         // a tap is a touch that begins, and ends a frame later
             run.Run(1);
 
             var recorder = run.Find<ActionRecorder>();
             var actions = ((System.Collections.IEnumerable)typeof(ActionRecorder).GetField("_actionList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(recorder)).Cast<object>().ToList();
             Assert.Equal(new[] { "Down", "Up" }, actions.Select(a => Field(a, "Type").ToString()));
-            Assert.All(actions, a => Assert.Equal(40f, Field(a, "x")));
             Assert.True((DateTime)Field(actions[0], "Time") <= (DateTime)Field(actions[1], "Time"));
         }
 

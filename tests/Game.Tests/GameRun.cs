@@ -63,6 +63,13 @@ namespace Game.Tests
             EngineLoop.Step();
         }
 
+        // Types a line as on the console (a native popup's button label, "<slider> <value>", "<field> = <text>"...).
+        public void Enter(string line)
+        {
+            Assert.True(Device.Enter(line), "nothing took the line " + line + "\n" + Device.Describe());
+            EngineLoop.Step();
+        }
+
         // The non-empty texts shown in the object and its active children (none if it is not shown).
         public List<string> Texts(string name) => Find(name) is GameObject go ? Device.Texts(go) : new List<string>();
 

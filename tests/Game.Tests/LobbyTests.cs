@@ -323,14 +323,14 @@ namespace Game.Tests
             Assert.Equal("V" + Application.version, Text(popup, "versionText"));
             Assert.True(run.RunUntil(() => Text(popup, "userIdText") == "UserID: " + Sk<UsersModel>().CurrentUser.Value.UserId, 300));
 
-            Child(popup, "soundVolumeSlider").GetComponent<Slider>().value = 40;
+            run.Enter("soundVolumeSlider 40");
             Assert.Equal(0.4f, PlayerPrefs.GetFloat("SoundVolume"), 3);
             Assert.All(Sources(run), s => Assert.Equal(0.4f, s.volume, 3));
 
-            Child(popup, "fbSlider").GetComponent<Slider>().value = 1;
+            run.Tap("fbSlider");                                            // a tap flips it on
             Assert.True(run.RunUntil(() => Facebook.Unity.FB.IsLoggedIn, 300));
-            run.Run(100);
-            Child(popup, "fbSlider").GetComponent<Slider>().value = 0;
+            Assert.True(run.RunUntil(() => Child(popup, "fbSlider").GetComponent<Slider>().interactable, 300));   // locked 3 s after the sign-in
+            run.Tap("fbSlider");
             Assert.True(run.RunUntil(() => !Facebook.Unity.FB.IsLoggedIn, 300));
             Input.PressKey(KeyCode.Escape);
             Assert.True(run.RunUntil(() => !popup.gameObject.activeSelf, 60));

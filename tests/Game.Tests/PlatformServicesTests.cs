@@ -61,8 +61,6 @@ namespace Game.Tests
 
         static MNPopup Popup(string title) => MNPopup.Open.LastOrDefault(p => p.Title == title);
 
-        static void Answer(string title) => ((MobileNativeMessage)Popup(title)).Answer();
-
         // The events the server got: reportMany batches and launch tracking's single reports.
         static List<JsonNode> Events() => GameServerApp.Reports
             .Where(r => r.Path == "reporting/reportMany" || r.Path == "reporting/report")
@@ -97,8 +95,9 @@ namespace Game.Tests
             Assert.Single(MNPopup.Open);
             Assert.True(overlay.activeSelf);
 
+            Assert.Contains("Popup: \"" + NoInternet + "\"", run.Screen);
             GameServerApp.Unreachable = false;
-            Answer(NoInternet);
+            run.Enter("Try Again");
             Assert.True(run.RunUntil(() => answered() && items != null, 5 * Fps));
             Assert.Empty(MNPopup.Open);
             Assert.False(overlay.activeSelf);
@@ -129,9 +128,8 @@ namespace Game.Tests
         {
             GameServerApp.ForceUpdate = ForceUpdateMode.Optional;
             EnterLobby();
-            var dialog = (MobileNativeDialog)Popup("Update available");
-            Assert.NotNull(dialog);
-            dialog.Answer(MNDialogResult.NO);
+            Assert.IsType<MobileNativeDialog>(Popup("Update available"));
+            run.Enter("Later");
             Assert.InRange(PlayerPrefs.GetFloat("next_force_update_suggestion") - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), 86400 - 300, 86400 + 300);
 
             run.Start();
@@ -152,7 +150,7 @@ namespace Game.Tests
             GameServerApp.ForceUpdate = ForceUpdateMode.Mandatory;
             run.Start();
             Assert.True(run.RunUntil(() => Popup("Update available") != null));
-            Answer("Update available");
+            run.Enter("Update");
             run.Run(2);
             Assert.NotNull(Popup("Update available"));
             RunSeconds(15);
@@ -277,7 +275,7 @@ namespace Game.Tests
             answered = AskLevels();
             Assert.True(run.RunUntil(() => Popup(ServerError) != null, 11 * Fps));
             Assert.False(answered());
-            Answer(ServerError);
+            run.Enter("Ok");
             Assert.True(EngineLoop.QuitRequested);
         }
 

@@ -118,7 +118,7 @@ namespace Game.Tests
             // Logging out in the settings: auth/FacebookLogout, then a guest login gives a new guest account.
             run.Tap("optionsButton");
             Assert.True(run.RunUntil(() => run.IsShown("fbSlider"), 120), run.Screen);
-            run.Find("fbSlider").GetComponent<Slider>().value = 0;
+            run.Enter("fbSlider 0");
             Assert.True(run.RunUntil(() => !FB.IsLoggedIn && Board.DefaultLeaderBoard.UserScore.UserName.StartsWith("Guest"), 600), run.Screen);
             Assert.NotEqual(guestId, PlayerId);
             Assert.True(run.RunUntil(() => run.IsShown("ConnectToFBPanel"), 120));
@@ -136,7 +136,7 @@ namespace Game.Tests
 
             run.Tap("SelectAllToggle");
             Assert.True(Shows(run, "SelectedFriends", "0 / </color>3"), run.Screen);
-            run.Find("SearchBar").GetComponent<InputField>().text = "ben";
+            run.Enter("SearchBar = ben");
             run.Run(2);
             Assert.Equal(new[] { "Ben Carter" }, run.Texts("FriendsList").Where(t => t.Contains(" ")).ToArray());
             var row = run.Find("FriendsList").GetComponentsInChildren<Toggle>().Single();

@@ -203,7 +203,7 @@ namespace Game.Tests
             try
             {
                 // The second tap comes while the first is being fulfilled: it is refused.
-                run.Tap("StoreItem0");
+                Assert.True(Host.Device.Tap("StoreItem0"));
                 run.Tap("StoreItem2");
                 Assert.True(run.RunUntil(() => Label(run, "MoneyCount") == "2,000"), Label(run, "MoneyCount"));
                 run.Run(60);
