@@ -54,9 +54,8 @@ public class SRDebuggerPanel : MonoBehaviour
             {
                 // No range is declared on the options, so the slider spans the number type, as SRDebugger's does.
                 var slider = Widget<Slider>(option.Name, panel.transform);
-                foreach (string bound in new[] { "MinValue", "MaxValue" })
-                    typeof(Slider).GetField("m_" + bound, BindingFlags.Instance | BindingFlags.NonPublic)
-                        .SetValue(slider, Convert.ToSingle(option.PropertyType.GetField(bound).GetValue(null)));
+                slider.minValue = Convert.ToSingle(option.PropertyType.GetField("MinValue").GetValue(null));
+                slider.maxValue = Convert.ToSingle(option.PropertyType.GetField("MaxValue").GetValue(null));
                 slider.onValueChanged.AddListener(v => option.SetValue(SROptions.Current, Convert.ChangeType(v, option.PropertyType)));
                 refreshes.Add(() => slider.value = Convert.ToSingle(option.GetValue(SROptions.Current)));
             }

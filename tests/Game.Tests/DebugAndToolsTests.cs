@@ -152,31 +152,31 @@ namespace Game.Tests
         {
             FB.AppLink = DebugLink;
             using var run = new GameRun();
-            Answer(run, "Choose environment", MNDialogResult.YES); // DEV
-            Answer(run, "Debug mode", MNDialogResult.YES); // Enable
+            Answer(run, "Choose environment", "DEV");
+            Answer(run, "Debug mode", "Enable");
             var model = MatchTests.Play(MatchTests.InLobby(run: run), MatchTests.Deal());
             run.Tap("SRDebuggerTrigger");
             Func<int> home = () => MatchTests.Pile(model.MyUser, TableauType.Foundation).Sum(t => t.cards.Count);
 
             MatchTests.TapCard(run, "Hearts,King");
             Assert.Equal(0, home());
-            run.Find("CheatMode").GetComponent<Toggle>().isOn = true;
+            run.Tap("CheatMode");
             MatchTests.TapCard(run, "Hearts,King");
             Assert.Equal(1, home());
 
             var column = UnityEngine.Object.FindObjectsOfType<DeskTableauView>().OrderBy(c => c.GetComponentsInChildren<CardView>().Length).Last();
             Func<float> secondCardY = () => column.GetComponentsInChildren<CardView>()[1].transform.localPosition.y; // below a closed card
             Assert.Equal(-50f, secondCardY());
-            run.Find("ClosedCardsGapPortrait").GetComponent<Slider>().value = 30;
+            run.Enter("ClosedCardsGapPortrait 30");
             run.Run(30);
             Assert.Equal(-30f, secondCardY());
-            run.Find("ClosedCardsGapLandscape").GetComponent<Slider>().value = 10;
+            run.Enter("ClosedCardsGapLandscape 10");
             run.Run(30);
             Assert.Equal(-30f, secondCardY());
 
             string bot = model.MyUser.OpponentId, timerStarter = null;
             model.UserStartFinishTimerObserver.Subscribe(id => timerStarter = id);
-            run.Find("FastBot").GetComponent<Toggle>().isOn = true; // the bot's whole game (minutes at 3 to 6 s a move) within seconds
+            run.Tap("FastBot"); // the bot's whole game (minutes at 3 to 6 s a move) within seconds
             Assert.True(run.RunUntil(() => model.WinnerObserver.Value == bot || timerStarter == bot, 12 * 30));
         }
 
@@ -231,11 +231,11 @@ namespace Game.Tests
         {
             FB.AppLink = DebugLink;
             using var run = new GameRun();
-            Answer(run, "Choose environment", MNDialogResult.YES); // DEV
-            Answer(run, "Debug mode", MNDialogResult.YES); // Enable
+            Answer(run, "Choose environment", "DEV");
+            Answer(run, "Debug mode", "Enable");
             run.Tap("SRDebuggerTrigger");
-            run.Find("BugReportEmail").GetComponent<InputField>().text = "qa@example.com";
-            run.Find("BugReportDescription").GetComponent<InputField>().text = "Cards overlap";
+            run.Enter("BugReportEmail = qa@example.com");
+            run.Enter("BugReportDescription = Cards overlap");
             run.Tap("SendBugReport");
             Assert.True(run.RunUntil(() => run.Text("BugReportStatus") == "Bug report sent", 300), run.Screen);
             string sent = GameServerApp.Reports.Last(r => r.Path == "BugReport").Text;
@@ -245,12 +245,12 @@ namespace Game.Tests
             Assert.Contains("-screenshot|\uFFFDPNG", sent); // a blank image: nothing is drawn
 
             GameServerApp.Unreachable = true;
-            run.Find("BugReportDescription").GetComponent<InputField>().text = "Sent offline";
+            run.Enter("BugReportDescription = Sent offline");
             run.Tap("SendBugReport");
             Assert.True(run.RunUntil(() => MNPopup.Open.Any(p => p.Title == "No Internet Connection"), 30 * 30), run.Screen);
             Assert.Equal("Sending bug report...", run.Text("BugReportStatus"));
             GameServerApp.Unreachable = false;
-            ((MobileNativeMessage)MNPopup.Open.Single()).Answer();
+            run.Enter("Try Again");
             Assert.True(run.RunUntil(() => run.Text("BugReportStatus") == "Bug report sent", 300), run.Screen);
             Assert.Contains("12-description|Sent offline", GameServerApp.Reports.Last(r => r.Path == "BugReport").Text);
         }

@@ -98,6 +98,9 @@ namespace UnityEngine.UI
 
         public UnityEvent<float> onValueChanged => m_OnValueChanged;
 
+        public float minValue { get { return m_MinValue; } set { m_MinValue = value; } }
+        public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; } }
+
         public virtual float value
         {
             get { return m_Value; }
