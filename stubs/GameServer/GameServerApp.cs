@@ -1,6 +1,8 @@
 // Stand-in for the game's web server (the HTTP API at WebApiConfig.ApiUrl and the IpUrl service):
 // an ASP.NET Core app on 127.0.0.1 answering every endpoint the client calls, with switches that
-// let tests make it unreachable, failing, slow, or asking for a forced update.
+// let tests make it failing or slow. It asks for an update when the client's version is
+// below the ones in Data/application.json, and keeps its accounts in the folder GAME_SERVER_DATA_DIR
+// names (default: "accounts" beside its binaries).
 using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -9,8 +11,6 @@ using Microsoft.AspNetCore.Hosting.Server.Features;
 
 namespace GameServer
 {
-    public enum ForceUpdateMode { None, Optional, Mandatory }
-
     public record ReceivedReport(string Path, byte[] Bytes)
     {
         public string Text => System.Text.Encoding.UTF8.GetString(Bytes);
@@ -23,14 +23,8 @@ namespace GameServer
         static int _failNext;
         static readonly List<ReceivedReport> _reports = new();
 
-        /// <summary>Every request is aborted (the connection is reset).</summary>
-        public static bool Unreachable { get; set; }
-
         /// <summary>Every request waits this long before it is answered.</summary>
         public static double DelaySeconds { get; set; }
-
-        /// <summary>Optional: answers carry a Force-Update header. Mandatory: answers are 426 with it.</summary>
-        public static ForceUpdateMode ForceUpdate { get; set; }
 
         /// <summary>The next count requests are answered 500.</summary>
         public static void FailNextRequests(int count) => Interlocked.Exchange(ref _failNext, count);
@@ -44,7 +38,7 @@ namespace GameServer
         /// <summary>Adds to a player's score in the running contests of a location (and the global ones), as a won match does.</summary>
         public static void AddScore(string userId, string locationId, long score) { lock (_state) _state.AddScore(userId, locationId, score); }
         /// <summary>Edits every account, as an operator would in the database (e.g. a level reached, a ring granted).</summary>
-        public static void EditUsers(Action<User> edit) { lock (_state) _state.EditUsers(edit); }
+        public static void EditUsers(Action<User> edit) { lock (_state) { _state.EditUsers(edit); _state.Save(); } }
 
         /// <summary>Edits the served data (locations, match rules...), as an operator would.</summary>
         public static void EditData(Action<GameData> edit) { lock (_state) edit(_state.Data); }
@@ -60,13 +54,11 @@ namespace GameServer
         public static void ResetControls()
         {
             NextLayout = null;
-            Unreachable = false;
             DelaySeconds = 0;
-            ForceUpdate = ForceUpdateMode.None;
             _failNext = 0;
         }
 
-        /// <summary>Starts with fresh state on 127.0.0.1 (port 0 picks a free one); returns e.g. "http://127.0.0.1:5000/".</summary>
+        /// <summary>Starts on 127.0.0.1 (port 0 picks a free one) with the accounts kept in the data folder; returns e.g. "http://127.0.0.1:5000/".</summary>
         public static async Task<string> StartAsync(int port = 0)
         {
             await StopAsync();
@@ -76,7 +68,7 @@ namespace GameServer
             builder.Services.AddSingleton<IHostLifetime, EmbeddedLifetime>();
             builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
             var app = builder.Build();
-            _state = new GameState(GameData.Load());
+            _state = new GameState(GameData.Load(), DataDir);
             ResetControls();
             lock (_reports) _reports.Clear();
             lock (_finished) _finished.Clear();
@@ -87,6 +79,9 @@ namespace GameServer
             var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             return address.TrimEnd('/') + "/";
         }
+
+        public static string DataDir => Environment.GetEnvironmentVariable("GAME_SERVER_DATA_DIR") is { Length: > 0 } dir
+            ? dir : Path.Combine(AppContext.BaseDirectory, "accounts");
 
         public static async Task StopAsync()
         {
@@ -106,7 +101,7 @@ namespace GameServer
             if (i >= 0 && i + 1 < args.Length)
                 port = new Uri(args[i + 1].Split(';')[0]).Port;
             var url = StartAsync(port).GetAwaiter().GetResult();
-            Console.WriteLine("Game server stand-in listening on " + url + " (Ctrl+C to stop)");
+            Console.WriteLine("Game server stand-in listening on " + url + ", accounts in " + DataDir + " (Ctrl+C to stop)");
             var stop = new ManualResetEventSlim();
             using var intr = PosixSignalRegistration.Create(PosixSignal.SIGINT, c => { c.Cancel = true; stop.Set(); });
             using var term = PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => { c.Cancel = true; stop.Set(); });
@@ -122,11 +117,6 @@ namespace GameServer
 
         static async Task ApplyControls(HttpContext http, RequestDelegate next)
         {
-            if (Unreachable)
-            {
-                http.Abort();
-                return;
-            }
             if (DelaySeconds > 0)
                 await Task.Delay(TimeSpan.FromSeconds(DelaySeconds));
             int n;
@@ -136,11 +126,16 @@ namespace GameServer
                 http.Response.StatusCode = 500;
                 return;
             }
+            // The client's version below the minimum: the update is mandatory; below the latest: optional.
             // The client's update check itself is always answered normally.
-            if (ForceUpdate != ForceUpdateMode.None && !http.Request.Path.Value.EndsWith("CheckForUpdates", StringComparison.OrdinalIgnoreCase))
+            Version latest, minimum;
+            lock (_state) (latest, minimum) = (Served("Latest"), Served("Minimum"));
+            if (Version.TryParse(http.Request.Headers["Client-Version"], out var v) && Full(v) is var client && (client < latest || client < minimum)
+                && !http.Request.Path.Value.EndsWith("CheckForUpdates", StringComparison.OrdinalIgnoreCase))
             {
-                http.Response.Headers["Force-Update"] = ForceUpdate == ForceUpdateMode.Mandatory ? "mandatory" : "optional";
-                if (ForceUpdate == ForceUpdateMode.Mandatory)
+                var mandatory = client < minimum;
+                http.Response.Headers["Force-Update"] = mandatory ? "mandatory" : "optional";
+                if (mandatory)
                 {
                     http.Response.StatusCode = 426;
                     return;
@@ -148,6 +143,11 @@ namespace GameServer
             }
             await next(http);
         }
+
+        // 1.0 as 1.0.0.0, so that it equals 1.0.0.
+        static Version Full(Version v) => new(v.Major, v.Minor, Math.Max(0, v.Build), Math.Max(0, v.Revision));
+
+        static Version Served(string name) => Full(Version.Parse((string)_state.Data.Application["Versions"][name]));
 
         record Call(HttpContext Http, User User, JsonNode Body, byte[] Bytes, string BaseUrl)
         {
@@ -172,6 +172,7 @@ namespace GameServer
                     {
                         var user = auth ? _state.Authorize(http.Request.Headers.Authorization.ToString()) : null;
                         result = handler(new Call(http, user, body, bytes, baseUrl));
+                        _state.Save();
                     }
                 }
                 catch (ApiError e)

@@ -1,6 +1,8 @@
 // Stand-in for the game server's player database and bookkeeping: guest and Facebook accounts,
 // sessions, wallets, inventories, settings, levels, bonuses, matches, contests. Callers hold the
-// lock on this object. Game rules that the client plays itself are not repeated here.
+// lock on this object. Game rules that the client plays itself are not repeated here. The accounts
+// (users, sessions and open matches) are kept in <data folder>/accounts.json: read at start, written when changed.
+using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -56,12 +58,45 @@ namespace GameServer
         readonly Dictionary<string, MatchRecord> _matches = new();
         readonly List<Contest> _contests = new();
         readonly Random _rnd = new();
+        readonly string _file;
+        string _saved;
 
-        public GameState(GameData data)
+        record Accounts(List<User> Users, Dictionary<string, string> Sessions, List<MatchRecord> Matches);
+
+        static readonly JsonSerializerOptions Json = new() { IncludeFields = true, WriteIndented = true };
+
+        public GameState(GameData data, string dataDir)
         {
             Data = data;
             foreach (var def in data.Leaderboards)
                 _contests.Add(NewContest(def.AsObject()));
+            _file = Path.Combine(dataDir, "accounts.json");
+            if (!File.Exists(_file))
+                return;
+            _saved = File.ReadAllText(_file);
+            var accounts = JsonSerializer.Deserialize<Accounts>(_saved, Json);
+            foreach (var u in accounts.Users)
+            {
+                _users[u.Id] = _byGuest[u.GuestToken] = u;
+                if (u.FbToken != null)
+                    _byFb[u.FbToken] = u;
+            }
+            foreach (var (token, id) in accounts.Sessions)
+                _sessions[token] = _users[id];
+            foreach (var m in accounts.Matches)
+                _matches[m.Id] = m;
+        }
+
+        // Writes the accounts if they changed since last read or written.
+        public void Save()
+        {
+            var json = JsonSerializer.Serialize(new Accounts(_users.Values.ToList(), _sessions.ToDictionary(s => s.Key, s => s.Value.Id),
+                _matches.Values.Where(m => !m.Finished).ToList()), Json);
+            if (json == _saved)
+                return;
+            Directory.CreateDirectory(Path.GetDirectoryName(_file));
+            File.WriteAllText(_file, json);
+            _saved = json;
         }
 
         static string NewId() => Guid.NewGuid().ToString("N");
@@ -445,6 +480,10 @@ namespace GameServer
             else
             {
                 user.WinStreak = 0;
+                // A loss takes a win back from the location's reward progress until the reward is reached.
+                var progress = user.LocationRewardProgress.GetValueOrDefault(match.LocationId);
+                if (progress > 0 && progress < (int)location["RewardsWinningsCount"])
+                    user.LocationRewardProgress[match.LocationId] = progress - 1;
             }
             user.Xp += Math.Max(0, (long?)body["Xp"] ?? 0);
             var newLevel = LevelFor(user.Xp);

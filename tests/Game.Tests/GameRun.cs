@@ -1,5 +1,6 @@
 // A run of the game as the start makes it, for tests: the server stand-in on a free port, a fresh data
-// dir (PlayerPrefs, Facebook session), the scenes from "LoaderKS", frames, finding and tapping objects.
+// dir (PlayerPrefs, Facebook session, the server's accounts in "server"), the scenes from "LoaderKS",
+// frames, finding and tapping objects.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +18,7 @@ namespace Game.Tests
 {
     public sealed class GameRun : IDisposable
     {
-        public string ServerUrl { get; }
+        public string ServerUrl { get; private set; }
         public string DataDir { get; }
 
         // Starts the server stand-in with fresh state and the first run of the game.
@@ -26,9 +27,16 @@ namespace Game.Tests
             DataDir = Path.Combine(Path.GetTempPath(), "game-run-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataDir);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
-            ServerUrl = GameServerApp.StartAsync(0).GetAwaiter().GetResult();
-            Device.UseServer(ServerUrl);
+            Environment.SetEnvironmentVariable("GAME_SERVER_DATA_DIR", Path.Combine(DataDir, "server"));
+            RestartServer();
             Start();
+        }
+
+        // The server stand-in started (again) on the port (0: a free one) with the accounts in its data folder.
+        public void RestartServer(int port = 0)
+        {
+            ServerUrl = GameServerApp.StartAsync(port).GetAwaiter().GetResult();
+            Device.UseServer(ServerUrl);
         }
 
         // A new run of the app on the same device (same data dir, same server): as after a restart.
@@ -82,6 +90,7 @@ namespace Game.Tests
             EngineLoop.Reset();
             GameServerApp.StopAsync().GetAwaiter().GetResult();
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", null);
+            Environment.SetEnvironmentVariable("GAME_SERVER_DATA_DIR", null);
             try { Directory.Delete(DataDir, true); } catch (IOException) { }
         }
 

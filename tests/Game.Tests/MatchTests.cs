@@ -167,20 +167,28 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => OnServer(u => u.Wallet["coins"]) == 1280m, 600), run.Screen);   // a new match, its fee paid
         }
 
-        // 5. Leave a match.
+        // 5. Leave a match (its finish sent once the stopped server is started again); the loss lowers the Park's progress.
         [Fact]
         public void TheLobbyButtonAsksToQuitAndConfirmingSurrendersToTheBot()
         {
-            using var run = InLobby(u => u.Wallet["coins"] = 100);                    // just the fee
+            using var run = InLobby(u => { u.Wallet["coins"] = 100; u.LocationRewardProgress["loc_1"] = 1; });   // just the fee; a win on the Park
             var match = Play(run, Deal());
             run.Tap("GamePlayWindow/lobbyButton");
             Assert.Equal(("Do you want to quit?", "Current progress will be lost!"), (run.Text("titleText").Replace("\n", " "), run.Text("messageText")));
+            GameServerApp.StopAsync().GetAwaiter().GetResult();
             run.Tap("YES");
+            MobileNativeMessage NoInternet() => MNPopup.Open.OfType<MobileNativeMessage>().LastOrDefault(p => p.Title == "No Internet Connection");
+            Assert.True(run.RunUntil(() => NoInternet() != null, 600), run.Screen);
+            run.RestartServer(new Uri(run.ServerUrl).Port);
+            NoInternet().Answer();                                                     // Try Again
             Assert.True(run.RunUntil(() => GameServerApp.FinishedMatches.Count == 1, 300), run.Screen);
             Assert.Equal(match.MyUser.OpponentId, (string)GameServerApp.FinishedMatches[0]["WinnerId"]);
             Assert.True(run.RunUntil(() => run.IsShown("playAgainBtn"), 600), run.Screen);
             Assert.Contains("You", Labels("nameOfUser"));
             Assert.True(run.RunUntil(() => run.Find("playAgainBtn").GetComponent<Button>().interactable, 600));
+            run.Run(90);
+            Assert.Equal(("-1", 0f), (run.Text("_pointsReached"), run.Find("_rewardProgress").GetComponent<Image>().fillAmount));   // the loss takes the win back
+            Assert.Equal(0, OnServer(u => u.LocationRewardProgress["loc_1"]));
             run.Tap("playAgainBtn");                                                   // no coins left for another fee: the store
             Assert.True(run.RunUntil(() => run.IsShown("StoreItem0"), 300), run.Screen);
         }

@@ -79,15 +79,15 @@ namespace Game.Tests
             return () => levels != null && levels.Length > 0;
         }
 
-        // 1: offline, the requests fail (after their retries) into the no-internet popup (one: issues while it
-        // is up queue behind it) and the overlay; "Try Again" once back online sends every queued request again
-        // and each caller gets its answer.
+        // 1: the server stopped, the requests fail (after their retries) into the no-internet popup (one: issues while
+        // it is up queue behind it) and the overlay; "Try Again" once it is started again (with its accounts and
+        // sessions) sends every queued request again and each caller gets its answer.
         [Fact]
         public void LostConnection_ShowsPopupAndOverlay_TryAgainGivesTheCallerItsAnswer()
         {
             EnterLobby();
             var overlay = run.Find<NoConnectionHolder>().Content;
-            GameServerApp.Unreachable = true;
+            GameServerApp.StopAsync().GetAwaiter().GetResult();
             var answered = AskLevels();
             RunSeconds(1);
             List<ItemViewModel> items = null;
@@ -97,7 +97,7 @@ namespace Game.Tests
             Assert.Single(MNPopup.Open);
             Assert.True(overlay.activeSelf);
 
-            GameServerApp.Unreachable = false;
+            run.RestartServer(new Uri(run.ServerUrl).Port);
             Answer(NoInternet);
             Assert.True(run.RunUntil(() => answered() && items != null, 5 * Fps));
             Assert.Empty(MNPopup.Open);
@@ -123,11 +123,12 @@ namespace Game.Tests
             Assert.Null(Popup(NoInternet));
         }
 
-        // 3: an optional update offers a dialog; "Later" keeps it away on the next runs of the app until its time.
+        // 3: a client (1.0) below the server's latest version is offered an update; "Later" keeps it away on the
+        // next runs of the app until its time.
         [Fact]
         public void OptionalUpdate_OffersDialog_LaterIsRememberedAcrossRuns()
         {
-            GameServerApp.ForceUpdate = ForceUpdateMode.Optional;
+            GameServerApp.EditData(d => d.Application["Versions"]["Latest"] = "1.0.1");
             EnterLobby();
             var dialog = (MobileNativeDialog)Popup("Update available");
             Assert.NotNull(dialog);
@@ -144,12 +145,12 @@ namespace Game.Tests
             Assert.IsType<MobileNativeDialog>(Popup("Update available"));
         }
 
-        // 3: a mandatory update (426 with Force-Update, from the first requests of the start) shows an alert
-        // that comes back when answered; no connection popup, and the game goes no further.
+        // 3: a client (1.0) below the server's minimum version gets 426 with Force-Update from the first requests of
+        // the start: an alert that comes back when answered; no connection popup, and the game goes no further.
         [Fact]
         public void MandatoryUpdate_AlertStays()
         {
-            GameServerApp.ForceUpdate = ForceUpdateMode.Mandatory;
+            GameServerApp.EditData(d => d.Application["Versions"]["Minimum"] = "1.1");
             run.Start();
             Assert.True(run.RunUntil(() => Popup("Update available") != null));
             Answer("Update available");

@@ -38,7 +38,7 @@ namespace Game.Tests
             Boosters1, Boosters2, Boosters3, Boosters4, Boosters5, GamePlay6, GamePlay7, EndGameTutorial, WelcomeBonusTutorial, None };
 
         [Fact]
-        public void ANewPlayerPlaysTheTutorialMatchWinsAndCollectsTheWelcomeBonus()
+        public void ANewPlayerPlaysTheTutorialMatchWinsAndCollectsTheWelcomeBonusAndALaterStartKeepsThem()
         {
             using var run = Guest();
             var steps = Play(run, None);
@@ -48,6 +48,13 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => Saved() == "welcomebonustutorial", 300), Saved());
             Assert.Equal("500", Label(run, "coinsPrize"));
             Assert.True(run.RunUntil(() => Coins() == 1500, 300));                          // 1,000 and the bonus's 500
+
+            run.RestartServer();                                                            // the server and the app start again
+            run.Start();
+            var model = Enter(run);
+            Assert.True(run.RunUntil(() => run.IsShown("PlayLocation") && run.Text("walletText") == "1,500", 900), run.Screen);
+            run.Run(150);
+            Assert.Equal(None, model.CurrentStep.Value);
         }
 
         [Fact]
