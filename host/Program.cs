@@ -18,10 +18,16 @@ namespace Host
 
         public static int Main(string[] args)
         {
-            string url;
-            try { url = GameServer.GameServerApp.StartAsync(5000).GetAwaiter().GetResult(); }
-            catch (Exception) { url = GameServer.GameServerApp.StartAsync(0).GetAwaiter().GetResult(); }
-            Console.WriteLine("Game server stand-in at " + url);
+            // GAME_SERVER_URL: a server started apart, else the stand-in in-process, its accounts beside the device's data.
+            string url = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+            if (string.IsNullOrEmpty(url))
+            {
+                if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_SERVER_DATA_DIR")))
+                    Environment.SetEnvironmentVariable("GAME_SERVER_DATA_DIR", System.IO.Path.Combine(Application.persistentDataPath, "server"));
+                try { url = GameServer.GameServerApp.StartAsync(5000).GetAwaiter().GetResult(); }
+                catch (Exception) { url = GameServer.GameServerApp.StartAsync(0).GetAwaiter().GetResult(); }
+            }
+            Console.WriteLine("Game server at " + (url = url.TrimEnd('/') + "/"));
             Device.UseServer(url);
 
             var lines = new BlockingCollection<string>();
