@@ -244,12 +244,12 @@ namespace Game.Tests
             Assert.Contains("DEBUG FORCED ON!", sent); // the console log since the debugger started
             Assert.Contains("-screenshot|\uFFFDPNG", sent); // a blank image: nothing is drawn
 
-            GameServerApp.Unreachable = true;
+            GameServerApp.StopAsync().GetAwaiter().GetResult();
             run.Enter("BugReportDescription = Sent offline");
             run.Tap("SendBugReport");
             Assert.True(run.RunUntil(() => MNPopup.Open.Any(p => p.Title == "No Internet Connection"), 30 * 30), run.Screen);
             Assert.Equal("Sending bug report...", run.Text("BugReportStatus"));
-            GameServerApp.Unreachable = false;
+            run.RestartServer(new Uri(run.ServerUrl).Port);
             run.Enter("Try Again");
             Assert.True(run.RunUntil(() => run.Text("BugReportStatus") == "Bug report sent", 300), run.Screen);
             Assert.Contains("12-description|Sent offline", GameServerApp.Reports.Last(r => r.Path == "BugReport").Text);
