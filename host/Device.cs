@@ -133,7 +133,8 @@ namespace Host
                 List<string> texts = Texts(go);
                 sb.AppendLine("  " + name + (texts.Count > 0 ? "  \"" + string.Join("\" \"", texts) + "\"" : "")
                     + (go.GetComponent<Slider>() is Slider s ? "  [slider " + s.value.ToString(CultureInfo.InvariantCulture) + "]" : "")
-                    + (go.GetComponent<InputField>() is InputField f ? "  [text \"" + f.text + "\"]" : ""));
+                    + (go.GetComponent<InputField>() is InputField f ? "  [text \"" + f.text + "\"]" : "")
+                    + (go.GetComponent<Toggle>() is Toggle o ? (o.isOn ? "  [on]" : "  [off]") : ""));
             }
             var labels = Object.FindObjectsOfType<Graphic>()
                 .Where(g => (g is Text || g is TMP_Text) && !tappables.Any(t => Within(g.transform, t.transform)))

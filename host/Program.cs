@@ -1,8 +1,8 @@
 // The start (dotnet run --project host): the game server stand-in on a loopback port, the scenes from
 // "LoaderKS", and the frame loop paced to the clock until Application.Quit. The console is the device:
 // it prints the screen when it changes (or on an empty line): the open native popups with their button
-// labels, what can be tapped (sliders with [slider value], input fields with [text "..."]), and the
-// labels (GUI="..." for drawn ones). The typed lines (Device.Enter):
+// labels, what can be tapped (sliders with [slider value], input fields with [text "..."], toggles with
+// [on]/[off]), and the labels (GUI="..." for drawn ones). The typed lines (Device.Enter):
 //   <popup button label>       presses the button of the open native popup (Try Again, Later, OK...)
 //   <key name>                 presses the key for one frame (Escape, H)
 //   <input field> = <text>     types the text into the input field
