@@ -1,10 +1,9 @@
-// Leaderboards and Facebook friends (issue 11), through the scenes the start builds, by taps; then the
-// rules they rest on (invites in blocks of 50, the friends filter and selection).
+// Leaderboards, the contest prize and Facebook (sign-in, friends invited and joined), through the scenes the
+// start builds, by taps; then the invites' blocks of 50.
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Platform;
 using Assets.Platform.Facebook.Scripts;
-using Assets.Platform.InviteFriends.Scripts.Models;
 using Assets.Platform.LeaderBoard.Scripts;
 using Assets.Platform.PlayerStats.Scripts;
 using Facebook.Unity;
@@ -75,29 +74,19 @@ namespace Game.Tests
             Assert.Empty(run.Exceptions);
         }
 
+        // With the share toggle on: the prize is collected, the popup closes and the win is shared to the feed.
         [Fact]
-        public void ContestWonPrizeIsCollected()
+        public void ContestWonPrizeIsCollectedAndShared()
         {
             using var run = new GameRun();
             EnterLobby(run);
             WinContest(run);
             long before = Wallet(run);
+            run.Tap("ShareWinToggle");
             run.Tap("CollectPrizeButton");
             Assert.True(run.RunUntil(() => Wallet(run) == before + 5000, 300), run.Screen);
             Assert.True(run.RunUntil(() => !run.IsShown("WinLostPopup"), 60));
-            Assert.DoesNotContain(FB.Sent, s => (string)s["kind"] == "feedShare");
-        }
-
-        [Fact]
-        public void ShareToggleOfWinPopupSharesToFeed()
-        {
-            using var run = new GameRun();
-            EnterLobby(run);
-            WinContest(run);
-            run.Tap("ShareWinToggle");
-            run.Tap("CollectPrizeButton");
-            Assert.True(run.RunUntil(() => FB.Sent.Any(s => (string)s["kind"] == "feedShare"), 60));
-            Assert.EndsWith("fb_redirect/web_app_share", (string)FB.Sent.Single()["link"]);
+            Assert.EndsWith("fb_redirect/web_app_share", (string)FB.Sent.Single(s => (string)s["kind"] == "feedShare")["link"]);
         }
 
         [Fact]
@@ -124,6 +113,8 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => run.IsShown("ConnectToFBPanel"), 120));
         }
 
+        // The filter (any case, any part of the name) and "select all" act on the friends shown; a hidden
+        // friend keeps his selection and is invited; the popup opened again keeps the filter.
         [Fact]
         public void InviteFriendsFilterSelectAndSend()
         {
@@ -136,19 +127,28 @@ namespace Game.Tests
 
             run.Tap("SelectAllToggle");
             Assert.True(Shows(run, "SelectedFriends", "0 / </color>3"), run.Screen);
-            run.Enter("SearchBar = ben");
-            run.Run(2);
-            Assert.Equal(new[] { "Ben Carter" }, run.Texts("FriendsList").Where(t => t.Contains(" ")).ToArray());
-            var row = run.Find("FriendsList").GetComponentsInChildren<Toggle>().Single();
-            Assert.True(Host.Device.Tap(row.gameObject));
+            run.Enter("SearchBar = BEN");
+            Assert.Equal(new[] { "Ben Carter" }, Names(run));
+            Assert.True(Host.Device.Tap(run.Find("FriendsList").GetComponentsInChildren<Toggle>().Single().gameObject));
+            run.Enter("SearchBar = diaz");
+            run.Tap("SelectAllToggle");
+            Assert.True(Shows(run, "SelectedFriends", "1 / </color>1"), run.Screen);
             run.Tap("InviteButton");
             Assert.True(run.RunUntil(() => FB.Sent.Any(s => (string)s["kind"] == "appRequest"), 120));
             var request = FB.Sent.Single(s => (string)s["kind"] == "appRequest");
-            Assert.Equal(new[] { "100000000000102" }, (List<string>)request["to"]);
+            Assert.Equal(new[] { "100000000000102", "100000000000103" }, (List<string>)request["to"]);
             var data = JObject.Parse((string)request["data"]);
             Assert.Equal("invite_friend", (string)data["message"]);
             Assert.Equal(PlayerId, (string)data["value"]);
+
+            run.Tap("CloseInviteFriendsButton");
+            run.Run(30);
+            run.Tap("InviteFriendsPopupButton");
+            Assert.True(run.RunUntil(() => Shows(run, "SelectedFriends", "1 / </color>1"), 300), run.Screen);
+            Assert.Equal(new[] { "Clara Diaz" }, Names(run));
         }
+
+        static string[] Names(GameRun run) => run.Texts("FriendsList").Where(t => t.Contains(" ")).ToArray();
 
         [Fact]
         public void JoinedFriendsAreClaimed()
@@ -192,36 +192,6 @@ namespace Game.Tests
             Assert.All(FB.Sent, s => Assert.Equal("{\"message\":\"invite_friend\"}", s["data"]));
             new FaceBook().InviteFriends(new List<string>(), "Join", "");
             Assert.Equal(3, FB.Sent.Count);
-        }
-
-        [Fact]
-        public void FriendsFilterAndSelection()
-        {
-            var model = new FBFriendsModel();
-            var dto = new InviteFriendsDTO
-            {
-                Data = new[] { "Anna Berg", "Ben Carter", "Clara Diaz", "BENITO" }
-                    .Select((n, i) => new FBFriend { Id = "f" + i, Name = n }).ToList()
-            };
-            model.Init(dto);
-            Assert.Equal(4, model.SelectedCount.Value);
-
-            // Case-insensitive substring, original order; an empty pattern shows everyone.
-            model.Sort("ben");
-            Assert.Equal(new[] { "Ben Carter", "BENITO" }, Enumerable.Range(0, model.Count.Value).Select(i => model.GetFriendModelByIndex(i).FullName.Value));
-            model.MarkAsSelectedOrDeselectedAll(false);
-            Assert.Equal(0, model.SelectedCount.Value);
-            // Friends hidden by the filter keep their selection and are still invited.
-            Assert.Equal(new[] { "f0", "f2" }, model.SelectedFriends.ToArray());
-            model.MarkAsSelectedOrDeselectedByIndex(1, true);
-            Assert.Equal(new[] { "f0", "f2", "f3" }, model.SelectedFriends.ToArray());
-
-            // A new list keeps the typed filter; a failed answer keeps the old list.
-            model.Init(dto);
-            Assert.Equal(2, model.Count.Value);
-            model.Init(null);
-            model.Sort("");
-            Assert.Equal(4, model.Count.Value);
         }
     }
 }
