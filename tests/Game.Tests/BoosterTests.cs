@@ -1,4 +1,4 @@
-// Issue 6: the boosters in a match started from the lobby (hint, undo, magnet, joker, out of coins),
+// The boosters in a match started from the lobby (hint, undo, magnet, joker, out of coins),
 // driven through the scenes the start builds, by frames and taps; paid from the inventory first,
 // else in coins through the "in_game" store, as the server stand-in books it.
 using System;
@@ -19,8 +19,8 @@ namespace Game.Tests
 {
     public class BoosterTests
     {
-        // 1. The hint marks a useful move (a card to a foundation or one that turns a card over),
-        //    paid with a free hint; the mark goes at the next tap on a card.
+        // The hint marks a useful move (a card to a foundation or one that turns a card over),
+        // paid with a free hint; the mark goes at the next tap on a card.
         [Fact]
         public void Hint_marks_the_best_move_and_the_mark_goes_when_a_card_is_tapped()
         {
@@ -37,8 +37,8 @@ namespace Game.Tests
             Assert.Null(run.Find<HintVFXView>());
         }
 
-        // 2. Undo takes back the last move (paid with a free undo); after a move to a foundation or
-        //    a surprise card it is refused and costs nothing.
+        // Undo takes back the last move (paid with a free undo); after a move to a foundation or
+        // a surprise card it is refused and costs nothing.
         [Fact]
         public void Undo_takes_back_the_last_move_and_is_refused_after_a_foundation_move_or_a_surprise_card()
         {
@@ -78,8 +78,8 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => OnServer(u => Owned(u, "hint")) == 4, 300));
         }
 
-        // 3. The magnet is bought once (the free one), then switched off and on at no charge; while
-        //    on, what can go to a foundation goes there, at once and after each move.
+        // The magnet is bought once (the free one), then switched off and on at no charge; while
+        // on, what can go to a foundation goes there, at once and after each move.
         [Fact]
         public void Magnet_is_bought_once_and_while_on_sends_cards_to_the_foundations_after_each_move()
         {
@@ -105,8 +105,8 @@ namespace Game.Tests
             Assert.Equal("Active", run.Text("UseMagnetBoosterBtn"));
         }
 
-        // 4. Joker: tap it, then a pile: the bomb falls and the pile's deepest closed card goes to the
-        //    waste; the first is free, the second costs its coins, then the game_settings maximum (2) locks it.
+        // Joker: tap it, then a pile: the bomb falls and the pile's deepest closed card goes to the
+        // waste; the first is free, the second costs its coins, then the game_settings maximum (2) locks it.
         [Fact]
         public void Joker_bombs_a_pile_moving_its_closed_card_to_the_waste_up_to_the_maximum_per_match()
         {
@@ -144,8 +144,8 @@ namespace Game.Tests
             Assert.Equal(coins - 120, OnServer(u => u.Wallet["coins"]));
         }
 
-        // 5. With no free hint and fewer coins than its price, the hint button shows the price and a
-        //    tap opens the store instead; nothing is paid.
+        // With no free hint and fewer coins than its price, the hint button shows the price and a
+        // tap opens the store instead; nothing is paid.
         [Fact]
         public void A_booster_with_no_free_count_and_too_few_coins_opens_the_store()
         {
@@ -164,9 +164,9 @@ namespace Game.Tests
             Assert.Equal(30m, OnServer(u => u.Wallet["coins"]));
         }
 
-        // 6. The bot's own joker: stuck at the deal (no move on its desk, none for its stock's cards),
-        //    with the AI rule's one bomb and its end-game chance at 1 it bombs its first pile holding
-        //    a closed card; the player sees it on the opponent's side.
+        // The bot's own joker: stuck at the deal (no move on its desk, none for its stock's cards),
+        // with the AI rule's one bomb and its end-game chance at 1 it bombs its first pile holding
+        // a closed card; the player sees it on the opponent's side.
         [Fact]
         public void The_bots_joker_shows_on_the_opponents_side()
         {

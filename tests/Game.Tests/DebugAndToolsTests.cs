@@ -55,7 +55,7 @@ namespace Game.Tests
             return run;
         }
 
-        // 1: a debug link -> launch type dialogs -> Dev server, logging, SRDebug, the overlay and the debug buttons.
+        // A debug link -> launch type dialogs -> Dev server, logging, SRDebug, the overlay and the debug buttons.
         [Fact]
         public void ADebugLinkAsksForTheLaunchTypeAndTurnsTheDebugToolsOn()
         {
@@ -116,7 +116,7 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => run.IsShown("GuestButton")));
         }
 
-        // 2: the cheats, read by the desk rules when a card goes to a foundation.
+        // The cheats, read by the desk rules when a card goes to a foundation.
         [Fact]
         public void CheatModeLetsAnyCardOfAFreshSuitStartAFoundationAndIgnoresRankOrder()
         {
@@ -145,7 +145,7 @@ namespace Game.Tests
             Assert.False(rules.CanPushCardsTo(new[] { 3 }, 21, tableaus, cards)); // never another suit
         }
 
-        // 2: the debugger's panel in a match: CheatMode lets a king start a foundation, the portrait gap option re-lays
+        // The debugger's panel in a match: CheatMode lets a king start a foundation, the portrait gap option re-lays
         // the desk's columns (the landscape one not: the device is held upright), FastBot lets the bot play out at once.
         [Fact]
         public void ThePanelsOptionsLetAKingStartAFoundationMoveTheDesksCardsAndPlayTheBotWithoutWaiting()
@@ -180,7 +180,7 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => model.WinnerObserver.Value == bot || timerStarter == bot, 12 * 30));
         }
 
-        // 3: H dumps the screen's object tree.
+        // H dumps the screen's object tree.
         [Fact]
         public void PressingHWritesTheScreensObjectTree()
         {
@@ -196,7 +196,7 @@ namespace Game.Tests
             Assert.Contains("text=\"Play as guest\"", xml);
         }
 
-        // 4: a bug report from the debugger goes to the server in DebugReportWriter's format.
+        // A bug report from the debugger goes to the server in DebugReportWriter's format.
         [Fact]
         public void ABugReportReachesTheServerWithItsFields()
         {
@@ -224,7 +224,7 @@ namespace Game.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, received.Bytes.Skip(received.Bytes.Length - 3));
         }
 
-        // 4: the panel's bug report sheet sends what the player typed; with the server away the game's no-connection
+        // The panel's bug report sheet sends what the player typed; with the server away the game's no-connection
         // popup comes up instead of an answer, and Try Again sends the report once the server is back.
         [Fact]
         public void TheBugReportSheetSendsTheTypedReportAndTryAgainSendsItWhenTheServerWasAway()
@@ -255,7 +255,7 @@ namespace Game.Tests
             Assert.Contains("12-description|Sent offline", GameServerApp.Reports.Last(r => r.Path == "BugReport").Text);
         }
 
-        // 5: remote images from images/GetImages cached on disk; a later run loads from the cache.
+        // Remote images from images/GetImages cached on disk; a later run loads from the cache.
         [Fact]
         public void RemoteImagesAreDownloadedCachedAndReusedOnTheNextRun()
         {
@@ -291,7 +291,7 @@ namespace Game.Tests
             Assert.Same(loaded, again);
         }
 
-        // 6: one SetColor reaches every colorizer that follows it, and later ones too.
+        // One SetColor reaches every colorizer that follows it, and later ones too.
         [Fact]
         public void SetColorPaintsEveryColorizerThatFollowsIt()
         {
@@ -314,7 +314,7 @@ namespace Game.Tests
             Assert.Equal(wonderland, single.GetComponent<Text>().color);
         }
 
-        // 7: the small tools, called as their callers do.
+        // The small tools, called as their callers do.
         [Fact]
         public void TheRecorderKeepsPointerDownAndUpInOrderWithTheirTimes()
         {

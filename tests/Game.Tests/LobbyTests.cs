@@ -1,9 +1,8 @@
-// Issue 7: the lobby (locations, pets and rings, player stats, rate-us, settings, sound), driven
+// The lobby (locations, pets and rings, player stats, rate-us, settings, sound), driven
 // through the scenes the start builds, by frames and taps.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Assets.Platform.InGameSettings.Scripts.View;
 using Assets.Scripts;
 using Assets.Scripts.Models.Common;
@@ -68,16 +67,6 @@ namespace Game.Tests
             run.Run(2);
         }
 
-        static T Field<T>(object target, string name)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (f != null) return (T)f.GetValue(target);
-            }
-            throw new MissingFieldException(name);
-        }
-
         static T OnServer<T>(Func<User, T> read)
         {
             T value = default;
@@ -89,7 +78,7 @@ namespace Game.Tests
 
         static AudioSource[] Sources(GameRun run) => Sound(run).GetComponents<AudioSource>();
 
-        // 1. Browse locations.
+        // Browse locations.
         [Fact]
         public void Locations_browse_in_order_with_their_terms_locks_and_one_unlock_animation()
         {
@@ -128,7 +117,7 @@ namespace Game.Tests
             Assert.True(Child(Icons(run)[1], "PlayLocation").activeSelf);
         }
 
-        // 2. Choose a ring: an owned one is set active on the server and shown in the lobby; a locked one can't be.
+        // Choose a ring: an owned one is set active on the server and shown in the lobby; a locked one can't be.
         [Fact]
         public void Ring_window_selects_an_unlocked_ring_and_refuses_a_locked_one()
         {
@@ -154,7 +143,7 @@ namespace Game.Tests
             Assert.Equal(0f, Child(pets, "unlockProgress").GetComponent<Image>().fillAmount);
         }
 
-        // 3. Player stats.
+        // Player stats.
         [Fact]
         public void Stats_window_shows_the_record_the_ring_and_asks_to_connect_to_facebook()
         {
@@ -225,29 +214,6 @@ namespace Game.Tests
             u.Custom["LastTimeWhenRateUS"] = DateTime.UtcNow.AddHours(-hoursAgo).ToString("o");
         };
 
-        // 4. Rate-us after a won match.
-        [Fact]
-        public void Rate_us_shows_after_a_win_saves_the_answer_and_keeps_its_cooldown()
-        {
-            using var run = Lobby(RateUsDue(48));
-            WinMatch(run);
-            Assert.True(run.IsShown("NoButton"), run.Screen);
-            run.Tap("NoButton");
-            Assert.True(run.RunUntil(() => DateTime.Parse(OnServer(u => (string)u.Custom["LastTimeWhenRateUS"])).ToUniversalTime() > DateTime.UtcNow.AddMinutes(-5), 300));
-            BackToLobby(run);
-            WinMatch(run);
-            Assert.False(run.IsShown("NoButton"));
-            BackToLobby(run);
-
-            GameServerApp.EditUsers(RateUsDue(48));
-            run.Start();
-            Enter(run);
-            WinMatch(run);
-            run.Tap("YesButton");
-            Assert.True(run.RunUntil(() => OnServer(u => (bool?)u.Custom["UserRatedUs"]) == true, 300));
-            Assert.Equal(Application.version, OnServer(u => (string)u.Custom["AppVersionWhenLastRateUS"]));
-        }
-
         // A match lost from the lobby: the player quits it from the game screen and confirms.
         static void LoseMatch(GameRun run)
         {
@@ -265,26 +231,35 @@ namespace Game.Tests
             Enter(run);
         }
 
-        // The rate_us feature's conditions (cooldown 24 h): it asks only after a win, with reward
-        // progress, once the cooldown is up, and once rated only again on a new app version.
+        // Rate-us (the rate_us feature, cooldown 24 h): it asks only after a win with reward progress once the
+        // cooldown is up; "No" starts the cooldown again; once rated ("Yes") it asks again only on a new app version.
         [Fact]
-        public void Rate_us_asks_only_after_a_win_with_progress_past_the_cooldown_and_on_a_new_version_once_rated()
+        public void Rate_us_asks_after_a_win_past_its_cooldown_saves_the_answer_and_once_rated_asks_on_a_new_version()
         {
             using var run = Lobby(RateUsDue(48));
             LoseMatch(run);
             Assert.False(run.IsShown("NoButton"), "lost");
             BackToLobby(run);
-
-            Restart(run, RateUsDue(23));
+            WinMatch(run);
+            run.Tap("NoButton");
+            Assert.True(run.RunUntil(() => DateTime.Parse(OnServer(u => (string)u.Custom["LastTimeWhenRateUS"])).ToUniversalTime() > DateTime.UtcNow.AddMinutes(-5), 300));
+            BackToLobby(run);
             WinMatch(run);
             Assert.False(run.IsShown("NoButton"), "within the cooldown");
+            BackToLobby(run);
 
-            foreach (var (version, asks) in new[] { (Application.version, false), ("0.9", true) })
-            {
-                Restart(run, u => { RateUsDue(48)(u); u.Custom["UserRatedUs"] = true; u.Custom["AppVersionWhenLastRateUS"] = version; });
-                WinMatch(run);
-                Assert.True(asks == run.IsShown("NoButton"), "rated at " + version);
-            }
+            Restart(run, RateUsDue(48));
+            WinMatch(run);
+            run.Tap("YesButton");
+            Assert.True(run.RunUntil(() => OnServer(u => (bool?)u.Custom["UserRatedUs"]) == true, 300));
+            Assert.Equal(Application.version, OnServer(u => (string)u.Custom["AppVersionWhenLastRateUS"]));
+            BackToLobby(run);
+            WinMatch(run);
+            Assert.False(run.IsShown("NoButton"), "rated at this version");
+
+            Restart(run, u => { RateUsDue(48)(u); u.Custom["UserRatedUs"] = true; u.Custom["AppVersionWhenLastRateUS"] = "0.9"; });
+            WinMatch(run);
+            Assert.True(run.IsShown("NoButton"), "rated at 0.9");
 
             // No reward progress at the result. A won match always brings some (the server counts it
             // before the result shows), so this is the result flow's calls on a match just begun.
@@ -321,7 +296,7 @@ namespace Game.Tests
             Assert.Equal(EGameState.Lobby, Sk<GameSessionModel>().GameState.Value);
         }
 
-        // 5. Settings popup.
+        // Settings popup.
         [Fact]
         public void Settings_popup_sets_the_volume_kept_across_runs_and_switches_facebook()
         {
@@ -350,7 +325,7 @@ namespace Game.Tests
             Assert.Equal(40f, Child(run.Find<InGameSettingsPopup>(), "soundVolumeSlider").GetComponent<Slider>().value, 3);
         }
 
-        // 6. Sound: taps play their clips at the set volume; the music follows the game state.
+        // Sound: taps play their clips at the set volume; the music follows the game state.
         [Fact]
         public void Sound_plays_taps_and_music_by_game_state()
         {

@@ -26,7 +26,7 @@ namespace Game.Tests
     {
         // ---------- the jobs, through the scenes the start builds, by taps ----------
 
-        // 1. Find an opponent.
+        // Find an opponent.
         [Fact]
         public void PlayOnALocationShowsItsTermsThenSeatsABotAndDealsBothDesks()
         {
@@ -47,7 +47,7 @@ namespace Game.Tests
             Assert.Equal(900m, OnServer(u => u.Wallet["coins"]));                  // the entrance fee
         }
 
-        // 2. Play a match to its end.
+        // Play a match to its end.
         [Fact]
         public void TapsMoveCardsAndDealTheStockAndAStuckPlayersMatchEndsAfterTheFinishTimer()
         {
@@ -77,7 +77,7 @@ namespace Game.Tests
             Assert.True((long)sent["Xp"] >= 8);                                        // two cards home from the desk
         }
 
-        // 2. A card dragged onto a pile goes through the selection; the empty stock, tapped, takes the waste back.
+        // A card dragged onto a pile goes through the selection; the empty stock, tapped, takes the waste back.
         [Fact]
         public void ADraggedCardMovesThroughTheSelectionAndTheEmptyStockRecyclesTheWaste()
         {
@@ -100,7 +100,7 @@ namespace Game.Tests
             Assert.Equal((CardSuits.Spades, CardRanks.Queen), Top(me, stock));        // in its first order again
         }
 
-        // 3. A surprise card opened pays its coins.
+        // A surprise card opened pays its coins.
         [Fact]
         public void AnOpenedSurpriseCardCollectsItsCoins()
         {
@@ -119,7 +119,7 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => OnServer(u => u.Wallet["coins"]) == 950m, 300), run.Screen);
         }
 
-        // 4. The result screen (the bot, on the same all-but-done board, finishes it first).
+        // The result screen (the bot, on the same all-but-done board, finishes it first).
         [Fact]
         public void TheResultScreenShowsTheWinnerNamesPrizeAndRewardProgressThenTheLobbyShowsTheNewBalance()
         {
@@ -140,7 +140,7 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => run.Text("walletText") == coins.ToString("N0"), 300), run.Screen);
         }
 
-        // 4. A win that completes the Park's reward and crosses a level: the ring unlocked, the level-up bonuses, then play again.
+        // A win that completes the Park's reward and crosses a level: the ring unlocked, the level-up bonuses, then play again.
         [Fact]
         public void AWinShowsTheUnlockedRingAndTheLevelUpBonusesThenPlayAgainSeeksAnotherMatch()
         {
@@ -172,7 +172,7 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => OnServer(u => u.Wallet["coins"]) == 1280m, 600), run.Screen);   // a new match, its fee paid
         }
 
-        // 5. Leave a match (its finish sent once the stopped server is started again); the loss lowers the Park's progress.
+        // Leave a match (its finish sent once the stopped server is started again); the loss lowers the Park's progress.
         [Fact]
         public void TheLobbyButtonAsksToQuitAndConfirmingSurrendersToTheBot()
         {

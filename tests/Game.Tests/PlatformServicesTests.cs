@@ -1,5 +1,5 @@
-// Issue 12: the platform services against the server stand-in, through the scenes the start builds:
-// connection loss, slow connection, forced update, reporting, push notifications, install tracking.
+// The platform services against the server stand-in, through the scenes the start builds: connection loss,
+// slow connection, forced update, reporting, push notifications, install tracking, retries.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +12,6 @@ using Assets.Platform.WebApi.Core;
 using Assets.Platform.WebApi.DTO;
 using GameServer;
 using UnityEngine;
-using UnityEngine.Purchasing;
 using UniRx;
 using Xunit;
 
@@ -29,14 +28,12 @@ namespace Game.Tests
             MandatoryUpdateSeen = false;
             MNPopup.Open.Clear();
             AppsFlyer.Calls.Clear();
-            StandardPurchasingModule.TestPaid = false;
             run = new GameRun();
         }
 
         public void Dispose()
         {
             run.Dispose();
-            StandardPurchasingModule.TestPaid = false;
             MandatoryUpdateSeen = false;
             MNPopup.Open.Clear();
         }
@@ -77,7 +74,7 @@ namespace Game.Tests
             return () => levels != null && levels.Length > 0;
         }
 
-        // 1: the server stopped, the requests fail (after their retries) into the no-internet popup (one: issues while
+        // The server stopped, the requests fail (after their retries) into the no-internet popup (one: issues while
         // it is up queue behind it) and the overlay; "Try Again" once it is started again (with its accounts and
         // sessions) sends every queued request again and each caller gets its answer.
         [Fact]
@@ -104,7 +101,7 @@ namespace Game.Tests
             Assert.False(EngineLoop.QuitRequested);
         }
 
-        // 2: a request still open after 20 s raises the slow-connection alert; its count drops when it answers.
+        // A request still open after 20 s raises the slow-connection alert; its count drops when it answers.
         [Fact]
         public void SlowConnection_AlertAfterTwentySeconds_ClearsWhenAnswered()
         {
@@ -122,7 +119,7 @@ namespace Game.Tests
             Assert.Null(Popup(NoInternet));
         }
 
-        // 3: a client (1.0) below the server's latest version is offered an update; "Later" keeps it away on the
+        // A client (1.0) below the server's latest version is offered an update; "Later" keeps it away on the
         // next runs of the app until its time.
         [Fact]
         public void OptionalUpdate_OffersDialog_LaterIsRememberedAcrossRuns()
@@ -143,7 +140,7 @@ namespace Game.Tests
             Assert.IsType<MobileNativeDialog>(Popup("Update available"));
         }
 
-        // 3: a client (1.0) below the server's minimum version gets 426 with Force-Update from the first requests of
+        // A client (1.0) below the server's minimum version gets 426 with Force-Update from the first requests of
         // the start: an alert that comes back when answered; no connection popup, and the game goes no further.
         [Fact]
         public void MandatoryUpdate_AlertStays()
@@ -160,7 +157,7 @@ namespace Game.Tests
             Assert.False(Platform.IsLoaderDestroyed.Value);
         }
 
-        // 4: launch tracking from the first screen to the lobby; the guest button's event batched to reportMany.
+        // Launch tracking from the first screen to the lobby; the guest button's event batched to reportMany.
         [Fact]
         public void Reporting_LaunchTrackingAndBatchedEvents()
         {
@@ -171,7 +168,7 @@ namespace Game.Tests
             Assert.True(Reported("welcome/play_as_guest"));
         }
 
-        // 4: an exception a script throws goes out as a crash report.
+        // An exception a script throws goes out as a crash report.
         [Fact]
         public void Reporting_CrashReport()
         {
@@ -185,7 +182,7 @@ namespace Game.Tests
             void Update() => throw new InvalidOperationException("faulty script");
         }
 
-        // 5: the Pushwoosh token goes to users/updateDevice once the platform is ready; an opened
+        // The Pushwoosh token goes to users/updateDevice once the platform is ready; an opened
         // notification is reported.
         [Fact]
         public void PushNotifications_TokenSentAndOpenedReported()
@@ -198,7 +195,7 @@ namespace Game.Tests
                 && (string)e["Data"]["Data"] == "daily-bonus"), 11 * Fps));
         }
 
-        // 6: AppsFlyer starts with the signed-in player's id.
+        // AppsFlyer starts with the signed-in player's id.
         [Fact]
         public void InstallTracking_StartsWithUserIdAfterLogin()
         {
@@ -211,7 +208,7 @@ namespace Game.Tests
             Assert.Equal(new object[] { profileId }, AppsFlyer.Calls.Single(c => c.Method == "setCustomerUserID").Args);
         }
 
-        // 4: a match played from the lobby (tutorial done, on the next start): the lobby's, matching's and
+        // A match played from the lobby (tutorial done, on the next start): the lobby's, matching's and
         // gameplay's events reach the server, each with the match's id.
         [Fact]
         public void Reporting_LobbyAndGameplayEventsOfAMatch()
@@ -240,22 +237,6 @@ namespace Game.Tests
             Assert.True(Reported("matching/tap_on_play"));
             foreach (var name in new[] { "match_start", "tap_on_card", "lobby", "leave_popup_confirm", "normal_lose" })
                 Assert.True(Events().Any(e => (string)e["EventName"] == "gameplay/" + name && (string)e["Data"]["matchId"] == matchId), name);
-        }
-
-        // 6: a real-money coin pack paid through billing goes to AppsFlyer as af_purchase.
-        [Fact]
-        public void InstallTracking_PurchaseReachesAppsFlyer()
-        {
-            EnterLobby();
-            run.Tap("_storeButton");
-            Assert.True(run.RunUntil(() => run.IsShown("StoreItem0")), run.Screen);
-            StandardPurchasingModule.TestPaid = true;
-            run.Tap("StoreItem0");
-            Assert.True(run.RunUntil(() => AppsFlyer.Calls.Any(c => c.Method == "trackRichEvent")), run.Screen);
-            var (_, args) = AppsFlyer.Calls.Single(c => c.Method == "trackRichEvent");
-            Assert.Equal("af_purchase", args[0]);
-            var values = (Dictionary<string, string>)args[1];
-            Assert.Equal(("coins_1", "USD", "Coins"), (values["af_content_id"], values["af_currency"], values["af_content_type"]));
         }
 
         // HttpProxy: three retries. Three failures in a row still end in an answer, 3 s apart (after ~9 s);

@@ -1,3 +1,5 @@
+// The store (coin packs paid through billing, the notifications switch) and the bonuses (welcome, store),
+// through the scenes the start builds, by taps; then the bonus timer's rules.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -72,28 +74,46 @@ namespace Game.Tests
             Assert.True(store.gameObject.activeSelf);
         }
 
+        // A coin pack refused by billing (declined, or cancelled by the player) leaves the wallet and is reported;
+        // a paid one is credited and goes to AppsFlyer; a second one tapped while the first is fulfilled is refused.
         [Fact]
-        public void ACoinPackRefusedByBillingLeavesTheWalletAndAPaidOneIsCredited()
+        public void ACoinPackRefusedByBillingLeavesTheWalletAndOnlyOnePaidOneRunsAtATime()
         {
             using var run = InLobby();
             OpenStore(run);
             Assert.True(run.RunUntil(() => Label(run, "MoneyCount") == "1,000"), Label(run, "MoneyCount"));
-
             run.Tap("StoreItem1");
-            Assert.True(run.RunUntil(() => Popup("Purchase Cancelled")));
-            run.Run(30);
+            Assert.True(run.RunUntil(() => MNPopup.Open.Any(p => p.Message.Contains("PaymentDeclined"))));
+            StandardPurchasingModule.TestFailureReason = PurchaseFailureReason.UserCancelled;
+            run.Tap("StoreItem0");
+            Assert.True(run.RunUntil(() => MNPopup.Open.Any(p => p.Message.Contains("You will not be charged"))));
+            Assert.True(run.RunUntil(() => Reported("purchase/failed") && Reported("purchase/canceled")));
             Assert.Equal(1000, Coins(run));
             Assert.Equal("1,000", Label(run, "MoneyCount"));
 
+            AppsFlyer.Calls.Clear();
             StandardPurchasingModule.TestPaid = true;
             try
             {
-                run.Tap("StoreItem1");
-                Assert.True(run.RunUntil(() => Label(run, "MoneyCount") == "7,000"), Label(run, "MoneyCount"));
-                Assert.Equal(7000, Coins(run));
+                Assert.True(Host.Device.Tap("StoreItem0"));
+                run.Tap("StoreItem2");
+                Assert.True(run.RunUntil(() => Label(run, "MoneyCount") == "2,000"), Label(run, "MoneyCount"));
+                run.Run(60);
+                Assert.Equal(2000, Coins(run));
+                Assert.True(run.RunUntil(() => Reported("purchase/error")));
+                var (_, args) = AppsFlyer.Calls.Single(c => c.Method == "trackRichEvent");
+                Assert.Equal("af_purchase", args[0]);
+                var values = (Dictionary<string, string>)args[1];
+                Assert.Equal(("coins_1", "USD", "Coins"), (values["af_content_id"], values["af_currency"], values["af_content_type"]));
+
+                run.Tap("StoreItem1");                                              // the lock released once the first is done
+                Assert.True(run.RunUntil(() => Label(run, "MoneyCount") == "8,000"), Label(run, "MoneyCount"));
+                Assert.Equal(8000, Coins(run));
             }
             finally { StandardPurchasingModule.TestPaid = false; }
         }
+
+        static bool Reported(string name) => GameServerApp.Reports.Any(r => r.Text.Contains(name));
 
         [Fact]
         public void TheNotificationsSwitchInTheStoreSetsTheUsersSetting()
@@ -188,34 +208,6 @@ namespace Game.Tests
             Assert.False(store.IsBonusAvailable);
             Assert.True(run.RunUntil(() => store.IsBonusAvailable, 60));
             Assert.True(LobbyBonusCoin().activeSelf);
-        }
-
-        [Fact]
-        public void PurchaseFailuresAreReportedAndOnlyOnePaidPurchaseRunsAtATime()
-        {
-            using var run = InLobby();
-            OpenStore(run);
-            StandardPurchasingModule.TestFailureReason = PurchaseFailureReason.UserCancelled;
-            run.Tap("StoreItem0");
-            Assert.True(run.RunUntil(() => MNPopup.Open.Any(p => p.Message.Contains("You will not be charged"))));
-            Assert.True(run.RunUntil(() => GameServerApp.Reports.Any(r => r.Text.Contains("purchase/canceled"))));
-
-            StandardPurchasingModule.TestPaid = true;
-            try
-            {
-                // The second tap comes while the first is being fulfilled: it is refused.
-                Assert.True(Host.Device.Tap("StoreItem0"));
-                run.Tap("StoreItem2");
-                Assert.True(run.RunUntil(() => Label(run, "MoneyCount") == "2,000"), Label(run, "MoneyCount"));
-                run.Run(60);
-                Assert.Equal(2000, Coins(run));
-                Assert.True(run.RunUntil(() => GameServerApp.Reports.Any(r => r.Text.Contains("purchase/error"))));
-
-                // The lock is released once the first is done.
-                run.Tap("StoreItem0");
-                Assert.True(run.RunUntil(() => Label(run, "MoneyCount") == "3,000"), Label(run, "MoneyCount"));
-            }
-            finally { StandardPurchasingModule.TestPaid = false; }
         }
     }
 }

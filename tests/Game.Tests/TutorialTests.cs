@@ -1,4 +1,4 @@
-// Issue 8: the first-run tutorial, driven through the scenes the start builds by taps: each step's
+// The first-run tutorial, driven through the scenes the start builds by taps: each step's
 // view is tapped where it asks (its own button, the card it points at, the pile for the bomb).
 using System;
 using System.Collections.Generic;
