@@ -1,3 +1,5 @@
+// The bonus games (catch the light, pick a box, the wheels, the slot machine): played, saved, resumed and claimed
+// through the scenes the start builds; then their ladder and reel rules.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

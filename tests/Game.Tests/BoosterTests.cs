@@ -188,7 +188,7 @@ namespace Game.Tests
         // ---------- helpers ----------
 
         // A guest's match in the first location, started by taps from the lobby, on
-        // Deal(), by a player past the tutorial; no surprise cards unless edit (of the served data) adds them.
+        // MatchTests.Deal(), by a player past the tutorial; no surprise cards unless edit (of the served data) adds them.
         static GameRun Match(Action<GameData> edit = null, StartDeskInfo? deal = null)
         {
             var run = new GameRun();
@@ -202,7 +202,7 @@ namespace Game.Tests
             if (run.IsShown("GuestButton")) run.Tap("GuestButton");
             Assert.True(run.RunUntil(() => run.IsShown("PlayLocation"), 900), run.Screen);
             run.Run(30);
-            GameServerApp.NextLayout = JsonConvert.SerializeObject(deal ?? Deal());
+            GameServerApp.NextLayout = JsonConvert.SerializeObject(deal ?? MatchTests.Deal());
             run.Tap("PlayLocation");
             Assert.True(run.RunUntil(() => Sk<GameSessionModel>().GameState.Value == EGameState.GamePlay, 1200), run.Screen);
             run.Run(30);
@@ -245,28 +245,6 @@ namespace Game.Tests
             run.Run(20);
         }
 
-
-        // Columns' top cards: A♠, 2♠ (K♣ below), 7♣, 6♥ (A♥ below it), 7♦, K♥, 6♣ (2♥, then K♦ below it); the stock's top card Q♠.
-        static StartDeskInfo Deal()
-        {
-            var deal = new LayoutGenerator().InitStartDesk();
-            Top(deal, 3, 1, CardSuits.Hearts, CardRanks.Ace);
-            Top(deal, 0, 0, CardSuits.Spades, CardRanks.Ace);
-            Top(deal, 1, 0, CardSuits.Spades, CardRanks.Two);
-            Top(deal, 2, 0, CardSuits.Clubs, CardRanks.Seven);
-            Top(deal, 3, 0, CardSuits.Hearts, CardRanks.Six);
-            Top(deal, 4, 0, CardSuits.Diamonds, CardRanks.Seven);
-            Top(deal, 5, 0, CardSuits.Hearts, CardRanks.King);
-            Top(deal, 6, 1, CardSuits.Hearts, CardRanks.Two);
-            Top(deal, 6, 0, CardSuits.Clubs, CardRanks.Six);
-            Top(deal, -1, 0, CardSuits.Spades, CardRanks.Queen);
-            // Kings under the 2♠ and the 2♥: no ace there (the magnet passes over a card lying on one of its
-            // foundation's top rank) and no 3♠ to follow the 2♠ home.
-            Top(deal, 1, 1, CardSuits.Clubs, CardRanks.King);
-            Top(deal, 6, 2, CardSuits.Diamonds, CardRanks.King);
-            return deal;
-        }
-
         // All tops black (K, K, Q, Q, J, J, 10: none fits on another), the aces and the red cards that
         // would fit on them closed, so neither a desk card nor any of the stock's cards can move.
         static StartDeskInfo StuckDeal()
@@ -274,26 +252,15 @@ namespace Game.Tests
             var deal = new LayoutGenerator().InitStartDesk();
             var tops = new[] { (CardSuits.Spades, CardRanks.King), (CardSuits.Clubs, CardRanks.King), (CardSuits.Spades, CardRanks.Queen),
                 (CardSuits.Clubs, CardRanks.Queen), (CardSuits.Spades, CardRanks.Jack), (CardSuits.Clubs, CardRanks.Jack), (CardSuits.Spades, CardRanks.Ten) };
-            for (int i = 0; i < 7; i++) Top(deal, i, 0, tops[i].Item1, tops[i].Item2);
+            for (int i = 0; i < 7; i++) MatchTests.Top(deal, i, 0, tops[i].Item1, tops[i].Item2);
             var closed = new[] { CardRanks.Queen, CardRanks.Jack, CardRanks.Ten, CardRanks.Nine }
                 .SelectMany(r => new[] { (CardSuits.Hearts, r), (CardSuits.Diamonds, r) })
                 .Concat(new[] { CardSuits.Spades, CardSuits.Hearts, CardSuits.Diamonds, CardSuits.Clubs }.Select(s => (s, CardRanks.Ace))).ToList();
             int n = 0;                                                       // the 2nd card of the 2nd column: the ♥Q
             for (int column = 1; column < 7 && n < closed.Count; column++)
                 for (int depth = 1; depth <= column && n < closed.Count; depth++, n++)
-                    Top(deal, column, depth, closed[n].Item1, closed[n].Item2);
+                    MatchTests.Top(deal, column, depth, closed[n].Item1, closed[n].Item2);
             return deal;
-        }
-
-        // Puts the card depth cards below the top of a column (-1: the stock), swapping it with the card there.
-        static void Top(StartDeskInfo deal, int column, int depth, CardSuits suit, CardRanks rank)
-        {
-            var piles = deal.CardsAtTableaus.Select(c => (IList<BaseCardInfo>)c).Append(deal.CardsAtStock).ToList();
-            var target = column < 0 ? piles[7] : piles[column];
-            var from = piles.First(p => p.Any(c => c.Suit == suit && c.Rank == rank));
-            int i = from.IndexOf(from.First(c => c.Suit == suit && c.Rank == rank));
-            int j = target.Count - 1 - depth;
-            (from[i], target[j]) = (target[j], from[i]);
         }
     }
 }

@@ -1,3 +1,5 @@
+// The debug tools (launch type, the debugger's panel, the screen dump, bug reports) and the small tools (remote
+// images, colorizers, the recorder, zip, text formats).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -116,37 +118,9 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => run.IsShown("GuestButton")));
         }
 
-        // The cheats, read by the desk rules when a card goes to a foundation.
-        [Fact]
-        public void CheatModeLetsAnyCardOfAFreshSuitStartAFoundationAndIgnoresRankOrder()
-        {
-            var cards = new Dictionary<int, RuntimeCardInfo>
-            {
-                [1] = new RuntimeCardInfo(1, CardSuits.Hearts, CardRanks.Six, 0, SurprizeCardTypes.None, true),
-                [2] = new RuntimeCardInfo(2, CardSuits.Hearts, CardRanks.Nine, 0, SurprizeCardTypes.None, true),
-                [3] = new RuntimeCardInfo(3, CardSuits.Spades, CardRanks.Two, 0, SurprizeCardTypes.None, true),
-            };
-            var tableaus = new Dictionary<int, RuntimeTableauInfo>
-            {
-                [10] = new RuntimeTableauInfo(10, TableauType.Desk),
-                [20] = new RuntimeTableauInfo(20, TableauType.Foundation),
-                [21] = new RuntimeTableauInfo(21, TableauType.Foundation),
-            };
-            tableaus[10].cards.AddRange(new[] { 1, 3 });
-            var desk = Answers.Create<IUserDeskModel>(m => m == "get_Tableaus" ? tableaus : null);
-            var history = new UniRx.ReactiveCollection<CardsActionResult>();
-            var rules = new DefaultSolitaireRules(Answers.Create<IMultiplayerUserProvider>(m => m == "get_Desk" ? desk : m == "get_movesHistory" ? history : null), null);
-
-            Assert.False(rules.CanPushCardsTo(new[] { 1 }, 20, tableaus, cards));
-            SROptions.Current.CheatMode = true;
-            Assert.True(rules.CanPushCardsTo(new[] { 1 }, 20, tableaus, cards));
-            tableaus[21].cards.Add(2);
-            Assert.True(rules.CanPushCardsTo(new[] { 1 }, 21, tableaus, cards)); // any rank on its suit
-            Assert.False(rules.CanPushCardsTo(new[] { 3 }, 21, tableaus, cards)); // never another suit
-        }
-
-        // The debugger's panel in a match: CheatMode lets a king start a foundation, the portrait gap option re-lays
-        // the desk's columns (the landscape one not: the device is held upright), FastBot lets the bot play out at once.
+        // The debugger's panel in a match: CheatMode lets a king start a foundation (any rank of its suit follows, no other
+        // suit), the portrait gap option re-lays the desk's columns (the landscape one not: the device is held upright),
+        // FastBot lets the bot play out at once.
         [Fact]
         public void ThePanelsOptionsLetAKingStartAFoundationMoveTheDesksCardsAndPlayTheBotWithoutWaiting()
         {
@@ -163,6 +137,10 @@ namespace Game.Tests
             run.Tap("CheatMode");
             MatchTests.TapCard(run, "Hearts,King");
             Assert.Equal(1, home());
+            var hearts = MatchTests.Pile(model.MyUser, TableauType.Foundation).Single(t => t.cards.Any()).tableauId;
+            var desk = MatchTests.Pile(model.MyUser, TableauType.Desk).Select(t => t.tableauId).ToList();
+            Assert.Equal(CardsActionResultType.MoveSuccess, MatchTests.Move(run, model.MyUser, desk[3], 1, hearts));   // the 6♥ on it
+            Assert.Equal(CardsActionResultType.MoveFailed, MatchTests.Move(run, model.MyUser, desk[0], 1, hearts));    // the A♠ not
 
             var column = UnityEngine.Object.FindObjectsOfType<DeskTableauView>().OrderBy(c => c.GetComponentsInChildren<CardView>().Length).Last();
             Func<float> secondCardY = () => column.GetComponentsInChildren<CardView>()[1].transform.localPosition.y; // below a closed card
@@ -326,21 +304,6 @@ namespace Game.Tests
             var actions = ((System.Collections.IEnumerable)typeof(ActionRecorder).GetField("_actionList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(recorder)).Cast<object>().ToList();
             Assert.Equal(new[] { "Down", "Up" }, actions.Select(a => Field(a, "Type").ToString()));
             Assert.True((DateTime)Field(actions[0], "Time") <= (DateTime)Field(actions[1], "Time"));
-        }
-
-        // An interface answering each member's calls by the member's name.
-        public class Answers : DispatchProxy
-        {
-            Func<string, object> answer;
-
-            public static T Create<T>(Func<string, object> answer)
-            {
-                T proxy = Create<T, Answers>();
-                ((Answers)(object)proxy).answer = answer;
-                return proxy;
-            }
-
-            protected override object Invoke(MethodInfo method, object[] args) => answer(method.Name);
         }
 
         static object Field(object o, string name) => o.GetType().GetField(name).GetValue(o);

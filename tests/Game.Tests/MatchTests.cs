@@ -1,12 +1,9 @@
+// Matches from the lobby (an opponent found, played to the end, surprise cards, the result, leaving), through
+// the scenes the start builds, by taps; then the rules they rest on (moves, stuck, score and XP, the finish timer).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Assets.Platform;
-using Assets.Platform.WebApi;
-using Assets.Platform.WebApi.DTO;
-using Assets.Scripts.WebApi;
-using Assets.Scripts.WebApi.Models;
 using Controller;
 using Core;
 using GameServer;
@@ -37,14 +34,22 @@ namespace Game.Tests
             Assert.Equal(new[] { "PRICE", "100" }, run.Texts("playBtn"));
 
             run.Tap("playBtn");
+            var match = run.Find<CoreContext>().Core.GetModel<MultiplayerModel>();
+            Assert.True(run.RunUntil(() => match.MyUser != null, 600), run.Screen);
+            var (found, botMoves) = (Time.time, new List<float>());
+            match.MyUser.OpponentFoundations.CardUpdateObserver.Subscribe(_ => botMoves.Add(Time.time - found));
             string opponent = null;
             Assert.True(run.RunUntil(() => (opponent ??= Labels("userName").FirstOrDefault(Bots.Contains)) != null, 600), run.Screen);
-            var match = InMatch(run);
+            InMatch(run);
             Assert.Equal(new[] { "Guest 1", opponent }, Labels("userNameText"));
-            Assert.Equal(52, match.MyUser.Desk.Cards.Count);
+            var me = match.MyUser;                                                  // the server's deal: 52 cards, 1 to 7 a column, 24 in the stock
+            Assert.Equal(52, me.Desk.Cards.Values.Select(c => (c.Suit, c.Rank)).Distinct().Count());
+            Assert.Equal(Enumerable.Range(1, 7).Append(24), Pile(me, TableauType.Desk).Concat(Pile(me, TableauType.Stock)).Select(t => t.cards.Count));
             Assert.Equal(52, Cards().Count(c => c.GetComponentInParent<UsersPanelView>() == null));   // the bot may already have a card up
-            Assert.Equal(4, match.MyUser.OpponentFoundations.Foundations.Count);
+            Assert.Equal(4, me.OpponentFoundations.Foundations.Count);
             Assert.Equal(900m, OnServer(u => u.Wallet["coins"]));                  // the entrance fee
+            Assert.True(run.RunUntil(() => botMoves.Any(), 16 * 30));
+            Assert.InRange(botMoves[0], 4.9f, 5.5f);                               // the bot waits 5 s
         }
 
         // Play a match to its end.
@@ -72,7 +77,7 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => GameServerApp.FinishedMatches.Count == 1, 81 * 30), run.Screen);
             var sent = GameServerApp.FinishedMatches[0];
             bool iWon = me.Desk.ScoreObserver.Value > me.OpponentFoundations.ScoreObserver.Value;
-            Assert.Equal(iWon ? me.UserId : me.OpponentId, (string)sent["WinnerId"]);
+            Assert.Equal((iWon ? me.UserId : me.OpponentId, match.CurrentMatchId), ((string)sent["WinnerId"], (string)sent["MatchId"]));
             Assert.Equal((5, 0), ((int)sent["StepsCount"], (int)sent["BombsCount"]));                   // four moves and a deal
             Assert.True((long)sent["Xp"] >= 8);                                        // two cards home from the desk
         }
@@ -112,7 +117,7 @@ namespace Game.Tests
                 park["SurpriseCardRewardCoins"] = new JsonArray(50, 51);
             });
             var match = Play(run, OneCardAColumn());
-            Assert.Single(Cards().Where(c => c.name.Contains("Surprise")));
+            Assert.Single(Cards(), c => c.name.Contains("Surprise"));
             foreach (var card in new[] { "Spades,Ace", "Hearts,Ace", "Diamonds,Ace", "Clubs,Ace", "Spades,Two", "Hearts,Two", "Diamonds,Two" })
                 TapCard(run, card);                                                    // every column emptied: the surprise turns up
             Assert.Contains("x50", Labels("_prizeText"));
@@ -198,155 +203,88 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => run.IsShown("StoreItem0"), 300), run.Screen);
         }
 
-        // ---------- a match against the server's bot, as MultiplayerContext starts it (the screens wait for the start's lobby) ----------
+        // ---------- the rules the jobs rest on, in a match started from the lobby (a bot moving once, at 5 s) ----------
 
+        // Moves follow the rules (a first card home: 20 and its XP); a full pass through the stock without a move is stuck.
         [Fact]
-        public void TheServerSeatsABotThatPlaysAtItsDelaysAndTheFinishIsBookedWithXpAndSteps()
+        public void MovesFollowTheRulesAndAPassThroughTheStockWithoutOneIsStuck()
         {
-            using var run = LoggedIn();
-            SkUserProfile profile = null;
-            Assets.Scripts.SKLoaderInstaller.DiContainer.Resolve<SkUserService>().GetProfile(p => profile = p);
-            Assert.True(run.RunUntil(() => profile != null, 300));
-            var coins = profile.GetCoins();
-            GameServerApp.NextLayout = JsonConvert.SerializeObject(Deal());
-            var emulator = new ServerEmulator(new ServerEmulator.AiShopContext(), profile.UserId, TestLocation());
-            var found = emulator.FindGame(new StartMatch { LocationId = "loc_1" });
-            Assert.True(run.RunUntil(() => found.Value != null, 300));
-
-            var me = found.Value.LocalUser;
-            Assert.Contains(emulator.Opponents.Single().Name, new[] { "Anna", "Boris", "Chen", "Dina" });
-            Assert.Equal(52, me.Desk.Cards.Values.Count(c => c.Suit != CardSuits.Surprise));
-            Assert.Equal(4, me.OpponentFoundations.Foundations.Count);
-            var botMoves = new List<float>();
-            me.OpponentFoundations.TableauUpdateObserver.Subscribe(_ => botMoves.Add(Time.time));
-            run.Run(4 * 30);                                                           // the bot waits 5 s, then 3 to 6 s a move
-            Assert.Empty(botMoves);
-            run.Run(12 * 30);
-            Assert.NotEmpty(botMoves);
-
-            me.MakeMove(Pile(me, TableauType.Desk, 3), 1, Pile(me, TableauType.Desk, 2));
-            run.Run(2);
-            me.EndMyGame(WinType.Surrendering);                                         // I give up: the bot wins, finishMatch goes out
-            Assert.True(run.RunUntil(() => GameServerApp.FinishedMatches.Count == 1, 300));
-            var sent = GameServerApp.FinishedMatches[0];
-            Assert.Equal(emulator.Opponents.Single().Id, (string)sent["WinnerId"]);
-            Assert.Equal(found.Value.CurrentMatchId, (string)sent["MatchId"]);
-            Assert.Equal(me.StepsCount, (int)sent["StepsCount"]);
-            Assert.Equal(0, (int)sent["BombsCount"]);
-            Assert.Equal(0L, (long)sent["Xp"]);                                        // a plain desk move earns no XP
-
-            profile = null;
-            Assets.Scripts.SKLoaderInstaller.DiContainer.Resolve<SkUserService>().GetProfile(p => profile = p);
-            Assert.True(run.RunUntil(() => profile != null, 300));
-            Assert.Equal(coins - 100, profile.GetCoins());                              // the entrance fee, no prize
-        }
-
-        // ---------- the rules the jobs rest on, on a room of two seats as ServerEmulator builds it ----------
-
-        [Fact]
-        public void MovesFollowTheRules()
-        {
-            using var run = LoggedIn();
-            var room = new Room(Deal());
-            var me = room.Me;
-
-            Assert.Equal(CardsActionResultType.MoveFailed, room.Move(me, room.Desk(me, 3), 1, room.Desk(me, 4)));  // red 6 on red 7
-            Assert.Equal(CardsActionResultType.MoveFailed, room.Move(me, room.Desk(me, 1), 1, room.Foundation(me, 0))); // 2 on an empty foundation
-            Assert.Equal(CardsActionResultType.MoveSuccess, room.Move(me, room.Desk(me, 0), 1, room.Foundation(me, 0))); // ace
-            Assert.Equal(CardsActionResultType.MoveSuccess, room.Move(me, room.Desk(me, 1), 1, room.Foundation(me, 0))); // 2 on its ace
-            Assert.Equal(CardsActionResultType.MoveFailed, room.Move(me, room.Desk(me, 6), 1, room.Desk(me, 0)));  // 3 on an empty pile
-            Assert.Equal(CardsActionResultType.MoveSuccess, room.Move(me, room.Desk(me, 5), 1, room.Desk(me, 0))); // king on an empty pile
-            Assert.Equal(CardsActionResultType.MoveSuccess, room.Move(me, room.Desk(me, 3), 1, room.Desk(me, 2))); // red 6 on black 7
-            Assert.True(me.UserDesk.Cards[me.UserDesk.Tableaus[room.Desk(me, 3)].cards.Last()].IsOpened);      // the card below turns up
-        }
-
-        [Fact]
-        public void ScoreAndXpFollowTheScoresFeatureAndTheLocation()
-        {
-            using var run = LoggedIn();
-            var room = new Room(Deal());
-            var (me, bot) = (room.Me, room.Bot);
+            using var run = InLobby();
+            SlowBot(600);
+            var match = Play(run, Deal());
+            var me = match.MyUser;
+            int Desk(int column) => Pile(me, TableauType.Desk, column);
+            int home = Pile(me, TableauType.Foundation, 0);
             float xp = 0;
-            me.UserDesk.XpUpdatingStream.Subscribe(b => xp += b.addAmount);
+            me.Desk.XpUpdatingStream.Subscribe(b => xp += b.addAmount);
 
-            room.Move(me, room.Desk(me, 0), 1, room.Foundation(me, 0));                // first to the foundation: 20, XP 3 + 2
-            Assert.Equal((20f, 5f), (me.UserDesk.ScoreObserver.Value, xp));
-            room.Move(bot, room.Desk(bot, 0), 1, room.Foundation(bot, 0));             // the same card second: 10
-            Assert.Equal(10f, bot.UserDesk.ScoreObserver.Value);
-            room.Move(me, room.Desk(me, 3), 1, room.Desk(me, 2));                      // turns a card over: 5
-            Assert.Equal(25f, me.UserDesk.ScoreObserver.Value);
-            room.Move(me, room.Stock(me), 1, room.Waste(me));                          // Q♠ dealt, then onto K♥: 5
-            room.Move(me, room.Waste(me), 1, room.Desk(me, 5));
-            Assert.Equal(30f, me.UserDesk.ScoreObserver.Value);
-            room.Move(me, room.Desk(me, 5), 1, room.Desk(me, 4));                      // a plain desk move: nothing
-            Assert.Equal(30f, me.UserDesk.ScoreObserver.Value);
+            Assert.Equal(CardsActionResultType.MoveFailed, Move(run, me, Desk(3), 1, Desk(4)));    // red 6 on red 7
+            Assert.Equal(CardsActionResultType.MoveFailed, Move(run, me, Desk(1), 1, home));       // 2 on an empty foundation
+            Assert.Equal(CardsActionResultType.MoveSuccess, Move(run, me, Desk(0), 1, home));      // ace, the first home: 20, XP 3 + 2
+            Assert.Equal((20f, 5f), (me.Desk.ScoreObserver.Value, xp));
+            Assert.Equal(CardsActionResultType.MoveSuccess, Move(run, me, Desk(1), 1, home));      // 2 on its ace
+            Assert.Equal(CardsActionResultType.MoveFailed, Move(run, me, Desk(6), 1, Desk(0)));    // 6 on an empty pile
+            Assert.Equal(CardsActionResultType.MoveSuccess, Move(run, me, Desk(5), 1, Desk(0)));   // king on an empty pile
+            Assert.Equal(CardsActionResultType.MoveSuccess, Move(run, me, Desk(3), 1, Desk(2)));   // red 6 on black 7
+            Assert.True(me.Desk.Cards[me.Desk.Tableaus[Desk(3)].cards.Last()].IsOpened);           // the card below turns up
 
-            me.User.EndMyGame(WinType.BoardCompleted);        // a win: the location's 50 XP
-            run.Run(2);
-            Assert.Equal(55f, xp);
+            PassThroughStock(run, me);                                                  // the moves above were in this pass
+            Assert.Null(match.UserStuckObserver.Value);
+            PassThroughStock(run, me);                                                  // a pass with no move
+            Assert.Equal(me.UserId, match.UserStuckObserver.Value);
         }
 
+        // Score and XP follow the scores feature and the location; the finish timer ends the match: on equal
+        // scores the earlier finisher wins, else the higher score, though it finished later.
         [Fact]
-        public void AFullPassThroughTheStockWithoutProgressIsStuck()
+        public void ScoreXpAndTheFinishTimerFollowTheFeaturesAndTheFinishers()
         {
-            using var run = LoggedIn();
-            var room = new Room(Deal());
-            var me = room.Me;
-            var stuck = new List<string>();
-            room.Events.userStuckStream.Subscribe(stuck.Add);
+            using var run = InLobby();
+            SlowBot(600);
+            var deal = Deal();
+            Top(deal, 3, 0, CardSuits.Hearts, CardRanks.Ace);                         // the A♥ on the 6♥: the bot's best move
+            var match = Play(run, deal);
+            var me = match.MyUser;
+            int stock = Pile(me, TableauType.Stock, 0), waste = Pile(me, TableauType.Waste, 0);
+            float xp = 0;
+            me.Desk.XpUpdatingStream.Subscribe(b => xp += b.addAmount);
+            int Desk(int column) => Pile(me, TableauType.Desk, column);
+            Assert.True(run.RunUntil(() => me.OpponentFoundations.ScoreObserver.Value == 25, 300), run.Screen);   // its A♥ home first: 20, the 6♥ turned: 5
+            Move(run, me, Desk(3), 1, Pile(me, TableauType.Foundation, 0));           // the same card second: 10, XP 3; the 6♥ turned: 5
+            Assert.Equal((15f, 3f), (me.Desk.ScoreObserver.Value, xp));
+            Move(run, me, Desk(3), 1, Desk(2));                                        // 6♥ onto 7♣: a card turned
+            Move(run, me, stock, 1, waste);                                            // Q♠ dealt, then onto K♥: 5
+            Move(run, me, waste, 1, Desk(5));
+            Assert.Equal(25f, me.Desk.ScoreObserver.Value);
 
-            room.Move(me, room.Desk(me, 3), 1, room.Desk(me, 2));                      // progress in the first pass
-            room.PassThroughStock(me);
-            Assert.Empty(stuck);
-            room.PassThroughStock(me);                                                  // a second pass with no move
-            Assert.Equal(new[] { "me" }, stuck);
-        }
-
-        [Fact]
-        public void TheFinishTimerEndsTheMatchAndTheScoreOrTheEarlierFinisherWins()
-        {
-            using var run = LoggedIn();
-            var room = new Room(Deal());
             var timerStarts = new List<string>();
-            room.Events.userStartFinishTimerStream.Subscribe(timerStarts.Add);
-
-            room.Me.User.EndMyGame(WinType.Stuck);                                      // equal scores, I finished first
-            Assert.Equal(new[] { "me" }, timerStarts);
+            match.UserStartFinishTimerObserver.Subscribe(timerStarts.Add);
+            run.Tap("EndGameButton");                                                  // equal scores, I finish first
+            Assert.Equal(new[] { me.UserId }, timerStarts);
             run.Run(79 * 30);
-            Assert.Null(room.Me.Bridge.WinnerObserver.Value);
+            Assert.Null(match.WinnerObserver.Value);
             run.Run(2 * 30);
-            Assert.Equal("me", room.Me.Bridge.WinnerObserver.Value);
+            Assert.Equal(me.UserId, match.WinnerObserver.Value);
+            Assert.Equal(53f, xp);                                                     // a win: the location's 50 XP
 
-            room = new Room(Deal());                                                    // the higher score wins though it finished later
-            room.Move(room.Bot, room.Desk(room.Bot, 0), 1, room.Foundation(room.Bot, 0));
-            room.Me.User.EndMyGame(WinType.Stuck);
-            room.Bot.User.EndMyGame(WinType.Stuck);
-            run.Run(2);
-            Assert.Equal("bot", room.Me.Bridge.WinnerObserver.Value);
-
-            room = new Room(AllButOneCardHome());                                       // a completed board wins at once
-            room.Move(room.Me, room.Desk(room.Me, 0), 1, room.Foundation(room.Me, 3));
-            Assert.Equal("me", room.Me.Bridge.WinnerObserver.Value);
-            Assert.True(room.Me.UserDesk.IsCompleted);
+            run.Run(300);
+            run.Tap("closeButton");                                                    // back to the lobby, and another match
+            me = Play(run, deal).MyUser;
+            Assert.True(run.RunUntil(() => me.OpponentFoundations.ScoreObserver.Value == 25, 300), run.Screen);
+            run.Tap("EndGameButton");                                                  // 0 to 25: the bot wins, though later
+            Assert.True(run.RunUntil(() => match.WinnerObserver.Value != null, 81 * 30));
+            Assert.Equal(me.OpponentId, match.WinnerObserver.Value);
         }
 
         // ---------- helpers ----------
 
-        // A guest logged in (the rule tests need the server's features).
-        static GameRun LoggedIn()
-        {
-            var run = new GameRun();
-            run.Tap("GuestButton");
-            Assert.True(run.RunUntil(() => { try { return Features()?.GetFeature<ScoresFeature>() != null; } catch (Exception) { return false; } }, 900), run.Screen);
-            return run;
-        }
-
-        // The Park's bot a normal one (no idle speed-up) taking a minute a move after its first.
-        static void SlowBot() => GameServerApp.EditData(d =>
+        // The Park's bot a normal one (no idle speed-up) playing its best move at 5 s, then one a delay (s) after the other.
+        static void SlowBot(int delay = 60) => GameServerApp.EditData(d =>
         {
             d.Match["Rules"]["loc_1"]["BotStrength"] = 1;
-            foreach (var rule in d.Match["Rules"]["loc_1"]["AiRule"]["Settings"].AsArray().Where(r => ((string)r["Key"]).StartsWith("ai_stepDelay")))
-                rule["Value"] = 60;
+            foreach (var rule in d.Match["Rules"]["loc_1"]["AiRule"]["Settings"].AsArray())
+                if ((string)rule["Key"] is var key && (key == "ai_makeMove" || key == "ai_random" || key.StartsWith("ai_stepDelay")))
+                    rule["Value"] = key == "ai_makeMove" ? 1 : key == "ai_random" ? 0 : delay;
         });
 
         static readonly string[] Bots = { "Anna", "Boris", "Chen", "Dina" };
@@ -436,41 +374,38 @@ namespace Game.Tests
         internal static IEnumerable<RuntimeTableauInfo> Pile(IMultiplayerUserProvider u, TableauType type) =>
             u.Desk.Tableaus.Values.Where(t => t.type == type).OrderBy(t => t.tableauId);
 
-        static Location TestLocation() =>
-            JsonConvert.DeserializeObject<Location[]>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "locations.json")))[0];
+        static int Pile(IMultiplayerUserProvider u, TableauType type, int index) => Pile(u, type).ElementAt(index).tableauId;
 
-        static int Pile(IMultiplayerUserProvider u, TableauType type, int index) =>
-            u.Desk.Tableaus.Values.Where(t => t.type == type).OrderBy(t => t.tableauId).ElementAt(index).tableauId;
-
-        static FeaturesService Features()
-        {
-            try { return PlatformInstaller.DiContainer?.Resolve<FeaturesService>(); }
-            catch (Exception) { return null; }
-        }
-
-        // Columns' top cards: A♠, 2♠, 7♣, 6♥, 7♦, K♥, 3♦; the stock's top card Q♠.
+        // Columns' top cards: A♠, 2♠ (K♣ below), 7♣, 6♥ (A♥ below it), 7♦, K♥, 6♣ (2♥, then K♦ below it); the stock's top card Q♠.
         internal static StartDeskInfo Deal()
         {
             var deal = new LayoutGenerator().InitStartDesk();
-            Top(deal, 0, CardSuits.Spades, CardRanks.Ace);
-            Top(deal, 1, CardSuits.Spades, CardRanks.Two);
-            Top(deal, 2, CardSuits.Clubs, CardRanks.Seven);
-            Top(deal, 3, CardSuits.Hearts, CardRanks.Six);
-            Top(deal, 4, CardSuits.Diamonds, CardRanks.Seven);
-            Top(deal, 5, CardSuits.Hearts, CardRanks.King);
-            Top(deal, 6, CardSuits.Diamonds, CardRanks.Three);
-            Top(deal, -1, CardSuits.Spades, CardRanks.Queen);
+            Top(deal, 3, 1, CardSuits.Hearts, CardRanks.Ace);
+            Top(deal, 0, 0, CardSuits.Spades, CardRanks.Ace);
+            Top(deal, 1, 0, CardSuits.Spades, CardRanks.Two);
+            Top(deal, 2, 0, CardSuits.Clubs, CardRanks.Seven);
+            Top(deal, 3, 0, CardSuits.Hearts, CardRanks.Six);
+            Top(deal, 4, 0, CardSuits.Diamonds, CardRanks.Seven);
+            Top(deal, 5, 0, CardSuits.Hearts, CardRanks.King);
+            Top(deal, 6, 1, CardSuits.Hearts, CardRanks.Two);
+            Top(deal, 6, 0, CardSuits.Clubs, CardRanks.Six);
+            Top(deal, -1, 0, CardSuits.Spades, CardRanks.Queen);
+            // Kings under the 2♠ and the 2♥: no ace there (the magnet passes over a card lying on one of its
+            // foundation's top rank) and no 3♠ to follow the 2♠ home.
+            Top(deal, 1, 1, CardSuits.Clubs, CardRanks.King);
+            Top(deal, 6, 2, CardSuits.Diamonds, CardRanks.King);
             return deal;
         }
 
-        // Puts the card on top of a column (-1: the stock), swapping it with the card there.
-        static void Top(StartDeskInfo deal, int column, CardSuits suit, CardRanks rank)
+        // Puts the card depth cards below the top of a column (-1: the stock), swapping it with the card there.
+        internal static void Top(StartDeskInfo deal, int column, int depth, CardSuits suit, CardRanks rank)
         {
             var piles = deal.CardsAtTableaus.Select(c => (IList<BaseCardInfo>)c).Append(deal.CardsAtStock).ToList();
             var target = column < 0 ? piles[7] : piles[column];
             var from = piles.First(p => p.Any(c => c.Suit == suit && c.Rank == rank));
             int i = from.IndexOf(from.First(c => c.Suit == suit && c.Rank == rank));
-            (from[i], target[target.Count - 1]) = (target[target.Count - 1], from[i]);
+            int j = target.Count - 1 - depth;
+            (from[i], target[j]) = (target[j], from[i]);
         }
 
         // One card a column (aces and twos, the stock the rest).
@@ -506,61 +441,22 @@ namespace Game.Tests
             };
         }
 
-        /// <summary>Two seats on one deal sharing one GameRoomEvents, wired as ServerEmulator.FindGame wires them (no bot AI).</summary>
-        sealed class Room
+        // A move as the card views ask for it, and its result.
+        internal static CardsActionResultType Move(GameRun run, IMultiplayerUserProvider u, int from, int count, int to)
         {
-            public readonly GameRoomEvents Events = new GameRoomEvents();
-            public readonly UserContainer Me, Bot;
+            CardsActionResult result = null;
+            u.MakeMove(from, count, to).Subscribe(r => result = r);
+            run.Run(2);
+            return result.result;
+        }
 
-            public Room(StartDeskInfo deal)
-            {
-                var location = TestLocation();
-                Me = Seat("me", deal.Clone(), location, true);
-                Bot = Seat("bot", deal.Clone(), location, false);
-                Me.User.OpponentId = "bot";
-                Bot.User.OpponentId = "me";
-                Me.User.OpponentFoundations = OpponentDeskModel.ToModelProxy(Bot.UserDesk);
-                Bot.User.OpponentFoundations = OpponentDeskModel.ToModelProxy(Me.UserDesk);
-            }
-
-            UserContainer Seat(string id, StartDeskInfo deal, Location location, bool local)
-            {
-                var features = Features();
-                var c = new UserContainer
-                {
-                    UserDesk = UserDeskModel.InitFromStartDesk(deal),
-                    Bridge = new ServerBridge(Events, location.XpMultiplayer, "match", location, local, new DebugBotInfo()),
-                };
-                c.User = new MultiplayerUserProvider(id, new ServerEmulator.AiShopContext(), c.Bridge, c.UserDesk,
-                    features.GetFeature<ScoresFeature>(), features.GetFeature<GameSettingsFeature>());
-                c.Rules = new DefaultSolitaireRules(c.User, features.GetFeature<ScoresFeature>());
-                ((ServerBridge)c.Bridge).localUser = c;
-                c.UserDesk.ScoreCapacity = c.Rules.MaxScoreCapacity();
-                return c;
-            }
-
-            int Pile(UserContainer u, TableauType type, int index) => MatchTests.Pile(u.User, type, index);
-
-            public int Desk(UserContainer u, int column) => Pile(u, TableauType.Desk, column);
-            public int Foundation(UserContainer u, int index) => Pile(u, TableauType.Foundation, index);
-            public int Stock(UserContainer u) => Pile(u, TableauType.Stock, 0);
-            public int Waste(UserContainer u) => Pile(u, TableauType.Waste, 0);
-
-            public CardsActionResultType Move(UserContainer u, int from, int count, int to)
-            {
-                CardsActionResult result = null;
-                u.User.MakeMove(from, count, to).Subscribe(r => result = r);
-                EngineLoop.Run(2);
-                return result.result;
-            }
-
-            // Deals the whole stock to the waste, then turns the waste back over.
-            public void PassThroughStock(UserContainer u)
-            {
-                while (u.UserDesk.Tableaus[Stock(u)].cards.Count > 0)
-                    Move(u, Stock(u), 1, Waste(u));
-                Move(u, Waste(u), u.UserDesk.Tableaus[Waste(u)].cards.Count, Stock(u));
-            }
+        // Deals the whole stock to the waste, then turns the waste back over.
+        static void PassThroughStock(GameRun run, IMultiplayerUserProvider u)
+        {
+            int stock = Pile(u, TableauType.Stock, 0), waste = Pile(u, TableauType.Waste, 0);
+            while (u.Desk.Tableaus[stock].cards.Count > 0)
+                Move(run, u, stock, 1, waste);
+            Move(run, u, waste, u.Desk.Tableaus[waste].cards.Count, stock);
         }
     }
 }

@@ -1,3 +1,4 @@
+// The start: the loader, a guest or Facebook sign-in reaching the lobby, and a later run.
 using Assets.Platform;
 using Assets.Scripts.View.Windows.Locations;
 using Facebook.Unity;
