@@ -1,4 +1,4 @@
-// Issue 6: the boosters in a match started from the lobby (hint, undo, magnet, joker, out of coins),
+// The boosters in a match started from the lobby (hint, undo, magnet, joker, out of coins),
 // driven through the scenes the start builds, by frames and taps; paid from the inventory first,
 // else in coins through the "in_game" store, as the server stand-in books it.
 using System;
@@ -19,8 +19,8 @@ namespace Game.Tests
 {
     public class BoosterTests
     {
-        // 1. The hint marks a useful move (a card to a foundation or one that turns a card over),
-        //    paid with a free hint; the mark goes at the next tap on a card.
+        // The hint marks a useful move (a card to a foundation or one that turns a card over),
+        // paid with a free hint; the mark goes at the next tap on a card.
         [Fact]
         public void Hint_marks_the_best_move_and_the_mark_goes_when_a_card_is_tapped()
         {
@@ -37,8 +37,8 @@ namespace Game.Tests
             Assert.Null(run.Find<HintVFXView>());
         }
 
-        // 2. Undo takes back the last move (paid with a free undo); after a move to a foundation or
-        //    a surprise card it is refused and costs nothing.
+        // Undo takes back the last move (paid with a free undo); after a move to a foundation or
+        // a surprise card it is refused and costs nothing.
         [Fact]
         public void Undo_takes_back_the_last_move_and_is_refused_after_a_foundation_move_or_a_surprise_card()
         {
@@ -78,8 +78,8 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => OnServer(u => Owned(u, "hint")) == 4, 300));
         }
 
-        // 3. The magnet is bought once (the free one), then switched off and on at no charge; while
-        //    on, what can go to a foundation goes there, at once and after each move.
+        // The magnet is bought once (the free one), then switched off and on at no charge; while
+        // on, what can go to a foundation goes there, at once and after each move.
         [Fact]
         public void Magnet_is_bought_once_and_while_on_sends_cards_to_the_foundations_after_each_move()
         {
@@ -105,8 +105,8 @@ namespace Game.Tests
             Assert.Equal("Active", run.Text("UseMagnetBoosterBtn"));
         }
 
-        // 4. Joker: tap it, then a pile: the bomb falls and the pile's deepest closed card goes to the
-        //    waste; the first is free, the second costs its coins, then the game_settings maximum (2) locks it.
+        // Joker: tap it, then a pile: the bomb falls and the pile's deepest closed card goes to the
+        // waste; the first is free, the second costs its coins, then the game_settings maximum (2) locks it.
         [Fact]
         public void Joker_bombs_a_pile_moving_its_closed_card_to_the_waste_up_to_the_maximum_per_match()
         {
@@ -144,8 +144,8 @@ namespace Game.Tests
             Assert.Equal(coins - 120, OnServer(u => u.Wallet["coins"]));
         }
 
-        // 5. With no free hint and fewer coins than its price, the hint button shows the price and a
-        //    tap opens the store instead; nothing is paid.
+        // With no free hint and fewer coins than its price, the hint button shows the price and a
+        // tap opens the store instead; nothing is paid.
         [Fact]
         public void A_booster_with_no_free_count_and_too_few_coins_opens_the_store()
         {
@@ -164,9 +164,9 @@ namespace Game.Tests
             Assert.Equal(30m, OnServer(u => u.Wallet["coins"]));
         }
 
-        // 6. The bot's own joker: stuck at the deal (no move on its desk, none for its stock's cards),
-        //    with the AI rule's one bomb and its end-game chance at 1 it bombs its first pile holding
-        //    a closed card; the player sees it on the opponent's side.
+        // The bot's own joker: stuck at the deal (no move on its desk, none for its stock's cards),
+        // with the AI rule's one bomb and its end-game chance at 1 it bombs its first pile holding
+        // a closed card; the player sees it on the opponent's side.
         [Fact]
         public void The_bots_joker_shows_on_the_opponents_side()
         {
@@ -188,7 +188,7 @@ namespace Game.Tests
         // ---------- helpers ----------
 
         // A guest's match in the first location, started by taps from the lobby, on
-        // Deal(), by a player past the tutorial; no surprise cards unless edit (of the served data) adds them.
+        // MatchTests.Deal(), by a player past the tutorial; no surprise cards unless edit (of the served data) adds them.
         static GameRun Match(Action<GameData> edit = null, StartDeskInfo? deal = null)
         {
             var run = new GameRun();
@@ -202,7 +202,7 @@ namespace Game.Tests
             if (run.IsShown("GuestButton")) run.Tap("GuestButton");
             Assert.True(run.RunUntil(() => run.IsShown("PlayLocation"), 900), run.Screen);
             run.Run(30);
-            GameServerApp.NextLayout = JsonConvert.SerializeObject(deal ?? Deal());
+            GameServerApp.NextLayout = JsonConvert.SerializeObject(deal ?? MatchTests.Deal());
             run.Tap("PlayLocation");
             Assert.True(run.RunUntil(() => Sk<GameSessionModel>().GameState.Value == EGameState.GamePlay, 1200), run.Screen);
             run.Run(30);
@@ -245,28 +245,6 @@ namespace Game.Tests
             run.Run(20);
         }
 
-
-        // Columns' top cards: A♠, 2♠ (K♣ below), 7♣, 6♥ (A♥ below it), 7♦, K♥, 6♣ (2♥, then K♦ below it); the stock's top card Q♠.
-        static StartDeskInfo Deal()
-        {
-            var deal = new LayoutGenerator().InitStartDesk();
-            Top(deal, 3, 1, CardSuits.Hearts, CardRanks.Ace);
-            Top(deal, 0, 0, CardSuits.Spades, CardRanks.Ace);
-            Top(deal, 1, 0, CardSuits.Spades, CardRanks.Two);
-            Top(deal, 2, 0, CardSuits.Clubs, CardRanks.Seven);
-            Top(deal, 3, 0, CardSuits.Hearts, CardRanks.Six);
-            Top(deal, 4, 0, CardSuits.Diamonds, CardRanks.Seven);
-            Top(deal, 5, 0, CardSuits.Hearts, CardRanks.King);
-            Top(deal, 6, 1, CardSuits.Hearts, CardRanks.Two);
-            Top(deal, 6, 0, CardSuits.Clubs, CardRanks.Six);
-            Top(deal, -1, 0, CardSuits.Spades, CardRanks.Queen);
-            // Kings under the 2♠ and the 2♥: no ace there (the magnet passes over a card lying on one of its
-            // foundation's top rank) and no 3♠ to follow the 2♠ home.
-            Top(deal, 1, 1, CardSuits.Clubs, CardRanks.King);
-            Top(deal, 6, 2, CardSuits.Diamonds, CardRanks.King);
-            return deal;
-        }
-
         // All tops black (K, K, Q, Q, J, J, 10: none fits on another), the aces and the red cards that
         // would fit on them closed, so neither a desk card nor any of the stock's cards can move.
         static StartDeskInfo StuckDeal()
@@ -274,26 +252,15 @@ namespace Game.Tests
             var deal = new LayoutGenerator().InitStartDesk();
             var tops = new[] { (CardSuits.Spades, CardRanks.King), (CardSuits.Clubs, CardRanks.King), (CardSuits.Spades, CardRanks.Queen),
                 (CardSuits.Clubs, CardRanks.Queen), (CardSuits.Spades, CardRanks.Jack), (CardSuits.Clubs, CardRanks.Jack), (CardSuits.Spades, CardRanks.Ten) };
-            for (int i = 0; i < 7; i++) Top(deal, i, 0, tops[i].Item1, tops[i].Item2);
+            for (int i = 0; i < 7; i++) MatchTests.Top(deal, i, 0, tops[i].Item1, tops[i].Item2);
             var closed = new[] { CardRanks.Queen, CardRanks.Jack, CardRanks.Ten, CardRanks.Nine }
                 .SelectMany(r => new[] { (CardSuits.Hearts, r), (CardSuits.Diamonds, r) })
                 .Concat(new[] { CardSuits.Spades, CardSuits.Hearts, CardSuits.Diamonds, CardSuits.Clubs }.Select(s => (s, CardRanks.Ace))).ToList();
             int n = 0;                                                       // the 2nd card of the 2nd column: the ♥Q
             for (int column = 1; column < 7 && n < closed.Count; column++)
                 for (int depth = 1; depth <= column && n < closed.Count; depth++, n++)
-                    Top(deal, column, depth, closed[n].Item1, closed[n].Item2);
+                    MatchTests.Top(deal, column, depth, closed[n].Item1, closed[n].Item2);
             return deal;
-        }
-
-        // Puts the card depth cards below the top of a column (-1: the stock), swapping it with the card there.
-        static void Top(StartDeskInfo deal, int column, int depth, CardSuits suit, CardRanks rank)
-        {
-            var piles = deal.CardsAtTableaus.Select(c => (IList<BaseCardInfo>)c).Append(deal.CardsAtStock).ToList();
-            var target = column < 0 ? piles[7] : piles[column];
-            var from = piles.First(p => p.Any(c => c.Suit == suit && c.Rank == rank));
-            int i = from.IndexOf(from.First(c => c.Suit == suit && c.Rank == rank));
-            int j = target.Count - 1 - depth;
-            (from[i], target[j]) = (target[j], from[i]);
         }
     }
 }
