@@ -159,6 +159,7 @@ namespace Game.Tests
             Assert.Equal("2", Text(stats, "_winStreakText"));
             Assert.Equal(new[] { "TOTAL GAMES WON 3", "GAMES PLAYED 4", "TOTAL WINNINGS 540", "LONGEST STREAK 3", "TIME PLAYED 1d 2h 5m" }, Rows(stats));
             Assert.Equal("BLUE RING", Text(stats, "_equipedRingNameText"));
+            Assert.Single(stats.GetComponentInChildren<Assets.Scripts.View.Windows.UserRingPicHolder>().transform.Find("RingAvatarHolder").Cast<Transform>()); // the ring's picture
             Assert.Equal("Connect to FB", Text(stats, "_leaderboardText"));
             Assert.True(Child(stats, "_connectLeaderboardButton").activeSelf);
 
