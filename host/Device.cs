@@ -1,7 +1,8 @@
 // The device's screen and finger, for the console and the tests: the open native popups with their
 // buttons, what can be tapped now (active objects with pointer handlers, with the texts shown beside
-// them, a slider's value, an input field's text), the labels on screen (drawn GUI labels too), a tap
-// delivered as the EventSystem would (pointer down, up, click) with the touch it is, and typed lines.
+// them, a slider's value, an input field's text, a toggle's state), the labels on screen (drawn GUI
+// labels too), a tap delivered as the EventSystem would (pointer down, up, click) with the touch it is,
+// and typed lines.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
