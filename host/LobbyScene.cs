@@ -32,7 +32,7 @@ namespace Host
 
             // The settings popup (from the loader scene) takes volume as 0..100.
             var settings = Assets.Platform.Common.PlatformTools.FindObject<InGameSettingsPopup>();
-            if (settings != null) Scenes.Set(Scenes.Get(settings, "soundVolumeSlider"), "m_MaxValue", 100f);
+            if (settings != null) ((Slider)Scenes.Get(settings, "soundVolumeSlider")).maxValue = 100f;
 
             // The art config lives on from the loader scene: every position gets art and a music track.
             var config = Object.FindObjectOfType<LocationsAssetConfig>();

@@ -16,11 +16,8 @@ using Object = UnityEngine.Object;
 
 public static class SRDebug
 {
-    public static bool IsInitialized { get; private set; }
-
     public static void Init()
     {
-        IsInitialized = true;
         if (Object.FindObjectOfType<SRDebuggerPanel>() == null)
             new GameObject("SRDebugger", typeof(SRDebuggerPanel));
     }

@@ -71,7 +71,7 @@ namespace Game.Tests
             Assert.Equal((int)ELaunchType.DevDebug, PlayerPrefs.GetInt("ForcedLaunchType"));
             Assert.NotSame(prod, WebApiConfig.Instance);
             Assert.True(Debug.unityLogger.logEnabled);
-            Assert.True(SRDebug.IsInitialized);
+            Assert.True(run.IsShown("SRDebuggerTrigger"));              // the debugger started
             Assert.Matches("GUI=\"\\S+ fps\"", run.Screen);             // the console lists the drawn labels
             Assert.Contains(GUI.Labels, l => l.StartsWith("Build ") && l.Contains("[DevDebug] " + run.ServerUrl));
 
