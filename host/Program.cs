@@ -9,8 +9,8 @@
 //   <slider> <value>           drags the slider to the value (fbSlider 1, soundVolumeSlider 40)
 //   <name>                     taps the object: pointer down, a frame held, pointer up and click; the
 //                              touch (and mouse button 0) begins, and ends on the next frame
-// Lines are taken once the screen is still; at the end of the input the start ends when the screen has
-// been still for three seconds.
+// A line is taken half a second after the last one, even while the screen keeps changing (a countdown);
+// at the end of the input the start ends when the screen has been still for three seconds.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -35,7 +35,8 @@ namespace Host
                 try { url = GameServer.GameServerApp.StartAsync(5000).GetAwaiter().GetResult(); }
                 catch (Exception) { url = GameServer.GameServerApp.StartAsync(0).GetAwaiter().GetResult(); }
             }
-            Console.WriteLine("Game server at " + (url = url.TrimEnd('/') + "/"));
+            url = url.TrimEnd('/') + "/";
+            Console.WriteLine("Game server at " + url);
             Device.UseServer(url);
 
             var lines = new BlockingCollection<string>();
@@ -51,26 +52,27 @@ namespace Host
             SceneManager.LoadScene(Scenes.Loader);
             var clock = Stopwatch.StartNew();
             string shown = null, seen = null;
-            int stable = 0;
+            int stable = 0, sinceLine = 0, sincePrint = 0;
             long frame = 0;
             while (!EngineLoop.QuitRequested && !(lines.IsCompleted && stable > 6 * Settle))
             {
                 EngineLoop.Step();
                 frame++;
-                // The screen is printed once it has changed and then held still for half a second;
-                // a typed line is taken only then, as a person would wait for the screen.
+                // The screen is printed once it has changed and then held still for half a second, or
+                // once a second while it keeps changing; a typed line is taken half a second after the last.
                 string screen = Device.Describe();
                 stable = screen == seen ? stable + 1 : 0;
                 seen = screen;
-                if (stable == Settle && screen != shown)
+                if (screen != shown && (stable >= Settle || ++sincePrint >= 2 * Settle))
                 {
                     Console.WriteLine(screen);
                     shown = screen;
+                    sincePrint = 0;
                 }
-                if (stable >= Settle && lines.TryTake(out string line))
+                if (++sinceLine >= Settle && lines.TryTake(out string line))
                 {
                     if (Handle(line.Trim())) Console.WriteLine(screen);
-                    stable = 0;
+                    stable = sinceLine = 0;
                 }
                 double wait = frame * EngineLoop.FrameDelta * 1000 - clock.Elapsed.TotalMilliseconds;
                 if (wait > 0) Thread.Sleep((int)wait);
