@@ -212,7 +212,7 @@ namespace GameServer
             var d = s.Data;
 
             Api(app, "ip", c => "127.0.0.1", auth: false);
-            Api(app, "auth/login", c => s.Login(c.Body, c.BaseUrl), auth: false);
+            Api(app, "auth/login", c => s.Login(c.Body), auth: false);
             Api(app, "auth/FacebookLogout", c => { s.FacebookLogout(c.User); return null; });
 
             Api(app, "application/settings", c => d.Application["Settings"]);
@@ -237,7 +237,7 @@ namespace GameServer
             Api(app, "stores/FulfillPurchase", c => s.Purchase(c.User, c.Body, consume: false));
             Api(app, "stores/BuyAndUse", c => s.Purchase(c.User, c.Body, consume: true));
 
-            Api(app, "users/getprofile", c => s.Profile(c.User));
+            Api(app, "users/getprofile", c => s.Profile(c.User, c.BaseUrl));
             Api(app, "users/setSettingsMany", c => { s.SetSettings(c.User, c.Body); return null; });
             Api(app, "users/handleMessages", c => { s.HandleMessages(c.User, c.Body); return null; });
             Api(app, "users/setNotificationSettings/{enabled}", c => { c.User.NotificationsAllowed = bool.Parse(c.Route("enabled")); return null; });

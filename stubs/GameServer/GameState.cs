@@ -105,7 +105,7 @@ namespace GameServer
 
         // ---------- accounts ----------
 
-        public object Login(JsonNode body, string baseUrl)
+        public object Login(JsonNode body)
         {
             string fb = (string)body?["FbAccessToken"], guest = (string)body?["GuestToken"];
             User user = null;
@@ -128,7 +128,7 @@ namespace GameServer
                     user.Name = "Player " + fbId.Substring(Math.Max(0, fbId.Length - 4));
                     _byFb[fbId] = user;
                     foreach (var m in Data.NewUser["FacebookMessages"].AsArray())
-                        user.Messages.Add(NewMessage(m.AsObject(), baseUrl));
+                        user.Messages.Add(NewMessage(m.AsObject()));
                 }
             }
             else if (string.IsNullOrEmpty(guest) || !_byGuest.TryGetValue(guest, out user))
@@ -167,14 +167,21 @@ namespace GameServer
             return user;
         }
 
-        JsonObject NewMessage(JsonObject template, string baseUrl)
+        JsonObject NewMessage(JsonObject template)
         {
             var m = template.DeepClone().AsObject();
             m["Id"] = NewId();
-            var data = m["Data"].AsObject();
-            data["avatar"] = baseUrl + "users/avatar/" + (string)data["user_id"];
             return m;
         }
+
+        // A friend's picture is named at the address the request came to, which changes with the server's port.
+        static List<JsonObject> Messages(User u, string baseUrl) => u.Messages.Select(m =>
+        {
+            var sent = m.DeepClone().AsObject();
+            if (sent["Data"] is JsonObject data)
+                data["avatar"] = baseUrl + "users/avatar/" + (string)data["user_id"];
+            return sent;
+        }).ToList();
 
         // The device leaves the Facebook account: its guest token now starts a new guest account.
         public void FacebookLogout(User user)
@@ -255,7 +262,7 @@ namespace GameServer
 
         int LevelFor(long xp) => Data.Levels.Where(l => (long)l["Xp"] <= xp).Select(l => (int)l["Level"]).DefaultIfEmpty(1).Max();
 
-        public object Profile(User u) => new
+        public object Profile(User u, string baseUrl) => new
         {
             UserId = u.Id,
             UserName = u.Name,
@@ -275,7 +282,7 @@ namespace GameServer
                 Elo = new { u.TotalMatches, u.WinsCount },
             },
             u.Inventory,
-            u.Messages,
+            Messages = Messages(u, baseUrl),
             IsNotificationsAllowed = u.NotificationsAllowed,
             u.WinStreak,
             u.TotalWinnings,
