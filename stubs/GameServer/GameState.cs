@@ -378,6 +378,9 @@ namespace GameServer
             // Coin-priced products are paid from the wallet; USD products are paid by the store.
             if ((int)product["Currency"] == 2 && !Pay(user, GameData.Countables(product["PriceItems"])))
                 return new { Success = false };
+            // A USD product is credited only with the store's receipt (the purchase verification on server).
+            if ((int)product["Currency"] != 2 && string.IsNullOrEmpty((string)body["Receipt"]))
+                return new { Success = false };
             if (!consume)
                 foreach (var (id, amount) in GameData.Countables(product["Items"]))
                     Grant(user, id, amount);
