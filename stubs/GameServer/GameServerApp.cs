@@ -1,8 +1,8 @@
 // Stand-in for the game's web server (the HTTP API at WebApiConfig.ApiUrl and the IpUrl service):
 // an ASP.NET Core app on 127.0.0.1 answering every endpoint the client calls, with switches that
 // let tests make it failing or slow. It asks for an update when the client's version is
-// below the ones in Data/application.json, and keeps its accounts in the folder GAME_SERVER_DATA_DIR
-// names (default: "accounts" beside its binaries).
+// below the ones in Data/application.json, and keeps its accounts and the reports it receives (reports.log)
+// in the folder GAME_SERVER_DATA_DIR names (default: "accounts" beside its binaries).
 using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -22,6 +22,7 @@ namespace GameServer
         static GameState _state;
         static int _failNext;
         static readonly List<ReceivedReport> _reports = new();
+        static string _reportsFile;
 
         /// <summary>Every request waits this long before it is answered.</summary>
         public static double DelaySeconds { get; set; }
@@ -69,6 +70,7 @@ namespace GameServer
             builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
             var app = builder.Build();
             _state = new GameState(GameData.Load(), DataDir);
+            _reportsFile = Path.Combine(DataDir, "reports.log");
             ResetControls();
             lock (_reports) _reports.Clear();
             lock (_finished) _finished.Clear();
@@ -202,7 +204,13 @@ namespace GameServer
 
         static object Report(Call c)
         {
-            lock (_reports) _reports.Add(new ReceivedReport(c.Http.Request.Path.Value.TrimStart('/'), c.Bytes));
+            var report = new ReceivedReport(c.Http.Request.Path.Value.TrimStart('/'), c.Bytes);
+            lock (_reports)
+            {
+                _reports.Add(report);
+                Directory.CreateDirectory(Path.GetDirectoryName(_reportsFile));
+                File.AppendAllText(_reportsFile, report.Path + " " + report.Text + "\n");
+            }
             return null;
         }
 
