@@ -39,7 +39,7 @@ namespace GameServer
         /// <summary>Adds to a player's score in the running contests of a location (and the global ones), as a won match does.</summary>
         public static void AddScore(string userId, string locationId, long score) { lock (_state) _state.AddScore(userId, locationId, score); }
         /// <summary>Edits every account, as an operator would in the database (e.g. a level reached, a ring granted).</summary>
-        public static void EditUsers(Action<User> edit) { lock (_state) { _state.EditUsers(edit); _state.Save(); } }
+        public static void EditUsers(Action<User> edit) { lock (_state) _state.EditUsers(edit); }
 
         /// <summary>Edits the served data (locations, match rules...), as an operator would.</summary>
         public static void EditData(Action<GameData> edit) { lock (_state) edit(_state.Data); }
