@@ -200,6 +200,7 @@ namespace Game.Tests
             Assert.Equal("14-title|qa@example.com13-description|Cards overlap28-sys_info|[Device]\n\tModel : Stand-in\n\n"
                 + "21-console|\n[Error]\nboom\nat X\n2\n3-screenshot|", Encoding.UTF8.GetString(received.Bytes, 0, received.Bytes.Length - 3));
             Assert.Equal(new byte[] { 1, 2, 3 }, received.Bytes.Skip(received.Bytes.Length - 3));
+            Assert.Contains("BugReport 14-title|qa@example.com", File.ReadAllText(Path.Combine(run.DataDir, "server", "reports.log")));
         }
 
         // The panel's bug report sheet sends what the player typed; with the server away the game's no-connection
