@@ -1,8 +1,8 @@
 // Stand-in for the game's web server (the HTTP API at WebApiConfig.ApiUrl and the IpUrl service):
 // an ASP.NET Core app on 127.0.0.1 answering every endpoint the client calls, with switches that
 // let tests make it failing or slow. It asks for an update when the client's version is
-// below the ones in Data/application.json, and keeps its accounts in the folder GAME_SERVER_DATA_DIR
-// names (default: "accounts" beside its binaries).
+// below the ones in Data/application.json, and keeps its accounts and the reports it receives (reports.log)
+// in the folder GAME_SERVER_DATA_DIR names (default: "accounts" beside its binaries).
 using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -22,6 +22,7 @@ namespace GameServer
         static GameState _state;
         static int _failNext;
         static readonly List<ReceivedReport> _reports = new();
+        static string _reportsFile;
 
         /// <summary>Every request waits this long before it is answered.</summary>
         public static double DelaySeconds { get; set; }
@@ -38,7 +39,7 @@ namespace GameServer
         /// <summary>Adds to a player's score in the running contests of a location (and the global ones), as a won match does.</summary>
         public static void AddScore(string userId, string locationId, long score) { lock (_state) _state.AddScore(userId, locationId, score); }
         /// <summary>Edits every account, as an operator would in the database (e.g. a level reached, a ring granted).</summary>
-        public static void EditUsers(Action<User> edit) { lock (_state) { _state.EditUsers(edit); _state.Save(); } }
+        public static void EditUsers(Action<User> edit) { lock (_state) _state.EditUsers(edit); }
 
         /// <summary>Edits the served data (locations, match rules...), as an operator would.</summary>
         public static void EditData(Action<GameData> edit) { lock (_state) edit(_state.Data); }
@@ -69,6 +70,7 @@ namespace GameServer
             builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
             var app = builder.Build();
             _state = new GameState(GameData.Load(), DataDir);
+            _reportsFile = Path.Combine(DataDir, "reports.log");
             ResetControls();
             lock (_reports) _reports.Clear();
             lock (_finished) _finished.Clear();
@@ -202,7 +204,13 @@ namespace GameServer
 
         static object Report(Call c)
         {
-            lock (_reports) _reports.Add(new ReceivedReport(c.Http.Request.Path.Value.TrimStart('/'), c.Bytes));
+            var report = new ReceivedReport(c.Http.Request.Path.Value.TrimStart('/'), c.Bytes);
+            lock (_reports)
+            {
+                _reports.Add(report);
+                Directory.CreateDirectory(Path.GetDirectoryName(_reportsFile));
+                File.AppendAllText(_reportsFile, report.Path + " " + report.Text + "\n");
+            }
             return null;
         }
 
@@ -212,7 +220,7 @@ namespace GameServer
             var d = s.Data;
 
             Api(app, "ip", c => "127.0.0.1", auth: false);
-            Api(app, "auth/login", c => s.Login(c.Body, c.BaseUrl), auth: false);
+            Api(app, "auth/login", c => s.Login(c.Body), auth: false);
             Api(app, "auth/FacebookLogout", c => { s.FacebookLogout(c.User); return null; });
 
             Api(app, "application/settings", c => d.Application["Settings"]);
@@ -237,7 +245,7 @@ namespace GameServer
             Api(app, "stores/FulfillPurchase", c => s.Purchase(c.User, c.Body, consume: false));
             Api(app, "stores/BuyAndUse", c => s.Purchase(c.User, c.Body, consume: true));
 
-            Api(app, "users/getprofile", c => s.Profile(c.User));
+            Api(app, "users/getprofile", c => s.Profile(c.User, c.BaseUrl));
             Api(app, "users/setSettingsMany", c => { s.SetSettings(c.User, c.Body); return null; });
             Api(app, "users/handleMessages", c => { s.HandleMessages(c.User, c.Body); return null; });
             Api(app, "users/setNotificationSettings/{enabled}", c => { c.User.NotificationsAllowed = bool.Parse(c.Route("enabled")); return null; });
