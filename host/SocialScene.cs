@@ -34,19 +34,6 @@ namespace Host
             }
         }
 
-        // Stands in for a button's click call set in the prefab: kept through Instantiate (the target is
-        // remapped to the clone), added to the button's listeners when it awakes.
-        public class ClickCall : MonoBehaviour
-        {
-            public Component target;
-            public string method;
-
-            void Awake()
-            {
-                GetComponent<Button>().onClick.AddListener(() => target.GetType().GetMethod(method).Invoke(target, new object[0]));
-            }
-        }
-
         public static void WireOverlays(PlatformMain main)
         {
             // Friends' pictures come from the server stand-in's avatar images.
@@ -86,7 +73,7 @@ namespace Host
             // Beside the sliding panel, not in it: rows made while the panel is hidden must awake (be injected) at once.
             Set(prizes, "infinityScrollView", List("PrizesList", prizes.transform, prizeRow));
             var viewPrizes = Ui<ViewPrizesButton>("ViewPrizesButton", topList.transform);
-            Call(viewPrizes.gameObject.AddComponent<Button>(), prizes, "OnShowHideTable");
+            Scenes.Call(viewPrizes.gameObject.AddComponent<Button>(), prizes, "OnShowHideTable");
             Set(prizes, "viewPrizesButton", viewPrizes);
             Tap("ClosePrizesButton", content.transform, prizes, "OnShowHideTable");
 
@@ -165,15 +152,7 @@ namespace Host
         {
             var button = Ui<Button>(name, parent);
             Ui<Text>("Text", button.transform).text = name;
-            return target == null ? button : Call(button, target, method);
-        }
-
-        public static Button Call(Button button, Component target, string method)
-        {
-            var call = button.gameObject.AddComponent<ClickCall>();
-            call.target = target;
-            call.method = method;
-            return button;
+            return target == null ? button : Scenes.Call(button, target, method);
         }
 
         // A list item prefab (not in any scene) whose clones get injected.

@@ -34,7 +34,7 @@ namespace Host
             for (int i = 0; i < icons.Length; i++) icons[i] = Blank<Sprite>("coins_icon_" + i);
             Set(store, "itemCoinIcons", icons);
             Set(store, "storeTitleLabel", Child(window.transform, "Title").AddComponent<Text>());
-            SocialScene.Call(Child(window.transform, "StoreCloseButton").AddComponent<Button>(), store, nameof(Store.CloseDialog));
+            Scenes.Call(Child(window.transform, "StoreCloseButton").AddComponent<Button>(), store, nameof(Store.CloseDialog));
 
             // StoreHolder swaps this placeholder label for the script it names (a MonoScript in Unity).
             var money = Child(window.transform, "MoneyCount");
@@ -53,7 +53,7 @@ namespace Host
                 var slot = Child(layout.transform, "StoreItem" + i);
                 slot.AddComponent<Animator>();
                 var item = slot.AddComponent<StoreItem>();
-                SocialScene.Call(slot.AddComponent<Button>(), item, nameof(StoreItem.BuyItem));
+                Scenes.Call(slot.AddComponent<Button>(), item, nameof(StoreItem.BuyItem));
             }
 
             var bonus = Child(window.transform, "StoreBonus");
