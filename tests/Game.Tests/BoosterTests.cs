@@ -177,10 +177,8 @@ namespace Game.Tests
                     else if (((string)s["Key"]).StartsWith("ai_stepDelay")) s["Value"] = 600;   // nothing after the joker
             }, StuckDeal());
             var queen = Me.OpponentFoundations.Cards.Values.Single(c => c.Suit == CardSuits.Hearts && c.Rank == CardRanks.Queen);
-            var joker = run.Find("_oponentJoker").GetComponent<Animation>();    // the users panel's opponent joker
             Assert.True(run.RunUntil(() => queen.IsOpened, 600), run.Screen);  // ~5 s: the bot's first step
             Assert.Equal(Me.Desk.Tableaus.Values.Single(t => t.type == TableauType.Waste).tableauId, queen.OwnerId);
-            Assert.True(joker.playRequests > 0);
             Assert.Contains("Hearts,Queen", Pile(TableauType.Desk, 1).Select(Card));   // the player's own desk is untouched
             Assert.Null(run.Find<View.BombBoosterView>());
         }

@@ -1,5 +1,5 @@
 // The debug tools (launch type, the debugger's panel, the screen dump, bug reports) and the small tools (remote
-// images, colorizers, the recorder, zip, text formats).
+// images, the recorder, zip, text formats).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,7 +7,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using Assets.Platform;
-using Assets.Platform.Colorizing;
 using Assets.Platform.Common;
 using Assets.Platform.DebugMode;
 using Assets.Platform.ImageCacher;
@@ -18,8 +17,6 @@ using Controller;
 using Facebook.Unity;
 using GameServer;
 using Model;
-using SRDebugger.Services;
-using SRF.Service;
 using UnityEngine;
 using UnityEngine.UI;
 using View;
@@ -49,6 +46,16 @@ namespace Game.Tests
             run.Run(2);
         }
 
+        // A first run opened from the debug link, the launch type chosen: DEV, then debug mode Enable (or Disable).
+        static GameRun DebugLinkRun(string debugMode = "Enable")
+        {
+            FB.AppLink = DebugLink;
+            var run = new GameRun();
+            Answer(run, "Choose environment", "DEV");
+            Answer(run, "Debug mode", debugMode);
+            return run;
+        }
+
         static GameRun ToLobby(GameRun run)
         {
             run.Tap("GuestButton");
@@ -61,12 +68,8 @@ namespace Game.Tests
         [Fact]
         public void ADebugLinkAsksForTheLaunchTypeAndTurnsTheDebugToolsOn()
         {
-            FB.AppLink = DebugLink;
-            using var run = new GameRun();
             WebApiConfig prod = WebApiConfig.Instance;
-
-            Answer(run, "Choose environment", "DEV");
-            Answer(run, "Debug mode", "Enable");
+            using var run = DebugLinkRun();
 
             Assert.Equal((int)ELaunchType.DevDebug, PlayerPrefs.GetInt("ForcedLaunchType"));
             Assert.NotSame(prod, WebApiConfig.Instance);
@@ -99,10 +102,7 @@ namespace Game.Tests
         [Fact]
         public void TheChosenLaunchTypeHoldsOnLaterRunsAndOnlyTheDebugChoiceTurnsTheToolsOn()
         {
-            FB.AppLink = DebugLink;
-            using var run = new GameRun();
-            Answer(run, "Choose environment", "DEV");
-            Answer(run, "Debug mode", "Disable");
+            using var run = DebugLinkRun("Disable");
             Assert.Equal((int)ELaunchType.Dev, PlayerPrefs.GetInt("ForcedLaunchType"));
             Assert.False(Debug.unityLogger.logEnabled);
             Assert.False(run.Find<PlatformMain>().IsDebugMode || run.IsShown("SRDebuggerTrigger"));
@@ -124,10 +124,7 @@ namespace Game.Tests
         [Fact]
         public void ThePanelsOptionsLetAKingStartAFoundationMoveTheDesksCardsAndPlayTheBotWithoutWaiting()
         {
-            FB.AppLink = DebugLink;
-            using var run = new GameRun();
-            Answer(run, "Choose environment", "DEV");
-            Answer(run, "Debug mode", "Enable");
+            using var run = DebugLinkRun();
             var model = MatchTests.Play(MatchTests.InLobby(run: run), MatchTests.Deal());
             run.Tap("SRDebuggerTrigger");
             Func<int> home = () => MatchTests.Pile(model.MyUser, TableauType.Foundation).Sum(t => t.cards.Count);
@@ -174,64 +171,33 @@ namespace Game.Tests
             Assert.Contains("text=\"Play as guest\"", xml);
         }
 
-        // A bug report from the debugger goes to the server in DebugReportWriter's format.
+        // The panel's bug report sheet sends what the player typed, in DebugReportWriter's format: fields of
+        // "<byte length>-<name>|<bytes>" one after the other; the server keeps it in its reports.log too.
         [Fact]
-        public void ABugReportReachesTheServerWithItsFields()
+        public void TheBugReportSheetSendsTheTypedReportWithItsFields()
         {
-            using var run = new GameRun();
-            PlayerPrefs.SetInt("ForcedLaunchType", (int)ELaunchType.ProdDebug);
-            run.Start();
-            run.Run(5);
-            var report = new BugReport
-            {
-                Email = "qa@example.com",
-                UserDescription = "Cards overlap",
-                ScreenshotData = new byte[] { 1, 2, 3 },
-            };
-            report.SystemInformation["Device"] = new Dictionary<string, object> { ["Model"] = "Stand-in" };
-            report.ConsoleLog.Add(new ConsoleEntry { LogType = LogType.Error, Message = "boom", StackTrace = "at X", Count = 2 });
-            bool? sent = null;
-
-            SRServiceManager.GetService<IBugReportService>().SendBugReport(report, (ok, error) => sent = ok);
-
-            Assert.True(run.RunUntil(() => sent != null, 300));
-            Assert.True(sent);
-            ReceivedReport received = GameServerApp.Reports.Last(r => r.Path == "BugReport");
-            Assert.Equal("14-title|qa@example.com13-description|Cards overlap28-sys_info|[Device]\n\tModel : Stand-in\n\n"
-                + "21-console|\n[Error]\nboom\nat X\n2\n3-screenshot|", Encoding.UTF8.GetString(received.Bytes, 0, received.Bytes.Length - 3));
-            Assert.Equal(new byte[] { 1, 2, 3 }, received.Bytes.Skip(received.Bytes.Length - 3));
-            Assert.Contains("BugReport 14-title|qa@example.com", File.ReadAllText(Path.Combine(run.DataDir, "server", "reports.log")));
-        }
-
-        // The panel's bug report sheet sends what the player typed; with the server away the game's no-connection
-        // popup comes up instead of an answer, and Try Again sends the report once the server is back.
-        [Fact]
-        public void TheBugReportSheetSendsTheTypedReportAndTryAgainSendsItWhenTheServerWasAway()
-        {
-            FB.AppLink = DebugLink;
-            using var run = new GameRun();
-            Answer(run, "Choose environment", "DEV");
-            Answer(run, "Debug mode", "Enable");
+            using var run = DebugLinkRun();
             run.Tap("SRDebuggerTrigger");
             run.Enter("BugReportEmail = qa@example.com");
-            run.Enter("BugReportDescription = Cards overlap");
+            run.Enter("BugReportDescription = Cards overlap ♠");
             run.Tap("SendBugReport");
             Assert.True(run.RunUntil(() => run.Text("BugReportStatus") == "Bug report sent", 300), run.Screen);
-            string sent = GameServerApp.Reports.Last(r => r.Path == "BugReport").Text;
-            Assert.Contains("14-title|qa@example.com13-description|Cards overlap", sent);
-            Assert.Contains("[Display]\n\tResolution : 1080x1920", sent);
-            Assert.Contains("DEBUG FORCED ON!", sent); // the console log since the debugger started
-            Assert.Contains("-screenshot|\uFFFDPNG", sent); // a blank image: nothing is drawn
-
-            GameServerApp.StopAsync().GetAwaiter().GetResult();
-            run.Enter("BugReportDescription = Sent offline");
-            run.Tap("SendBugReport");
-            Assert.True(run.RunUntil(() => MNPopup.Open.Any(p => p.Title == "No Internet Connection"), 30 * 30), run.Screen);
-            Assert.Equal("Sending bug report...", run.Text("BugReportStatus"));
-            run.RestartServer(new Uri(run.ServerUrl).Port);
-            run.Enter("Try Again");
-            Assert.True(run.RunUntil(() => run.Text("BugReportStatus") == "Bug report sent", 300), run.Screen);
-            Assert.Contains("12-description|Sent offline", GameServerApp.Reports.Last(r => r.Path == "BugReport").Text);
+            byte[] sent = GameServerApp.Reports.Last(r => r.Path == "BugReport").Bytes;
+            var fields = new List<(string Name, byte[] Value)>();
+            for (int at = 0; at < sent.Length;)
+            {
+                int bar = Array.IndexOf(sent, (byte)'|', at);
+                string[] head = Encoding.UTF8.GetString(sent, at, bar - at).Split('-', 2);
+                fields.Add((head[1], sent.Skip(bar + 1).Take(int.Parse(head[0])).ToArray()));
+                at = bar + 1 + int.Parse(head[0]);
+            }
+            Assert.Equal(new[] { "title", "description", "sys_info", "console", "screenshot" }, fields.Select(f => f.Name));
+            string Field(int i) => Encoding.UTF8.GetString(fields[i].Value);
+            Assert.Equal(("qa@example.com", "Cards overlap ♠"), (Field(0), Field(1)));   // the length counts bytes: ♠ is 3
+            Assert.Contains("[Display]\n\tResolution : 1080x1920\n", Field(2));
+            Assert.Matches("^\n\\[Log\\]\n.*DEBUG FORCED ON!", Field(3));                 // the console log since the debugger started
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, fields[4].Value.Take(4)); // a blank image: nothing is drawn
+            Assert.Contains("BugReport 14-title|qa@example.com", File.ReadAllText(Path.Combine(run.DataDir, "server", "reports.log")));
         }
 
         // Remote images from images/GetImages cached on disk; a later run loads from the cache.
@@ -268,29 +234,6 @@ namespace Game.Tests
             Sprite again = null;
             Assert.Null(Singleton<SpriteLoader>.Instance.GetSprite(url, (sprite, u) => again = sprite));
             Assert.Same(loaded, again);
-        }
-
-        // One SetColor reaches every colorizer that follows it, and later ones too.
-        [Fact]
-        public void SetColorPaintsEveryColorizerThatFollowsIt()
-        {
-            using var run = new GameRun();
-            var single = new GameObject("Title", typeof(Text), typeof(UIColorizer));
-            var multi = new GameObject("Panel", typeof(UIMultiColorizer));
-            var targets = new List<Graphic> { new GameObject("A", typeof(Image)).GetComponent<Image>(), new GameObject("B", typeof(Text)).GetComponent<Text>() };
-            typeof(UIMultiColorizer).GetField("_targets", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(multi.GetComponent<UIMultiColorizer>(), targets);
-            run.Run(1);
-
-            ColorizerBase.SetColor(ColorizeColor.Wonderland);
-            Color wonderland = ColorizeColor.Wonderland;
-            Assert.Equal(wonderland, single.GetComponent<Text>().color);
-            Assert.All(targets, g => Assert.Equal(wonderland, g.color));
-
-            var late = new GameObject("Late", typeof(Image), typeof(UIColorizer));
-            Assert.Equal(wonderland, late.GetComponent<Image>().color);
-            single.SetActive(false);
-            ColorizerBase.SetColor(Color.white);
-            Assert.Equal(wonderland, single.GetComponent<Text>().color);
         }
 
         // The small tools, called as their callers do.

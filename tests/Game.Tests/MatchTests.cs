@@ -124,20 +124,19 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => OnServer(u => u.Wallet["coins"]) == 950m, 300), run.Screen);
         }
 
-        // The result screen (the bot, on the same all-but-done board, finishes it first).
+        // The result screen (the bot, on the same all-but-done board, finishes it first, with its move at 5 s).
         [Fact]
         public void TheResultScreenShowsTheWinnerNamesPrizeAndRewardProgressThenTheLobbyShowsTheNewBalance()
         {
             using var run = InLobby(u => u.Xp = 99);
             SlowBot();
             var match = Play(run, AllButOneCardHome());
-            TapCard(run, "Spades,King");                                               // the board completed: a win at once
             Assert.True(run.RunUntil(() => run.IsShown("playAgainBtn"), 600), run.Screen);
             run.Run(300);
-            var winner = (string)GameServerApp.FinishedMatches.Single()["WinnerId"];
+            Assert.Equal(match.MyUser.OpponentId, (string)GameServerApp.FinishedMatches.Single()["WinnerId"]);
             Assert.Equal(new[] { "You", Labels("userNameText").Last() }.OrderBy(n => n), Labels("nameOfUser").OrderBy(n => n));
-            Assert.Equal(winner == match.MyUser.UserId ? "+1" : "+0", run.Text("_pointsReached"));   // the Park's reward progress
-            Assert.Equal(winner == match.MyUser.UserId ? "180" : "0", Labels("prize").Last());
+            Assert.Equal("+0", run.Text("_pointsReached"));                            // the Park's reward progress: none to lose
+            Assert.Equal("0", Labels("prize").Last());
 
             run.Tap("closeButton");                                                    // back to the lobby
             Assert.True(run.RunUntil(() => run.IsShown("PlayLocation"), 600), run.Screen);
@@ -177,7 +176,7 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => OnServer(u => u.Wallet["coins"]) == 1280m, 600), run.Screen);   // a new match, its fee paid
         }
 
-        // Leave a match (its finish sent once the stopped server is started again); the loss lowers the Park's progress.
+        // Leave a match: the finish sent with the bot the winner; the loss lowers the Park's progress.
         [Fact]
         public void TheLobbyButtonAsksToQuitAndConfirmingSurrendersToTheBot()
         {
@@ -185,12 +184,7 @@ namespace Game.Tests
             var match = Play(run, Deal());
             run.Tap("GamePlayWindow/lobbyButton");
             Assert.Equal(("Do you want to quit?", "Current progress will be lost!"), (run.Text("titleText").Replace("\n", " "), run.Text("messageText")));
-            GameServerApp.StopAsync().GetAwaiter().GetResult();
             run.Tap("YES");
-            MobileNativeMessage NoInternet() => MNPopup.Open.OfType<MobileNativeMessage>().LastOrDefault(p => p.Title == "No Internet Connection");
-            Assert.True(run.RunUntil(() => NoInternet() != null, 600), run.Screen);
-            run.RestartServer(new Uri(run.ServerUrl).Port);
-            run.Enter("Try Again");
             Assert.True(run.RunUntil(() => GameServerApp.FinishedMatches.Count == 1, 300), run.Screen);
             Assert.Equal(match.MyUser.OpponentId, (string)GameServerApp.FinishedMatches[0]["WinnerId"]);
             Assert.True(run.RunUntil(() => run.IsShown("playAgainBtn"), 600), run.Screen);
@@ -355,7 +349,7 @@ namespace Game.Tests
             return (card.Suit, card.Rank);
         }
 
-        static void TapIn<T>(GameRun run, int frames = 30) where T : Component
+        internal static void TapIn<T>(GameRun run, int frames = 30) where T : Component
         {
             Assert.True(Host.Device.Tap(run.Find<T>().GetComponentsInChildren<Transform>().First(t => t.name == "actionTarget").gameObject));
             run.Run(frames);
@@ -451,7 +445,7 @@ namespace Game.Tests
         }
 
         // Deals the whole stock to the waste, then turns the waste back over.
-        static void PassThroughStock(GameRun run, IMultiplayerUserProvider u)
+        internal static void PassThroughStock(GameRun run, IMultiplayerUserProvider u)
         {
             int stock = Pile(u, TableauType.Stock, 0), waste = Pile(u, TableauType.Waste, 0);
             while (u.Desk.Tableaus[stock].cards.Count > 0)

@@ -213,20 +213,8 @@ namespace Game.Tests
         [Fact]
         public void Reporting_LobbyAndGameplayEventsOfAMatch()
         {
-            EnterLobby();
-            GameServerApp.EditUsers(u => u.Custom["completedTutorialStep"] = "welcomebonustutorial");
-            run.Start();
-            Assert.True(run.RunUntil(() => run.IsShown("GuestButton") || run.IsShown("PlayLocation"), 900), run.Screen);
-            if (run.IsShown("GuestButton")) EnterLobby();
-            Assert.True(run.RunUntil(() => Platform.IsLoaderDestroyed.Value && run.IsShown("PlayLocation"), 900), run.Screen);
-
-            run.Tap("PlayLocation");
-            run.Tap("playBtn");
-            Assert.True(run.RunUntil(() => run.IsShown("EndGameButton") && run.Find<View.StockTableauView>() != null, 900), run.Screen);
-            run.Run(60);
-            var stock = run.Find<View.StockTableauView>().GetComponentsInChildren<Transform>().First(t => t.name == "actionTarget");
-            Assert.True(Host.Device.Tap(stock.gameObject));
-            run.Run(30);
+            MatchTests.Play(MatchTests.InLobby(run: run), MatchTests.Deal());
+            MatchTests.TapIn<View.StockTableauView>(run);
             run.Tap("GamePlayWindow/lobbyButton");
             run.Tap("YES");
             Assert.True(run.RunUntil(() => run.IsShown("playAgainBtn"), 600), run.Screen);

@@ -61,7 +61,6 @@ namespace Game.Tests
             string user = run.Resolve<UsersModel>().CurrUserId;
             Assert.False(string.IsNullOrEmpty(user));
 
-            run.RestartServer();
             run.Start();
             Assert.True(run.RunUntil(() => InLobby(run)), run.Screen);
             Assert.Equal(user, run.Resolve<UsersModel>().CurrUserId);

@@ -92,14 +92,12 @@ namespace Game.Tests
         [Fact]
         public void TheFirstTimeAPlayerIsStuckInAMatchTheStuckHintShowsAndClosesByItselfAndNeverAgain()
         {
-            using var run = Guest();
-            Enter(run);
-            GameServerApp.EditUsers(u => u.Custom["completedTutorialStep"] = "welcomebonustutorial");
-            run.Start();
+            using var run = MatchTests.InLobby();
+            void PassThroughStock() => MatchTests.PassThroughStock(run, run.Resolve<MultiplayerModel>().MyUser);
             var stuck = InMatch(run);
             var hint = Resources.FindObjectsOfTypeAll<StuckTutorialView>().Single().gameObject;
             Assert.False(hint.activeInHierarchy);
-            PassThroughStock(run);                                                          // a pass with no move: stuck
+            PassThroughStock();                                                             // a pass with no move: stuck
             Assert.Equal(1, stuck());
             Assert.True(hint.activeInHierarchy);
             run.Run(4 * 30);
@@ -113,15 +111,16 @@ namespace Game.Tests
             run.Run(300);
             run.Tap("closeButton");
             stuck = InMatch(run);
-            PassThroughStock(run);
+            PassThroughStock();
             Assert.Equal(1, stuck());
             run.Run(30);
             Assert.False(hint.activeInHierarchy);
 
             run.Start();                                                                    // nor after a restart
+            Enter(run);
             stuck = InMatch(run);
             hint = Resources.FindObjectsOfTypeAll<StuckTutorialView>().Single().gameObject;
-            PassThroughStock(run);
+            PassThroughStock();
             Assert.Equal(1, stuck());
             run.Run(30);
             Assert.False(hint.activeInHierarchy);
@@ -179,34 +178,13 @@ namespace Game.Tests
             return c != null && Host.Device.Tappables().Contains(c.gameObject) && (c.GetComponent<Button>()?.interactable ?? true) ? c.gameObject : null;
         }
 
-        // From the lobby (or the start), PLAY on the Park, the match dealt; how often I have been stuck in it since.
+        // From the lobby, PLAY on the Park, the match dealt; how often I have been stuck in it since.
         static Func<int> InMatch(GameRun run)
         {
-            Enter(run);
-            Assert.True(run.RunUntil(() => run.Find<Assets.Platform.PlatformMain>().IsLoaderDestroyed.Value && run.IsShown("PlayLocation"), 900), run.Screen);
-            var match = run.Resolve<MultiplayerModel>();
-            var before = match.MyUser;
-            run.Tap("PlayLocation");
-            Assert.True(run.RunUntil(() => match.MyUser != before && run.Find<View.StockTableauView>() != null, 900), run.Screen);
-            run.Run(60);
+            var match = MatchTests.Play(run, MatchTests.Deal());
             int stuck = 0;
             match.UserStuckObserver.Where(u => u == match.MyUser.UserId).Subscribe(_ => stuck++);
             return () => stuck;
-        }
-
-        // Taps the stock until it is empty, then once more to turn the waste back over.
-        static void PassThroughStock(GameRun run)
-        {
-            var desk = run.Resolve<MultiplayerModel>().MyUser.Desk;
-            var stock = desk.Tableaus.Values.Single(t => t.type == TableauType.Stock).cards;
-            var tap = run.Find<View.StockTableauView>().GetComponentsInChildren<Transform>().First(t => t.name == "actionTarget").gameObject;
-            while (stock.Count > 0)
-            {
-                int count = stock.Count;
-                Assert.True(Host.Device.Tap(tap) && run.RunUntil(() => stock.Count < count, 90));
-            }
-            Assert.True(Host.Device.Tap(tap) && run.RunUntil(() => stock.Count > 0, 90));
-            run.Run(5);
         }
 
         static string Conditionals()

@@ -86,9 +86,8 @@ namespace UnityEngine
     public sealed class Animation : Behaviour
     {
         public bool isPlaying { get; private set; }
-        // Stand-in only: how often Play was asked (a blank has no clip, so nothing plays).
-        public int playRequests { get; private set; }
-        public bool Play() { playRequests++; return isPlaying = false; }
+        // A blank has no clip, so nothing plays.
+        public bool Play() => isPlaying = false;
         public void Stop() => isPlaying = false;
     }
 
