@@ -11,7 +11,6 @@ using Core;
 using GameServer;
 using Model;
 using Newtonsoft.Json;
-using UnityEngine;
 using View;
 using Xunit;
 

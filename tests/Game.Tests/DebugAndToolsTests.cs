@@ -12,13 +12,11 @@ using Assets.Platform.DebugMode;
 using Assets.Platform.ImageCacher;
 using Assets.Platform.UserActionRecorder.Scripts;
 using Assets.Platform.WebApi.Core;
-using Assets.Scripts.View.Windows.Locations;
 using Controller;
 using Facebook.Unity;
 using GameServer;
 using Model;
 using UnityEngine;
-using UnityEngine.UI;
 using View;
 using Xunit;
 

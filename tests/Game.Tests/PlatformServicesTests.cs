@@ -12,7 +12,6 @@ using Assets.Platform.WebApi.Core;
 using Assets.Platform.WebApi.DTO;
 using GameServer;
 using UnityEngine;
-using UniRx;
 using Xunit;
 
 namespace Game.Tests
