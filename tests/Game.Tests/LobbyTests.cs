@@ -117,27 +117,31 @@ namespace Game.Tests
             Assert.True(Child(Icons(run)[1], "PlayLocation").activeSelf);
         }
 
-        // Choose a ring: an owned one is set active on the server and shown in the lobby; a locked one can't be.
+        // Choose a ring: the window opens on the worn one; an owned one is set active on the server and shown in the lobby; a locked one can't be.
         [Fact]
-        public void Ring_window_selects_an_unlocked_ring_and_refuses_a_locked_one()
+        public void Ring_window_opens_on_the_worn_ring_selects_an_unlocked_one_and_refuses_a_locked_one()
         {
             using var run = Lobby(u =>
             {
-                u.LocationRewardProgress["loc_1"] = 3;
                 u.Inventory.Add(new InventoryEntry { ItemId = "ring_2", Amount = 1 });
+                u.Inventory.Add(new InventoryEntry { ItemId = "ring_3", Amount = 1 });
+                u.ActiveAvatarItemId = "ring_3";
             });
             run.Tap("_userFbIcoWithRingButton");
             run.Tap("_ringSelectionButton");
             var pets = run.Find<PetSelectionWindow>();
             Assert.True(pets.gameObject.activeInHierarchy);
-            Assert.Equal(new[] { "ring_2", "ring_3", "ring_4" }, Sk<PetAvatarModel>().SelectedAvatars.Value.Select(a => a.id));
+            Assert.Equal("ring_3", Sk<PetAvatarModel>().GetPetAvatarById(pets.CurrentIndex).id);
+            Assert.False(Child(pets, "selectBtn").activeSelf);
 
+            Tap(run, pets, "buttonLeft");
             Tap(run, pets, "selectBtn");
             Assert.True(run.RunUntil(() => OnServer(u => u.ActiveAvatarItemId) == "ring_2", 300));
             Assert.Equal("ring_2(Clone)", Child(Window(run), "RingAvatarHolder").transform.GetChild(0).name);
 
             Tap(run, pets, "buttonRight");
-            Assert.Equal("ring_3", Sk<PetAvatarModel>().GetPetAvatarById(pets.CurrentIndex).id);
+            Tap(run, pets, "buttonRight");
+            Assert.Equal("ring_4", Sk<PetAvatarModel>().GetPetAvatarById(pets.CurrentIndex).id);
             Assert.False(Child(pets, "selectBtn").activeSelf);
             Assert.True(Child(pets, "unlockButton").activeSelf);
             Assert.Equal(0f, Child(pets, "unlockProgress").GetComponent<Image>().fillAmount);

@@ -78,7 +78,7 @@ namespace UnityEngine
         }
 
         public T[] GetComponents<T>() => Collect<T>(false, true, false).ToArray();
-        public T GetComponentInChildren<T>(bool includeInactive = false) { var l = Collect<T>(true, includeInactive, true); return l.Count > 0 ? l[0] : default; }
+        public T GetComponentInChildren<T>(bool includeInactive = false) { var l = Collect<T>(false, true, true); if (l.Count == 0) l = Collect<T>(true, includeInactive, true); return l.Count > 0 ? l[0] : default; }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Collect<T>(true, includeInactive, false).ToArray();
         public T GetComponentInParent<T>()
         {

@@ -62,6 +62,7 @@ namespace Assets.Scripts.View.Windows.PetSelection
 
         private void SetImage(string imageId, PetAvatarInfo data)
         {
+            avatarId = imageId;
             // The prefab is chosen by AvatarToCmsMap, while reuse below is decided by id.
             var spriteSet = PetAvatarAssetConfig.Instance.GetAssetById(data.AvatarToCmsMap);
 
