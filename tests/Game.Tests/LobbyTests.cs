@@ -131,6 +131,7 @@ namespace Game.Tests
             run.Tap("_ringSelectionButton");
             var pets = run.Find<PetSelectionWindow>();
             Assert.True(pets.gameObject.activeInHierarchy);
+            Assert.Equal(new[] { "ring_2", "ring_3", "ring_4" }, Sk<PetAvatarModel>().SelectedAvatars.Value.Select(a => a.id));
             Assert.Equal("ring_3", Sk<PetAvatarModel>().GetPetAvatarById(pets.CurrentIndex).id);
             Assert.False(Child(pets, "selectBtn").activeSelf);
 
