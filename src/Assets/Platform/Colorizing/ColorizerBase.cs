@@ -21,6 +21,7 @@ namespace Assets.Platform.Colorizing
         /// colour.
         /// </summary>
         private static readonly ColorReactiveProperty OnColorChanged = new ColorReactiveProperty();
+        private static bool _colorSet;
         private System.IDisposable _subscriber;
 
         protected abstract void ChangeColor(Color color);
@@ -31,13 +32,20 @@ namespace Assets.Platform.Colorizing
             if (Manual)
                 ChangeColor(Color);
             else
-                _subscriber = OnColorChanged.Subscribe(ChangeColor);
+            {
+                ChangeColor(Color);
+                _subscriber = OnColorChanged.Where(_ => _colorSet).Subscribe(ChangeColor);
+            }
         }
         private void OnDisable()
         {
             _subscriber?.Dispose();
         }
 
-        public static void SetColor(Color color) => OnColorChanged.Value = color;
+        public static void SetColor(Color color)
+        {
+            _colorSet = true;
+            OnColorChanged.Value = color;
+        }
     }
 }
