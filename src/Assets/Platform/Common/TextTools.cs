@@ -19,7 +19,7 @@ namespace Assets.Platform.Common
             {
                 if (Math.Abs(num) >= 1000000000)
                 {
-                    return (num / 1000000000).ToString("0.#T", System.Globalization.CultureInfo.InvariantCulture);
+                    return (num / 1000000000).ToString("0.#B", System.Globalization.CultureInfo.InvariantCulture);
                 }
                 if (Math.Abs(num) >= 100000000)
                 {
