@@ -14,8 +14,10 @@ namespace Assets.Platform.Common
         private void Awake()
         {
             // Cached once here; children added after Awake are not updated by the text setter.
+            if (AllTextsFields == null) {
+                defaultScale = transform.localScale.x;
+            }
             AllTextsFields = GetComponentsInChildren<Text>();
-            defaultScale = transform.localScale.x;
         }
 
         public string text {
@@ -27,6 +29,7 @@ namespace Assets.Platform.Common
                 // collected lazily.
                 if (AllTextsFields == null) {
                     AllTextsFields = GetComponentsInChildren<Text>();
+                    defaultScale = transform.localScale.x;
                 }
 
                 foreach (var textField in AllTextsFields) {
