@@ -7,9 +7,24 @@ namespace UnityEngine
 {
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+
     public sealed class Canvas : Behaviour
     {
         public Camera worldCamera { get; set; }
+        public RenderMode renderMode { get; set; }
+
+        // The outermost canvas this one is nested in, or itself.
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas root = this;
+                for (Transform t = transform.parent; t != null; t = t.parent)
+                    if (t.GetComponent<Canvas>() is Canvas c) root = c;
+                return root;
+            }
+        }
         public static void ForceUpdateCanvases() { }
     }
 

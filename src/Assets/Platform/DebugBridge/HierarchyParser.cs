@@ -136,25 +136,34 @@ namespace Assets.Platform.DebugBridge
                 {
                     XmlElement e = xml.CreateElement(MakeValidXmlName(t.name));
 
-                    // Screen-space overlay canvases have no worldCamera, so Camera.main is used
-                    // for them.
+                    // Screen-space overlay positions are already screen pixels; other objects are
+                    // projected through the canvas camera, or Camera.main when there is none.
                     Camera cameraForPositionMeasure = Camera.main;
+                    bool isOverlay = false;
                     {
                         var _canvas = t.GetComponentInParent<Canvas>();
                         if (_canvas != null)
                         {
-                            if (_canvas.worldCamera != null)
+                            if (_canvas.rootCanvas.renderMode == RenderMode.ScreenSpaceOverlay)
+                            {
+                                isOverlay = true;
+                            }
+                            else if (_canvas.worldCamera != null)
                             {
                                 cameraForPositionMeasure = _canvas.worldCamera;
                             }
                         }
                     }
 
-                    Vector3 worldToScreenPoint = cameraForPositionMeasure.WorldToScreenPoint(t.transform.position);
-                    e.SetAttribute("x", worldToScreenPoint.x.ToString());
-                    // Flips y so the origin is the top-left corner: with a 1920-pixel-high camera,
-                    // screen y 100 becomes 1820.
-                    e.SetAttribute("y", (cameraForPositionMeasure.pixelHeight - worldToScreenPoint.y).ToString());
+                    if (isOverlay || cameraForPositionMeasure != null)
+                    {
+                        Vector3 worldToScreenPoint = isOverlay ? t.transform.position : cameraForPositionMeasure.WorldToScreenPoint(t.transform.position);
+                        e.SetAttribute("x", worldToScreenPoint.x.ToString());
+                        // Flips y so the origin is the top-left corner: with a 1920-pixel-high camera,
+                        // screen y 100 becomes 1820.
+                        float screenHeight = isOverlay ? Screen.height : cameraForPositionMeasure.pixelHeight;
+                        e.SetAttribute("y", (screenHeight - worldToScreenPoint.y).ToString());
+                    }
 
                     RectTransform rectTransform = t.GetComponent<RectTransform>();
                     if (rectTransform != null)
