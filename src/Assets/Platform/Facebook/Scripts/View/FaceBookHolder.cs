@@ -34,7 +34,7 @@ namespace Assets.Platform.Facebook.Scripts.View
         private void Update() {
             // Escape closes the popup only while it is visible, so the back key does nothing when
             // the popup is hidden.
-            if (connectToFbPopup.gameObject.activeInHierarchy && Input.GetKeyDown(KeyCode.Escape)) {
+            if (ConnectToFbPopupObject().activeInHierarchy && Input.GetKeyDown(KeyCode.Escape)) {
                 OnCloseConnectToFaceBookPopupPressed();
             }
         }
@@ -54,11 +54,16 @@ namespace Assets.Platform.Facebook.Scripts.View
             CloseConnectToFaceBookPopup();
         }
 
+        private GameObject ConnectToFbPopupObject() {
+            return this.connectToFbPopup != null ? this.connectToFbPopup.gameObject : this.transform.GetChild(0).gameObject;
+        }
+
         private void CloseConnectToFaceBookPopup() {
             // Closing an already inactive popup is skipped, so a login success with no popup open
             // raises no dim-layer event.
-            if (connectToFbPopup.gameObject.activeSelf) {
-                connectToFbPopup.GetComponent<PopupGenericAnimation>().DisableWithAnimation(
+            var popupObject = ConnectToFbPopupObject();
+            if (popupObject.activeSelf) {
+                popupObject.GetComponent<PopupGenericAnimation>().DisableWithAnimation(
                     () => {
                         if (OnNeedShowHideDimmLayer != null) {
                             OnNeedShowHideDimmLayer.Invoke(false);
