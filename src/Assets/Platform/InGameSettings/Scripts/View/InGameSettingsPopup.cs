@@ -48,6 +48,9 @@ namespace Assets.Platform.InGameSettings.Scripts.View {
         void OnDestroy() {
             fbSlider.onValueChanged.RemoveAllListeners();
             soundVolumeSlider.onValueChanged.RemoveAllListeners();
+            faceBook.OnLoginSuccessEvent -= Instance_OnFaceBookLoginSuccessEventHandler;
+            faceBook.OnLoginFailedEvent -= Instance_OnFaceBookLoginFailedEventHandler;
+            faceBook.OnLogoutSuccessEvent -= Instance_OnLogoutSuccessEventHandler;
         }
 
         void Start() {
