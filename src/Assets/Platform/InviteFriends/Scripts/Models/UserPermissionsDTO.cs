@@ -14,7 +14,7 @@ namespace Assets.Platform.InviteFriends.Scripts.Models
     {
         public List<UserPermission> Data { get; set; }
 
-        IEnumerable<IUserPermission> IUserPermissionsDTO.Permissions => Data.Cast<IUserPermission>();
+        IEnumerable<IUserPermission> IUserPermissionsDTO.Permissions => Data?.Cast<IUserPermission>();
     }
 
     public class UserPermission : IUserPermission
