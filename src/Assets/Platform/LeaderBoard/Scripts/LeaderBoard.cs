@@ -103,6 +103,7 @@ namespace Assets.Platform.LeaderBoard.Scripts
 			// Stop assumes Init ran before, since the observer is only created there.
 			this._loginObserver.Dispose();
 			DelayCall.Cancel(this.repeatableUpdateDelayCallId);
+			DelayCall.Cancel(this.contestEndTimerDelayCallId);
 			// An empty, non-null list makes IsDefaultLeaderBoardAvailable false while the show
 			// popup still sees a list.
 			this.leaderBoardsList = new List<LeaderboardViewModel>();
