@@ -43,6 +43,16 @@ namespace Assets.Platform.Loader.Scripts
 
         private int progressValue;
         private Tween progressTween;
+        private IDisposable _tipsSubscription;
+
+        private void OnDestroy()
+        {
+            if (_tipsSubscription != null)
+            {
+                _tipsSubscription.Dispose();
+                _tipsSubscription = null;
+            }
+        }
 
         private void Update()
         {
@@ -75,10 +85,15 @@ namespace Assets.Platform.Loader.Scripts
                 return;
             }
 
+            if (_tipsSubscription != null)
+            {
+                _tipsSubscription.Dispose();
+            }
+
             var tipsCounter = 0;
-            // Shows a new tip every 5s starting at once. The subscription is never disposed, so
-            // each call adds another timer.
-            Observable.Timer(TimeSpan.FromSeconds(0), TimeSpan.FromSeconds(5)).Subscribe(l =>
+            // Shows a new tip every 5s starting at once. A previous timer is disposed first, and
+            // the current one is disposed when the spinner is destroyed.
+            _tipsSubscription = Observable.Timer(TimeSpan.FromSeconds(0), TimeSpan.FromSeconds(5)).Subscribe(l =>
                 {
                     _tipsText.text = _tips[tipsCounter];
                     tipsCounter++;
