@@ -65,9 +65,9 @@ namespace Assets.Platform.MiniGames.SlotMachine.Scripts
             
             // _nextIndex is the next symbol to be loaded. The first three symbols are already
             // shown, so going down it starts at the last one, and going up at index 3. With
-            // exactly 3 symbols, going up, it is out of range until CalculateNext wraps it.
+            // exactly 3 symbols, going up, index 3 wraps round to 0.
             if (_direction == ESpinDirection.Down) _nextIndex = _availableImagesData.Length - 1;
-            else _nextIndex = 3;
+            else _nextIndex = 3 % _availableImagesData.Length;
 
             // Lays out the three images: index 0 above, 1 in the centre and 2 below. The outer
             // ones are shifted by xShift and tilted by xRotation in opposite directions to give a
