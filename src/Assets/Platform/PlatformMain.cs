@@ -521,6 +521,11 @@ namespace Assets.Platform
                     loader = go.GetComponent<LoaderHolder>();
                 }
 
+                if (loader == null)
+                {
+                    loader = transform.GetComponentInChildren<LoaderHolder>();
+                }
+
                 //instantiate Prefab_NoConnectionHolder
                 if (IsNoConnectionHolderEnable && !IsNoConnectionHolderHolder)
                 {
