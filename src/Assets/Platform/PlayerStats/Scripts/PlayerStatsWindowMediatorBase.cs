@@ -39,8 +39,11 @@ namespace Assets.Platform.PlayerStats.Scripts
             _view.Show();
 
 
-            // Each call to ShowView subscribes again without disposing the previous subscription,
-            // and only Dispose ends it.
+            // Each call to ShowView replaces the previous subscription; HideView and Dispose end it.
+            if (_currentUserStreamListener != null)
+            {
+                _currentUserStreamListener.Dispose();
+            }
             _currentUserStreamListener = _userModelReactive.CurrentUser
                                                    .Where(u => u != null)
                                                    .Subscribe(user =>
@@ -61,6 +64,11 @@ namespace Assets.Platform.PlayerStats.Scripts
         public virtual void HideView()
         {
             _view.Hide();
+            if (_currentUserStreamListener != null)
+            {
+                _currentUserStreamListener.Dispose();
+                _currentUserStreamListener = null;
+            }
         }
 
         public virtual void Dispose()
