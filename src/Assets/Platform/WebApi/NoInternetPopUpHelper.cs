@@ -87,12 +87,12 @@ namespace Assets.Platform.WebApi
             // Показываем поп-ап в любом случае
             Debug.LogError("ERROR ALERT RESPONSE CODE : " + ResponseCode);
 
-            // Only code 0 runs the callback on close. Every other code, 408 included, quits the
+            // Codes 0 and 408 run the callback on close. Every other code quits the
             // application.
             SystemPopup.Alert(AlertTitle, AlertMessage, ButtonText, () =>
             {
-                // после того как он закрыт, вызываем коллбэк в случае если код 0, иначе закрываем игру
-                if (ResponseCode == 0)
+                // после того как он закрыт, вызываем коллбэк в случае если код 0 или 408, иначе закрываем игру
+                if (ResponseCode == 0 || ResponseCode == 408)
                     CallBack.SafeInvoke();
                 else
                     Application.Quit();
