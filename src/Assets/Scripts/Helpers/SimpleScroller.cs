@@ -135,7 +135,11 @@ namespace Assets.Scripts.Helpers
         void Start()
         {
             var scrollerRect = Scroller.GetComponent<RectTransform>();
-            listener = scrollerRect.GetComponent<EventListener>() ?? scrollerRect.gameObject.AddComponent<EventListener>();
+            listener = scrollerRect.GetComponent<EventListener>();
+            if (listener == null)
+            {
+                listener = scrollerRect.gameObject.AddComponent<EventListener>();
+            }
             listener.OnEndDragExHandler += Scroller_OnEndDragExHandler;
             listener.OnDragExHandler += Listener_OnDragExHandler;
             listener.OnBeginDragExHandler += Listener_OnBeginDragExHandler;
