@@ -47,7 +47,7 @@ namespace Assets.Scripts.Models.Lobby
             {
                 // Null while the list is unset or the index is past its end, for example -1 after
                 // SetTutorialLocation finds no tutorial.
-                if (_locationsReactiveProperty.Value != null && _locationsReactiveProperty.Value.Count > currentIndex)
+                if (_locationsReactiveProperty.Value != null && currentIndex >= 0 && _locationsReactiveProperty.Value.Count > currentIndex)
                     return _locationsReactiveProperty.Value[currentIndex];
 
                 return null;
