@@ -111,15 +111,16 @@ namespace Assets.Scripts.Models.PetSelection
 
             _allAvatars.Value = list1;
 
-            // If no avatar passed the filters, list1[0] throws, so an empty result is not handled
-            // here.
-            if (currentAvatar == null)
+            // If no avatar passed the filters, there is nothing to fall back to and the current
+            // avatar stays null.
+            if (currentAvatar == null && list1.Count > 0)
             {
                 currentAvatar = list1[0];
                 currentAvatar.isSelected = true;
             }
 
-            _currentSelectedType = currentAvatar.type;
+            if (currentAvatar != null)
+                _currentSelectedType = currentAvatar.type;
             
             _petAvatars = list1;
             
