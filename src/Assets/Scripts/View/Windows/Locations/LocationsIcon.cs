@@ -86,9 +86,9 @@ namespace Assets.Scripts.View.Windows.Locations
             _rewardsProgress.SetLocationInfo(location);
 
             _isComingSoon = location.IsComingSoon();
+            SetComingSoon(_isComingSoon);
             if (_isComingSoon)
             {
-                SetComingSoon(true);
                 return;
             }
 
