@@ -38,12 +38,14 @@ namespace Assets.Scripts.View.Windows.PetSelection
         private void Awake()
         {
             // Progress is recomputed whenever locations or the current user change; the
-            // subscriptions are not disposed here.
+            // subscriptions are disposed when this object is destroyed.
             LobbyModel.LocationsObservable
-                .Subscribe(_ => { UpdateProgress(); });
+                .Subscribe(_ => { UpdateProgress(); })
+                .AddTo(this);
 
             UsersModel.CurrentUser
-                .Subscribe(_ => { UpdateProgress(); });
+                .Subscribe(_ => { UpdateProgress(); })
+                .AddTo(this);
         }
 
         /// <summary>
