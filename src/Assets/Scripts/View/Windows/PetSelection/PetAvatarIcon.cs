@@ -66,11 +66,10 @@ namespace Assets.Scripts.View.Windows.PetSelection
             // The prefab is chosen by AvatarToCmsMap, while reuse below is decided by id.
             var spriteSet = PetAvatarAssetConfig.Instance.GetAssetById(data.AvatarToCmsMap);
 
-            // A different item destroys the parent of the instance, not the instance itself,
-            // before a new one is made.
+            // A different item destroys the existing instance before a new one is made.
             if (_instanse != null && _prevAvatarInfo.id != data.id)
             {
-                Destroy(_instanse.transform.parent.gameObject);
+                Destroy(_instanse);
                 _instanse = null;
             }
 
