@@ -24,6 +24,7 @@ public class BonusView : MonoBehaviour
     [SerializeField] private string _bonusTypeClientId = "store";
     [SerializeField] private string _nextBonusTextValue = "NEXT BONUS";
     private BonusManager _bonusManager;
+    private IDisposable _bonusSubscription;
     private Animator animator;
 
     private MetallicParticleController particleController;
@@ -133,7 +134,7 @@ public class BonusView : MonoBehaviour
         _bonusManager = PlatformInstaller.DiContainer.Resolve<BonusManager>();
         // Subscribing in Awake means a bonus can arrive before Start. SetBonus then only caches it
         // until isInited is set.
-        _bonusManager.SubscribeByBonusTypeClientId(_bonusTypeClientId).Subscribe(b => SetBonus(b.Bonus));
+        _bonusSubscription = _bonusManager.SubscribeByBonusTypeClientId(_bonusTypeClientId).Subscribe(b => SetBonus(b.Bonus));
     }
 
     void Start()
@@ -141,6 +142,12 @@ public class BonusView : MonoBehaviour
         isInited = true;
         SetBonus(currentBonus);
         collectButton.onClick.AddListener(CollectBonus);
+    }
+
+    private void OnDestroy()
+    {
+        _bonusSubscription?.Dispose();
+        _bonusSubscription = null;
     }
 
     /// <summary>
