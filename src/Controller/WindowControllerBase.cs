@@ -35,9 +35,9 @@ namespace Controller
 
         private void ReinitController(DeviceOrientation newOrientation)
         {
-            // Since && binds before ||, only LandscapeLeft with a landscape view or Portrait with
-            // a portrait view matches. Anything else returns here and keeps the current mediator.
-            if (FindView<TView>(v => v.SupportLandscape && newOrientation == DeviceOrientation.LandscapeLeft || v.SupportPortrait && newOrientation == DeviceOrientation.Portrait) == null)
+            // Either landscape orientation matches a landscape view and either portrait orientation
+            // matches a portrait view. Anything else returns here and keeps the current mediator.
+            if (FindView<TView>(v => v.SupportLandscape && (newOrientation == DeviceOrientation.LandscapeLeft || newOrientation == DeviceOrientation.LandscapeRight) || v.SupportPortrait && (newOrientation == DeviceOrientation.Portrait || newOrientation == DeviceOrientation.PortraitUpsideDown)) == null)
             {
                 Utils.Log.W("Can't find view for device orientation {0}, abort reiniting window", newOrientation);
                 return;
@@ -58,9 +58,10 @@ namespace Controller
         {
             var orientation = Core.Context.InputContext.DeviceOrientation;
             Utils.Log.D("Orientation updated, current: {0}", orientation);
-            // Uses the same match rule as ReinitController. A matching view has to exist, because
-            // view is dereferenced on the next line.
-            var view = FindView<TView>(v => v.SupportLandscape && orientation == DeviceOrientation.LandscapeLeft || v.SupportPortrait && orientation == DeviceOrientation.Portrait);
+            // Uses the same match rule as ReinitController. When no view matches (e.g. the device
+            // lies flat or its orientation is unknown), any available view is taken instead.
+            var view = FindView<TView>(v => v.SupportLandscape && (orientation == DeviceOrientation.LandscapeLeft || orientation == DeviceOrientation.LandscapeRight) || v.SupportPortrait && (orientation == DeviceOrientation.Portrait || orientation == DeviceOrientation.PortraitUpsideDown))
+                ?? FindView<TView>(v => true);
             Utils.Log.D("Selected {0} (lanscape support? {1}; portrait support? {2}) window for controller {3}", view.name, view.SupportLandscape, view.SupportPortrait, GetType().Name);
             Mediator = (TMediator)Activator.CreateInstance(typeof(TMediator), view, Model);
         }
