@@ -418,7 +418,15 @@ namespace Core
 				{
 					if (moves.Count == 0) break;
 
-					AiMove move = moves.Dequeue();
+					AiMove move = moves.Peek();
+					if (move.result == AiMove.Result.UseJoker)
+					{
+						MoveResolver(moves.Dequeue());
+						continue;
+					}
+					if (move.result != AiMove.Result.MoveSuccess) break;
+
+					moves.Dequeue();
 					sBridge.LocalUser.MakeMoveInstant(move.fromId, move.actionCardIds.Length, move.toId);
 				}
 			}
