@@ -30,7 +30,8 @@ namespace Core
             ISubject<IMultiplayerUserProvider> onSuccessSubject = new Subject<IMultiplayerUserProvider>();
 
             // Every search builds a fresh emulator that replaces the previous one.
-            serverEmulatorBridge = new ServerEmulator(core.Context.ShopContext, sessionModel.MyUser.Value, lobbyModel.CurrentLocation.Dto);
+            var emulator = new ServerEmulator(core.Context.ShopContext, sessionModel.MyUser.Value, lobbyModel.CurrentLocation.Dto);
+            serverEmulatorBridge = emulator;
 
             var serverEmulatorObservable = serverEmulatorBridge.FindGame(new StartMatch
             {
@@ -45,14 +46,14 @@ namespace Core
                 multiplayerModel.UserStartFinishTimerObserver = sBridge.UserStartFinishTimerObserver;
                 multiplayerModel.UserStuckObserver = sBridge.UserStuckObserver;
                 multiplayerModel.FinishTimeObserver = sBridge.FinishTimeObserver;
-                // The completion observer is read from the emulator field rather than from the
-                // bridge, so it follows whichever emulator is current.
-                multiplayerModel.MatchCompletedObserver = serverEmulatorBridge.MatchCompletedObserver;
+                // The completion observer is read from the emulator that ran this search rather
+                // than from the bridge.
+                multiplayerModel.MatchCompletedObserver = emulator.MatchCompletedObserver;
                 multiplayerModel.CurrentMatchId = sBridge.CurrentMatchId;
                 multiplayerModel.MyUser = sBridge.LocalUser;
                 
                 // пока таким образом создаем для бота профиль
-                core.GetModel<UsersModel>().InsertOrUpdateUser(CreateAiProfile(serverEmulatorBridge.Opponents.FirstOrDefault(u => u.Id == sBridge.LocalUser.OpponentId)));
+                core.GetModel<UsersModel>().InsertOrUpdateUser(CreateAiProfile(emulator.Opponents.FirstOrDefault(u => u.Id == sBridge.LocalUser.OpponentId)));
 
                 // The subject never completes, so subscribers stay attached after the first user
                 // is emitted.
