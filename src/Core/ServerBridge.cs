@@ -649,6 +649,7 @@ namespace Core
                         List<CardsActionResult> reverseHistory = localUser.User.movesHistory.ToList();
 
                         var movesForCancel = new List<CardsActionResult>();
+                        bool undoFailed = false;
 
                         for (int i = reverseHistory.Count - 1; i >= 0; i--)
                         {
@@ -657,6 +658,7 @@ namespace Core
                             if (action.result == CardsActionResultType.BoosterApplySuccess || action.result == CardsActionResultType.SurpticeCardSuccess)
                             {
                                 subject.OnNext(new CardsActionResult(CardsActionResultType.BossterApplyFailed));
+                                undoFailed = true;
                                 break;
                             }
 
@@ -664,6 +666,7 @@ namespace Core
                             if (i - 1 >= 0 && reverseHistory[i-1].result == CardsActionResultType.SurpticeCardSuccess && action.result == CardsActionResultType.OpenSuccess)
                             {
                                 subject.OnNext(new CardsActionResult(CardsActionResultType.BossterApplyFailed));
+                                undoFailed = true;
                                 break;
                             }
 
@@ -678,6 +681,7 @@ namespace Core
                                 {
                                     movesForCancel.Clear();
                                     subject.OnNext(new CardsActionResult(CardsActionResultType.BossterApplyFailed));
+                                    undoFailed = true;
                                     break;
                                 }
 
@@ -687,6 +691,9 @@ namespace Core
                                 break;
                             }
                         }
+
+                        if (undoFailed)
+                            break;
 
                         int countCancels = movesForCancel.Count;
 
@@ -752,6 +759,15 @@ namespace Core
             return subject;
         }
 
+        private bool IsPreviousMoveFromWaste()
+        {
+            var history = localUser.User.movesHistory;
+            if (history.Count < 2 || localUser.UserDesk.Tableaus[history[history.Count - 1].fromId].type != TableauType.Selection)
+                return false;
+            RuntimeTableauInfo prev;
+            return localUser.UserDesk.Tableaus.TryGetValue(history[history.Count - 2].fromId, out prev) && prev.type == TableauType.Waste;
+        }
+
         private void StartGamePlayEvent(int activatorTableauId, AddScoreEventType eventType)
         {
             switch (eventType)
@@ -778,12 +794,11 @@ namespace Core
                     if (isTrackable)
                         _skReportingService.Gameplay_GainScore(_matchId, localUser.Rules.ScoreForCardInFoundationAsSecond, localUser.UserDesk.ScoreObserver.Value, localUser.User.OpponentFoundations.ScoreObserver.Value);
                     localUser.UserDesk.AddScoreBonus(new AddBonusData(activatorTableauId, localUser.Rules.ScoreForCardInFoundationAsSecond));
-                    // Both operands read the same last history entry, which is the move just made,
-                    // so the Waste source decides the XP rate.
+                    // The move just made, or the move before it when the drag was split through
+                    // Selection, decides whether the Waste XP rate applies.
                     bool isWaste = localUser.UserDesk.Tableaus[localUser.User.movesHistory.Last().fromId].type
                         == TableauType.Waste
-                        || localUser.UserDesk.Tableaus[localUser.User.movesHistory[localUser.User.movesHistory.Count - 1].fromId].type
-                        == TableauType.Waste;
+                        || IsPreviousMoveFromWaste();
                     if (isTrackable)
                         _skReportingService.Gameplay_GainXP(_matchId, (isWaste ? _location.SendingToFoundationFromWasteXp : _location.SendingToFoundationFromTableauXp) * _xpMultiplayer, localUser.UserDesk.ScoreObserver.Value, localUser.User.OpponentFoundations.ScoreObserver.Value);
                     localUser.UserDesk.AddXpBonus(new AddBonusData(activatorTableauId, (isWaste ? _location.SendingToFoundationFromWasteXp : _location.SendingToFoundationFromTableauXp) * _xpMultiplayer));
@@ -795,8 +810,7 @@ namespace Core
                     localUser.UserDesk.AddScoreBonus(new AddBonusData(activatorTableauId, localUser.Rules.ScoreForCardInFoundationAsFisrt));
                     bool isWaste2 = localUser.UserDesk.Tableaus[localUser.User.movesHistory.Last().fromId].type
                         == TableauType.Waste
-                        || localUser.UserDesk.Tableaus[localUser.User.movesHistory[localUser.User.movesHistory.Count-1].fromId].type
-                        == TableauType.Waste;
+                        || IsPreviousMoveFromWaste();
                     // The first-to-claim XP is the source XP plus the before-opponent bonus, all
                     // scaled by the multiplier. For example, with source XP 2, bonus 3 and
                     // multiplier 1.5, the award is (2+3)*1.5 = 7.5.

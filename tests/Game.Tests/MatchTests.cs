@@ -199,13 +199,15 @@ namespace Game.Tests
 
         // ---------- the rules the jobs rest on, in a match started from the lobby (a bot moving once, at 5 s) ----------
 
-        // Moves follow the rules (a first card home: 20 and its XP); a full pass through the stock without a move is stuck.
+        // Moves follow the rules (a first card home: 20 and its XP, the waste's XP when dragged from there); a full pass through the stock without a move is stuck.
         [Fact]
         public void MovesFollowTheRulesAndAPassThroughTheStockWithoutOneIsStuck()
         {
             using var run = InLobby();
             SlowBot(600);
-            var match = Play(run, Deal());
+            var deal = Deal();
+            Top(deal, -1, 1, CardSuits.Diamonds, CardRanks.Ace);                     // under the Q♠ in the stock
+            var match = Play(run, deal);
             var me = match.MyUser;
             int Desk(int column) => Pile(me, TableauType.Desk, column);
             int home = Pile(me, TableauType.Foundation, 0);
@@ -221,6 +223,13 @@ namespace Game.Tests
             Assert.Equal(CardsActionResultType.MoveSuccess, Move(run, me, Desk(5), 1, Desk(0)));   // king on an empty pile
             Assert.Equal(CardsActionResultType.MoveSuccess, Move(run, me, Desk(3), 1, Desk(2)));   // red 6 on black 7
             Assert.True(me.Desk.Cards[me.Desk.Tableaus[Desk(3)].cards.Last()].IsOpened);           // the card below turns up
+            int stock = Pile(me, TableauType.Stock, 0), waste = Pile(me, TableauType.Waste, 0), selection = Pile(me, TableauType.Selection, 0);
+            Move(run, me, stock, 1, waste);
+            Move(run, me, stock, 1, waste);                                            // the A♦, dragged home through the selection:
+            xp = 0;                                                                    // XP 2 from the waste + 2
+            Move(run, me, waste, 1, selection);
+            Assert.Equal(CardsActionResultType.MoveSuccess, Move(run, me, selection, 1, Pile(me, TableauType.Foundation, 1)));
+            Assert.Equal(4f, xp);
 
             PassThroughStock(run, me);                                                  // the moves above were in this pass
             Assert.Null(match.UserStuckObserver.Value);
