@@ -29,7 +29,7 @@ public class GamePlayTutorial4View : BaseTutorialStepView
     public override void Hide()
     {
         cardGlow.transform.SetParent(transform);
-        _cardBack.localScale = Vector3.one;
+        _cardBack.parent.localScale = Vector3.one;
         // The GraphicRaycaster is destroyed before the Canvas because Unity's GraphicRaycaster
         // requires a Canvas on the same object.
         Destroy(_cardBack.gameObject.GetComponent<GraphicRaycaster>());
