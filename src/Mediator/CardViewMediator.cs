@@ -205,9 +205,9 @@ namespace Mediator
                 }
             };
 
-            // This handler is never removed; it reports a tap only while the card sits in a stock
+            // This handler is removed at destroy; it reports a tap only while the card sits in a stock
             // pile.
-            PointerDown += () =>
+            Action stockClick = () =>
             {
                 // Desk.Tableaus is indexed by TableauOwner here with no check for -1, so a tap
                 // before the card is placed reaches the lookup with a negative index.
@@ -219,6 +219,8 @@ namespace Mediator
                     stockCard.Rank.ToString(), stockCard.Suit.ToString(), stockCard.IsOpened, Time.timeSinceLevelLoad,
                     MoveIndexerHelper.Index);
             };
+            PointerDown += stockClick;
+            DisposeAtDestroy(Disposable.Create(() => PointerDown -= stockClick));
         }
 
         public override void OnDestroy()
