@@ -138,7 +138,8 @@ namespace Mediator
 				var opponent = _users.GetUserById(_multiplayer.MyUser.OpponentId);
 
 				View.SetPlayerName("You");
-				View.SetPlayerIcon(_petAvatarModel.CurrentAvatar.Value.AvatarToCmsMap);
+				if (_petAvatarModel.CurrentAvatar.Value != null)
+					View.SetPlayerIcon(_petAvatarModel.CurrentAvatar.Value.AvatarToCmsMap);
 				View.SetPlayerFbImage(currentUser.Value.UserPicUrl());
 
 				var reward = LobbyModel.CurrentLocation.Dto.Rewards.FirstOrDefault();
