@@ -213,7 +213,7 @@ namespace Mediator
 
                 // Booster buttons get their current state now, since the callbacks only fire on
                 // later changes.
-                BoosterPanel.UpdateJokerUseState(_multiplayer.MyUser.BoostersUsage.JokerUsageInfo.state == JokerBoosterUsageState.Prepare);
+                BoosterPanel.UpdateJokerUseState(_multiplayer.MyUser.BoostersUsage.JokerUsageInfo.state == JokerBoosterUsageState.Prepare, _multiplayer.MyUser.BoostersUsage.JokerUsageInfo.state == JokerBoosterUsageState.LockedAsUsed);
                 BoosterPanel.UpdateMagnetUseState(_multiplayer.MyUser.BoostersUsage.MagnetUsageInfo.state == MagnetBoosterUsageState.Active);
             }
         }
