@@ -145,14 +145,22 @@ namespace Mediator
                 })
                 );
 
-            // Unlike the subscriptions above, this one and the next are not handed to
-            // DisposeAtDestroy and stay alive after destroy.
-            _lobbyModel.CurrentLocationObservable.Subscribe(UpdateCurrentLocation);
+            // Filling the location items may happen only once; later location changes only scroll
+            // and refresh the lock state.
+            _floodFillLocationItemsOnceAction = CallOnce.ToCallOnceAction(() =>
+            {
+                View.FloodFillLocationItems(_lobbyModel.Locations.ToList());
+                UpdateLocationsLockState();
+            });
 
-            _bonusManager.SubscribeByBonusTypeClientId("store").Subscribe(wrapper =>
+            // Like the subscriptions above, this one and the next are handed to
+            // DisposeAtDestroy.
+            DisposeAtDestroy(_lobbyModel.CurrentLocationObservable.Subscribe(UpdateCurrentLocation));
+
+            DisposeAtDestroy(_bonusManager.SubscribeByBonusTypeClientId("store").Subscribe(wrapper =>
             {
                 View.UpdateBonusNotification(wrapper.IsBonusAvailable);
-            });
+            }));
 
             _playerStats.OnRingSelectionClicked += (a, b) =>
             {
@@ -164,7 +172,7 @@ namespace Mediator
                 Debug.LogError("TODO Switch To RING Selection! Please don't forget about unlock location animation");
             }));
 
-            _usersModel.CurrentUser.Where(u => u != null).Subscribe(user =>
+            DisposeAtDestroy(_usersModel.CurrentUser.Where(u => u != null).Subscribe(user =>
                 {
                     var level = user.Progress.UserLevel;
                     View.SetPlayerLevel(level);
@@ -172,15 +180,7 @@ namespace Mediator
 
                     UpdateLocationsLockState();
                     View.HidePetSelection();
-                });
-
-            // Filling the location items may happen only once; later location changes only scroll
-            // and refresh the lock state.
-            _floodFillLocationItemsOnceAction = CallOnce.ToCallOnceAction(() =>
-            {
-                View.FloodFillLocationItems(_lobbyModel.Locations.ToList());
-                UpdateLocationsLockState();
-            });
+                }));
 
             DisposeAtDestroy(View.NearestIndex.Subscribe(ind =>
             {
