@@ -97,10 +97,10 @@ namespace Mediator
                 this.OnChooseButtonClicked();
             };
 
-            // These two subscriptions are not tied to DisposeAtDestroy, unlike the game state one
+            // These two subscriptions are tied to DisposeAtDestroy, like the game state one
             // above.
-            this._petAvatarModel.CurrentAvatar.Subscribe(OnCurrentAvatar);
-            this._petAvatarModel.SelectedAvatars.Subscribe(OnDataUpdated);
+            this.DisposeAtDestroy(this._petAvatarModel.CurrentAvatar.Subscribe(OnCurrentAvatar));
+            this.DisposeAtDestroy(this._petAvatarModel.SelectedAvatars.Subscribe(OnDataUpdated));
         }
 
         private void OnDataUpdated(System.Collections.Generic.List<PetAvatarInfo> _petAvatarData)
