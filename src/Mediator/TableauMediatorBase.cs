@@ -143,7 +143,7 @@ namespace Mediator
                     {
                         // Pops from the top as many cards as remain from j upward, which removes
                         // the mismatched card and everything above it.
-                        for (int k = j; k < cardsPoolReversed.Count; k++)
+                        for (int k = j; !isCardsChanged && k < cardsPoolReversed.Count; k++)
                         {
                             var card = Pop();
                         }
