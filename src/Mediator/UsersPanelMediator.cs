@@ -140,7 +140,7 @@ namespace Mediator
 
                 // Both lead flags are reset so no mood state stays latched after the match is
                 // decided.
-                multiplayer.WinnerObserver.Subscribe((userId => 
+                DisposeAtDestroy(multiplayer.WinnerObserver.Subscribe((userId => 
                 {
                     OpponentIcon.stateChangeAnimationPlayed = false;
                     View.MyIcon.stateChangeAnimationPlayed = false;
@@ -156,7 +156,7 @@ namespace Mediator
                             opponentScoreObserver.Dispose();
                         View.SetOpponentScore(me.Desk.ScoreCapacity, me.Desk.ScoreCapacity);
                     }
-                }));
+                })));
 
                 // This is only a first guess. The finish-state check below overwrites
                 // EndGamePanelVisible in every branch.
@@ -208,16 +208,16 @@ namespace Mediator
                 View.UpdateMyInfo(mySkUserProfile.Progress.UserLevel.Level, mySkUserProfile.Progress.UserLevel.Xp, mySkUserProfile.FirstName);
                 DisposeAtDestroy(users.GetUserById(me.UserId).Subscribe(u=> View.UpdateMyInfo(u.Progress.UserLevel.Level, u.Progress.UserLevel.Xp, u.FirstName)));
                 DisposeAtDestroy(users.GetUserById(me.OpponentId).Subscribe(u => View.UpdateOpponentInfo(u.Progress.UserLevel.Level, u.Progress.UserLevel.Xp, u.FirstName)));
-            }
 
-            // Surprise cards make the player's avatar happy without touching the lead flags. The
-            // next lead change still swaps moods normally.
-            DisposeAtDestroy(
-                me.Desk.CardUpdateObserver.Where(c=> c.runtimeCardInfo.IsSurprize).Subscribe(command =>
-                {
-                    View.UpdatePlayerUserPic(petAvatarModel.CurrentAvatar.Value.AvatarToCmsMap, PetAvatarInfo.AvatarState.Happy);
-                })
-            );
+                // Surprise cards make the player's avatar happy without touching the lead flags. The
+                // next lead change still swaps moods normally.
+                DisposeAtDestroy(
+                    me.Desk.CardUpdateObserver.Where(c=> c.runtimeCardInfo.IsSurprize).Subscribe(command =>
+                    {
+                        View.UpdatePlayerUserPic(petAvatarModel.CurrentAvatar.Value.AvatarToCmsMap, PetAvatarInfo.AvatarState.Happy);
+                    })
+                );
+            }
         }
 
         public override void OnDestroy()
