@@ -48,8 +48,9 @@ public class StuckTutorialMediator : RuntimeMediator<StuckTutorialView>,
                 View.ResetEndGameArrowPosition();
             }
             
-            // A new stuck subscription is made on each entry to gameplay. The field holds only the
-            // latest one, so Dispose disposes only that one.
+            // A new stuck subscription is made on each entry to gameplay. The previous one is
+            // disposed first, so the field holds the only live one.
+            stuckObserer?.Dispose();
             stuckObserer = multiplayerModel.UserStuckObserver.Subscribe(userId =>
             {
                 if (!tutorialModel.IsContidionalStepCompleted(StepType))
