@@ -190,7 +190,7 @@ namespace View
                 _prizeGlowImg.color = new Color(1, 1, 1, 0f);
                 // The glow starts at alpha 0, so the first step is a no-op fade, and the yoyo loop
                 // then pulses it between 0 and 1 for good until PrizeGlow(false) kills it.
-                var anim = DOTween.Sequence().Append(_prizeGlowImg.DOFade(0f, TranslationDeltaTime)).Append(_prizeGlowImg.DOFade(1f, TranslationDeltaTime)).SetEase(Ease.Linear).SetLoops(-1, LoopType.Yoyo);
+                var anim = DOTween.Sequence().Append(_prizeGlowImg.DOFade(0f, TranslationDeltaTime)).Append(_prizeGlowImg.DOFade(1f, TranslationDeltaTime)).SetEase(Ease.Linear).SetLoops(-1, LoopType.Yoyo).SetTarget(_prizeGlowImg);
             }
             else
             {

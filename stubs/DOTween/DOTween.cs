@@ -1,5 +1,5 @@
 // Stand-in for DOTween's static entry point, getter/setter delegates and settings/control extensions
-// (DG.Tweening): DOTween.Sequence/To/Punch/Kill/IsTweening, SetEase/SetLoops/SetDelay, OnStart/OnUpdate/OnComplete, Play.
+// (DG.Tweening): DOTween.Sequence/To/Punch/Kill/IsTweening, SetEase/SetLoops/SetTarget/SetDelay, OnStart/OnUpdate/OnComplete, Play.
 using System;
 using DG.Tweening.Core;
 using UnityEngine;
@@ -83,6 +83,8 @@ namespace DG.Tweening
             t.loopType = loopType;
             return t;
         }
+
+        public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
 
         public static T SetDelay<T>(this T t, float delay) where T : Tween
         {
