@@ -122,8 +122,8 @@ namespace View
             }
 
             float gap = 0f;
-            // Sums one gap per card, closed cards first; cardIndex plays no part in the result.
-            for (int i = 0; i < closedCards + openedCards; i++)
+            // Sums one gap per card above cardIndex, closed cards first.
+            for (int i = 0; i < cardIndex; i++)
             {
                 if (i < closedCards)
                 {
