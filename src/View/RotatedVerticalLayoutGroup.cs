@@ -45,11 +45,11 @@ namespace View
 
 				var lr = child.localRotation.eulerAngles;
 				lr.z = rotation;
-				child.localRotation = Quaternion.Euler(lr);
 
 				// Also swings the child's position along an arc around the pivot, offset from the
-				// group's local position, by the same angle.
-				child.RotateAround(transform.localPosition + rotationPivot, Vector3.forward, rotation);
+				// group's origin, by the same angle.
+				child.RotateAround(transform.TransformPoint(rotationPivot), Vector3.forward, rotation);
+				child.localRotation = Quaternion.Euler(lr);
 			}
 		}
 	}
