@@ -168,7 +168,13 @@ namespace View
 		EventListener GetActionTrigger()
 		{
 			if (actionTarget == null) return null;
-			return listener ?? (listener = actionTarget.GetComponent<EventListener>() ?? actionTarget.gameObject.AddComponent<EventListener>());
+			if (listener == null)
+			{
+				listener = actionTarget.GetComponent<EventListener>();
+				if (listener == null)
+					listener = actionTarget.gameObject.AddComponent<EventListener>();
+			}
+			return listener;
 		}
 
 		/// <summary>
