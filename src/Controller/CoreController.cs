@@ -149,25 +149,25 @@ namespace Controller
                         
 					    // CombineLatest emits only after both sources have a value, then again
 					    // whenever either one changes.
-					    IObservable<wi<bool, List<LocationItemInfo>>> locationsObservable = _platformMain.PlatformReady.CombineLatest(_lobbyModel.LocationsObservable, (b, i) => new wi<bool, List<LocationItemInfo>>(b, i));
+					    IObservable<ReadyLocations<bool, List<LocationItemInfo>>> locationsObservable = _platformMain.PlatformReady.CombineLatest(_lobbyModel.LocationsObservable, (b, i) => new ReadyLocations<bool, List<LocationItemInfo>>(b, i));
 
 
                         ShopContext shopContext = (ShopContext)Core.Context.ShopContext;
 					    // If there is no shop context, this path never hides the loader.
 					    if (shopContext != null)
 					    {
-						    // The arguments are swapped into wj as (products, inventory items).
-						    IObservable<wj<Product[], List<InventoryItem>>> buyItemsObservable = _itemsModel.InventoryItems.CombineLatest(shopContext.ProductsObservable, (f, b) => new wj<Product[], List<InventoryItem>>(b, f));
+						    // The arguments are swapped into ProductsAndItems as (products, inventory items).
+						    IObservable<ProductsAndItems<Product[], List<InventoryItem>>> buyItemsObservable = _itemsModel.InventoryItems.CombineLatest(shopContext.ProductsObservable, (f, b) => new ProductsAndItems<Product[], List<InventoryItem>>(b, f));
 
 						    // Ready only when the platform is ready and locations, inventory items
 						    // and products are all non-null and non-empty. An empty list keeps the
 						    // loader up. First makes this fire once.
 						    locationsObservable.CombineLatest(buyItemsObservable, (b, g) =>
-							    new wk<bool>(b.isReady && b.locations != null && b.locations.Any() && g.items != null && g.items.Any() && g.products != null && g.products.Any())
+							    new ReadyFlag<bool>(b.isReady && b.locations != null && b.locations.Any() && g.items != null && g.items.Any() && g.products != null && g.products.Any())
 							)
 							    .Where(x => x.Ready)
 							    .First()
-							    .Subscribe((wk<bool> tuple) =>
+							    .Subscribe((ReadyFlag<bool> tuple) =>
 							    {
 							        // Also waits for the image cache to reach full progress (>= 1)
 							        // before hiding the loader.

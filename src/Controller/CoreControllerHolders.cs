@@ -2,35 +2,35 @@ namespace Controller
 {
     // Small value holders for CoreController's combined startup streams.
 
-    internal sealed class wi<TIsReady, TLocations>
+    internal sealed class ReadyLocations<TIsReady, TLocations>
     {
         public TIsReady isReady { get; private set; }
         public TLocations locations { get; private set; }
 
-        public wi(TIsReady isReady, TLocations locations)
+        public ReadyLocations(TIsReady isReady, TLocations locations)
         {
             this.isReady = isReady;
             this.locations = locations;
         }
     }
 
-    internal sealed class wj<TProducts, TItems>
+    internal sealed class ProductsAndItems<TProducts, TItems>
     {
         public TProducts products { get; private set; }
         public TItems items { get; private set; }
 
-        public wj(TProducts products, TItems items)
+        public ProductsAndItems(TProducts products, TItems items)
         {
             this.products = products;
             this.items = items;
         }
     }
 
-    internal sealed class wk<TReady>
+    internal sealed class ReadyFlag<TReady>
     {
         public TReady Ready { get; private set; }
 
-        public wk(TReady ready)
+        public ReadyFlag(TReady ready)
         {
             Ready = ready;
         }
