@@ -85,8 +85,8 @@ namespace Assets.Platform
 
       Container.Bind<InviteFriendsController>().AsSingle();
       Container.Bind<FBFriendsModel>().AsSingle();
-      // The concrete bind and the interface bind are separate AsSingle bindings, so each can
-      // create its own instance.
+      // The concrete bind and the interface bind are separate AsSingle bindings; AsSingle keeps
+      // one instance per concrete type, so both give the same model.
       Container.Bind<IFBFriendsModel>().To<FBFriendsModel>().AsSingle();
 
       Container.Bind<FBJoinedFriendsModel>().AsSingle();

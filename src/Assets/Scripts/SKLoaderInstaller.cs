@@ -43,8 +43,8 @@ namespace Assets.Scripts
             var playerStatsView = PlatformTools.FindObject<PlayerStatsWindow>();
             Container.Bind<PlayerStatsWindow>().FromInstance(playerStatsView).AsSingle();
             Container.Bind<PlayerStatsWindowMediator>().AsSingle();
-            // The interface binding and the concrete binding are separate singletons, so they may
-            // be two instances.
+            // The interface binding and the concrete binding are separate bindings; AsSingle keeps
+            // one instance per concrete type, so they share it.
             Container.Bind<IPlayerStatsWindowMediatorBase>().To<PlayerStatsWindowMediator>().AsSingle();
             Container.Bind<PlayerStatsWindowController>().AsSingle();
             Container.Bind<PlayerStatsWindowModel>().AsSingle();
