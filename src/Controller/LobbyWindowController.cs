@@ -352,7 +352,7 @@ namespace Controller
                     type = "1"
                 };
                 FB.AppRequest("Come play with me on Solitaire Live!", null, usersStr, null, null,
-                    JsonUtility.ToJson(roomIdPref), "INVITE FRIENDS", OnFriendsInvitationComplete);
+                    Newtonsoft.Json.JsonConvert.SerializeObject(roomIdPref), "INVITE FRIENDS", OnFriendsInvitationComplete);
             }
             else
             {

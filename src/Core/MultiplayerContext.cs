@@ -121,9 +121,8 @@ namespace Core
 
 		private SkUserProfile CreateTutorialAiProfile(BotCharacter tutorialBot)
 		{
-			// The icon is registered under the avatar item id, not the bot's user id as
-			// CreateAiProfile does.
-			users.SetUserIcon(tutorialBot.ActiveAvatarItemId, tutorialBot.AvatarUrl);
+			// The icon is registered under the bot's user id, as CreateAiProfile does.
+			users.SetUserIcon(tutorialBot.Id, tutorialBot.AvatarUrl);
 			return new SkUserProfile
 			{
 				UserId = tutorialBot.Id,

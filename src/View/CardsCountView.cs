@@ -9,14 +9,14 @@ namespace View
         private Text countTxt;
 
         /// <summary>
-        /// Setting the count hides the view; showing it is up to the caller.
+        /// Setting the count shows the view only while the count is above zero.
         /// </summary>
         public int count
         {
             set
             {
                 countTxt.text = value.ToString();
-                gameObject.SetActive(false);
+                gameObject.SetActive(value > 0);
             }
         }
     }

@@ -86,6 +86,9 @@ namespace Game.Tests
 
         static void PlayWheel<T>(BonusPlay play, MiniGameBase<T> game, string id) where T : MiniGamesInfoData
         {
+            // Hidden and shown again (its popup closed and opened): the pull and the stop still work.
+            game.gameObject.SetActive(false);
+            game.gameObject.SetActive(true);
             play.Start(game);
             var settings = play.Model.GetSettings(id);
             var slots = settings is SpinWheelSettings wheel ? wheel.Slots : ((DantesSpinWheelSettings)settings).Slots;

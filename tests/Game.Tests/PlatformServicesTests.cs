@@ -268,6 +268,13 @@ namespace Game.Tests
             RunSeconds(9);
             Assert.Equal(0, sent("test/single"));
             Assert.True(run.RunUntil(() => sent("test/single") == 1, 2 * Fps));
+
+            // A caller's own dictionary, reported twice: both go out and it is left as it was.
+            var data = new Dictionary<string, object> { ["i"] = 0 };
+            service.Report("test/dict", data);
+            service.Report("test/dict", data);
+            Assert.Single(data);
+            Assert.True(run.RunUntil(() => sent("test/dict") == 2, 11 * Fps));
         }
     }
 }

@@ -146,6 +146,13 @@ namespace Game.Tests
             run.Tap("InviteFriendsPopupButton");
             Assert.True(run.RunUntil(() => Shows(run, "SelectedFriends", "1 / </color>1"), 300), run.Screen);
             Assert.Equal(new[] { "Clara Diaz" }, Names(run));
+
+            // The lobby's own invite button: the request's data carries the sender's Facebook id.
+            run.Tap("CloseInviteFriendsButton");
+            run.Run(30);
+            run.Tap("_inviteFriendsButton");
+            var lobbyRequest = FB.Sent.Last(s => (string)s["kind"] == "appRequest");
+            Assert.Equal(AccessToken.CurrentAccessToken.UserId, (string)JObject.Parse((string)lobbyRequest["data"])["fid"]);
         }
 
         static string[] Names(GameRun run) => run.Texts("FriendsList").Where(t => t.Contains(" ")).ToArray();

@@ -62,10 +62,10 @@ namespace Assets.Platform.WebApi
         }
         public void Report(string eventName, object data = null)
         {
-            // A dictionary argument is used as is, so "UnityVersion" is added to the caller's own
-            // dictionary. Add throws if that key is already present.
+            // A dictionary argument is copied, so "UnityVersion" is set on the copy and the caller's
+            // own dictionary is left as it was.
             var dictionaryData = ToDictionary(data) ?? new Dictionary<string, object>();
-            dictionaryData.Add("UnityVersion", Application.unityVersion);
+            dictionaryData["UnityVersion"] = Application.unityVersion;
             ReportSubj.OnNext(new EventData { EventName = eventName, Data = dictionaryData });            
         }
 
@@ -105,7 +105,7 @@ namespace Assets.Platform.WebApi
         {
             if (value is Dictionary<string, object>)
             {
-                return value as Dictionary<string, object>;
+                return new Dictionary<string, object>(value as Dictionary<string, object>);
             }
             if (value != null)
             {

@@ -107,9 +107,6 @@ public class DantesSpinWheelGame : MiniGameBase<DantesSpinWheelInfoData>
 		// Starts muted; each spin fades the spin loop in and out.
 		_audioSource.volume = 0f;
 
-		_button.onClick.AddListener(OnPullClick);
-		_whellAnimation.OnAnimationFinished += OnWheelStoped;
-		
 		// If the lookup succeeds but gives null, the wheel animation is never initialised.
 		if (_bonusGamesModel.TryGetSettings<DantesSpinWheelSettings>("dantes_spin_wheel", out var settings))
 		{
@@ -128,6 +125,8 @@ public class DantesSpinWheelGame : MiniGameBase<DantesSpinWheelInfoData>
 	
 	private void OnEnable()
 	{
+		_button.onClick.AddListener(OnPullClick);
+		_whellAnimation.OnAnimationFinished += OnWheelStoped;
 		_button.interactable = true;
 
 		// Every enable resets to a fresh game; a saved game is applied afterwards through
@@ -147,8 +146,7 @@ public class DantesSpinWheelGame : MiniGameBase<DantesSpinWheelInfoData>
 
 	private void OnDisable()
 	{
-		// Removes all listeners, and Awake does not re-add them, so after a disable and re-enable
-		// the button has no click handler.
+		// Removes all listeners; OnEnable adds them again.
 		_button.onClick.RemoveAllListeners();
 		_whellAnimation.OnAnimationFinished -= OnWheelStoped;
 		_audioSource.Stop();

@@ -69,6 +69,7 @@ namespace Assets.Platform.MiniGames.SlotMachine.Scripts
         private void OnEnable()
         {
             _collectCoinsParticle.SetActive( false );
+            _slotImages.Clear();
             _bonusGamesModel.TryGetSettings("slot_machine", out _gameConfig);
 
             // Fires once, when the last configured image has arrived, so the reels are built only

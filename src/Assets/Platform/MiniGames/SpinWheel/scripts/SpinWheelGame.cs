@@ -84,8 +84,6 @@ namespace Assets.Platform.MiniGames.SpinWheel.scripts
       _animator = GetComponent<Animator>();
       _audioSource = GetComponent<AudioSource>();
       _audioSource.volume = 0;
-      _button.onClick.AddListener(OnPullClick);
-      _whellAnimation.OnAnimationFinished += OnWheelStoped;
 
       // If the lookup succeeds but returns null, the wheel labels are never initialised and these
       // built-in settings stay in use.
@@ -102,6 +100,8 @@ namespace Assets.Platform.MiniGames.SpinWheel.scripts
     }
 
     private void OnEnable() {
+      _button.onClick.AddListener(OnPullClick);
+      _whellAnimation.OnAnimationFinished += OnWheelStoped;
       _button.interactable = true;
       // Every enable resets rounds and winnings; TryStartGameIfWeHaveSavedGame has to run after
       // this to restore a saved session.
@@ -118,8 +118,8 @@ namespace Assets.Platform.MiniGames.SpinWheel.scripts
     }
 
     private void OnDisable() {
-      // RemoveAllListeners also clears any listeners added elsewhere, and nothing adds OnPullClick
-      // again on the next enable because that happens in Awake.
+      // RemoveAllListeners also clears any listeners added elsewhere; OnEnable adds OnPullClick
+      // again.
       _button.onClick.RemoveAllListeners();
       _whellAnimation.OnAnimationFinished -= OnWheelStoped;
       _audioSource.Stop();
